@@ -1,0 +1,6 @@
+public abstract class CLSAnimation : RDBase
+{
+	public abstract void Play();
+
+	public abstract void Stop();
+}

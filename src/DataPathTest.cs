@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class DataPathTest : MonoBehaviour
+{
+	private void Start()
+	{
+	}
+
+	private void Update()
+	{
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "NarrationData", menuName = "RhythmDoctor/NarrationData", order = 6)]
+public class NarrationData : ScriptableObject
+{
+	public NarrationAction[] actions;
+}

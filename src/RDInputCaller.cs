@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class RDInputCaller : MonoBehaviour {
+    public void LateUpdate() {
+        RDInput.LateUpdate();
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace RDLevelEditor
+{
+    public class InspectorPanel_HideWindow : InspectorPanel
+    {
+    }
+}

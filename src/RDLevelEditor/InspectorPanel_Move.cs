@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace RDLevelEditor
+{
+	public class InspectorPanel_Move : InspectorPanel
+	{
+
+	}
+}

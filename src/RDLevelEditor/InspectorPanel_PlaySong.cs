@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+using RDLevelEditor;
+namespace RDLevelEditor {
+	public class InspectorPanel_PlaySong : InspectorPanel {
+	}
+}

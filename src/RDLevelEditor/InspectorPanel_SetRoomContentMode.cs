@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.Analytics;
+
+namespace RDLevelEditor
+{
+    public class InspectorPanel_SetRoomContentMode : InspectorPanel
+    {
+        
+    }
+}

@@ -1,0 +1,10 @@
+using DG.Tweening;
+using Newtonsoft.Json;
+using RDTools;
+
+namespace RDLevelEditor
+{
+	public class InspectorPanel_ShakeScreen : InspectorPanel
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using DG.Tweening;
+using RDLevelEditor;
+
+namespace RDLevelEditor
+{
+    public class InspectorPanel_SpinningRows : InspectorPanel
+    {
+    }
+}

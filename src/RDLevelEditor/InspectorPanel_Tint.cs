@@ -1,0 +1,8 @@
+using RDLevelEditor;
+
+namespace RDLevelEditor
+{
+    public class InspectorPanel_Tint : InspectorPanel
+    {
+    }
+}

@@ -1,0 +1,5 @@
+public class ShowOttoHeart : UnityEngine.MonoBehaviour {
+    public void Show() {
+        RDLevelEditor.scnEditor.instance.ShowOttoHeart();
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[
+	RequireComponent(typeof(ParticleSystem))
+]
+public class UnityParticleSystem : MonoBehaviour {
+	public int selectedPreset;
+}

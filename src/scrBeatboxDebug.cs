@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class scrBeatboxDebug : MonoBehaviour
+{
+    private void LateUpdate()
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace RDTools
+{
+	public static partial class RDUtils
+	{
+	}
+}

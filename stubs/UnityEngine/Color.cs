@@ -1,0 +1,151 @@
+// Stand-in for UnityEngine.Color, Color32, ColorUtility and Gradient: colour values and their math.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	public struct Color : IEquatable<Color>
+	{
+		public float r, g, b, a;
+		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
+		public float this[int i]
+		{
+			get => i switch { 0 => r, 1 => g, 2 => b, 3 => a, _ => throw new IndexOutOfRangeException() };
+			set { switch (i) { case 0: r = value; break; case 1: g = value; break; case 2: b = value; break; case 3: a = value; break; default: throw new IndexOutOfRangeException(); } }
+		}
+		public static Color red => new Color(1, 0, 0, 1);
+		public static Color green => new Color(0, 1, 0, 1);
+		public static Color blue => new Color(0, 0, 1, 1);
+		public static Color white => new Color(1, 1, 1, 1);
+		public static Color black => new Color(0, 0, 0, 1);
+		public static Color yellow => new Color(1, 0.921568632f, 0.0156862754f, 1);
+		public static Color cyan => new Color(0, 1, 1, 1);
+		public static Color magenta => new Color(1, 0, 1, 1);
+		public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1);
+		public static Color grey => gray;
+		public static Color clear => new Color(0, 0, 0, 0);
+		public static Color Lerp(Color x, Color y, float t) => LerpUnclamped(x, y, Mathf.Clamp01(t));
+		public static Color LerpUnclamped(Color x, Color y, float t) => new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
+		public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
+		public static Color HSVToRGB(float H, float S, float V, bool hdr)
+		{
+			if (S == 0f) return new Color(V, V, V, 1);
+			float h = (H - MathF.Floor(H)) * 6f;
+			int i = (int)MathF.Floor(h);
+			float f = h - i, p = V * (1 - S), q = V * (1 - S * f), t = V * (1 - S * (1 - f));
+			Color c = (i % 6) switch { 0 => new Color(V, t, p), 1 => new Color(q, V, p), 2 => new Color(p, V, t), 3 => new Color(p, q, V), 4 => new Color(t, p, V), _ => new Color(V, p, q) };
+			if (!hdr) { c.r = Mathf.Clamp01(c.r); c.g = Mathf.Clamp01(c.g); c.b = Mathf.Clamp01(c.b); }
+			return c;
+		}
+		public static void RGBToHSV(Color c, out float H, out float S, out float V)
+		{
+			float max = Math.Max(c.r, Math.Max(c.g, c.b)), min = Math.Min(c.r, Math.Min(c.g, c.b)), d = max - min;
+			V = max;
+			S = max > 0 ? d / max : 0;
+			if (d == 0) { H = 0; return; }
+			float h = max == c.r ? (c.g - c.b) / d : max == c.g ? 2 + (c.b - c.r) / d : 4 + (c.r - c.g) / d;
+			h /= 6f;
+			H = h < 0 ? h + 1 : h;
+		}
+		public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
+		public static Color operator -(Color x, Color y) => new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
+		public static Color operator *(Color x, Color y) => new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
+		public static Color operator *(Color x, float d) => new Color(x.r * d, x.g * d, x.b * d, x.a * d);
+		public static Color operator *(float d, Color x) => x * d;
+		public static Color operator /(Color x, float d) => new Color(x.r / d, x.g / d, x.b / d, x.a / d);
+		public static bool operator ==(Color x, Color y) => (Vector4)x == (Vector4)y;
+		public static bool operator !=(Color x, Color y) => !(x == y);
+		public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
+		public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
+		public bool Equals(Color o) => r == o.r && g == o.g && b == o.b && a == o.a;
+		public override bool Equals(object o) => o is Color c && Equals(c);
+		public override int GetHashCode() => HashCode.Combine(r, g, b, a);
+		public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
+	}
+
+	public struct Color32
+	{
+		public byte r, g, b, a;
+		public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+		public static Color32 Lerp(Color32 x, Color32 y, float t)
+		{
+			t = Mathf.Clamp01(t);
+			return new Color32((byte)(x.r + (y.r - x.r) * t), (byte)(x.g + (y.g - x.g) * t), (byte)(x.b + (y.b - x.b) * t), (byte)(x.a + (y.a - x.a) * t));
+		}
+		static byte ToByte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
+		public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
+		public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
+		public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
+	}
+
+	public static class ColorUtility
+	{
+		public static string ToHtmlStringRGB(Color c) { Color32 k = c; return $"{k.r:X2}{k.g:X2}{k.b:X2}"; }
+		public static string ToHtmlStringRGBA(Color c) { Color32 k = c; return $"{k.r:X2}{k.g:X2}{k.b:X2}{k.a:X2}"; }
+		// Accepts #RGB, #RRGGBB, #RRGGBBAA (with or without '#') and a few colour names, like Unity.
+		public static bool TryParseHtmlString(string s, out Color color)
+		{
+			color = new Color(0, 0, 0, 1);
+			if (string.IsNullOrEmpty(s)) return false;
+			switch (s.ToLowerInvariant())
+			{
+				case "red": color = Color.red; return true;
+				case "white": color = Color.white; return true;
+				case "black": color = Color.black; return true;
+				case "green": color = Color.green; return true;
+				case "blue": color = Color.blue; return true;
+				case "yellow": color = Color.yellow; return true;
+				case "clear": color = Color.clear; return true;
+			}
+			string h = s[0] == '#' ? s.Substring(1) : s;
+			if (h.Length == 3 || h.Length == 4) h = string.Concat(Array.ConvertAll(h.ToCharArray(), ch => new string(ch, 2)));
+			if ((h.Length != 6 && h.Length != 8) || !uint.TryParse(h, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint v)) return false;
+			if (h.Length == 6) v = (v << 8) | 0xFF;
+			color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+			return true;
+		}
+	}
+
+	public struct GradientColorKey
+	{
+		public Color color;
+		public float time;
+		public GradientColorKey(Color col, float time) { color = col; this.time = time; }
+	}
+
+	public struct GradientAlphaKey
+	{
+		public float alpha, time;
+		public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
+	}
+
+	[Serializable]
+	public class Gradient
+	{
+		public GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0), new GradientColorKey(Color.white, 1) };
+		public GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1, 0), new GradientAlphaKey(1, 1) };
+		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
+		public Color Evaluate(float time)
+		{
+			Color c = Color.white;
+			for (int i = 0; i < colorKeys.Length; i++)
+			{
+				if (i == 0 && time <= colorKeys[0].time) { c = colorKeys[0].color; break; }
+				if (i == colorKeys.Length - 1) { c = colorKeys[i].color; break; }
+				var k0 = colorKeys[i]; var k1 = colorKeys[i + 1];
+				if (time <= k1.time) { c = Color.Lerp(k0.color, k1.color, Mathf.InverseLerp(k0.time, k1.time, time)); break; }
+			}
+			float alpha = 1;
+			for (int i = 0; i < alphaKeys.Length; i++)
+			{
+				if (i == 0 && time <= alphaKeys[0].time) { alpha = alphaKeys[0].alpha; break; }
+				if (i == alphaKeys.Length - 1) { alpha = alphaKeys[i].alpha; break; }
+				var k0 = alphaKeys[i]; var k1 = alphaKeys[i + 1];
+				if (time <= k1.time) { alpha = Mathf.Lerp(k0.alpha, k1.alpha, Mathf.InverseLerp(k0.time, k1.time, time)); break; }
+			}
+			c.a = alpha;
+			return c;
+		}
+	}
+}

@@ -1,0 +1,65 @@
+// Stand-in for the Unity player itself: the one entry point a host program uses to load the first scene and step frames.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+	public static class PlayerLoopHost
+	{
+		static bool started;
+
+		// True once Application.Quit was accepted; the host stops stepping then.
+		public static bool quitRequested => Application.quitRequested;
+
+		// Runs the [RuntimeInitializeOnLoadMethod] hooks (BeforeSceneLoad kinds first, AfterSceneLoad after the scene's Awake), then loads the scene.
+		public static void LoadFirstScene(string sceneName)
+		{
+			if (started) { SceneManager.LoadScene(sceneName); return; }
+			started = true;
+			SceneManager.LoadAssembliesBesideProgram();
+			var hooks = new List<(RuntimeInitializeLoadType type, MethodInfo method)>();
+			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type[] types;
+				try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = Array.FindAll(e.Types, t => t != null); }
+				foreach (Type t in types)
+					foreach (MethodInfo m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() is RuntimeInitializeOnLoadMethodAttribute r && m.GetParameters().Length == 0 && !t.ContainsGenericParameters)
+							hooks.Add((r.loadType, m));
+			}
+			RuntimeInitializeLoadType[] before = { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded, RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad };
+			foreach (RuntimeInitializeLoadType kind in before) Run(hooks, kind);
+			SceneManager.LoadScene(sceneName);
+			Run(hooks, RuntimeInitializeLoadType.AfterSceneLoad);
+		}
+
+		static void Run(List<(RuntimeInitializeLoadType type, MethodInfo method)> hooks, RuntimeInitializeLoadType kind)
+		{
+			foreach ((RuntimeInitializeLoadType type, MethodInfo method) in hooks)
+			{
+				if (type != kind) continue;
+				try { method.Invoke(null, null); }
+				catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+			}
+		}
+
+		// Runs one frame of deltaSeconds: Start, Update, Invoke, coroutines, LateUpdate, end of frame, Destroy, pending scene loads.
+		public static void Step(float deltaSeconds)
+		{
+			Time.Advance(deltaSeconds);
+			Input.BeginFrame();
+			Loop.Frame();
+			Input.EndFrame();
+			if (Application.quitRequested && !quitSent)
+			{
+				quitSent = true;
+				Loop.ApplicationQuit();
+				PlayerPrefs.Save();
+			}
+		}
+
+		static bool quitSent;
+	}
+}

@@ -1,0 +1,134 @@
+// Stand-in for UnityEngine.EventSystems: the event system (selection, raycasts), event data and raycasters; no input module (the host drives events through ExecuteEvents).
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+	public abstract class UIBehaviour : MonoBehaviour
+	{
+		protected virtual void Awake() { }
+		protected virtual void OnEnable() { }
+		protected virtual void Start() { }
+		protected virtual void OnDisable() { }
+		protected virtual void OnDestroy() { }
+		public virtual bool IsActive() => isActiveAndEnabled;
+	}
+
+	public class EventSystem : UIBehaviour
+	{
+		static readonly List<EventSystem> systems = new List<EventSystem>();
+		GameObject selected;
+		bool selecting;
+
+		public static EventSystem current
+		{
+			get => systems.Count > 0 ? systems[0] : null;
+			set { systems.Remove(value); if (value != null) systems.Insert(0, value); }
+		}
+
+		public GameObject currentSelectedGameObject => selected;
+		public bool alreadySelecting => selecting;
+
+		protected override void OnEnable() { base.OnEnable(); if (!systems.Contains(this)) systems.Add(this); }
+		protected override void OnDisable() { systems.Remove(this); base.OnDisable(); }
+
+		public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
+
+		// Deselects the old object and selects the new one, sending OnDeselect / OnSelect to their handlers.
+		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+		{
+			if (selecting) { Debug.LogError("Attempting to select " + selected + " while already selecting an object."); return; }
+			if (selected == this.selected) return;
+			selecting = true;
+			ExecuteEvents.Execute(this.selected, pointer, ExecuteEvents.deselectHandler);
+			this.selected = selected;
+			ExecuteEvents.Execute(selected, pointer, ExecuteEvents.selectHandler);
+			selecting = false;
+		}
+
+		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+		{
+			raycastResults.Clear();
+			foreach (BaseRaycaster r in BaseRaycaster.all.ToArray())
+				if (r.IsActive()) r.Raycast(eventData, raycastResults);
+		}
+
+		// Whether some UI is under the mouse (Unity asks its input module; here the raycasters are asked directly).
+		public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
+		public bool IsPointerOverGameObject(int pointerId)
+		{
+			var hits = new List<RaycastResult>();
+			RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, hits);
+			return hits.Count > 0;
+		}
+	}
+
+	public class BaseEventData
+	{
+		readonly EventSystem eventSystem;
+		public BaseEventData(EventSystem eventSystem) => this.eventSystem = eventSystem;
+		public bool used { get; private set; }
+		public void Use() => used = true;
+		public void Reset() => used = false;
+		public GameObject selectedObject
+		{
+			get => eventSystem?.currentSelectedGameObject;
+			set => eventSystem?.SetSelectedGameObject(value, this);
+		}
+	}
+
+	public enum MoveDirection { Left, Up, Right, Down, None }
+
+	public class AxisEventData : BaseEventData
+	{
+		public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
+		public Vector2 moveVector { get; set; }
+		public MoveDirection moveDir { get; set; } = MoveDirection.None;
+	}
+
+	public class PointerEventData : BaseEventData
+	{
+		public enum InputButton { Left, Right, Middle }
+
+		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+
+		public GameObject pointerEnter { get; set; }
+		public GameObject pointerPress { get; set; }
+		public GameObject pointerDrag { get; set; }
+		public RaycastResult pointerCurrentRaycast { get; set; }
+		public RaycastResult pointerPressRaycast { get; set; }
+		public bool eligibleForClick { get; set; }
+		public int pointerId { get; set; } = -1;
+		public Vector2 position { get; set; }
+		public Vector2 delta { get; set; }
+		public Vector2 pressPosition { get; set; }
+		public Vector2 scrollDelta { get; set; }
+		public float clickTime { get; set; }
+		public int clickCount { get; set; }
+		public bool dragging { get; set; }
+		public InputButton button { get; set; }
+		public Camera enterEventCamera => pointerCurrentRaycast.module?.eventCamera;
+		public Camera pressEventCamera => pointerPressRaycast.module?.eventCamera;
+	}
+
+	public struct RaycastResult
+	{
+		public GameObject gameObject;
+		public BaseRaycaster module;
+		public float distance;
+		public int index;
+		public int depth;
+		public Vector2 screenPosition;
+		public bool isValid => module != null && gameObject != null;
+	}
+
+	public abstract class BaseRaycaster : UIBehaviour
+	{
+		internal static readonly List<BaseRaycaster> all = new List<BaseRaycaster>();
+
+		public abstract Camera eventCamera { get; }
+		public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+
+		protected override void OnEnable() { base.OnEnable(); if (!all.Contains(this)) all.Add(this); }
+		protected override void OnDisable() { all.Remove(this); base.OnDisable(); }
+	}
+}

@@ -1,0 +1,163 @@
+// Stand-in for UnityEngine.UI's graphics (Graphic, Image, RawImage, Text, Shadow, Outline): they hold what they would draw; Text lays itself out with estimated metrics.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	[RequireComponent(typeof(RectTransform))]
+	public abstract class Graphic : UIBehaviour
+	{
+		[SerializeField] protected Material m_Material;
+		[SerializeField] Color m_Color = Color.white;
+		[SerializeField] bool m_RaycastTarget = true;
+
+		public virtual Color color { get => m_Color; set { m_Color = value; SetVerticesDirty(); } }
+		public virtual Material material { get => m_Material; set { m_Material = value; SetMaterialDirty(); } }
+		public virtual Material materialForRendering => material;
+		public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
+		public RectTransform rectTransform => transform as RectTransform;
+		public Canvas canvas => GetComponentInParent<Canvas>();
+
+		// Nothing is drawn, so there is no mesh or material to rebuild; Text re-lays itself out when its vertices are dirty.
+		public virtual void SetVerticesDirty() { }
+		public virtual void SetMaterialDirty() { }
+		public virtual void SetAllDirty() { SetVerticesDirty(); SetMaterialDirty(); }
+		public virtual void SetNativeSize() { }
+
+		// Sizes the rect to the given size, as Unity's SetNativeSize does (anchors collapse to their minimum).
+		protected void SetSize(Vector2 size)
+		{
+			rectTransform.anchorMax = rectTransform.anchorMin;
+			rectTransform.sizeDelta = size;
+		}
+	}
+
+	public abstract class MaskableGraphic : Graphic
+	{
+		public bool maskable { get; set; } = true;
+	}
+
+	public class Image : MaskableGraphic
+	{
+		public enum Type { Simple, Sliced, Tiled, Filled }
+		public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+
+		[SerializeField] Sprite m_Sprite;
+		[SerializeField] float m_FillAmount = 1f;
+
+		public Sprite sprite { get => m_Sprite; set { m_Sprite = value; SetAllDirty(); } }
+		public Sprite overrideSprite { get; set; }
+		public Type type { get; set; }
+		public FillMethod fillMethod { get; set; }
+		public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
+		public bool fillClockwise { get; set; } = true;
+		public int fillOrigin { get; set; }
+		public bool preserveAspect { get; set; }
+
+		public override void SetNativeSize()
+		{
+			Sprite s = overrideSprite ?? sprite;
+			if (s == null) return;
+			float ppu = s.pixelsPerUnit > 0 ? 100f / s.pixelsPerUnit : 1f;
+			SetSize(s.rect.size * ppu);
+		}
+	}
+
+	public class RawImage : MaskableGraphic
+	{
+		[SerializeField] Texture m_Texture;
+		[SerializeField] Rect m_UVRect = new Rect(0, 0, 1, 1);
+
+		public Texture texture { get => m_Texture; set { m_Texture = value; SetAllDirty(); } }
+		public Rect uvRect { get => m_UVRect; set => m_UVRect = value; }
+
+		public override void SetNativeSize()
+		{
+			if (texture != null) SetSize(new Vector2(texture.width * uvRect.width, texture.height * uvRect.height));
+		}
+	}
+
+	public class Text : MaskableGraphic
+	{
+		[SerializeField] string m_Text = "";
+		[SerializeField] Font m_Font;
+		[SerializeField] int m_FontSize = 14;
+		[SerializeField] FontStyle m_FontStyle;
+		[SerializeField] float m_LineSpacing = 1f;
+		[SerializeField] TextAnchor m_Alignment;
+		[SerializeField] bool m_RichText = true;
+		[SerializeField] HorizontalWrapMode m_HorizontalOverflow;
+		[SerializeField] VerticalWrapMode m_VerticalOverflow;
+		TextGenerator generator, layoutGenerator;
+		bool dirty = true;
+		Vector2 laidOutSize;
+
+		public virtual string text { get => m_Text; set { if (m_Text != (value ?? "")) { m_Text = value ?? ""; SetVerticesDirty(); } } }
+		public Font font { get => m_Font; set { m_Font = value; SetVerticesDirty(); } }
+		public int fontSize { get => m_FontSize; set { m_FontSize = value; SetVerticesDirty(); } }
+		public FontStyle fontStyle { get => m_FontStyle; set { m_FontStyle = value; SetVerticesDirty(); } }
+		public float lineSpacing { get => m_LineSpacing; set { m_LineSpacing = value; SetVerticesDirty(); } }
+		public TextAnchor alignment { get => m_Alignment; set { m_Alignment = value; SetVerticesDirty(); } }
+		public bool supportRichText { get => m_RichText; set { m_RichText = value; SetVerticesDirty(); } }
+		public HorizontalWrapMode horizontalOverflow { get => m_HorizontalOverflow; set { m_HorizontalOverflow = value; SetVerticesDirty(); } }
+		public VerticalWrapMode verticalOverflow { get => m_VerticalOverflow; set { m_VerticalOverflow = value; SetVerticesDirty(); } }
+		public bool alignByGeometry { get; set; }
+		public bool resizeTextForBestFit { get; set; }
+
+		public override void SetVerticesDirty() => dirty = true;
+
+		// A dynamic font renders at the canvas scale.
+		public float pixelsPerUnit => font != null && !font.dynamic ? 1f : canvas?.scaleFactor ?? 1f;
+
+		// The generator holding this text's layout for the current rect, laid out again when the text or the rect changed.
+		public TextGenerator cachedTextGenerator
+		{
+			get
+			{
+				generator ??= new TextGenerator();
+				Vector2 size = rectTransform.rect.size;
+				if (dirty || size != laidOutSize)
+				{
+					generator.Populate(m_Text, GetGenerationSettings(size));
+					dirty = false;
+					laidOutSize = size;
+				}
+				return generator;
+			}
+		}
+
+		public TextGenerator cachedTextGeneratorForLayout => layoutGenerator ??= new TextGenerator();
+
+		public float preferredWidth => cachedTextGeneratorForLayout.GetPreferredWidth(m_Text, LayoutSettings(Vector2.zero));
+		public float preferredHeight => cachedTextGeneratorForLayout.GetPreferredHeight(m_Text, LayoutSettings(new Vector2(rectTransform.rect.width, 0)));
+
+		TextGenerationSettings LayoutSettings(Vector2 extents)
+		{
+			TextGenerationSettings s = GetGenerationSettings(extents);
+			s.scaleFactor = 1f;
+			return s;
+		}
+
+		public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings
+		{
+			font = font, color = color, fontSize = fontSize, lineSpacing = lineSpacing, richText = supportRichText, fontStyle = fontStyle,
+			scaleFactor = pixelsPerUnit, textAnchor = alignment, alignByGeometry = alignByGeometry,
+			horizontalOverflow = horizontalOverflow, verticalOverflow = verticalOverflow, generationExtents = extents, pivot = rectTransform.pivot,
+		};
+
+		public static Vector2 GetTextAnchorPivot(TextAnchor anchor) => new Vector2((int)anchor % 3 * 0.5f, 1f - (int)anchor / 3 * 0.5f);
+	}
+
+	public abstract class BaseMeshEffect : UIBehaviour
+	{
+		public Graphic graphic => GetComponent<Graphic>();
+	}
+
+	public class Shadow : BaseMeshEffect
+	{
+		public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
+		public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
+		public bool useGraphicAlpha { get; set; } = true;
+	}
+
+	public class Outline : Shadow { }
+}

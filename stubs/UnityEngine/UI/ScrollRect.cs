@@ -1,0 +1,147 @@
+// Stand-in for UnityEngine.UI.ScrollRect: moves its content inside the viewport by scroll, drag or normalized position, keeps its scrollbars in step and reports changes.
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	[RequireComponent(typeof(RectTransform))]
+	public class ScrollRect : UIBehaviour, IScrollHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
+	{
+		public enum MovementType { Unrestricted, Elastic, Clamped }
+
+		[System.Serializable]
+		public class ScrollRectEvent : UnityEvent<Vector2> { }
+
+		public RectTransform content, viewport;
+		public bool horizontal = true, vertical = true;
+		public MovementType movementType = MovementType.Elastic;
+		public float scrollSensitivity = 1f;
+		public Scrollbar horizontalScrollbar, verticalScrollbar;
+		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
+		public Vector2 velocity;
+		Vector2 dragStartPointer, dragStartContent, lastPosition = new Vector2(float.NaN, float.NaN);
+		bool dragging;
+
+		RectTransform ViewRect => viewport != null ? viewport : (RectTransform)transform;
+
+		// The content's rect in the viewport's space.
+		Rect ContentBounds()
+		{
+			var corners = new Vector3[4];
+			content.GetWorldCorners(corners);
+			Vector2 a = ViewRect.InverseTransformPoint(corners[0]), b = ViewRect.InverseTransformPoint(corners[2]);
+			return new Rect(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Abs(b.x - a.x), Mathf.Abs(b.y - a.y));
+		}
+
+		// 0 shows the content's left / bottom edge, 1 its right / top edge.
+		float GetNormalized(int axis)
+		{
+			if (content == null) return 0f;
+			Rect c = ContentBounds(), v = ViewRect.rect;
+			float hidden = c.size[axis] - v.size[axis];
+			if (hidden <= 0f) return v.min[axis] > c.min[axis] ? 1f : 0f;
+			return (v.min[axis] - c.min[axis]) / hidden;
+		}
+
+		void SetNormalized(float value, int axis)
+		{
+			if (content == null) return;
+			Rect c = ContentBounds(), v = ViewRect.rect;
+			float hidden = c.size[axis] - v.size[axis];
+			Vector2 pos = content.anchoredPosition;
+			pos[axis] += v.min[axis] - value * hidden - c.min[axis];
+			content.anchoredPosition = pos;
+			Refresh();
+		}
+
+		public float horizontalNormalizedPosition { get => GetNormalized(0); set => SetNormalized(value, 0); }
+		public float verticalNormalizedPosition { get => GetNormalized(1); set => SetNormalized(value, 1); }
+		public Vector2 normalizedPosition
+		{
+			get => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition);
+			set { SetNormalized(value.x, 0); SetNormalized(value.y, 1); }
+		}
+
+		public void StopMovement() => velocity = Vector2.zero;
+
+		protected override void OnEnable()
+		{
+			base.OnEnable();
+			horizontalScrollbar?.onValueChanged.AddListener(SetHorizontal);
+			verticalScrollbar?.onValueChanged.AddListener(SetVertical);
+		}
+
+		protected override void OnDisable()
+		{
+			horizontalScrollbar?.onValueChanged.RemoveListener(SetHorizontal);
+			verticalScrollbar?.onValueChanged.RemoveListener(SetVertical);
+			base.OnDisable();
+		}
+
+		void SetHorizontal(float value) => SetNormalized(value, 0);
+		void SetVertical(float value) => SetNormalized(value, 1);
+
+		// Moves the content to the position, within the scrollable range unless the movement is unrestricted.
+		void MoveContent(Vector2 position)
+		{
+			if (!horizontal) position.x = content.anchoredPosition.x;
+			if (!vertical) position.y = content.anchoredPosition.y;
+			content.anchoredPosition = position;
+			if (movementType != MovementType.Unrestricted)
+				for (int axis = 0; axis < 2; axis++)
+				{
+					float n = GetNormalized(axis);
+					if (n < 0f || n > 1f) SetNormalized(Mathf.Clamp01(n), axis);
+				}
+			Refresh();
+		}
+
+		public virtual void OnScroll(PointerEventData data)
+		{
+			if (!IsActive() || content == null) return;
+			Vector2 delta = data.scrollDelta;
+			delta.y = -delta.y;
+			if (vertical && !horizontal && Mathf.Abs(delta.x) > Mathf.Abs(delta.y)) delta.y = delta.x;
+			if (horizontal && !vertical && Mathf.Abs(delta.y) > Mathf.Abs(delta.x)) delta.x = delta.y;
+			MoveContent(content.anchoredPosition + delta * scrollSensitivity);
+		}
+
+		bool PointerInView(PointerEventData data, out Vector2 local)
+		{
+			Canvas c = GetComponentInParent<Canvas>();
+			return RectTransformUtility.ScreenPointToLocalPointInRectangle(ViewRect, data.position, c != null ? c.ScreenCamera : null, out local);
+		}
+
+		public virtual void OnBeginDrag(PointerEventData data)
+		{
+			if (data.button != PointerEventData.InputButton.Left || !IsActive() || content == null) return;
+			dragging = PointerInView(data, out dragStartPointer);
+			dragStartContent = content.anchoredPosition;
+		}
+
+		public virtual void OnDrag(PointerEventData data)
+		{
+			if (!dragging || data.button != PointerEventData.InputButton.Left || !IsActive()) return;
+			if (PointerInView(data, out Vector2 local)) MoveContent(dragStartContent + local - dragStartPointer);
+		}
+
+		public virtual void OnEndDrag(PointerEventData data)
+		{
+			if (data.button == PointerEventData.InputButton.Left) dragging = false;
+		}
+
+		// Reports a moved position (also when the content or viewport changed size) and moves the scrollbars along, quietly.
+		void Refresh()
+		{
+			if (content == null) return;
+			Vector2 n = normalizedPosition;
+			if (n == lastPosition) return;
+			lastPosition = n;
+			horizontalScrollbar?.SetValueWithoutNotify(n.x);
+			verticalScrollbar?.SetValueWithoutNotify(n.y);
+			onValueChanged.Invoke(n);
+		}
+
+		protected virtual void LateUpdate() => Refresh();
+	}
+}

@@ -1,0 +1,151 @@
+// Stand-in for UnityEngine.UI.Selectable, Button, ColorBlock and Navigation: interactable controls, selection through the event system, directional navigation.
+using System.Collections.Generic;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public struct ColorBlock
+	{
+		public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
+		public float colorMultiplier, fadeDuration;
+
+		public static ColorBlock defaultColorBlock => new ColorBlock
+		{
+			normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f),
+			selectedColor = new Color(0.96f, 0.96f, 0.96f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f), colorMultiplier = 1f, fadeDuration = 0.1f,
+		};
+	}
+
+	public struct Navigation
+	{
+		[System.Flags]
+		public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+
+		public Mode mode;
+		public bool wrapAround;
+		public Selectable selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
+
+		public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
+	}
+
+	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler, IMoveHandler
+	{
+		static readonly List<Selectable> enabledSelectables = new List<Selectable>();
+
+		[SerializeField] bool m_Interactable = true;
+		[SerializeField] Graphic m_TargetGraphic;
+		[SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+		[SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
+		protected bool hasSelection, isPointerInside, isPointerDown;
+
+		public static Selectable[] allSelectablesArray => enabledSelectables.ToArray();
+
+		public bool interactable
+		{
+			get => m_Interactable;
+			set
+			{
+				m_Interactable = value;
+				if (!value && hasSelection && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
+					EventSystem.current.SetSelectedGameObject(null);
+			}
+		}
+		public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
+		public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
+		public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
+		public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
+
+		protected override void OnEnable() { base.OnEnable(); enabledSelectables.Add(this); }
+		protected override void OnDisable() { enabledSelectables.Remove(this); hasSelection = isPointerInside = isPointerDown = false; base.OnDisable(); }
+
+		// Canvas groups above the control can switch it off too.
+		public virtual bool IsInteractable() => m_Interactable && CanvasGroup.Allows(this, false);
+
+		public virtual void Select()
+		{
+			EventSystem es = EventSystem.current;
+			if (es == null || es.alreadySelecting) return;
+			es.SetSelectedGameObject(gameObject);
+		}
+
+		public virtual void OnSelect(BaseEventData eventData) => hasSelection = true;
+		public virtual void OnDeselect(BaseEventData eventData) => hasSelection = false;
+		public virtual void OnPointerEnter(PointerEventData eventData) => isPointerInside = true;
+		public virtual void OnPointerExit(PointerEventData eventData) => isPointerInside = false;
+		public virtual void OnPointerUp(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) isPointerDown = false; }
+
+		// A left press selects the control (when it can be navigated to).
+		public virtual void OnPointerDown(PointerEventData eventData)
+		{
+			if (eventData.button != PointerEventData.InputButton.Left) return;
+			if (IsInteractable() && navigation.mode != Navigation.Mode.None && EventSystem.current != null)
+				EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+			isPointerDown = true;
+		}
+
+		public virtual void OnMove(AxisEventData eventData)
+		{
+			Selectable next = eventData.moveDir switch
+			{
+				MoveDirection.Left => FindSelectableOnLeft(),
+				MoveDirection.Right => FindSelectableOnRight(),
+				MoveDirection.Up => FindSelectableOnUp(),
+				MoveDirection.Down => FindSelectableOnDown(),
+				_ => null,
+			};
+			if (next != null && next.IsActive()) eventData.selectedObject = next.gameObject;
+		}
+
+		public virtual Selectable FindSelectableOnLeft() => Find(Vector3.left, Navigation.Mode.Horizontal, m_Navigation.selectOnLeft);
+		public virtual Selectable FindSelectableOnRight() => Find(Vector3.right, Navigation.Mode.Horizontal, m_Navigation.selectOnRight);
+		public virtual Selectable FindSelectableOnUp() => Find(Vector3.up, Navigation.Mode.Vertical, m_Navigation.selectOnUp);
+		public virtual Selectable FindSelectableOnDown() => Find(Vector3.down, Navigation.Mode.Vertical, m_Navigation.selectOnDown);
+
+		Selectable Find(Vector3 localDir, Navigation.Mode axis, Selectable explicitTarget)
+		{
+			if (m_Navigation.mode == Navigation.Mode.Explicit) return explicitTarget;
+			return (m_Navigation.mode & axis) != 0 ? FindSelectable(transform.rotation * localDir) : null;
+		}
+
+		// The nearest navigable control lying in the direction, favouring those straight ahead.
+		public Selectable FindSelectable(Vector3 dir)
+		{
+			dir = dir.normalized;
+			Selectable best = null;
+			float bestScore = 0f;
+			foreach (Selectable s in enabledSelectables)
+			{
+				if (s == this || !s.IsInteractable() || s.navigation.mode == Navigation.Mode.None) continue;
+				Vector3 d = s.transform.position - transform.position;
+				float along = Vector3.Dot(dir, d);
+				if (along <= 0f) continue;
+				float score = along / d.sqrMagnitude;
+				if (score > bestScore) { bestScore = score; best = s; }
+			}
+			return best;
+		}
+	}
+
+	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+	{
+		[System.Serializable]
+		public class ButtonClickedEvent : UnityEvent { }
+
+		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+		public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+
+		void Press()
+		{
+			if (IsActive() && IsInteractable()) m_OnClick.Invoke();
+		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left) Press();
+		}
+
+		public virtual void OnSubmit(BaseEventData eventData) => Press();
+	}
+}

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// A key prompt shown in the shortcuts panel; enabledOnce marks that it has been shown, so it is not animated in again.
+// A key prompt of the shortcuts panel; enabledOnce: it has been shown since the panel was last reset.
 public class KeyHelper : MonoBehaviour
 {
 	public bool enabledOnce;

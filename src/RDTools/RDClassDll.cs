@@ -10,6 +10,9 @@ namespace RDTools
 		public void printe(object message) => Debug.Log($"[{GetType().Name}] {message}");
 	}
 
-	// Shared UI helpers (nothing the game calls lives here yet beyond the name it imports).
+	// The editor imports this name through an alias and calls nothing on it.
 	public static class RDUI { }
 }
+
+// Imported by scnBase; it holds no types the game uses.
+namespace RDUI { }

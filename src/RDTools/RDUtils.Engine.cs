@@ -25,6 +25,8 @@ namespace RDTools
 		// Sets the angle around the screen axis. moveRightSprite concerns the sprite renderer's pixel snapping, which has nothing to move here.
 		public static void Rotate2D(this Transform t, float angle, bool moveRightSprite = true) => t.localEulerAngles = t.localEulerAngles.WithZ(angle);
 
+		public static void Rotate2D(this Component c, float angle, bool moveRightSprite = true) => c.transform.Rotate2D(angle, moveRightSprite);
+
 		public static void AnchorPosX(this RectTransform rt, float x) => rt.anchoredPosition = rt.anchoredPosition.WithX(x);
 		public static void AnchorPosY(this RectTransform rt, float y) => rt.anchoredPosition = rt.anchoredPosition.WithY(y);
 		public static void SizeDeltaX(this RectTransform rt, float x) => rt.sizeDelta = rt.sizeDelta.WithX(x);
@@ -68,13 +70,13 @@ namespace RDTools
 
 		public static T Create<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
 
-		public static GameObject Instantiate(GameObject prefab, string name) => Instantiate(prefab, null, name);
+		public static T Instantiate<T>(T prefab, string name) where T : Object => Instantiate(prefab, null, name);
 
-		public static GameObject Instantiate(GameObject prefab, Transform parent, string name)
+		public static T Instantiate<T>(T prefab, Transform parent, string name) where T : Object
 		{
-			GameObject go = parent == null ? Object.Instantiate(prefab) : Object.Instantiate(prefab, parent);
-			go.name = name;
-			return go;
+			T copy = parent == null ? Object.Instantiate(prefab) : Object.Instantiate(prefab, parent);
+			copy.name = name;
+			return copy;
 		}
 
 		public static void SetNormalColor(this Button button, Color color)

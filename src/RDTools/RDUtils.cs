@@ -43,7 +43,7 @@ namespace RDTools
 
 		public static string RemoveNewLines(string s) => s?.Replace("\r", "").Replace("\n", " ");
 
-		public static string RemoveRichTextColorTags(string s) => s == null ? null : Regex.Replace(s, @"</?color(=[^>]*)?>", "");
+		public static string RemoveRichTextColorTags(string s) => s == null ? null : Regex.Replace(s, @"</?color(=[^>]*)?>", "", RegexOptions.IgnoreCase);
 
 		// Cuts to at most maxBytes bytes of UTF-8 without splitting a character.
 		public static string TruncateAnyEncoding(string s, int maxBytes)
@@ -75,23 +75,25 @@ namespace RDTools
 			return name.Trim().TrimEnd('.');
 		}
 
-		public static T ParseEnum<T>(string s, T defaultValue = default) where T : struct, Enum => ParseEnum(s, out bool ok, defaultValue);
+		// By name (any case) or number; the default when the text names no value of T.
+		public static T ParseEnum<T>(string s, T defaultValue = default) => ParseEnum(s, out bool ok, defaultValue);
 
-		public static T ParseEnum<T>(string s, out bool success) where T : struct, Enum => ParseEnum(s, out success, default(T));
+		public static T ParseEnum<T>(string s, out bool success) => ParseEnum(s, out success, default(T));
 
-		static T ParseEnum<T>(string s, out bool success, T defaultValue) where T : struct, Enum
+		static T ParseEnum<T>(string s, out bool success, T defaultValue)
 		{
-			success = !string.IsNullOrEmpty(s) && Enum.TryParse(s.Trim(), true, out T value);
-			return success ? value : defaultValue;
+			object value = null;
+			success = !string.IsNullOrEmpty(s) && Enum.TryParse(typeof(T), s.Trim(), true, out value);
+			return success ? (T)value : defaultValue;
 		}
 
-		public static T DecodeEnum<T>(this string s) where T : struct, Enum => ParseEnum<T>(s);
+		public static T DecodeEnum<T>(this string s) => ParseEnum<T>(s);
 
 		public static float DecodeFloat(this string s) => float.Parse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture);
 
 		public static int DecodeInt(this string s) => int.Parse(s.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture);
 
-		public static T[] GetValues<T>() where T : struct, Enum => (T[])Enum.GetValues(typeof(T));
+		public static T[] GetValues<T>() => (T[])Enum.GetValues(typeof(T));
 
 		public static T GetRandomItem<T>(params T[] items) => items[UnityEngine.Random.Range(0, items.Length)];
 

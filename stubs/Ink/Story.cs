@@ -78,8 +78,9 @@ namespace Ink.Runtime
 		public Pointer p;
 		public bool eval;
 		public string type = "root"; // root, function or tunnel
+		public int functionStart = -1; // where a function's output starts, until it outputs text: newlines before are dropped
 		public Dictionary<string, object> temps = new Dictionary<string, object>();
-		public Frame Clone() => new Frame { p = p, eval = eval, type = type, temps = new Dictionary<string, object>(temps) };
+		public Frame Clone() => new Frame { p = p, eval = eval, type = type, functionStart = functionStart, temps = new Dictionary<string, object>(temps) };
 	}
 
 	class State
@@ -389,17 +390,13 @@ namespace Ink.Runtime
 				if (d.c != null)
 					return;
 			}
-			if (!IncrementPointer())
+			// Running off the end of a function returns from it (with no value).
+			if (!IncrementPointer() && state.top.type == "function")
 			{
-				bool popped = false;
-				if (state.top.type == "function")
-				{
-					state.stack.RemoveAt(state.stack.Count - 1);
-					if (state.top.eval)
-						state.evalStack.Add(voidValue);
-					popped = true;
-				}
-				if (popped && state.top.p.c != null)
+				PopFrame();
+				if (state.top.eval)
+					state.evalStack.Add(voidValue);
+				if (state.top.p.c != null)
 					NextContent();
 			}
 		}
@@ -509,7 +506,7 @@ namespace Ink.Runtime
 					else
 						state.diverted = PointerAt(d.target, d.parent);
 					if (d.kind != "->")
-						state.stack.Add(new Frame { p = state.top.p, type = d.kind == "f()" ? "function" : "tunnel" });
+						state.stack.Add(new Frame { p = state.top.p, type = d.kind == "f()" ? "function" : "tunnel", functionStart = state.output.Count });
 					return true;
 				case VarRef r:
 					Push(r.countPath != null ? VisitCount((Container)Resolve(r.countPath, r.parent, false, out _)) : GetVariable(r.name) ?? 0);
@@ -528,6 +525,20 @@ namespace Ink.Runtime
 			return false;
 		}
 
+		// Whitespace a function outputs last is dropped when it returns.
+		void PopFrame()
+		{
+			if (state.top.type == "function")
+				for (int i = state.output.Count - 1; i >= Math.Max(state.top.functionStart, 0); i--)
+					if (state.output[i] is string t)
+					{
+						if (!IsWhitespace(t))
+							break;
+						state.output.RemoveAt(i);
+					}
+			state.stack.RemoveAt(state.stack.Count - 1);
+		}
+
 		object GetVariable(string name) => state.globals.TryGetValue(name, out object v) || state.top.temps.TryGetValue(name, out v) ? v : null;
 
 		void CallExternal(string name, int argCount)
@@ -536,7 +547,7 @@ namespace Ink.Runtime
 			{
 				if (!HasFunction(name))
 					throw new StoryException("Trying to call EXTERNAL function '" + name + "' which has not been bound.");
-				state.stack.Add(new Frame { p = state.top.p, type = "function" });
+				state.stack.Add(new Frame { p = state.top.p, type = "function", functionStart = state.output.Count });
 				state.diverted = new Pointer((Container)root.named[name], 0);
 				return;
 			}
@@ -570,7 +581,7 @@ namespace Ink.Runtime
 				case "~ret":
 				case "->->":
 					object overrideTarget = cmd.name == "->->" ? Pop() : null;
-					state.stack.RemoveAt(state.stack.Count - 1);
+					PopFrame();
 					if (overrideTarget is DivertTarget t)
 						state.diverted = PointerAt(t.path, t.parent);
 					break;
@@ -698,19 +709,28 @@ namespace Ink.Runtime
 				TrimNewlines();
 			else if (o is string s)
 			{
-				int glueAt = -1;
+				int glueAt = -1, functionStart = state.top.type == "function" ? state.top.functionStart : -1;
 				for (int i = os.Count - 1; i >= 0; i--)
 				{
 					if (os[i] is Glue) { glueAt = i; break; }
-					if (os[i] == beginString) break;
+					if (os[i] == beginString)
+					{
+						if (i >= functionStart) functionStart = -1;
+						break;
+					}
 				}
-				if (glueAt >= 0)
+				if (glueAt >= 0 || functionStart >= 0)
 				{
 					if (s == "\n")
 						return;
-					for (int i = os.Count - 1; i >= 0 && !IsWhitespace(s) && os[i] is not Marker; i--)
-						if (os[i] is Glue)
-							os.RemoveAt(i);
+					if (!IsWhitespace(s))
+					{
+						for (int i = os.Count - 1; i >= 0 && glueAt >= 0 && os[i] is not Marker; i--)
+							if (os[i] is Glue)
+								os.RemoveAt(i);
+						for (int i = state.stack.Count - 1; i >= 0 && state.stack[i].type == "function"; i--)
+							state.stack[i].functionStart = -1;
+					}
 				}
 				else if (s == "\n" && (EndsInNewline() || !os.Any(x => x is string)))
 					return;

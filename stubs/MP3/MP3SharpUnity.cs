@@ -8,8 +8,7 @@ public static class MP3SharpUnity
 	public static AudioClip CreateAudioClipUsingMP3File(string path)
 	{
 		using var stream = new MP3Stream(path);
-		var samples = new float[stream.SampleCount * stream.ChannelCount];
-		stream.Read(samples);
+		float[] samples = stream.ReadAll();
 		AudioClip clip = AudioClip.Create(Path.GetFileNameWithoutExtension(path), stream.SampleCount, stream.ChannelCount, stream.Frequency, false);
 		clip.SetData(samples, 0);
 		return clip;

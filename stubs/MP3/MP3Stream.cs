@@ -1,11 +1,15 @@
 // Stand-in for MP3Sharp's MP3Stream: an MP3 file decoded through NLayer into interleaved float samples.
 using System;
+using System.Collections.Generic;
 
 namespace MP3Sharp
 {
 	public class MP3Stream : IDisposable
 	{
 		readonly NLayer.MpegFile file;
+		// What a streamed read has decoded so far: NLayer's own seeking lands off the sample asked for, so reads go through this.
+		readonly List<float> decoded = new List<float>();
+		int readPosition;
 
 		public MP3Stream(string fileName) { file = new NLayer.MpegFile(fileName); }
 
@@ -13,23 +17,27 @@ namespace MP3Sharp
 		internal int ChannelCount => file.Channels;
 		internal int SampleCount => (int)(file.Length / sizeof(float) / file.Channels);
 
-		// Fills the buffer from the current position; past the end the rest is silence.
-		internal int Read(float[] buffer)
+		internal float[] ReadAll()
 		{
-			int total = 0, n;
-			while (total < buffer.Length && (n = file.ReadSamples(buffer, total, buffer.Length - total)) > 0)
+			var all = new float[SampleCount * ChannelCount];
+			for (int total = 0, n; total < all.Length && (n = file.ReadSamples(all, total, all.Length - total)) > 0;)
 				total += n;
-			Array.Clear(buffer, total, buffer.Length - total);
-			return total;
+			return all;
 		}
 
-		// NLayer seeks to a frame start and decodes the first frames after a seek wrongly: start a few frames early and skip up to the sample.
-		internal void Seek(int sample)
+		// Fills the buffer from the read position on, decoding as far as needed; past the end the rest is silence.
+		internal void Read(float[] buffer)
 		{
-			file.Position = Math.Max(0, sample - 4 * 1152) * file.Channels * sizeof(float);
-			var skip = new float[(int)(sample * (long)file.Channels - file.Position / sizeof(float))];
-			Read(skip);
+			var chunk = new float[1152 * 2 * 4];
+			for (int n; decoded.Count < readPosition + buffer.Length && (n = file.ReadSamples(chunk, 0, chunk.Length)) > 0;)
+				decoded.AddRange(new ArraySegment<float>(chunk, 0, n));
+			int count = Math.Clamp(decoded.Count - readPosition, 0, buffer.Length);
+			decoded.CopyTo(readPosition, buffer, 0, count);
+			Array.Clear(buffer, count, buffer.Length - count);
+			readPosition += buffer.Length;
 		}
+
+		internal void Seek(int sample) => readPosition = sample * file.Channels;
 
 		public void Dispose() => file.Dispose();
 	}

@@ -118,7 +118,7 @@ namespace UnityEngine
 		public static void GetDSPBufferSize(out int bufferLength, out int numBuffers) { bufferLength = 1024; numBuffers = 4; }
 	}
 
-	public enum AudioType { UNKNOWN = 0, AIFF = 2, MPEG = 13, VORBIS = 14, WAV = 20 }
+	public enum AudioType { UNKNOWN = 0, AIFF = 2, MPEG = 13, OGGVORBIS = 14, VORBIS = 14, WAV = 20 }
 
 	public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
 

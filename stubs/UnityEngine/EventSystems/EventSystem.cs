@@ -51,24 +51,12 @@ namespace UnityEngine.EventSystems
 			foreach (BaseRaycaster r in BaseRaycaster.all.ToArray())
 				if (r.IsActive()) r.Raycast(eventData, raycastResults);
 		}
-
-		// Whether some UI is under the mouse (Unity asks its input module; here the raycasters are asked directly).
-		public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
-		public bool IsPointerOverGameObject(int pointerId)
-		{
-			var hits = new List<RaycastResult>();
-			RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, hits);
-			return hits.Count > 0;
-		}
 	}
 
 	public class BaseEventData
 	{
 		readonly EventSystem eventSystem;
 		public BaseEventData(EventSystem eventSystem) => this.eventSystem = eventSystem;
-		public bool used { get; private set; }
-		public void Use() => used = true;
-		public void Reset() => used = false;
 		public GameObject selectedObject
 		{
 			get => eventSystem?.currentSelectedGameObject;
@@ -81,7 +69,6 @@ namespace UnityEngine.EventSystems
 	public class AxisEventData : BaseEventData
 	{
 		public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
-		public Vector2 moveVector { get; set; }
 		public MoveDirection moveDir { get; set; } = MoveDirection.None;
 	}
 
@@ -91,34 +78,19 @@ namespace UnityEngine.EventSystems
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-		public GameObject pointerEnter { get; set; }
-		public GameObject pointerPress { get; set; }
-		public GameObject pointerDrag { get; set; }
-		public RaycastResult pointerCurrentRaycast { get; set; }
-		public RaycastResult pointerPressRaycast { get; set; }
 		public bool eligibleForClick { get; set; }
 		public int pointerId { get; set; } = -1;
 		public Vector2 position { get; set; }
-		public Vector2 delta { get; set; }
 		public Vector2 pressPosition { get; set; }
 		public Vector2 scrollDelta { get; set; }
-		public float clickTime { get; set; }
-		public int clickCount { get; set; }
 		public bool dragging { get; set; }
 		public InputButton button { get; set; }
-		public Camera enterEventCamera => pointerCurrentRaycast.module?.eventCamera;
-		public Camera pressEventCamera => pointerPressRaycast.module?.eventCamera;
 	}
 
 	public struct RaycastResult
 	{
 		public GameObject gameObject;
 		public BaseRaycaster module;
-		public float distance;
-		public int index;
-		public int depth;
-		public Vector2 screenPosition;
-		public bool isValid => module != null && gameObject != null;
 	}
 
 	public abstract class BaseRaycaster : UIBehaviour

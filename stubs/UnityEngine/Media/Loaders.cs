@@ -18,6 +18,7 @@ namespace UnityEngine
 			return file != null && tex.LoadImage(File.ReadAllBytes(file)) ? tex : null;
 		}
 
+#pragma warning disable CA2255 // the stand-in assembly registers its loaders when it loads
 		[ModuleInitializer]
 		internal static void Register()
 		{

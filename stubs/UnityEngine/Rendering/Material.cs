@@ -71,7 +71,7 @@ namespace UnityEngine
 
 		// A texture's scale and offset live in its "_ST" vector (scale.xy, offset.zw), as in Unity's shaders.
 		Vector4 ST(string name) => Get(Shader.PropertyToID(name + "_ST"), new Vector4(1, 1, 0, 0));
-		Vector2 GetTextureOffset(string name) { var v = ST(name); return new Vector2(v.z, v.w); }
+		public Vector2 GetTextureOffset(string name) { var v = ST(name); return new Vector2(v.z, v.w); }
 		Vector2 GetTextureScale(string name) { var v = ST(name); return new Vector2(v.x, v.y); }
 		public void SetTextureOffset(string name, Vector2 value) { var v = ST(name); SetVector(name + "_ST", new Vector4(v.x, v.y, value.x, value.y)); }
 		public void SetTextureScale(string name, Vector2 value) { var v = ST(name); SetVector(name + "_ST", new Vector4(value.x, value.y, v.z, v.w)); }

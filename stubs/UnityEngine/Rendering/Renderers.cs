@@ -47,19 +47,18 @@ namespace UnityEngine
 
 	public class SpriteRenderer : Renderer
 	{
-		Sprite _sprite;
-		Vector2 _size;
-
 		public Color color { get; set; } = Color.white;
-		public Sprite sprite { get => _sprite; set { _sprite = value; if (value != null) _size = value.rect.size / value.pixelsPerUnit; } }
-		public Vector2 size { get => _size; set => _size = value; }
+		public Sprite sprite { get; set; }
+		public Vector2 size { get; set; }
 
+		// The sprite's extent in world units (its pixels over pixelsPerUnit), scaled like the object.
 		public override Bounds bounds
 		{
 			get
 			{
+				Vector2 size = sprite != null ? sprite.rect.size / sprite.pixelsPerUnit : this.size;
 				Vector3 s = transform.lossyScale;
-				return new Bounds(transform.position, new Vector3(_size.x * Mathf.Abs(s.x), _size.y * Mathf.Abs(s.y), 0));
+				return new Bounds(transform.position, new Vector3(size.x * Mathf.Abs(s.x), size.y * Mathf.Abs(s.y), 0));
 			}
 		}
 	}
@@ -137,5 +136,10 @@ namespace UnityEngine
 		public Color color { get; set; } = Color.white;
 	}
 
-	public class Animation : Behaviour { }
+	// Animation clips are engine assets the stand-in lacks: Play only records that the component is playing.
+	public class Animation : Behaviour
+	{
+		public bool isPlaying { get; private set; }
+		public bool Play() => isPlaying = true;
+	}
 }

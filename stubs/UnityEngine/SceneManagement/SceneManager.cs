@@ -62,7 +62,7 @@ namespace UnityEngine.SceneManagement
 		static readonly Data dontDestroy = new Data { handle = --lastHandle, name = "DontDestroyOnLoad" };
 		static readonly List<Pending> pending = new List<Pending>();
 		internal static int activeHandle;
-		static bool assembliesLoaded;
+		static bool assembliesLoaded, loading;
 
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 		public static event UnityAction<Scene> sceneUnloaded;
@@ -92,11 +92,11 @@ namespace UnityEngine.SceneManagement
 			return true;
 		}
 
-		// Inside a frame the load happens at the end of it, as Unity loads "in the next frame"; outside one it happens now.
+		// Inside a frame (or a load) the load happens at the end of the frame, as Unity loads "in the next frame"; outside one it happens now.
 		public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 		public static void LoadScene(string sceneName, LoadSceneMode mode)
 		{
-			if (Loop.inFrame) pending.Add(new Pending { name = sceneName, mode = mode });
+			if (Loop.inFrame || loading) pending.Add(new Pending { name = sceneName, mode = mode });
 			else Load(sceneName, mode);
 		}
 
@@ -148,8 +148,13 @@ namespace UnityEngine.SceneManagement
 			var go = new GameObject(name, false);
 			AddRoot(go, data.handle);
 			Type script = FindScript(name);
-			if (script != null) go.AddComponent(script);
-			sceneLoaded?.Invoke(new Scene(data.handle), mode);
+			loading = true;
+			try
+			{
+				if (script != null) go.AddComponent(script);
+				sceneLoaded?.Invoke(new Scene(data.handle), mode);
+			}
+			finally { loading = false; }
 		}
 
 		static void Unload(Data d)

@@ -29,17 +29,12 @@ namespace UnityEngine
 		public float alpha { get; set; } = 1f;
 		public bool interactable { get; set; } = true;
 		public bool blocksRaycasts { get; set; } = true;
-		public bool ignoreParentGroups { get; set; }
 
 		// Whether the groups above a component let it take input (interactable) or be hit (blocksRaycasts).
 		internal static bool Allows(Component c, bool forRaycast)
 		{
 			foreach (CanvasGroup g in c.GetComponentsInParent<CanvasGroup>())
-			{
-				if (!g.enabled) continue;
-				if (!(forRaycast ? g.blocksRaycasts : g.interactable)) return false;
-				if (g.ignoreParentGroups) break;
-			}
+				if (g.enabled && !(forRaycast ? g.blocksRaycasts : g.interactable)) return false;
 			return true;
 		}
 	}
@@ -82,29 +77,25 @@ namespace UnityEngine.UI
 	public class CanvasScaler : UIBehaviour
 	{
 		public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-		public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
 
 		public ScaleMode uiScaleMode;
 		public Vector2 referenceResolution = new Vector2(800, 600);
-		public ScreenMatchMode screenMatchMode;
 		public float matchWidthOrHeight;
 		public float scaleFactor = 1f;
 		public float dynamicPixelsPerUnit = 1f;
 
-		// Sets the canvas scale each frame from the screen size, as the scaler's mode says (no screen DPI here: physical size is 1:1).
+		// Sets the canvas scale each frame: fixed, or from the screen against the reference resolution, matching width (0) to height (1)
+		// on a log scale. There is no screen DPI here, so physical size is 1:1.
 		protected virtual void Update()
 		{
 			var canvas = GetComponent<Canvas>();
 			if (canvas == null) return;
-			float scale = scaleFactor;
+			float scale = uiScaleMode == ScaleMode.ConstantPixelSize ? scaleFactor : 1f;
 			if (uiScaleMode == ScaleMode.ScaleWithScreenSize && referenceResolution.x > 0 && referenceResolution.y > 0)
 			{
-				float w = Screen.width / referenceResolution.x, h = Screen.height / referenceResolution.y;
-				scale = screenMatchMode == ScreenMatchMode.Expand ? Mathf.Min(w, h)
-					: screenMatchMode == ScreenMatchMode.Shrink ? Mathf.Max(w, h)
-					: Mathf.Pow(2f, Mathf.Lerp(Mathf.Log(w, 2f), Mathf.Log(h, 2f), matchWidthOrHeight));
+				float w = Mathf.Log(Screen.width / referenceResolution.x, 2f), h = Mathf.Log(Screen.height / referenceResolution.y, 2f);
+				scale = Mathf.Pow(2f, Mathf.Lerp(w, h, matchWidthOrHeight));
 			}
-			else if (uiScaleMode == ScaleMode.ConstantPhysicalSize) scale = 1f;
 			canvas.scaleFactor = scale;
 		}
 	}
@@ -112,8 +103,6 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(Canvas))]
 	public class GraphicRaycaster : BaseRaycaster
 	{
-		public bool ignoreReversedGraphics = true;
-
 		public override Camera eventCamera => GetComponent<Canvas>()?.ScreenCamera;
 
 		// Hits every raycast-target graphic of this canvas under the pointer, topmost (last drawn) first.
@@ -126,7 +115,7 @@ namespace UnityEngine.UI
 				Graphic g = graphics[i];
 				if (!g.raycastTarget || !g.isActiveAndEnabled || !CanvasGroup.Allows(g, true)) continue;
 				if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position, cam)) continue;
-				resultAppendList.Add(new RaycastResult { gameObject = g.gameObject, module = this, depth = i, screenPosition = eventData.position, index = resultAppendList.Count });
+				resultAppendList.Add(new RaycastResult { gameObject = g.gameObject, module = this });
 			}
 		}
 	}

@@ -8,14 +8,11 @@ namespace UnityEngine.UI
 {
 	public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
 	{
-		public enum ToggleTransition { None, Fade }
-
 		[System.Serializable]
 		public class ToggleEvent : UnityEvent<bool> { }
 
 		internal static readonly List<Toggle> enabledToggles = new List<Toggle>();
 
-		public ToggleTransition toggleTransition = ToggleTransition.Fade;
 		public Graphic graphic;
 		public ToggleEvent onValueChanged = new ToggleEvent();
 		[SerializeField] ToggleGroup m_Group;
@@ -72,7 +69,7 @@ namespace UnityEngine.UI
 		// The enabled toggles that name this group.
 		IEnumerable<Toggle> Toggles => Toggle.enabledToggles.Where(t => t.group == this).ToArray();
 
-		public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+		internal void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
 		{
 			foreach (Toggle t in Toggles)
 				if (t != toggle)
@@ -84,7 +81,6 @@ namespace UnityEngine.UI
 
 		public bool AnyTogglesOn() => Toggles.Any(t => t.isOn);
 		public IEnumerable<Toggle> ActiveToggles() => Toggles.Where(t => t.isOn);
-		public Toggle GetFirstActiveToggle() => ActiveToggles().FirstOrDefault();
 
 		public void SetAllTogglesOff(bool sendCallback = true)
 		{
@@ -101,13 +97,9 @@ namespace UnityEngine.UI
 
 	public class Slider : Selectable, IDragHandler
 	{
-		public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-
 		[System.Serializable]
 		public class SliderEvent : UnityEvent<float> { }
 
-		public RectTransform fillRect, handleRect;
-		public Direction direction;
 		public SliderEvent onValueChanged = new SliderEvent();
 		[SerializeField] float m_MinValue, m_MaxValue = 1f, m_Value;
 		[SerializeField] bool m_WholeNumbers;
@@ -118,93 +110,55 @@ namespace UnityEngine.UI
 		public float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
 		public void SetValueWithoutNotify(float input) => Set(input, false);
 
-		public float normalizedValue
-		{
-			get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-			set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-		}
-
-		int Axis => direction == Direction.LeftToRight || direction == Direction.RightToLeft ? 0 : 1;
-		bool Reversed => direction == Direction.RightToLeft || direction == Direction.TopToBottom;
-
+		// The value stays within min..max (whole when asked); the event fires only on a change.
 		void Set(float input, bool sendCallback)
 		{
 			float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
 			if (m_WholeNumbers) v = Mathf.Round(v);
 			if (v == m_Value) return;
 			m_Value = v;
-			UpdateVisuals();
 			if (sendCallback) onValueChanged.Invoke(v);
 		}
 
-		// The fill spans from the start to the value and the handle sits at the value, by their anchors along the slider's axis.
-		void UpdateVisuals()
-		{
-			float n = Reversed ? 1f - normalizedValue : normalizedValue;
-			if (fillRect != null)
-			{
-				Vector2 min = fillRect.anchorMin, max = fillRect.anchorMax;
-				if (Reversed) { min[Axis] = n; max[Axis] = 1f; } else { min[Axis] = 0f; max[Axis] = n; }
-				fillRect.anchorMin = min; fillRect.anchorMax = max;
-			}
-			if (handleRect != null)
-			{
-				Vector2 min = handleRect.anchorMin, max = handleRect.anchorMax;
-				min[Axis] = max[Axis] = n;
-				handleRect.anchorMin = min; handleRect.anchorMax = max;
-			}
-		}
-
-		// Pressing or dragging sets the value where the pointer is along the handle's (or fill's) track.
+		// Pressing or dragging sets the value where the pointer is across the slider's rect, left to right.
 		void UpdateDrag(PointerEventData eventData)
 		{
-			var track = (handleRect != null ? handleRect.parent : fillRect != null ? fillRect.parent : transform) as RectTransform;
-			if (track == null || track.rect.size[Axis] <= 0f) return;
+			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
+			var rect = (RectTransform)transform;
+			if (rect.rect.width <= 0f) return;
 			Canvas c = GetComponentInParent<Canvas>();
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(track, eventData.position, c != null ? c.ScreenCamera : null, out Vector2 local);
-			float n = Mathf.Clamp01((local[Axis] - track.rect.min[Axis]) / track.rect.size[Axis]);
-			normalizedValue = Reversed ? 1f - n : n;
+			RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, eventData.position, c != null ? c.ScreenCamera : null, out Vector2 local);
+			value = Mathf.Lerp(m_MinValue, m_MaxValue, Mathf.Clamp01((local.x - rect.rect.xMin) / rect.rect.width));
 		}
 
 		public override void OnPointerDown(PointerEventData eventData)
 		{
 			base.OnPointerDown(eventData);
-			if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) UpdateDrag(eventData);
+			UpdateDrag(eventData);
 		}
 
-		public virtual void OnDrag(PointerEventData eventData)
-		{
-			if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) UpdateDrag(eventData);
-		}
+		public virtual void OnDrag(PointerEventData eventData) => UpdateDrag(eventData);
 	}
 
 	public class Scrollbar : Selectable
 	{
-		public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-
 		[System.Serializable]
 		public class ScrollEvent : UnityEvent<float> { }
 
-		public RectTransform handleRect;
-		public Direction direction;
 		public ScrollEvent onValueChanged = new ScrollEvent();
 		[SerializeField] float m_Value, m_Size = 0.2f;
-		[SerializeField] int m_NumberOfSteps;
 
+		public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
 		public float value
 		{
-			get => m_NumberOfSteps > 1 ? Mathf.Round(m_Value * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1) : m_Value;
-			set => Set(value, true);
-		}
-		public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
-		public int numberOfSteps { get => m_NumberOfSteps; set => m_NumberOfSteps = value; }
-		public void SetValueWithoutNotify(float input) => Set(input, false);
-
-		void Set(float input, bool sendCallback)
-		{
-			float old = value;
-			m_Value = Mathf.Clamp01(input);
-			if (old != value && sendCallback) onValueChanged.Invoke(value);
+			get => m_Value;
+			set
+			{
+				float v = Mathf.Clamp01(value);
+				if (v == m_Value) return;
+				m_Value = v;
+				onValueChanged.Invoke(v);
+			}
 		}
 	}
 
@@ -214,11 +168,8 @@ namespace UnityEngine.UI
 		public class OptionData
 		{
 			public string text;
-			public Sprite image;
 			public OptionData() { }
 			public OptionData(string text) => this.text = text;
-			public OptionData(Sprite image) => this.image = image;
-			public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
 		}
 
 		[System.Serializable]
@@ -226,7 +177,6 @@ namespace UnityEngine.UI
 
 		public RectTransform template;
 		public Text captionText;
-		public Image captionImage;
 		public DropdownEvent onValueChanged = new DropdownEvent();
 		[SerializeField] List<OptionData> m_Options = new List<OptionData>();
 		[SerializeField] int m_Value;
@@ -251,12 +201,10 @@ namespace UnityEngine.UI
 		{
 			OptionData data = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value] : null;
 			if (captionText != null) captionText.text = data?.text ?? "";
-			if (captionImage != null) { captionImage.sprite = data?.image; captionImage.enabled = data?.image != null; }
 		}
 
 		public void AddOptions(List<OptionData> options) { m_Options.AddRange(options); RefreshShownValue(); }
 		public void AddOptions(List<string> options) => AddOptions(options.Select(s => new OptionData(s)).ToList());
-		public void AddOptions(List<Sprite> options) => AddOptions(options.Select(s => new OptionData(s)).ToList());
 
 		public void ClearOptions()
 		{

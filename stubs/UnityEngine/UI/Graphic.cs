@@ -31,34 +31,21 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public abstract class MaskableGraphic : Graphic
-	{
-		public bool maskable { get; set; } = true;
-	}
+	public abstract class MaskableGraphic : Graphic { }
 
 	public class Image : MaskableGraphic
 	{
-		public enum Type { Simple, Sliced, Tiled, Filled }
-		public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-
 		[SerializeField] Sprite m_Sprite;
 		[SerializeField] float m_FillAmount = 1f;
 
 		public Sprite sprite { get => m_Sprite; set { m_Sprite = value; SetAllDirty(); } }
-		public Sprite overrideSprite { get; set; }
-		public Type type { get; set; }
-		public FillMethod fillMethod { get; set; }
 		public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-		public bool fillClockwise { get; set; } = true;
-		public int fillOrigin { get; set; }
 		public bool preserveAspect { get; set; }
 
+		// The sprite's size in canvas units (a canvas has 100 reference pixels per unit).
 		public override void SetNativeSize()
 		{
-			Sprite s = overrideSprite ?? sprite;
-			if (s == null) return;
-			float ppu = s.pixelsPerUnit > 0 ? 100f / s.pixelsPerUnit : 1f;
-			SetSize(s.rect.size * ppu);
+			if (m_Sprite != null) SetSize(m_Sprite.rect.size * (m_Sprite.pixelsPerUnit > 0 ? 100f / m_Sprite.pixelsPerUnit : 1f));
 		}
 	}
 
@@ -81,12 +68,8 @@ namespace UnityEngine.UI
 		[SerializeField] string m_Text = "";
 		[SerializeField] Font m_Font;
 		[SerializeField] int m_FontSize = 14;
-		[SerializeField] FontStyle m_FontStyle;
 		[SerializeField] float m_LineSpacing = 1f;
 		[SerializeField] TextAnchor m_Alignment;
-		[SerializeField] bool m_RichText = true;
-		[SerializeField] HorizontalWrapMode m_HorizontalOverflow;
-		[SerializeField] VerticalWrapMode m_VerticalOverflow;
 		TextGenerator generator, layoutGenerator;
 		bool dirty = true;
 		Vector2 laidOutSize;
@@ -94,19 +77,14 @@ namespace UnityEngine.UI
 		public virtual string text { get => m_Text; set { if (m_Text != (value ?? "")) { m_Text = value ?? ""; SetVerticesDirty(); } } }
 		public Font font { get => m_Font; set { m_Font = value; SetVerticesDirty(); } }
 		public int fontSize { get => m_FontSize; set { m_FontSize = value; SetVerticesDirty(); } }
-		public FontStyle fontStyle { get => m_FontStyle; set { m_FontStyle = value; SetVerticesDirty(); } }
 		public float lineSpacing { get => m_LineSpacing; set { m_LineSpacing = value; SetVerticesDirty(); } }
 		public TextAnchor alignment { get => m_Alignment; set { m_Alignment = value; SetVerticesDirty(); } }
-		public bool supportRichText { get => m_RichText; set { m_RichText = value; SetVerticesDirty(); } }
-		public HorizontalWrapMode horizontalOverflow { get => m_HorizontalOverflow; set { m_HorizontalOverflow = value; SetVerticesDirty(); } }
-		public VerticalWrapMode verticalOverflow { get => m_VerticalOverflow; set { m_VerticalOverflow = value; SetVerticesDirty(); } }
 		public bool alignByGeometry { get; set; }
-		public bool resizeTextForBestFit { get; set; }
 
 		public override void SetVerticesDirty() => dirty = true;
 
 		// A dynamic font renders at the canvas scale.
-		public float pixelsPerUnit => font != null && !font.dynamic ? 1f : canvas?.scaleFactor ?? 1f;
+		float PixelsPerUnit => font != null && !font.dynamic ? 1f : canvas?.scaleFactor ?? 1f;
 
 		// The generator holding this text's layout for the current rect, laid out again when the text or the rect changed.
 		public TextGenerator cachedTextGenerator
@@ -125,10 +103,9 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public TextGenerator cachedTextGeneratorForLayout => layoutGenerator ??= new TextGenerator();
-
-		public float preferredWidth => cachedTextGeneratorForLayout.GetPreferredWidth(m_Text, LayoutSettings(Vector2.zero));
-		public float preferredHeight => cachedTextGeneratorForLayout.GetPreferredHeight(m_Text, LayoutSettings(new Vector2(rectTransform.rect.width, 0)));
+		// Preferred sizes are measured in canvas units: on one line for the width, wrapped at the rect's width for the height.
+		public float preferredWidth => (layoutGenerator ??= new TextGenerator()).GetPreferredWidth(m_Text, LayoutSettings(Vector2.zero));
+		public float preferredHeight => (layoutGenerator ??= new TextGenerator()).GetPreferredHeight(m_Text, LayoutSettings(new Vector2(rectTransform.rect.width, 0)));
 
 		TextGenerationSettings LayoutSettings(Vector2 extents)
 		{
@@ -139,9 +116,8 @@ namespace UnityEngine.UI
 
 		public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings
 		{
-			font = font, color = color, fontSize = fontSize, lineSpacing = lineSpacing, richText = supportRichText, fontStyle = fontStyle,
-			scaleFactor = pixelsPerUnit, textAnchor = alignment, alignByGeometry = alignByGeometry,
-			horizontalOverflow = horizontalOverflow, verticalOverflow = verticalOverflow, generationExtents = extents, pivot = rectTransform.pivot,
+			font = font, color = color, fontSize = fontSize, lineSpacing = lineSpacing, richText = true, scaleFactor = PixelsPerUnit,
+			textAnchor = alignment, generationExtents = extents, pivot = rectTransform.pivot,
 		};
 
 		public static Vector2 GetTextAnchorPivot(TextAnchor anchor) => new Vector2((int)anchor % 3 * 0.5f, 1f - (int)anchor / 3 * 0.5f);

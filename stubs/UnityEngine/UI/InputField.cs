@@ -24,8 +24,6 @@ namespace UnityEngine.UI
 		[SerializeField] LineType m_LineType;
 		[SerializeField] CharacterValidation m_CharacterValidation;
 		[SerializeField] int m_CharacterLimit;
-		[SerializeField] bool m_ReadOnly;
-		[SerializeField] char m_AsteriskChar = '*';
 		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 		[SerializeField] protected string m_Text = "";
@@ -40,11 +38,7 @@ namespace UnityEngine.UI
 		public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 		public OnValidateInput onValidateInput { get => m_OnValidateInput; set => m_OnValidateInput = value; }
 		public int characterLimit { get => m_CharacterLimit; set => m_CharacterLimit = Math.Max(0, value); }
-		public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
 		public bool isFocused => allowInput;
-		public bool multiLine => m_LineType != LineType.SingleLine;
-		public InputType inputType { get => m_InputType; set { m_InputType = value; m_ContentType = ContentType.Custom; } }
-		public CharacterValidation characterValidation { get => m_CharacterValidation; set { m_CharacterValidation = value; m_ContentType = ContentType.Custom; } }
 
 		public LineType lineType
 		{
@@ -78,47 +72,46 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public string text { get => m_Text; set => SetText(value, true); }
-		public void SetTextWithoutNotify(string input) => SetText(input, false);
-
 		// Text set from code goes through the same line, validation and length rules as typed text.
-		void SetText(string value, bool sendCallback)
+		public string text
 		{
-			value = (value ?? "").Replace("\0", "");
-			if (m_LineType == LineType.SingleLine) value = value.Replace("\n", "").Replace("\t", "");
-			if (value == m_Text) return;
-			string result;
-			if (m_OnValidateInput != null || m_CharacterValidation != CharacterValidation.None)
+			get => m_Text;
+			set
 			{
-				OnValidateInput validate = m_OnValidateInput ?? Validate;
-				result = "";
-				foreach (char ch in value)
+				value = (value ?? "").Replace("\0", "");
+				if (m_LineType == LineType.SingleLine) value = value.Replace("\n", "").Replace("\t", "");
+				if (value == m_Text) return;
+				string result;
+				if (m_OnValidateInput != null || m_CharacterValidation != CharacterValidation.None)
 				{
-					if (m_CharacterLimit > 0 && result.Length >= m_CharacterLimit) break;
-					char c = validate(result, result.Length, ch);
-					if (c != 0) result += c;
+					OnValidateInput validate = m_OnValidateInput ?? Validate;
+					result = "";
+					foreach (char ch in value)
+					{
+						if (m_CharacterLimit > 0 && result.Length >= m_CharacterLimit) break;
+						char c = validate(result, result.Length, ch);
+						if (c != 0) result += c;
+					}
 				}
+				else result = m_CharacterLimit > 0 && value.Length > m_CharacterLimit ? value.Substring(0, m_CharacterLimit) : value;
+				bool changed = result != m_Text;
+				m_Text = result;
+				anchorPos = Math.Min(anchorPos, m_Text.Length);
+				focusPos = Math.Min(focusPos, m_Text.Length);
+				if (changed) m_OnValueChanged.Invoke(m_Text);
+				UpdateLabel();
 			}
-			else result = m_CharacterLimit > 0 && value.Length > m_CharacterLimit ? value.Substring(0, m_CharacterLimit) : value;
-			bool changed = result != m_Text;
-			m_Text = result;
-			anchorPos = Math.Min(anchorPos, m_Text.Length);
-			focusPos = Math.Min(focusPos, m_Text.Length);
-			if (changed && sendCallback) m_OnValueChanged.Invoke(m_Text);
-			UpdateLabel();
 		}
 
 		public int caretPosition { get => focusPos; set => anchorPos = focusPos = Mathf.Clamp(value, 0, m_Text.Length); }
 		public int selectionAnchorPosition { get => anchorPos; set => anchorPos = Mathf.Clamp(value, 0, m_Text.Length); }
-		public int selectionFocusPosition { get => focusPos; set => focusPos = Mathf.Clamp(value, 0, m_Text.Length); }
 
 		public void MoveTextEnd(bool shift) { focusPos = m_Text.Length; if (!shift) anchorPos = focusPos; }
-		public void MoveTextStart(bool shift) { focusPos = 0; if (!shift) anchorPos = 0; }
 
 		// The label shows the text (hidden for passwords); the placeholder shows while there is none.
 		void UpdateLabel()
 		{
-			if (m_TextComponent != null) m_TextComponent.text = m_InputType == InputType.Password ? new string(m_AsteriskChar, m_Text.Length) : m_Text;
+			if (m_TextComponent != null) m_TextComponent.text = m_InputType == InputType.Password ? new string('*', m_Text.Length) : m_Text;
 			if (m_Placeholder != null) m_Placeholder.enabled = m_Text.Length == 0;
 		}
 
@@ -182,9 +175,9 @@ namespace UnityEngine.UI
 		{
 			switch (e.keyCode)
 			{
-				case KeyCode.Backspace: if (!m_ReadOnly) { if (anchorPos == focusPos && focusPos > 0) anchorPos = focusPos - 1; DeleteSelection(true); } return;
-				case KeyCode.Delete: if (!m_ReadOnly) { if (anchorPos == focusPos && focusPos < m_Text.Length) anchorPos = focusPos + 1; DeleteSelection(true); } return;
-				case KeyCode.Home: MoveTextStart(false); return;
+				case KeyCode.Backspace: if (anchorPos == focusPos && focusPos > 0) anchorPos = focusPos - 1; DeleteSelection(true); return;
+				case KeyCode.Delete: if (anchorPos == focusPos && focusPos < m_Text.Length) anchorPos = focusPos + 1; DeleteSelection(true); return;
+				case KeyCode.Home: caretPosition = 0; return;
 				case KeyCode.End: MoveTextEnd(false); return;
 				case KeyCode.LeftArrow: caretPosition = anchorPos != focusPos ? Math.Min(anchorPos, focusPos) : focusPos - 1; return;
 				case KeyCode.RightArrow: caretPosition = anchorPos != focusPos ? Math.Max(anchorPos, focusPos) : focusPos + 1; return;
@@ -195,12 +188,11 @@ namespace UnityEngine.UI
 					Append('\n');
 					return;
 			}
-			if (e.character != 0 && (e.character != '\n' || multiLine)) Append(e.character);
+			if (e.character != 0 && (e.character != '\n' || m_LineType != LineType.SingleLine)) Append(e.character);
 		}
 
 		protected virtual void Append(char input)
 		{
-			if (m_ReadOnly) return;
 			int at = Math.Min(anchorPos, focusPos);
 			if (m_OnValidateInput != null) input = m_OnValidateInput(m_Text, at, input);
 			else if (m_CharacterValidation != CharacterValidation.None) input = Validate(m_Text, at, input);

@@ -8,13 +8,11 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] protected RectOffset m_Padding = new RectOffset();
 		public RectOffset padding { get => m_Padding; set => m_Padding = value; }
-		public TextAnchor childAlignment { get; set; }
 	}
 
 	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
 	{
 		public float spacing { get; set; }
-		public bool childForceExpandWidth { get; set; } = true;
 		public bool childForceExpandHeight { get; set; } = true;
 	}
 
@@ -23,10 +21,8 @@ namespace UnityEngine.UI
 
 	public class GridLayoutGroup : LayoutGroup
 	{
-		public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
 		public Vector2 cellSize { get; set; } = new Vector2(100, 100);
 		public Vector2 spacing { get; set; }
-		public Constraint constraint { get; set; }
 		public int constraintCount { get; set; } = 2;
 	}
 
@@ -74,7 +70,6 @@ namespace UnityEngine.UI
 			return axis == 0 ? text.preferredWidth : text.preferredHeight;
 		}
 
-		public static float GetPreferredWidth(RectTransform rect) => GetPreferredSize(rect, 0);
 		public static float GetPreferredHeight(RectTransform rect) => GetPreferredSize(rect, 1);
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.ScrollRect: moves its content inside the viewport by scroll, drag or normalized position, keeps its scrollbars in step and reports changes.
+// Stand-in for UnityEngine.UI.ScrollRect: moves its content inside the viewport by scroll, drag or normalized position (kept in range, no inertia) and reports changes.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -7,18 +7,12 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(RectTransform))]
 	public class ScrollRect : UIBehaviour, IScrollHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
 	{
-		public enum MovementType { Unrestricted, Elastic, Clamped }
-
 		[System.Serializable]
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
 
 		public RectTransform content, viewport;
 		public bool horizontal = true, vertical = true;
-		public MovementType movementType = MovementType.Elastic;
-		public float scrollSensitivity = 1f;
-		public Scrollbar horizontalScrollbar, verticalScrollbar;
 		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
-		public Vector2 velocity;
 		Vector2 dragStartPointer, dragStartContent, lastPosition = new Vector2(float.NaN, float.NaN);
 		bool dragging;
 
@@ -62,37 +56,20 @@ namespace UnityEngine.UI
 			set { SetNormalized(value.x, 0); SetNormalized(value.y, 1); }
 		}
 
-		public void StopMovement() => velocity = Vector2.zero;
+		// The content only moves while scrolled or dragged (no inertia is simulated), so there is nothing to stop.
+		public void StopMovement() { }
 
-		protected override void OnEnable()
-		{
-			base.OnEnable();
-			horizontalScrollbar?.onValueChanged.AddListener(SetHorizontal);
-			verticalScrollbar?.onValueChanged.AddListener(SetVertical);
-		}
-
-		protected override void OnDisable()
-		{
-			horizontalScrollbar?.onValueChanged.RemoveListener(SetHorizontal);
-			verticalScrollbar?.onValueChanged.RemoveListener(SetVertical);
-			base.OnDisable();
-		}
-
-		void SetHorizontal(float value) => SetNormalized(value, 0);
-		void SetVertical(float value) => SetNormalized(value, 1);
-
-		// Moves the content to the position, within the scrollable range unless the movement is unrestricted.
+		// Moves the content to the position, kept within the scrollable range (where Unity's elastic movement settles).
 		void MoveContent(Vector2 position)
 		{
 			if (!horizontal) position.x = content.anchoredPosition.x;
 			if (!vertical) position.y = content.anchoredPosition.y;
 			content.anchoredPosition = position;
-			if (movementType != MovementType.Unrestricted)
-				for (int axis = 0; axis < 2; axis++)
-				{
-					float n = GetNormalized(axis);
-					if (n < 0f || n > 1f) SetNormalized(Mathf.Clamp01(n), axis);
-				}
+			for (int axis = 0; axis < 2; axis++)
+			{
+				float n = GetNormalized(axis);
+				if (n < 0f || n > 1f) SetNormalized(Mathf.Clamp01(n), axis);
+			}
 			Refresh();
 		}
 
@@ -103,7 +80,7 @@ namespace UnityEngine.UI
 			delta.y = -delta.y;
 			if (vertical && !horizontal && Mathf.Abs(delta.x) > Mathf.Abs(delta.y)) delta.y = delta.x;
 			if (horizontal && !vertical && Mathf.Abs(delta.y) > Mathf.Abs(delta.x)) delta.x = delta.y;
-			MoveContent(content.anchoredPosition + delta * scrollSensitivity);
+			MoveContent(content.anchoredPosition + delta);
 		}
 
 		bool PointerInView(PointerEventData data, out Vector2 local)
@@ -130,15 +107,13 @@ namespace UnityEngine.UI
 			if (data.button == PointerEventData.InputButton.Left) dragging = false;
 		}
 
-		// Reports a moved position (also when the content or viewport changed size) and moves the scrollbars along, quietly.
+		// Reports a moved position (also when the content or viewport changed size).
 		void Refresh()
 		{
 			if (content == null) return;
 			Vector2 n = normalizedPosition;
 			if (n == lastPosition) return;
 			lastPosition = n;
-			horizontalScrollbar?.SetValueWithoutNotify(n.x);
-			verticalScrollbar?.SetValueWithoutNotify(n.y);
 			onValueChanged.Invoke(n);
 		}
 

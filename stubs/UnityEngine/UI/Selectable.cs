@@ -29,6 +29,7 @@ namespace UnityEngine.UI
 		public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler, IMoveHandler
 	{
 		static readonly List<Selectable> enabledSelectables = new List<Selectable>();
@@ -38,8 +39,6 @@ namespace UnityEngine.UI
 		[SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
 		[SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
 		protected bool hasSelection, isPointerInside, isPointerDown;
-
-		public static Selectable[] allSelectablesArray => enabledSelectables.ToArray();
 
 		public bool interactable
 		{
@@ -52,7 +51,6 @@ namespace UnityEngine.UI
 			}
 		}
 		public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-		public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
 		public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
 		public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
 
@@ -109,7 +107,7 @@ namespace UnityEngine.UI
 		}
 
 		// The nearest navigable control lying in the direction, favouring those straight ahead.
-		public Selectable FindSelectable(Vector3 dir)
+		Selectable FindSelectable(Vector3 dir)
 		{
 			dir = dir.normalized;
 			Selectable best = null;

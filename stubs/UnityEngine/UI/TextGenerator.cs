@@ -6,9 +6,7 @@ using System.Text.RegularExpressions;
 namespace UnityEngine
 {
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 	public enum HorizontalWrapMode { Wrap, Overflow }
-	public enum VerticalWrapMode { Truncate, Overflow }
 
 	public struct TextGenerationSettings
 	{
@@ -18,10 +16,7 @@ namespace UnityEngine
 		public float lineSpacing;
 		public bool richText;
 		public float scaleFactor;
-		public FontStyle fontStyle;
 		public TextAnchor textAnchor;
-		public bool alignByGeometry;
-		public VerticalWrapMode verticalOverflow;
 		public HorizontalWrapMode horizontalOverflow;
 		public Vector2 generationExtents;
 		public Vector2 pivot;
@@ -50,8 +45,8 @@ namespace UnityEngine
 	[Serializable]
 	public class TextGenerator
 	{
-		// Estimated metrics, as fractions of the font size: glyph advance (bold glyphs are wider) and line height.
-		const float Advance = 0.5f, BoldAdvance = 0.56f, LineHeight = 1.15f;
+		// Estimated metrics, as fractions of the font size: glyph advance and line height.
+		const float Advance = 0.5f, LineHeight = 1.15f;
 		static readonly Regex richTag = new Regex(@"\G</?(b|i|color|size|material|quad)\b[^<>]*>");
 
 		List<UIVertex> vertList = new List<UIVertex>();
@@ -62,8 +57,7 @@ namespace UnityEngine
 		public IList<UICharInfo> characters => charList;
 		public IList<UILineInfo> lines => lineList;
 		public int lineCount => lineList.Count;
-		public int characterCount => charList.Count;
-		public Rect rectExtents { get; private set; }
+		Rect rectExtents;
 
 		// Breaks the text into lines (wrapping words at the extents' width when asked), then places every character by the anchor
 		// inside the extents around the pivot, in pixels (font size times scaleFactor). Rich-text tags and line breaks take no room.
@@ -73,7 +67,6 @@ namespace UnityEngine
 			str ??= "";
 			float scale = settings.scaleFactor > 0 ? settings.scaleFactor : 1f;
 			float size = (settings.fontSize > 0 ? settings.fontSize : 14) * scale;
-			bool bold = settings.fontStyle == FontStyle.Bold || settings.fontStyle == FontStyle.BoldAndItalic;
 			float lineH = size * LineHeight * (settings.lineSpacing != 0 ? settings.lineSpacing : 1f);
 			Vector2 ext = settings.generationExtents * scale;
 			float maxW = settings.horizontalOverflow == HorizontalWrapMode.Wrap && ext.x > 0 ? ext.x : float.MaxValue;
@@ -86,7 +79,7 @@ namespace UnityEngine
 				Match tag = settings.richText && str[i] == '<' ? richTag.Match(str, i) : null;
 				if (tag != null && tag.Success) { i += tag.Length - 1; continue; }
 				if (str[i] == '\n') { starts.Add(i + 1); lineW = 0; continue; }
-				float w = size * (bold ? BoldAdvance : Advance);
+				float w = size * Advance;
 				if (lineW + w > maxW && lineW > 0 && str[i] != ' ')
 				{
 					int from = starts[starts.Count - 1], space = str.LastIndexOf(' ', i - 1, i - from);

@@ -953,7 +953,7 @@ public class LevelImporter : RDBase
             {
                 RDBaseDllDummy.printesw("Couldn't create a valid absolute url from " + text);
                 this.cls.CanReceiveInput = false;
-                this.cls.dialog.onHideComplete = delegate ()
+                this.cls.dialog.onHideComplete = delegate (RDDialog _)
                 {
                     this.cls.CanReceiveInput = true;
                     this.Select(this.urlInput);

@@ -83,7 +83,7 @@ public class Level_ClassyC : LevelBase
                 }, 0.03f, 0.3f);
                 break;
             case 3:
-                game.ChangeRowPlayers(false, last: new RDPlayer[] { RDPlayer.P2 }, keepBeatsOffbeat: true);
+                game.ChangeRowPlayers(false, arrRowPlayers: new RDPlayer[] { RDPlayer.P2 });
                 break;
             case 4:
                 LEDSign.status = "count!";
@@ -93,13 +93,13 @@ public class Level_ClassyC : LevelBase
             case 5:
                 LEDSign.status = "";
                 game.rows[2].rowSound = "sndClosedHat";
-                game.ChangeRowPlayers(false, last: new RDPlayer[] { RDPlayer.P1, RDPlayer.P2 }, keepBeatsOffbeat: true);
+                game.ChangeRowPlayers(false, arrRowPlayers: new RDPlayer[] { RDPlayer.P1, RDPlayer.P2 });
                 game.OnBeatClassic(2, 2, 0, 999);
                 rows[1].SetBeatSkipsLegacy("------", 0);
                 rows[2].SetBeatSkipsLegacy("------", 0);
                 break;
             case 9:
-                game.ChangeRowPlayers(false, last: new RDPlayer[] { RDPlayer.P2, RDPlayer.P1 }, keepBeatsOffbeat: true);
+                game.ChangeRowPlayers(false, arrRowPlayers: new RDPlayer[] { RDPlayer.P2, RDPlayer.P1 });
                 
                 LEDSign.status = "";
                 game.OnBeatClassic(3, 2, 4, 999);
@@ -115,14 +115,14 @@ public class Level_ClassyC : LevelBase
                 game.OneshotWarn(3, 2);
                 game.OffBeat(2);
                 game.OffBeat(3);
-                game.AddBeat(2, 0, 0.5f, bounceFrames: 7);
-                game.AddBeat(2, 4, 0.5f, bounceFrames: 7).SetTransferRow(5);
+                game.AddBeat(2, 0, 0.5f, length: 7);
+                game.AddBeat(2, 4, 0.5f, length: 7).SetTransferRow(5);
                 break;
             case 13:
                 var loop = game.OnBeatOneshotConstInterval(5, 5, 0, 2, 0);
                 loop.visualSpeedChange = false;
                 loop.autoSetWeights = false;
-                game.ChangeRowPlayers(false, last: new RDPlayer[] { RDPlayer.P2, RDPlayer.P1 }, keepBeatsOffbeat: true);
+                game.ChangeRowPlayers(false, arrRowPlayers: new RDPlayer[] { RDPlayer.P2, RDPlayer.P1 });
                 game.OffBeat(1);
                 game.OffBeat(2);
                 game.OffBeat(3);
@@ -136,18 +136,18 @@ public class Level_ClassyC : LevelBase
                 game.SetVisualSpeed(0.25f);
                 break;
             case 16:
-                game.ChangeRowPlayers(false, last: new RDPlayer[] { RDPlayer.P1, RDPlayer.P1, RDPlayer.P2 }, 6);
+                game.ChangeRowPlayers(false, arrRowPlayers: new RDPlayer[] { RDPlayer.P1, RDPlayer.P1, RDPlayer.P2 }, 6);
                 game.OneshotWarn(5, 1, 0, true);
                 break;
             case 17:
                 room0.kaleidoscope.kaleidoCam.backgroundColor = "1B3B52FF".HexToColor();
                 game.SetVisualSpeed(1);
                 specialSpeedHack = 1;
-                game.ChangeLoopOneshot(5, 0);
+                game.ChangeLoopOneshot(5, 0, 2);
                 break;
             case 18:
                 game.SetOneshotSpillover(5);
-                game.ChangeRowPlayers(false, last: new RDPlayer[] { RDPlayer.P2, RDPlayer.P2, RDPlayer.P1 }, 6);
+                game.ChangeRowPlayers(false, arrRowPlayers: new RDPlayer[] { RDPlayer.P2, RDPlayer.P2, RDPlayer.P1 }, 6);
                 break;
             case 19:
                 game.OffBeat(5);
@@ -160,9 +160,9 @@ public class Level_ClassyC : LevelBase
                 game.OffBeat(1);
                 game.OffBeat(2);
                 game.OffBeat(3);
-                game.AddBeat(6, 0, 0.5f, bounceFrames: 7);
+                game.AddBeat(6, 0, 0.5f, length: 7);
 
-                game.AddBeat(6, 4, 1 / 3f, bounceFrames: 7).SetOnDestroy(() =>
+                game.AddBeat(6, 4, 1 / 3f, length: 7).SetOnDestroy(() =>
                 {
                     RDClass.Vfx.ShakeCam(30, 5, 2);
                 });
@@ -173,7 +173,7 @@ public class Level_ClassyC : LevelBase
                 game.OnBeat(3);
                 break;
             case 22:
-                game.ChangeRowPlayers(false, last: new RDPlayer[] { RDPlayer.P1, RDPlayer.P1, RDPlayer.P2 }, 6);
+                game.ChangeRowPlayers(false, arrRowPlayers: new RDPlayer[] { RDPlayer.P1, RDPlayer.P1, RDPlayer.P2 }, 6);
                 break;
             case 24:
                 game.MakeRow(RowType.Classic, 3, 0.25f, Character.Bodybuilder);
@@ -182,7 +182,7 @@ public class Level_ClassyC : LevelBase
                 game.OnBeatClassic(4, 3, 0, 999);
                 break;
             case 26:
-                game.ChangeRowPlayers(false, last: new RDPlayer[] { RDPlayer.P2, RDPlayer.P2, RDPlayer.P1 }, 6);
+                game.ChangeRowPlayers(false, arrRowPlayers: new RDPlayer[] { RDPlayer.P2, RDPlayer.P2, RDPlayer.P1 }, 6);
                 break;
             case 27:
                 game.OnBeatClassic(4, 3, 4, 999);

@@ -120,7 +120,7 @@ public class MistakesManager
 	}
 
 	/// <param name="weight">Should be positive!</param>
-	public void AddMistake(RDPlayer player, float offset, float weight)
+	public void AddMistake(RDPlayer player, float offset = 0f, float weight = 1f)
 	{
 		// Heals are handled by scnGame.OnMistakeOrHeal()!
 		if (weight < 0 || player == RDPlayer.CPU) return;
@@ -213,10 +213,10 @@ public class MistakesManager
 			float value = Persistence.GetMistakeOffset();
 
 			if (value == InvalidOffsetType) return OffsetType.Null;
-			else if (value > -0.4f) return OffsetType.VeryEarly;
-			else if (value > -0.2f) return OffsetType.SlightlyEarly;
-			else if (value > 0) return OffsetType.SlightlyLate;
 			else if (value > 0.2f) return OffsetType.VeryLate;
+			else if (value > 0) return OffsetType.SlightlyLate;
+			else if (value > -0.2f) return OffsetType.SlightlyEarly;
+			else if (value > -0.4f) return OffsetType.VeryEarly;
 
 			return OffsetType.Null;
 		}

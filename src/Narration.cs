@@ -579,12 +579,12 @@ public class Narration : RDBase
 		instance.InternalSet(speech, itemIndex, itemsLength, elementType, typeData, description, isDialogue);
 	}
 
-	public static void Say(string speech, NarrationCategory category, bool flipCategoryQueueBehaviour = false, params NarrationActionName[] actions)
+	public static void Say(string speech, NarrationCategory category = NarrationCategory.Unknown, bool flipCategoryQueueBehaviour = false, params NarrationActionName[] actions)
 	{
 		instance.InternalSay(speech, category, -1, -1, ElementType.None, null, null, flipCategoryQueueBehaviour, actions);
 	}
 
-	public static void Say(string speech, NarrationCategory category, int itemIndex, int itemsLength, ElementType elementType, object typeData, string description, bool flipCategoryQueueBehaviour = false, params NarrationActionName[] actions)
+	public static void Say(string speech, NarrationCategory category, int itemIndex, int itemsLength, ElementType elementType, object typeData = null, string description = null, bool flipCategoryQueueBehaviour = false, params NarrationActionName[] actions)
 	{
 		instance.InternalSay(speech, category, itemIndex, itemsLength, elementType, typeData, description, flipCategoryQueueBehaviour, actions);
 	}
@@ -596,7 +596,7 @@ public class Narration : RDBase
 
 	/// <param name="customRowLength">Pass NULL to use: row.rowLengthForNarration</param>
 	/// <param name="customPattern">Pass NULL to use: row.show</param>
-	public static void NarrateRowInfo(Row row, NarrateInfoType infoType, bool soundOnly = false, bool narrateSkipBeats = true, string customPattern = null, bool skipsUnstable = false, RDPlayer customPlayer = RDPlayer.AutoDetect, int? customRowLength = -1)
+	public static void NarrateRowInfo(Row row, NarrateInfoType infoType = NarrateInfoType.Connect, bool soundOnly = false, bool narrateSkipBeats = true, string customPattern = null, bool skipsUnstable = false, RDPlayer customPlayer = RDPlayer.AutoDetect, int? customRowLength = -1)
 	{
 		instance.InternalNarrateRowInfo(row, infoType, soundOnly, narrateSkipBeats, customPattern, skipsUnstable, customPlayer, customRowLength);
 	}

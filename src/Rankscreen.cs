@@ -598,7 +598,8 @@ public class Rankscreen : RDBase
 		if (levelToJump != null)
 		{
 			GC.twoPlayerMode = false;
-			scnBase.GoToLevel(levelToJump, dogMode: false);
+			scnGame.loadDogMode = false;
+			scnBase.GoToLevel(levelToJump);
 		}
 		else
 		{

@@ -507,7 +507,7 @@ public class scnCLS : scnBase {
 		}
 
 		sendLevelDataToLevelDetailCoroutine = SendLevelDataToLevelDetail();
-		loadLevelPendingFilesCoroutine = DesktopLevelLoader.LoadPendingLevelFiles();
+		loadLevelPendingFilesCoroutine = DesktopLevelLoader.LoadPendingLevelFiles(null, false);
 		playLevelPreviewAudioClipCoroutine = PlayLevelPreviewAudioClip(0f, 0f);
 		selectLevelCoroutine = SelectLevel();
 		deselectLevelCoroutine = DeselectLevel();

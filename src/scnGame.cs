@@ -1511,7 +1511,7 @@ public class scnGame : scnBase, IRequiredControllerPrompt
 				if (!narratedLevelReady)
 				{
 					if (GC.twoPlayerMode)
-						Narration.Say(beginLevel, NarrationCategory.Instruction, actionNames: new NarrationActionName[] { NarrationActionName.ToSwitchPlayers });
+						Narration.Say(beginLevel, NarrationCategory.Instruction, actions: new NarrationActionName[] { NarrationActionName.ToSwitchPlayers });
 					else
 						Narration.Say(beginLevel, NarrationCategory.Instruction);
 
@@ -2299,7 +2299,7 @@ public class scnGame : scnBase, IRequiredControllerPrompt
 			syncoBeat: rows[rowID].syncoBeat,
 			syncoSwing: rows[rowID].syncoSwing,
 			length: length,
-			customBeatSound: customBeatsound
+			customBeatsound: customBeatsound
 		);
 
 		beats.Add(b);
@@ -2460,7 +2460,7 @@ public class scnGame : scnBase, IRequiredControllerPrompt
 		return beatLoopsOneshot[i];
 	}
 
-	public void SetOneshotSpillover(int i, bool spillover)
+	public void SetOneshotSpillover(int i, bool spillover = true)
 	{
 		beatLoopsOneshot[i].spilloverDelay = spillover;
 	}

@@ -38,7 +38,7 @@ public sealed class scrStutter : RDBase
     #endregion
 
     public void AddStutter(
-        float playBeat, float sourceBeat, float length, int numOfLoops, bool stack = false, int playbackSpeed = 1)
+        float playBeat, float sourceBeat, float length, int numOfLoops = 1, bool stutterTrain = false, int playbackSpeed = 1)
     {
         if (playBeat < sourceBeat)
         {
@@ -69,7 +69,7 @@ public sealed class scrStutter : RDBase
 
         var endStutterBeat = sourceBeat + length;
         var secondsPerLoop = conductor.BeatToTime(endStutterBeat) - conductor.BeatToTime(sourceBeat);
-        var playbackInfo = new PlaybackInfo(secondsPerLoop, numOfLoops, stack, playbackSpeed);
+        var playbackInfo = new PlaybackInfo(secondsPerLoop, numOfLoops, stutterTrain, playbackSpeed);
 
         if (endStutterBeat > playBeat)
         {

@@ -6,3 +6,8 @@ namespace MiniJSON { static class Unused { } }
 namespace Rewired.ComponentControls.Effects { static class Unused { } }
 namespace SimpleJSON { static class Unused { } }
 namespace tk2dRuntime.TileMap { static class Unused { } }
+namespace UnityEngine.Analytics { static class Unused { } }
+namespace UnityEngine.Assertions { static class Unused { } }
+namespace UnityEngine.Internal { static class Unused { } }
+namespace UnityEngine.SocialPlatforms { static class Unused { } }
+namespace UnityEngine.SocialPlatforms.Impl { static class Unused { } }

@@ -64,12 +64,6 @@ public class VirtualTouchControls : MonoBehaviour { }
 // Imported with `using static` by the error presentation; it has no members.
 public static class LevelCorruptSave { }
 
-// Thrown by a rich presence service when a call fails.
-public class ResultException : Exception
-{
-	public ResultException(string message) : base(message) { }
-}
-
 // The booth (expo) build's idle timer: after a long time without input the booth goes back to its menu.
 public static class BoothTimer
 {

@@ -148,7 +148,7 @@ namespace RDLevelEditor
 			int newRoom = room.value;
 			if (prevRoom == newRoom) { return; }
 
-			using (new SaveStateScope(saveEditorStateBefore: true))
+			using (new SaveStateScope())
 			{
 				int rowsInNewRoom = 0;
 
@@ -306,7 +306,7 @@ namespace RDLevelEditor
 						{
 							if (option == 1)
 							{
-								using (new SaveStateScope(saveEditorStateBefore: true))
+								using (new SaveStateScope())
 								{
 									while (rowControlsList.Count > 0)
 									{

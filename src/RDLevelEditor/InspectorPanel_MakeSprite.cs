@@ -57,7 +57,7 @@ namespace RDLevelEditor
 
 			if (previousRoom != newRoom)
 			{
-				using (new SaveStateScope(recordState: true, recordSelectionState: false))
+				using (new SaveStateScope())
 				{
 					LevelEvent_MakeSprite makeSprite = currentLevelEvent as LevelEvent_MakeSprite;
 					int makeSpriteIndex = editor.spritesData.IndexOf(makeSprite);

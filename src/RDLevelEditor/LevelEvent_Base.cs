@@ -290,12 +290,12 @@ namespace RDLevelEditor
 		/// </summary>
 		/// <returns>Tooltip message</returns>
 		public virtual string GetTooltipText() => null;
-		public void CopyFrom(LevelEvent_Base levelEvent, bool copyBarAndBeat)
+		public void CopyFrom(LevelEvent_Base levelEvent, bool copyBarAndBeat = true)
 		{
 			CopyBasePropertiesFrom(levelEvent, copyBarAndBeat, true);
 			CopyFromInternal(levelEvent);
 		}
-		public void CopyBasePropertiesFrom(LevelEvent_Base levelEvent, bool copyBarAndBeat, bool copyRow)
+		public void CopyBasePropertiesFrom(LevelEvent_Base levelEvent, bool copyBarAndBeat = true, bool copyRow = true)
 		{
 			if (copyBarAndBeat)
 			{

@@ -80,7 +80,7 @@ namespace RDLevelEditor
 
 		public void BreakIntoSeparateEvents()
 		{
-			using(new SaveStateScope(save: true, applyOnEndOfFrame: false))
+			using(new SaveStateScope())
 			{
 				inspectorPanel.LevelEditorPlaySound("sndEditorEventBreak");
 				OneshotPhraseToSay[] sequence = GetWordSequence(phraseToSay);
@@ -88,12 +88,12 @@ namespace RDLevelEditor
 				for (int i = 0; i < sequence.Length; i++)
 				{
 					LevelEvent_SayReadyGetSetGo ev = new LevelEvent_SayReadyGetSetGo();
-					ev.CopyBasePropertiesFrom(this, rowTab: true, excludeBeat: true);
+					ev.CopyBasePropertiesFrom(this);
 					ev.voiceSource = voiceSource;
 					ev.tick = tick;
 					ev.volume = volume;
 					ev.phraseToSay = sequence[i]; 
-					LevelEventControl_Base newEvent = editor.CreateEventControl(ev, Tab.Song, save: false);
+					LevelEventControl_Base newEvent = editor.CreateEventControl(ev, Tab.Song, skipSaveState: true);
 					//simulate a manual breakdown of ReadyGetSetGoNew
 					//ReadyGetSetGo is handled by isolated logic so it sounds exactly like the old version and doesn't get softer
 					//in case the tick is not 0.5
@@ -113,11 +113,11 @@ namespace RDLevelEditor
 
 		public void ChangeToSetCountSound()
 		{
-			using(new SaveStateScope(save: true, applyOnEndOfFrame: false))
+			using(new SaveStateScope())
 			{
 				inspectorPanel.LevelEditorPlaySound("sndEditorEventCreate");
 				var ev = new LevelEvent_SetCountingSound();
-				ev.CopyBasePropertiesFrom(this, rowTab: true, excludeBeat: false);
+				ev.CopyBasePropertiesFrom(this);
 				ev.volume = volume;
 				int firstSwitchableRowIndex = editor.rowsData.FindIndex(r => r.rowType == RowType.Oneshot);
 				bool rowExists = firstSwitchableRowIndex != -1;
@@ -138,7 +138,7 @@ namespace RDLevelEditor
 				{
 					ev.voiceSource = rowExists ? CountingVoiceSource.CountNurse : CountingVoiceSource.Nurse;
 				}
-				LevelEventControl_Base newEvent = editor.CreateEventControl(ev, Tab.Song, save: false);
+				LevelEventControl_Base newEvent = editor.CreateEventControl(ev, Tab.Song, skipSaveState: true);
 				newEvent.UpdateUI();
 				editor.SelectEventControl(newEvent, false);
 				editor.DeleteEventControl(inspectorPanel.currentEventControl, false, false);
@@ -172,7 +172,7 @@ namespace RDLevelEditor
 			for(int i = 0; i < sequence.Length; i++)
 			{
 				LevelEvent_SayReadyGetSetGo ev = new LevelEvent_SayReadyGetSetGo();
-				ev.CopyBasePropertiesFrom(this, rowTab: true, excludeBeat: true);
+				ev.CopyBasePropertiesFrom(this);
 				ev.prepared = true;
 				ev.phraseToSay = sequence[i];
 				ev.voiceSource = voiceSource;

@@ -157,7 +157,7 @@ namespace RDLevelEditor
             List<LevelEvent_ShowDialogue> order = this.editor.eventControls.Select(x => x.levelEvent).OfType<LevelEvent_ShowDialogue>().ToList();
             order.Sort((left, right) => left.bar1000timesbeat.CompareTo(right.bar1000timesbeat));
             StringWriter text = new StringWriter();
-            using (andReplace ? new SaveStateScope(silent: true, action: false, sound: false) : null) {
+            using (andReplace ? new SaveStateScope() : null) {
                 int i = 1;
                 foreach (LevelEvent_ShowDialogue funny in order) {
                     if (!funny.active) continue;

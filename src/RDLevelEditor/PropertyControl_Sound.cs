@@ -20,7 +20,7 @@ namespace RDLevelEditor
             var property = (SoundDataPropertyInfo) propertyInfo.NullableUnderlying;
             var hasDropdown = controlAttribute.optionsMethod != null;
             
-            soundInput.AddListeners(this, action, hasDropdown: hasDropdown);
+            soundInput.AddListeners(this, action, useOptions: hasDropdown);
         }
 
         public override void Setup() {}

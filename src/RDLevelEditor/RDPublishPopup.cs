@@ -859,7 +859,7 @@ public class RDPublishPopup : RDEditorBase
                     this.editor.dialog.Hide(null);
                 });
                 warningPopupShowing = true;
-                editor.dialog.onHideComplete = () => { warningPopupShowing = false; };
+                editor.dialog.onHideComplete = _ => { warningPopupShowing = false; };
             }
         }
         else

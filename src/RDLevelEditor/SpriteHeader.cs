@@ -9,7 +9,7 @@ using UnityEngine.EventSystems;
 using static RDLevelEditor.RDEditorConstants;
 using static RDLevelEditor.TabSection_Sprites;
 
-using Tab = RDLevelEditor.RDEditorConstants.Tab;
+using Tab = RDLevelEditor.Tab;
 using Toggle = UnityEngine.UI.Toggle;
 
 namespace RDLevelEditor {

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using static RDLevelEditor.RDEditorConstants;
-using Tab = RDLevelEditor.RDEditorConstants.Tab;
+using Tab = RDLevelEditor.Tab;
 
 namespace RDLevelEditor {
   public class TabSection : RDEditorBase {

@@ -6,11 +6,11 @@ namespace RDLevelEditor
 {
     #region Basic Attributes
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class ControlAttribute : Attribute
     {
-        public readonly bool multiline;
-        public readonly int labelHeight;
+        public bool multiline;
+        public int labelHeight;
 
         public ControlAttribute(bool multiline, int labelHeight = 14)
         {
@@ -19,14 +19,14 @@ namespace RDLevelEditor
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class DontShowAttribute : ControlAttribute
     {
         public DontShowAttribute() : base(false, 14)
         { }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class DescriptionAttribute : ControlAttribute
     {
         public readonly string key;
@@ -43,27 +43,37 @@ namespace RDLevelEditor
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class ButtonAttribute : ControlAttribute
     {
-        public readonly string methodName;
-        public readonly string key;
+        public string methodName;
+        public string key;
+        public string input { get => methodName; set => methodName = value; }
+        public string keyInput { get => key; set => key = value; }
 
-        public ButtonAttribute(string methodName, string key = null) : base(true, 0)
+        public ButtonAttribute(string methodName = null, string key = null) : base(true, 0)
         {
             this.methodName = methodName;
             this.key = key;
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class InputFieldAttribute : ControlAttribute
     {
-        public readonly string unit;
-        public readonly InputField.LineType lineType;
-        public readonly int characterLimit;
-        public readonly int inputFieldHeight;
+        public string unit;
+        InputField.LineType _lineType;
+        public InputField.LineType lineType { get => _lineType; set { _lineType = value; multiline |= value != InputField.LineType.SingleLine; } }
+        public int characterLimit;
+        public int inputFieldHeight;
         public readonly bool autocomplete;
+        public InputField.InputType inputType;
+        // Names other events give the same settings.
+        public string suffix { get => unit; set => unit = value; }
+        public int width { get => characterLimit; set => characterLimit = value; }
+        public int multilineHeight { get => characterLimit; set => characterLimit = value; }
+        public int labelWidth { get => inputFieldHeight; set => inputFieldHeight = value; }
+        public int fieldWidth { get => inputFieldHeight; set => inputFieldHeight = value; }
 
         public InputFieldAttribute(string unit = "",
             InputField.LineType lineType = InputField.LineType.SingleLine,
@@ -78,9 +88,11 @@ namespace RDLevelEditor
             this.inputFieldHeight = inputFieldHeight;
             this.autocomplete = autocomplete;
         }
+
+        public InputFieldAttribute(string suffix, int preferredWidth, int fontSize) : this(suffix, InputField.LineType.SingleLine, preferredWidth, fontSize) { }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class ColorAttribute : ControlAttribute
     {
         public readonly bool alignToLeft;
@@ -91,18 +103,25 @@ namespace RDLevelEditor
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class DropdownAttribute : ControlAttribute
     {
         public readonly string[] options;
+        public readonly bool useSorted;
 
-        public DropdownAttribute(string[] options = null, bool multiline = false) : base(multiline, 14)
+        // options: the option names, or an enum type whose names they are.
+        public DropdownAttribute(object options = null, bool multiline = false, bool useSorted = false) : base(multiline, 14)
         {
-            this.options = options;
+            this.options = options as string[] ?? (options is Type type ? Enum.GetNames(type) : null);
+            this.useSorted = useSorted;
         }
+
+        public DropdownAttribute(string o1, string o2, string o3, string o4, string o5, string o6, string o7, string o8, string o9, string o10, string o11, string o12, string o13, string o14,
+            string o15, string o16, string o17, string o18, string o19, string o20, string o21, string o22, string o23, string o24, string o25, string o26, string o27, bool useSorted)
+            : this(new[] { o1, o2, o3, o4, o5, o6, o7, o8, o9, o10, o11, o12, o13, o14, o15, o16, o17, o18, o19, o20, o21, o22, o23, o24, o25, o26, o27 }, false, useSorted) { }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class RowAttribute : ControlAttribute
     {
         public readonly bool includeAll;
@@ -113,45 +132,51 @@ namespace RDLevelEditor
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class ToggleGroupAttribute : ControlAttribute
     {
         public readonly bool icons;
         public readonly string customIcon;
         public readonly string customLocalizationKey;
         public readonly string[] options;
+        public int spacing { get => labelHeight; set => labelHeight = value; }
 
         public ToggleGroupAttribute(bool icons = false,
             string customIcon = null,
             string customLocalizationKey = null,
             string[] options = null,
             bool multiline = false,
-            int labelHeight = 14) : base(multiline, labelHeight)
+            int labelHeight = 14, bool newLine = false, int width = 14, string onText = null) : base(multiline || newLine, labelHeight == 14 ? width : labelHeight)
         {
+            customLocalizationKey ??= onText;
             this.icons = icons;
             this.customIcon = customIcon;
             this.customLocalizationKey = customLocalizationKey;
             this.options = options;
         }
+
+        public ToggleGroupAttribute(string localizationKey, bool newLine = false) : this(false, null, string.IsNullOrEmpty(localizationKey) ? null : localizationKey, null, newLine) { }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class CheckboxAttribute : ControlAttribute
     {
         public CheckboxAttribute() : base(true, 0)
         { }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class SliderAttribute : ControlAttribute
     {
         public readonly string unit;
         public readonly string customIcon;
         public readonly float expandInputBy;
         public readonly bool expandToLeft;
+        public readonly bool noValue;
 
-        public SliderAttribute(string unit = null, string customIcon = null, float expandInputBy = 0, bool expandToLeft = true, bool multiline = false) : base(multiline, 14)
+        public SliderAttribute(string unit = null, string customIcon = null, float expandInputBy = 0, bool expandToLeft = true, bool multiline = false, bool noValue = false) : base(multiline, 14)
         {
+            this.noValue = noValue;
             this.unit = unit;
             this.customIcon = customIcon;
             this.expandInputBy = expandInputBy;
@@ -159,21 +184,21 @@ namespace RDLevelEditor
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class SliderAlphaAttribute : ControlAttribute
     {
-        public SliderAlphaAttribute(bool multiline = false) : base(multiline)
-        { }
+        public readonly bool useTextbox;
+        public SliderAlphaAttribute(bool multiline = false, bool useTextbox = true) : base(multiline) => this.useTextbox = useTextbox;
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class SliderPercentAttribute : ControlAttribute
     {
         public SliderPercentAttribute(bool multiline = false) : base(multiline)
         { }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class PositionPickerAttribute : ControlAttribute
     {
         public readonly bool crosshair;
@@ -191,7 +216,7 @@ namespace RDLevelEditor
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class ExpPositionPickerAttribute : ControlAttribute
     {
         public readonly bool crosshair;
@@ -207,7 +232,7 @@ namespace RDLevelEditor
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class CharacterPickerAttribute : ControlAttribute
     {
         public readonly Character[] availableCharacters;
@@ -243,7 +268,7 @@ namespace RDLevelEditor
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class LetterMovementPickerAttribute : ControlAttribute
     {
         public readonly LetterMovementType[] availableLetterMovementTypes;
@@ -260,7 +285,7 @@ namespace RDLevelEditor
 
     #region Levels
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class HandAttribute : ControlAttribute
     {
         public HandAttribute() : base(true)
@@ -269,7 +294,7 @@ namespace RDLevelEditor
 
     #region Sounds
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class SoundAttribute : ControlAttribute
     {
         public readonly bool customFile;
@@ -277,6 +302,7 @@ namespace RDLevelEditor
         public readonly bool updateTimeline;
         public readonly bool calculateOffset;
         public readonly string optionsMethod;
+        public readonly bool allowNone;
 
         public SoundAttribute(bool customFile = true, bool playSoundOnEdit = true, bool updateTimeline = false, bool calculateOffset = false, string optionsMethod = null, bool multiline = true, int labelHeight = 16) : base(multiline, labelHeight)
         {
@@ -286,9 +312,13 @@ namespace RDLevelEditor
             this.calculateOffset = calculateOffset;
             this.optionsMethod = optionsMethod;
         }
+
+        // order: the label height.
+        public SoundAttribute(string optionsMethod = null, bool allowNone = false, int volume = 100, int pitch = 100, int order = 16) : this(true, true, false, false, optionsMethod, true, order)
+            => this.allowNone = allowNone;
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class SetCountingSound : SoundAttribute
     {
         public SetCountingSound() : base(true, true)
@@ -297,14 +327,15 @@ namespace RDLevelEditor
 
     #endregion
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class ImageAttribute : ControlAttribute
     {
+        public bool isReadonly { get; set; }
         public ImageAttribute(bool multiline = true) : base(multiline)
         { }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class ReorderRoomsAttribute : ControlAttribute
     {
         public readonly bool isWindow;
@@ -314,14 +345,14 @@ namespace RDLevelEditor
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class ShowRoomsAttribute : ControlAttribute
     {
         public ShowRoomsAttribute() : base(true, 0)
         { }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class SetRoomPerspectiveAttribute : ControlAttribute
     {
         public readonly float min;
@@ -334,28 +365,28 @@ namespace RDLevelEditor
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class FlipScreenAttribute : ControlAttribute
     {
         public FlipScreenAttribute() : base(true, 0)
         { }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class PulsePickerAttribute : ControlAttribute
     {
         public PulsePickerAttribute() : base(true)
         { }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class BPMCalculatorAttribute : ControlAttribute
     {
         public BPMCalculatorAttribute() : base(true, 0)
         { }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class BeatModifiersAttribute : ControlAttribute
     {
         public readonly bool leftClick;
@@ -376,14 +407,14 @@ namespace RDLevelEditor
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class ShowDialogueAttribute : ControlAttribute
     {
         public ShowDialogueAttribute() : base(true, 0)
         { }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class SetGameSoundAttribute : SoundAttribute
     {
         public SetGameSoundAttribute() : base(true, true, false, false, null, true, 0)

@@ -329,7 +329,7 @@ namespace RDLevelEditor
 			{
 				scnBase.currentLevelSelect = "scnEditor";
 				customLevelPath = openedFilePath;
-				scnBase.GoToLevel(openedFilePath, goToLevelRunnerScene: true, editor: false);
+				scnBase.GoToLevel(openedFilePath, loadGameScene: true);
 			}
 		}
 

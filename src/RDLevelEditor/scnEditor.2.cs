@@ -171,7 +171,7 @@ namespace RDLevelEditor {
                 NewFile();
             } else if (RDEditorUtils.CheckForKeyCombo(true, true, KeyCode.O)) {
                 FlashMenuButton();
-                OpenMostRecentFile(fromButton: true);
+                OpenMostRecentFile(forceOpenInEditor: true);
             } else if (RDEditorUtils.CheckForKeyCombo(true, false, KeyCode.O)) {
                 FlashMenuButton();
                 OpenFile();

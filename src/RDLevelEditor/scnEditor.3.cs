@@ -99,7 +99,7 @@ namespace RDLevelEditor
 			{
 				ClearHoveredEventControl();
 
-				using (new SaveStateScope(isUndoChange: true))
+				using (new SaveStateScope())
 				{
 					TabSection tabFrom = tabSections[(int)currentTab];
 					TabSection tabTo = tabSections[(int)tab];
@@ -179,7 +179,7 @@ namespace RDLevelEditor
 
 		public LevelEventControl_Base CreateEventControl(LevelEvent_Base levelEvent, Tab tab, bool skipSaveState = false)
 		{
-			using (new SaveStateScope(isUndoChange: true, skip: skipSaveState, firstPostState: true))
+			using (new SaveStateScope(skipSaving: skipSaveState))
 			{
 				string customControlName = levelEvent.CustomControlName();
 				if (customControlName == null) customControlName = tabSections[(int)tab].DefaultControlName();

@@ -798,7 +798,7 @@ namespace RDLevelEditor
             }
             lastUsedRow = Math.Min(lastUsedRow, rowsData.Count-1);
 
-            using (new SaveStateScope(save: true, load: false, clear: false)) {
+            using (new SaveStateScope()) {
                 var controls = PasteFloatingAndAdvanceTextEvents(clipboard, out var clipboardEventsCloned, true);
                 int invalidPastes = 0;
                 foreach (var event_base in clipboard) {

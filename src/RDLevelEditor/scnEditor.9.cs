@@ -126,7 +126,7 @@ namespace RDLevelEditor
                 return;
             }
 
-            using (new SaveStateScope(doSave: false, navigationalAction: navigationalOnly))
+            using (new SaveStateScope(skipSaving: true))
             {
                 // caching the colors used for optimizing the row controls
                 string[] cachedPalette = new string[21];

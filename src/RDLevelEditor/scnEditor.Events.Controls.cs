@@ -93,7 +93,7 @@ namespace RDLevelEditor
 
         public void AddNewRow(LevelEvent_MakeRow data)
         {
-            using var saveData = new SaveStateScope(addToUndoList: true, changedLevel: false, setUnsaved: false);
+            using var saveData = new SaveStateScope();
 
             int intendedRoom = data.room;
 
@@ -134,7 +134,7 @@ namespace RDLevelEditor
 
         public void AddNewSprite(LevelEvent_MakeSprite data)
         {
-            using var saveData = new SaveStateScope(addToUndoList: true, changedLevel: false, setUnsaved: false);
+            using var saveData = new SaveStateScope();
 
             int intendedRoom = data.room;
 
@@ -155,7 +155,7 @@ namespace RDLevelEditor
 
         public void DeleteAllSelectedEventControls(bool sound = false)
         {
-            using var saveData = new SaveStateScope(addToUndoList: true, changedLevel: false, setUnsaved: false);
+            using var saveData = new SaveStateScope();
             DeleteEventControlsFromList(selectedControls, sound);
         }
         public void DeleteEventControlsFromList(List<LevelEventControl_Base> controls, bool sound = false)
@@ -225,7 +225,7 @@ namespace RDLevelEditor
         public void DeleteEventControl(LevelEventControl_Base eventControl, bool selectControlToTheLeft, bool sound = false)
         {
             ClearHoveredEventControl();
-            using var saveData = new SaveStateScope(addToUndoList: true, changedLevel: false, setUnsaved: false);
+            using var saveData = new SaveStateScope();
 
             eventControl.isShownAsSelected = false;
             eventControl.levelEvent.OnDelete();

@@ -25,7 +25,7 @@ namespace RDLevelEditor
                 printe("no row selected, ignoring");
                 return;
             }
-            using var saveData = new SaveStateScope(addToUndoList: true, changedLevel: false, setUnsaved: false);
+            using var saveData = new SaveStateScope();
             int deletedRowIndex = selectedRowIndex;
 
             LevelEditorPlaySound("sndEditorPanelDelete", "LevelEditorActive");
@@ -100,7 +100,7 @@ namespace RDLevelEditor
                 printe("no sprite selected, ignoring");
                 return;
             }
-            using var saveData = new SaveStateScope(addToUndoList: true, changedLevel: false, setUnsaved: false);
+            using var saveData = new SaveStateScope();
             LevelEditorPlaySound("sndEditorPanelDelete", "LevelEditorActive");
 
             int spriteIndex = SpriteHeader.GetSpriteDataIndex(spriteData.spriteId);

@@ -19,7 +19,7 @@ namespace RDLevelEditor
     {
         public IEnumerator OpenLevelPackage(string packagePath)
         {
-            string path = "";
+            string path = packagePath;
 
             if (packagePath == string.Empty)
             {
@@ -54,7 +54,7 @@ namespace RDLevelEditor
 
             yield return new WaitForSeconds(1f);
             if (!editor.marketplaceMode) editor.song = new RDAudioClip();
-            LoadLevel(path);
+            OpenFileWithPath(RDPackageInstaller.UnzipAndFindLevel(path));
             CancelOpeningUrl();
             openingLevel = false;
         }

@@ -116,10 +116,10 @@ namespace RhythmDoctor
 			return clipByName != null;
 		}
 
-		public void PlayAnim(string animationName, bool shouldReset = true)
+		public void PlayAnim(string animationName, bool forceRestart = true)
 		{
 			string clipName = this.GetAnimPath(animationName);
-			this.animator.Play(clipName, shouldReset);
+			this.animator.Play(clipName, forceRestart);
 		}
 
 		public bool IsCurrentEntityClip(string animstr)
@@ -134,7 +134,7 @@ namespace RhythmDoctor
 			orAddComponent.activateThingJitter(jitterCount, jitterAmount);
 		}
 
-		public void Shake(float duration, int amountX, int amountY)
+		public void Shake(float duration, int amountX = 1, int amountY = 1)
 		{
 			scrThingShake orAddComponent = RDUtils.GetOrAddComponent<scrThingShake>(base.gameObject);
 			orAddComponent.activateThingJitter(duration, amountX, amountY);

@@ -17,9 +17,9 @@ namespace TMPro
 
 	public class TMP_Text : MaskableGraphic
 	{
-		[SerializeField] protected string m_text = "";
-		[SerializeField] protected TMP_FontAsset m_fontAsset;
-		[SerializeField] protected Material m_sharedMaterial;
+		[SerializeField] string m_text = "";
+		[SerializeField] TMP_FontAsset m_fontAsset;
+		[SerializeField] Material m_sharedMaterial;
 
 		public virtual string text { get => m_text; set { m_text = value ?? ""; SetVerticesDirty(); } }
 		public TMP_FontAsset font { get => m_fontAsset; set { m_fontAsset = value; m_sharedMaterial = null; SetAllDirty(); } }

@@ -17,8 +17,8 @@ namespace UnityEngine.UI
 		[Serializable] public class SubmitEvent : UnityEvent<string> { }
 		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
-		[SerializeField] protected Text m_TextComponent;
-		[SerializeField] protected Graphic m_Placeholder;
+		[SerializeField] Text m_TextComponent;
+		[SerializeField] Graphic m_Placeholder;
 		[SerializeField] ContentType m_ContentType;
 		[SerializeField] InputType m_InputType;
 		[SerializeField] LineType m_LineType;
@@ -26,7 +26,7 @@ namespace UnityEngine.UI
 		[SerializeField] int m_CharacterLimit;
 		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-		[SerializeField] protected string m_Text = "";
+		[SerializeField] string m_Text = "";
 		OnValidateInput m_OnValidateInput;
 		int anchorPos, focusPos;
 		bool allowInput, activateNextUpdate, canceled;
@@ -144,6 +144,8 @@ namespace UnityEngine.UI
 			m_OnEndEdit.Invoke(m_Text);
 			UpdateLabel();
 		}
+
+		protected override void OnDisable() { DeactivateInputField(); base.OnDisable(); }
 
 		public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); ActivateInputField(); }
 		public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }

@@ -6,7 +6,7 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(RectTransform))]
 	public abstract class LayoutGroup : UIBehaviour
 	{
-		[SerializeField] protected RectOffset m_Padding = new RectOffset();
+		[SerializeField] RectOffset m_Padding = new RectOffset();
 		public RectOffset padding { get => m_Padding; set => m_Padding = value; }
 	}
 

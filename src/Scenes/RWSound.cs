@@ -1,0 +1,28 @@
+using RhythmWeightlifter;
+using UnityEngine;
+
+// A Rhythm Weightlifter sound: the AudioSource set up in the scene (clip, volume, pan) is played through a sound handler,
+// TempoStudio's engine when it is available, otherwise Unity's AudioSource path (RWSoundHandler_Unity).
+public class RWSound : AudioSource
+{
+	// The handler's coroutine host: its own component, so unscheduling stops only this sound's coroutines.
+	class Runner : MonoBehaviour { }
+
+	RWSoundHandler handler;
+
+	public float Volume { get => handler.Volume; set => handler.Volume = value; }
+	public float Pan { get => handler.Pan; set => handler.Pan = value; }
+
+	public void Setup()
+	{
+		handler = TempoStudio.TempoAudio.IsAvailable ? new RWSoundHandler_Tempo() : new RWSoundHandler_Unity();
+		handler.context = gameObject.AddComponent<Runner>();
+		handler.Setup(clip, volume, panStereo, transform);
+	}
+
+	public new void Play() => handler.Play();
+
+	public void Schedule(double time) => handler.Schedule(time);
+
+	public void Unschedule() => handler.Unschedule();
+}

@@ -288,7 +288,7 @@ public class Beat : RDClass
 		{
 			return;
 		}
-		Dictionary<string, List<LevelEvent_Base>> source = RDUtils.Filter<string, List<LevelEvent_Base>>(currentLevel.taggedEvents, (KeyValuePair<string, List<LevelEvent_Base>> kvp) => !kvp.Key.Contains("[row"));
+		Dictionary<string, List<RDLevelEditor.LevelEvent_Base>> source = RDUtils.Filter<string, List<RDLevelEditor.LevelEvent_Base>>(currentLevel.taggedEvents, (KeyValuePair<string, List<RDLevelEditor.LevelEvent_Base>> kvp) => !kvp.Key.Contains("[row"));
 		currentLevel.RunTagContainingGeneric(source, true, new string[]
 		{
 			"[onMiss]"

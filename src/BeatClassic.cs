@@ -558,7 +558,7 @@ public class BeatClassic : Beat
 
         if (num == -99)
         {
-            DestroyBeat(upd: false, vfx: true, animation: true, -1);
+            DestroyBeat(false, true, true, -1);
             foreach (scrBeatbox bb in row.ent.classicRowController.beatboxes)
             {
                 bb.RefreshPulseStatus();
@@ -577,7 +577,7 @@ public class BeatClassic : Beat
             {
                 if (currentBeatbox == freeTimeEvent.pulse + 1)
                 {
-                    firstFreeTimeExecuted = freeTimeEvent.CheckConditionals(on125MulSpeed: false);
+                    firstFreeTimeExecuted = freeTimeEvent.CheckConditionals();
                     if (firstFreeTimeExecuted)
                     {
                         shouldCallRefresh = true;
@@ -592,7 +592,7 @@ public class BeatClassic : Beat
                             }
                         }
 
-                        DestroyBeat(upd: true, vfx: true, animation: true, -1);
+                        DestroyBeat(true, true, true, -1);
                     }
                 }
                 else if (firstFreeTimeExecuted)

@@ -24,7 +24,7 @@ public class ClassicRowController : RDBase
         foreach (scrBeatbox beatbox in beatboxes)
         {
             beatbox.visible = show;
-            beatbox.beatSkip.visible = show && beatbox.CheckXState() is (scrBeatbox.XState.Gap or scrBeatbox.XState.X);
+            beatbox.beatSkip.visible = show && beatbox.CheckXState() is (scrBeatbox.XState.Gap or scrBeatbox.XState.On);
         }
     }
 }

@@ -90,10 +90,10 @@ public class EdegaEye : MonoBehaviour
 		mask.sprite = masks[frame];
 	}
 
-	public Tween DoBlink(bool closed, bool instant = false)
+	public Tween DoBlink(bool isClosing, bool instant = false)
 	{
 		float num = (instant ? 0f : 0.25f);
-		this.closed = closed;
+		this.closed = isClosing;
 		blinkTween?.Kill();
 		return blinkTween = DOTween.To(delegate
 		{

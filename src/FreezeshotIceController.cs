@@ -13,7 +13,7 @@ public class FreezeshotIceController : RDBase
 				earlyFreezeshotExplosion = null;
 				return earlyFreezeshotExplosion.GetValueOrDefault();
 			}
-			Level currentLevel = scnGame.instance.currentLevel;
+			LevelBase currentLevel = scnGame.instance.currentLevel;
 			if (currentLevel == null)
 			{
 				earlyFreezeshotExplosion = null;
@@ -34,7 +34,7 @@ public class FreezeshotIceController : RDBase
 				noFreezeshotExplosion = null;
 				return noFreezeshotExplosion.GetValueOrDefault();
 			}
-			Level currentLevel = scnGame.instance.currentLevel;
+			LevelBase currentLevel = scnGame.instance.currentLevel;
 			if (currentLevel == null)
 			{
 				noFreezeshotExplosion = null;

@@ -477,7 +477,7 @@ public class LevelDetail : RDBase
 		base.StartCoroutine(this.cls.deselectLevelCoroutine);
 	}
 
-	public void AnimateDetailIdle(bool animate)
+	public void AnimateDetailIdle(bool animate = true)
 	{
 		this.animatingChickenSleepIdle = false;
 		this.rect.DOKill(false);

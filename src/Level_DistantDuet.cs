@@ -125,7 +125,7 @@ public class Level_DistantDuet : LevelBase
     public void HidePaigeHand()
     {
         if (GC.twoPlayerMode) return;
-        game.handController2.leftArm.Toggle(HandAction.Hide);
+        game.handController2.leftArm.Toggle(HandAction.Hide, 0.75f);
     }
     #endregion
 

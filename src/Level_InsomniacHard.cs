@@ -159,11 +159,11 @@ public class Level_InsomniacHard : LevelBase
 		}, 0f, 5f);
 		vhs = tkCam.GetComponent<CameraFilterPack_TV_VHS>();
 		vhsRewind = tkCam.GetComponent<CameraFilterPack_TV_VHS_Rewind>();
-		game.MakeRow(RowType.Classic, 1, 0.5f, Character.SamuraiBoss, RDPlayer.P1, RDPlayer.P1, 2, isShadowRow: false, 0, makeBossOutfit: true);
-		game.rows[1].ent.Hide(instant: false);
+		game.MakeRow(RowType.Classic, 1, 0.5f, Character.SamuraiBoss, RDPlayer.P1, RDPlayer.P1, 2, isShadow: false, 0);
+		game.rows[1].ent.Hide(effects: true);
 		if (GC.twoPlayerMode)
 		{
-			game.rows[2].ent.Hide(instant: false);
+			game.rows[2].ent.Hide(effects: true);
 		}
 		yield return null;
 	}
@@ -268,13 +268,13 @@ public class Level_InsomniacHard : LevelBase
 			petals2 = RDClass.Vfx.ShowParticlePreset("petals2", -1f);
 			petals3 = RDClass.Vfx.ShowParticlePreset("petals3", -1f);
 			RDClass.Vfx.SetSpriteMode(SpriteMode.Glow, Color.white.WithAlpha(0.6f), -1);
-			game.rows[1].ent.Show(ShowAnimationType.InstantNoEffects, fadeout: false);
+			game.rows[1].ent.Show(ShowAnimationType.InstantNoEffects);
 			mBossCharacter = rows[1].ent.character;
 			if (GC.twoPlayerMode)
 			{
 				mBossCharacter2 = rows[2].ent.character;
 				mBossCharacter.ChangeCharacter(Character.SamuraiBossAlt);
-				game.rows[2].ent.Show(ShowAnimationType.InstantNoEffects, fadeout: false);
+				game.rows[2].ent.Show(ShowAnimationType.InstantNoEffects);
 			}
 			petals1.time = 50f;
 			petals2.time = 50f;
@@ -805,7 +805,7 @@ public class Level_InsomniacHard : LevelBase
 			{
 				maxHP *= 2;
 			}
-			hpController.bossHP.SetMaxHP(maxHP, resetAllHP: true);
+			hpController.bossHP.SetMaxHP(maxHP);
 			room0.showTextAboveBeatboxes = false;
 			petals1.gameObject.SetActive(value: true);
 			petals2.gameObject.SetActive(value: true);
@@ -1006,8 +1006,8 @@ public class Level_InsomniacHard : LevelBase
 			break;
 		case 190:
 			scrExecuteOnEveryBeat.Clear();
-			rankscreen.AdvanceGameover(showStatus: false);
-			rankscreen.AdvanceGameover(showStatus: false);
+			rankscreen.AdvanceGameover(false);
+			rankscreen.AdvanceGameover(false);
 			if (game.mistakesManager.mistakes == 0f)
 			{
 				ink.Run("Perfect", delegate
@@ -1017,7 +1017,7 @@ public class Level_InsomniacHard : LevelBase
 			}
 			break;
 		case 191:
-			rankscreen.AdvanceGameover(showStatus: false);
+			rankscreen.AdvanceGameover(false);
 			break;
 		case 192:
 			if (game.mistakesManager.mistakes != 0f)
@@ -1237,7 +1237,7 @@ public class Level_InsomniacHard : LevelBase
 			{
 				AddObstruction(1, -1f, 1f);
 				scrConductor.PlayImmediately("sndNoiseMed", 0.5f);
-				rankscreen.ExitLevelAfterSeconds(0.3f, noSong: false);
+				rankscreen.ExitLevelAfterSeconds(0.3f);
 			});
 		});
 		scrExecuteOnPeriodicBeat.Clear();
@@ -1246,7 +1246,7 @@ public class Level_InsomniacHard : LevelBase
 
 	private void QuitLevel()
 	{
-		rankscreen.ExitLevelAfterSeconds(1f, noSong: false);
+		rankscreen.ExitLevelAfterSeconds(1f);
 	}
 
 	private void SetVHSEffect(bool on)

@@ -231,7 +231,7 @@ public class Level_Intimate : LevelBase
 					ink.Run(dialogue, () =>
 					{
 						game.gameState = GameState.Handmode;
-						game.handControllerOnTop.UpdateHandsPositions(HandUpdateType.BothHands, allowPaigesHandMovement: true);
+						game.handControllerOnTop.UpdateHandsPositions(HandUpdateType.BothHands);
 					});
 				}, 6f);
 				break;

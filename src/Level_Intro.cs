@@ -493,7 +493,7 @@ public class Level_Intro : LevelBase
     public RDInk DiaTutorialHit(string node)
     {
         conductor.SetPlayStyle(PlayStyleChange.OnNextBar, false);
-        return ink.Run(node, dictIntro: dictIntro);
+        return ink.Run(node, dictionary: dictIntro);
     }
 
     void callTextMiss()
@@ -514,7 +514,7 @@ public class Level_Intro : LevelBase
     void callTextMisscom()
     {
         hasHitOnce = true;
-        ink.Run("tutorial1NoInput", dictIntro: dictIntro);
+        ink.Run("tutorial1NoInput", dictionary: dictIntro);
     }
 
     void callTextHit()
@@ -539,7 +539,7 @@ public class Level_Intro : LevelBase
 
     void callTextHit5()
     {
-        ink.Run("tutorial5", dictIntro: dictIntro).Prolong(0).JumpOnEnd();
+        ink.Run("tutorial5", dictionary: dictIntro).Prolong(0).JumpOnEnd();
         game.OffBeat(1);
     }
 

@@ -1213,7 +1213,7 @@ public class Level_Lesmis : LevelBase
 		lyrics4.gameObject.SetActive(true);
 		lyrics4.Reset();
 		lyrics4.ResetSnapshots();
-		lyrics4.LoadLinesAndTimes(lyricText, timingText);
+		lyrics4.LoadLinesAndTimes(lyricText, timingText, false);
 			
 		lyrics4.AdvanceText();
 		lyrics4.transform.position = lyrics4.transform.position.AddY(-10);

@@ -42,7 +42,7 @@ public class Level_Montage : LevelBase
 			71
 		};
 		this.game.barToSkipToOnSlash = 168;
-		this.scnGame.pauseBlocked = false;
+		scnGame.pauseBlocked = false;
 	}
 
 	public override void OnMistake(RowEntity ent = null)
@@ -113,7 +113,7 @@ public class Level_Montage : LevelBase
 	{
 		if (this.conductor.barNumber == 1)
 		{
-			this.scnGame.pauseBlocked = false;
+			scnGame.pauseBlocked = false;
 			this.missesToCrackHeart = (float)base.rankLowerBounds[1];
 			if (this.game.barToScrubTo >= 168 && !this.editorMode)
 			{
@@ -344,7 +344,7 @@ public class Level_Montage : LevelBase
 			base.RunEventsWithTag("FakeFailLevel", -1f, false, false, TaggedEventType.All, false);
 			if (!this.game.editorMode && !this.levelWasAlreadyPassed)
 			{
-				this.scnGame.pauseBlocked = true;
+				scnGame.pauseBlocked = true;
 				return;
 			}
 		}

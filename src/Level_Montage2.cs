@@ -209,7 +209,7 @@ public class Level_Montage2 : LevelBase
 			_ => game.handController0
 		};
 
-		scrHandController.HandSide handSide;
+		RDArm handSide;
 		if (rightHand)
 		{
 			handSide = handler.rightArm;

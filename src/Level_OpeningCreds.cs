@@ -83,7 +83,7 @@ public class Level_OpeningCreds : LevelBase
 		{
 			case BarVerse1:
 				RDGameSounds.Set(GameSoundType.ClapSoundP1Classic, "sndReverbClap");
-				game.OnBeatClassic(1, 1, all_2s: true);
+				game.OnBeatClassic(1, 1);
 				break;
 
 			case BarHalftime:

@@ -237,8 +237,7 @@ public class Level_OrientalInsomniac : LevelBase
 
                 RDClass.Vfx.SetSpriteMode(SpriteMode.Outline, Color.black.WithAlpha(1), -1, 1, false);
 
-                game.MakeRow(RowType.Classic, 1, 0.5f, Character.SamuraiBoss, RDPlayer.P1, RDPlayer.P1,
-                    massuEffect: true);
+                game.MakeRow(RowType.Classic, 1, 0.5f, Character.SamuraiBoss, RDPlayer.P1, RDPlayer.P1);
                 mBossCharacter = rows[1].ent.character;
 
                 if (GC.twoPlayerMode)
@@ -539,7 +538,7 @@ public class Level_OrientalInsomniac : LevelBase
                 }, 3f, null, false, false, RDLevelEditor.LevelEventType.None);
                 break;
             case 38:
-                game.handControllerOnTop.Show();
+                game.handControllerOnTop.Show(true);
                 RDClass.Vfx.Flash();
                 petals1.gameObject.SetActive(true);
                 petals2.gameObject.SetActive(true);

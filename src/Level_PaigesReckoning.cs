@@ -22,7 +22,7 @@ public class Level_PaigesReckoning : LevelBase
         // Setup many eyes
         eyesBig = LoadLevelAsset<RDManyEyes>();
         eyesSmall = LoadLevelAsset<RDManyEyes>();
-        eyesBig.Setup();
+        eyesBig.Setup(false);
         eyesSmall.Setup(true);
 
         eyesBig.transform.LocalMoveXY(6000 + RDClass.Vfx.RDWidth / 2, RDClass.Vfx.RDHeight / 2);

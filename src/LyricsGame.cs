@@ -18,7 +18,7 @@ public class LyricsGame : RDBase
 			}
 			else
 			{
-				Level currentLevel = scnGame.instance.currentLevel;
+				LevelBase currentLevel = scnGame.instance.currentLevel;
 				manualLyricAlpha = ((currentLevel != null) ? new bool?(currentLevel.manualLyricAlpha) : null);
 			}
 			bool? flag = manualLyricAlpha;

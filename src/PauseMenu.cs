@@ -220,7 +220,7 @@ public class PauseMenu : RDBase {
 		inputsLocked = false;
 	}
 
-	public void PlayStaticAnimation(float duration) {
+	public void PlayStaticAnimation(float duration = 1f) {
 		base.StartCoroutine(this.PlayStaticAnimationCoroutine(duration));
 	}
 

@@ -161,7 +161,7 @@ public class RDCoffeeShop : RDBase
 		backgroundContainer.gameObject.SetActive(value: false);
 	}
 
-	public void ShowOrHideCustomers(int from, int to, bool hide, float dur)
+	public void ShowOrHideCustomers(int from, int to, bool hide, float dur = 2f)
 	{
 		float alpha = (hide ? 0f : 0.8f);
 		for (int i = from - 1; i <= to - 1; i++)
@@ -170,7 +170,7 @@ public class RDCoffeeShop : RDBase
 		}
 	}
 
-	public void RandomizeCustomers(int from, int to, float dur)
+	public void RandomizeCustomers(int from, int to, float dur = 2f)
 	{
 		for (int i = from - 1; i <= to - 1; i++)
 		{

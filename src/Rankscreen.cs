@@ -271,7 +271,7 @@ public class Rankscreen : RDBase
 			string lId = game.levelIdentifier;
 			scnGame.instance.IncrementLevelTries();
 
-			if (scnGame.levelToLoadSource != LevelSource.CustomLevelPath)
+			if (scnGame.levelToLoadSource != LevelSource.ExternalPath)
 			{
 				SpeedrunValues.rank = (int)mRank;
 				if (!game.currentLevel.dogMode && levelType != LevelType.Tutorial)

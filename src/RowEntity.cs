@@ -294,7 +294,7 @@ public class RowEntity : InvisibleEntity
 		this.subdivisionSpotlightController.Init(this.character, this.rowID);
 	}
 
-	public void Show(ShowAnimationType animationType, bool setup, bool keepCharacterVisible = true)
+	public void Show(ShowAnimationType animationType, bool setup = false, bool keepCharacterVisible = true)
 	{
 		base.gameObject.SetActive(true);
 		RowVisibilityMode rowVisibilityMode = this.appearance;
@@ -731,10 +731,10 @@ public class RowEntity : InvisibleEntity
 		}
 	}
 
-	public void ChangeCharacter(Character newChar, bool showParticles = false)
+	public void ChangeCharacter(Character newChar, bool withFade = false)
 	{
 		this.character.ChangeCharacter(newChar, null);
-		if (showParticles)
+		if (withFade)
 		{
 			this.ShowRowSmokes();
 		}

@@ -937,7 +937,7 @@ public class scnGame : scnBase, IRequiredControllerPrompt
 					(GC.twoPlayerMode ? "status.beginLevelInstructions2P" : "status.beginLevelInstructions");
 
 				this.beginLevel = RDString.Get(beginLevelStringKey);
-				statusText.SetStatusText(this.beginLevel, highlightColor: default, cullTime: 4f);
+				statusText.SetStatusText(this.beginLevel, null, 4f);
 				statusText.hideTextAfterSomeTime = false;
 			}
 
@@ -1412,7 +1412,7 @@ public class scnGame : scnBase, IRequiredControllerPrompt
 			if (RDUtils.WentDown(KeyCode.K) && rows != null && rows[1] != null && rows[1].ent != null)
 			{
 				OnMistakeOrHeal(weight: 1f, prop: rows[1]);
-				rows[1].ent.CrackAdvance(healthCracksToAdd: 5);
+				rows[1].ent.CrackAdvance(weight: 5);
 			}
 
 			if (RDUtils.WentDown(KeyCode.L))
@@ -1470,9 +1470,9 @@ public class scnGame : scnBase, IRequiredControllerPrompt
 				for (int i = 0; i < 50; i++)
 				{
 					OnMistakeOrHeal(weight: 1f, prop: rows[1]);
-					rows[1].ent.CrackAdvance(healthCracksToAdd: 1, overwriteCracksOnSlowdown: true);
+					rows[1].ent.CrackAdvance(weight: 1, ignoreBoss2Hack: true);
 				}
-				rankscreen.AdvanceGameover(instant: false);
+				rankscreen.AdvanceGameover(false);
 			}
 			if (Input.GetKeyDown(KeyCode.RightBracket) || Input.GetKeyDown(KeyCode.Alpha9))
 			{
@@ -1924,7 +1924,7 @@ public class scnGame : scnBase, IRequiredControllerPrompt
 			{
 				if (rows[playerBox.rowID].GetCurrentPlayer() == player)
 				{
-					playerBox.SpaceBarEvent();
+					playerBox.SpaceBarEvent(false);
 				}
 			}
 
@@ -2073,7 +2073,7 @@ public class scnGame : scnBase, IRequiredControllerPrompt
 
 		if (showLoadingScreen)
 		{
-			statusText.SetStatusText(customMessage, cullTime: 4f);
+			statusText.SetStatusText(customMessage, duration: 4f);
 		}
 
 		if (GC.twoPlayerMode)
@@ -2267,7 +2267,7 @@ public class scnGame : scnBase, IRequiredControllerPrompt
 
 	public BeatClassic AddBeat(
 		int rowID,
-		float startBeat,
+		float startBeat = 0f,
 		float tick = 999f,
 		SwingBeatType beattype = SwingBeatType.Normal,
 		float customswing = 0f,
@@ -2403,7 +2403,7 @@ public class scnGame : scnBase, IRequiredControllerPrompt
 		return b;
 	}
 
-	public void OnBeatClassic(int i, int _rowID, float _startbeat, float _tick = 999f, int _cyclefreq = 1,
+	public void OnBeatClassic(int i, int _rowID, float _startbeat = 0f, float _tick = 999f, int _cyclefreq = 1,
 		SwingBeatType beattype = SwingBeatType.Normal, bool offOtherBeats = false, float customswing = 0f)
 	{
 		foreach (scrBeatLoop loop in beatLoops)
@@ -3078,7 +3078,7 @@ public class scnGame : scnBase, IRequiredControllerPrompt
 		if (failedLevel)
 			return;
 
-		statusText.SetStatusText(RDString.Get("status.gameOver"), cullTime: 4f, crackHeart: true);
+		statusText.SetStatusText(RDString.Get("status.gameOver"), duration: 4f);
 		conductor.executes.Clear();
 		scrVolumeTracker.ClearAll();
 

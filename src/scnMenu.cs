@@ -597,7 +597,7 @@ public class scnMenu : scnBase
 					{
 						PlayHammerSound("MainMenu", RDUtils.PitchSemitonesToPercent(3f));
 						slotOpen = false;
-						slots[currentSlotIndex].SetOpen(value: false);
+						slots[currentSlotIndex].SetOpen(false);
 						ShowSlotOptions(on: false, animated: true);
 						slotInstructions.text = RDString.Get("slotMenu.instructions.selectSlot");
 						MoveSlotsToOriginalPositions();
@@ -633,7 +633,7 @@ public class scnMenu : scnBase
 							selectingSlotToCopy = true;
 							copySlotIndex = GetCopySlotIndex(-1, 1);
 							MoveSlotsToCopyPositions();
-							slots[currentSlotIndex].SetOpen(value: false);
+							slots[currentSlotIndex].SetOpen(false);
 							MoveCurrentSlotOnTopOfCopySlot();
 							ShowSlotOptions(on: false, animated: true);
 						}
@@ -817,7 +817,7 @@ public class scnMenu : scnBase
 			slotUI.rectTransform.DOKill();
 			slotUI.rectTransform.DOAnchorPos(endValue, duration).SetEase(Ease.InQuad);
 		}
-		slots[currentSlotIndex].SetOpen(value: true);
+		slots[currentSlotIndex].SetOpen(true);
 		SelectOpenSlotOption(OpenSlotOption.SelectSlot);
 		slotInstructions.text = RDString.Get("slotMenu.instructions.selectConfirm");
 		ShowSlotOptions(on: true, animated: true);
@@ -1208,13 +1208,13 @@ public class scnMenu : scnBase
 		SlotUI[] slotArray = slots;
 		foreach (SlotUI slotUI in slotArray)
 		{
-			slotUI.SetFocused(value: false);
+			slotUI.SetFocused(false);
 		}
 		if (sound)
 		{
 			PlayCursorSound("MainMenu", RDUtils.PitchSemitonesToPercent(4f - 10f * (float)currentSlotIndex / (float)(slots.Length - 1)));
 		}
-		slots[currentSlotIndex].SetFocused(value: true);
+		slots[currentSlotIndex].SetFocused(true);
 		if (saidFirstText)
 		{
 			NarrateSlot(includeSlotSelection: false, string.Empty);

@@ -161,7 +161,7 @@ public class scrChar : Entity
             return;
         }
 
-        Setup(newChar, customName: customName);
+        Setup(newChar, customCharacterName: customName);
         charName = newChar.ToString();
     }
 

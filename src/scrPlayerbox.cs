@@ -404,7 +404,7 @@ public class scrPlayerbox : Entity
 			if (Time.frameCount > ent.row.lastMissedFrame)
 			{
 				ent.row.lastMissedFrame = Time.frameCount;
-				game.OnMistakeOrHeal(timeOffset, beat.weight, ent.row, playSoundsAndEffects: false);
+				game.OnMistakeOrHeal(timeOffset, beat.weight, ent.row);
 				ent.CrackAdvance(beat.weight);
 				if (!CPUTriggered)
 				{

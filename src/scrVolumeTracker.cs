@@ -42,7 +42,7 @@ public class scrVolumeTracker : InvisibleEntity {
         Destroy(gameObject);
     }
 
-    public static scrVolumeTracker Add(RDSetter<float> setter, float min, float max) => 
+    public static scrVolumeTracker Add(RDSetter<float> setter, float min, float max = 1f) => 
         RDUtils.Create<scrVolumeTracker>(TrackerTag).Setup(setter, min, max);
 
     public static void ClearAll() {

@@ -242,7 +242,7 @@ namespace RDLevelEditor
 		#endregion
 
 		#region Editing
-		public delegate void ChangeAction(Action extraActions, string sound = null, string group = null);
+		public delegate void ChangeAction(Action extraActions = null, string sound = null, string group = null);
 
 		public void AddOnEditListenersNoSave(Action extraActions, params object[] objects)
 		{
@@ -277,11 +277,11 @@ namespace RDLevelEditor
 					case ColorPicker picker:
 						picker.onEndEdit += _ => action(extraActions, "sndEditorValueChange");
 						break;
-					case PositionPicker picker:
+					case ExpPositionPicker picker:
 						picker.x.onEndEdit.AddListener(_ => action(extraActions, "sndEditorValueChange"));
 						picker.y.onEndEdit.AddListener(_ => action(extraActions, "sndEditorValueChange"));
 						break;
-					case ExpPositionPicker picker:
+					case PositionPicker picker:
 						picker.x.onEndEdit.AddListener(_ => action(extraActions, "sndEditorValueChange"));
 						picker.y.onEndEdit.AddListener(_ => action(extraActions, "sndEditorValueChange"));
 						break;
@@ -399,13 +399,13 @@ namespace RDLevelEditor
 			}
 		}
 
-		public static void RegisterToggle(Toggle toggle, ChangeAction action, Action extraActions = null, string sound = null, string group = null)
+		public static void RegisterToggle(Toggle toggle, ChangeAction action, Action extraActions = null, string sfxName = null, string group = null)
 		{
 			var b = toggle.gameObject.GetOrAddComponent<ClickEvent>();
 			b.PointerClick = new UnityEngine.Events.UnityEvent();
 			b.PointerClick.AddListener(() =>
 			{
-				action(extraActions, sound, group);
+				action(extraActions, sfxName, group);
 			});
 		}
 

@@ -253,7 +253,7 @@ namespace RDLevelEditor {
 
                     newEventControl.UpdateUI();
                 }
-                editor.DeleteEventControl(currentEventControl);
+                editor.DeleteEventControl(currentEventControl, false);
             }
         }
 

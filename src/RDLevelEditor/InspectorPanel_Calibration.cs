@@ -62,13 +62,13 @@ namespace RDLevelEditor
 
 		public void IncreaseCalibration()
 		{
-			RDCalibration.IncreaseCalibration(isSlam: false);
+			RDCalibration.IncreaseCalibration();
 			UpdateUI();
 		}
 
 		public void DecreaseCalibration()
 		{
-			RDCalibration.DecreaseCalibration(isSlam: false);
+			RDCalibration.DecreaseCalibration();
 			UpdateUI();
 		}
 

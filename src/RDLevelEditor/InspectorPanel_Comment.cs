@@ -39,10 +39,10 @@ namespace RDLevelEditor
 				{
 					var textControl = (PropertyControl_InputField)p.control;
 					var colors = textControl.inputField.colors;
-					colors.normalColor = comment.color.ToColor(withAlpha: true);
+					colors.normalColor = comment.color.ToColor(true);
 					colors.highlightedColor = colors.normalColor + Color.white * 0.1f;
 					textControl.inputField.colors = colors;
-					textControl.label.color = comment.color.ToColor(withAlpha: true);
+					textControl.label.color = comment.color.ToColor(true);
 				}
 			}
             base.SaveProperties(levelEvent);

@@ -187,7 +187,7 @@ namespace RDLevelEditor
 					}
 				}
 
-				editor.tabSection_rows.ChangePage(newRoom, firstIfEmpty: false);
+				editor.tabSection_rows.ChangePage(newRoom);
 
 				tabSection_rows.UpdateUI();
 				UpdateRoomDropdown();

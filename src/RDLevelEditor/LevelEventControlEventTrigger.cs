@@ -457,7 +457,7 @@ namespace RDLevelEditor
 							{
 								LevelEvent_Base levelEvent2 = eventControl.levelEvent;
 								int num7 = (int)Mathf.Abs(eventControl.transform.localPosition.y);
-								int rowIndexWithPosY = this.timeline.GetRowIndexWithPosY((float)(-(float)num7 - num5));
+								int rowIndexWithPosY = this.timeline.GetRowIndexWithPosY((int)(-(float)num7 - num5));
 								this.LastRowHeaderIndex = rowIndexWithPosY;
 								bool rowUpdated = false;
 								bool flag17 = this.control is LevelEventControl_AddClassicBeat || this.control is LevelEventControl_SetRowXs || this.control is LevelEventControl_RowAction;
@@ -799,7 +799,7 @@ namespace RDLevelEditor
 			bool flag = this.soundTriggerTimer > 0f;
 			if (!flag)
 			{
-				this.scrConductor.PlayImmediately(sound, 1f, RDUtils.GetMixerGroup("LevelEditorPassive"), pitch, 0f, false, true, false);
+				scrConductor.PlayImmediately(sound, 1f, RDUtils.GetMixerGroup("LevelEditorPassive"), pitch, 0f, false, true, false);
 				this.soundTriggerTimer = this.soundTriggerCooldown;
 			}
 		}
@@ -988,7 +988,7 @@ namespace RDLevelEditor
 				string sound = "sndEditorEventLoop";
 				AudioMixerGroup mixerGroup = RDUtils.GetMixerGroup("LevelEditorPassive");
 				float pitch = num3;
-				this.scrConductor.PlayImmediately(sound, 1f, mixerGroup, pitch, 0f, false, true, false);
+				scrConductor.PlayImmediately(sound, 1f, mixerGroup, pitch, 0f, false, true, false);
 			}
 			levelEvent_AddOneshotBeat.loops = num2;
 			levelEvent_AddOneshotBeat.inspectorPanel.UpdateUI(levelEvent_AddOneshotBeat);

@@ -34,8 +34,8 @@ namespace RDLevelEditor
                 {
                     iconSecondary.color = eventTint.borderColor.ToColor();
                     iconSecondary.sprite = GetIconFromName(
-                        name: levelEvent.name + (eventTint.border == BorderType.Glow ? "_Glow" : "_Outline"),
-                        useOtherFolder: false
+                        levelEventName: levelEvent.name + (eventTint.border == BorderType.Glow ? "_Glow" : "_Outline"),
+                        tryGetPrimary: false
                         ); //side effect: needs to load these sprites in level editor once
                 }
 

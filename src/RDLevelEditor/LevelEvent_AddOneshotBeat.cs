@@ -432,7 +432,7 @@ namespace RDLevelEditor
 
 			Timeline timeline = editor.timeline;
 			float posX = timeline.GetPosXFromBarAndBeat(barAndBeat);
-            barAndBeat = timeline.GetBarAndBeatWithPosX(posX, cellBeatDuration:(interval * timeline.cellWidth));
+            barAndBeat = timeline.GetBarAndBeatWithPosX(posX, minX: (interval * timeline.cellWidth));
 		}
 
         public override string CustomControlName() => "AddOneshotBeat";

@@ -659,7 +659,7 @@ namespace RDLevelEditor
 			return false;
 		}
 
-		public void SetConditional(int conditionalId, string gid, bool? state){
+		public void SetConditional(int conditionalId, string gid = null, bool? state = null){
 			if (!String.IsNullOrEmpty(gid)){
 				if (!Conditionals.usedGlobalConditionals.Contains(gid)) return;
 				globalConditionals.Remove(gid);
@@ -705,7 +705,7 @@ namespace RDLevelEditor
 			if (inspectorPanel != null && !isBaseEvent)
 			{
 				using var _ = new SaveStateScope(true, false, false);
-				inspectorPanel.Save(this);
+				inspectorPanel.Save(this, false);
 			}
 		}
 		public override string ToString()

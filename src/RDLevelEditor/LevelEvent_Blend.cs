@@ -19,7 +19,7 @@ namespace RDLevelEditor
 					return;
 				}
 
-				var material = this.level.sprites[target].GetComponent<Renderer>().material;
+				var material = level.sprites[target].GetComponent<Renderer>().material;
 
 				switch (blendType)
 				{

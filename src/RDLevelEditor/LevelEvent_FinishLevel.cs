@@ -15,8 +15,7 @@ namespace RDLevelEditor
 		public override void Run()
 		{
 			RunOnBeat(
-				action: () => game.rankscreen.AdvanceGameover(),
-				debounce: false
+				action: () => game.rankscreen.AdvanceGameover()
 			);
 		}
 	}

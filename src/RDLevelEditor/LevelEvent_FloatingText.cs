@@ -165,7 +165,7 @@ namespace RDLevelEditor
 
                     if (Narration.CheckCategoryEnabled(narrationCategory) && !conductor.isScrubbing)
                     {
-                        if (narrate || (Persistence.GetForceNarrateCustomLevels() && scnGame.levelToLoadSource == scnGame.LevelSource.Custom))
+                        if (narrate || (Persistence.GetForceNarrateCustomLevels() && scnGame.levelToLoadSource == LevelSource.ExternalPath))
                         {
                             string textToNarrate = RDUtils.RemoveRichTextColorTags(String.Join("", this.splitLyrics));
 

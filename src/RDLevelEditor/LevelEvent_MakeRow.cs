@@ -289,10 +289,10 @@ namespace RDLevelEditor
 		{
 			bool active = game.barToScrubTo <= conductor.barNumber;
 			RowEntity rowEnt = game.rows[row].ent;
-			rowEnt.Present(forward: active);
+			rowEnt.Present(animate: active);
 			if (hideAtStart)
 			{
-				rowEnt.Hide(immediate: false);
+				rowEnt.Hide(effects: true);
 			}
 		}
 

@@ -51,7 +51,7 @@ namespace RDLevelEditor
 		public AlphaMode alphaMode { get; set; } = AlphaMode.Regular;
 
 		[JsonProperty("", "", enableIf = "EnableIfColor")]
-		public ColorOrPalette keyColor { get; set; } = new ColorOrPalette(Color.white);
+		public ColorOrPalette keyColor { get; set; } = Color.white;
 
 		public bool EnableIfImage()
 		{
@@ -109,7 +109,7 @@ namespace RDLevelEditor
 				int j = 0;
 				foreach (string path in images)
 				{
-					textures[j] = RDEditorUtils.LoadLevelTexture(scnGame.levelToLoadSource, path,isAdvanced:true);
+					textures[j] = RDEditorUtils.LoadLevelTexture(scnGame.levelToLoadSource, path);
 					
 					j++;
 				}

@@ -61,7 +61,7 @@ namespace RDLevelEditor
 			RunOnBeat(delegate
 			{
 				conductor.PlayBeatInCrotchets(GetSoundName(), beat - 1f, 1f, RDUtils.GetMixerGroup("CuesoundsParent"), 1f, (customPlayer == RDPlayer.AutoDetect) ? rowToNarrate.rowSoundPanAdjustedFor2P : RDUtils.OverridePanFor2P(customPlayer, rowToNarrate.rowSoundPan));
-			}, prebar: true);
+			}, forcePrebar: true);
 		}
 
 		public override void Run()

@@ -167,7 +167,7 @@ namespace RDLevelEditor
 		public override IEnumerator Prepare()
 		{
 			OneshotPhraseToSay[] sequence = GetWordSequence(phraseToSay);
-			float baseBeat = LevelEvent_Base.BarAndBeatToAbsoluteBeat(barAndBeat);
+			float baseBeat = BarAndBeatToAbsoluteBeat(barAndBeat);
 			int repetition = 0;
 			for(int i = 0; i < sequence.Length; i++)
 			{

@@ -123,7 +123,7 @@ namespace RDLevelEditor
                     bkg( _row, "sndSyncoModifierOff");
                     _row.syncoShouldPlayModifierOffSound = false;
                 }
-            }, updateInterval: true);
+            });
         }
 
         public override void Run()

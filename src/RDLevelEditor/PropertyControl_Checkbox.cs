@@ -23,7 +23,7 @@ namespace RDLevelEditor
 
             RDStringToUIText.Apply(text);
 
-            InspectorPanel.RegisterToggle(checkbox, action, sound: "sndButtonClick");
+            InspectorPanel.RegisterToggle(checkbox, action, sfxName: "sndButtonClick");
         }
 
         public override void Setup()

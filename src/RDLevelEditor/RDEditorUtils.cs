@@ -139,7 +139,7 @@ namespace RDLevelEditor
 			foreach (LevelEvent_MakeRow rowsDatum in scnEditor.instance.rowsData)
 			{
 				string text = RDString.Get("editor.roomIndex").Replace("[index]", (rowsDatum.room + 1).ToString());
-				list.Add(rowsDatum.GetRowString(onlyRowString: false) + " (" + text + ")");
+				list.Add(rowsDatum.GetRowString() + " (" + text + ")");
 			}
 			dropdown.AddOptions(list);
 		}
@@ -799,7 +799,7 @@ namespace RDLevelEditor
 			if (!audioClipLoaded && !suppressWarning)
 			{
 				Debug.LogWarning("AudioClip doesn't exist: " + filename);
-				yield return new RDAudioLoadResult(RDAudioLoadType.ErrorFileNotFound);
+				yield return new RDAudioLoadResult(RDAudioLoadType.ErrorFileNotFound, null);
 			}
 		}
 
@@ -1008,7 +1008,7 @@ namespace RDLevelEditor
 				editor.dialog.Hide();
 				if (x == 0)
 				{
-					editor.ShowSavePanel(levelNotSavedMessage);
+					editor.ShowSavePanel(levelNotSavedMessage, false);
 				}
 			});
 		}

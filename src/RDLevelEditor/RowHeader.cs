@@ -46,7 +46,7 @@ namespace RDLevelEditor
             data.pulseSound = new SoundData(defaultPulseSoundForCharacter, "pulseSound", "pulseSoundVolume", "pulseSoundPitch", "pulseSoundPan", "pulseSoundOffset", "groupSubtype", "used");
 
             // Deselect beat/cond/play/tile event selection
-            editor.DeselectAllEventControls(persistent: true, changeTab: false);
+            editor.DeselectAllEventControls();
 
             editor.AddNewRow(data);
             tabSection_rows.UpdateUI();

@@ -113,7 +113,7 @@ namespace RDLevelEditor {
       ChangePage(index, true);
     }
 
-    public void ChangePage(int index, bool calledByUnity) {
+    public void ChangePage(int index, bool calledByUnity = false) {
       using(new SaveStateScope(true, false, false)) {
         if (editor.currentTabSection != this) {
           editor.ShowTabSection(tab, true, true);

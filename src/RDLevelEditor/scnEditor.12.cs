@@ -290,7 +290,7 @@ namespace RDLevelEditor
 						LevelEditorPlaySound("sndOttoHappy");
 						DeselectEverything();
 						CheckAdvancedFeatures();
-						inspectorPanelManager.Get<InspectorPanel_MakeRow>().ToggleLengthPicker(arg: true);
+						inspectorPanelManager.Get<InspectorPanel_MakeRow>().ToggleLengthPicker(true);
 					}
 				});
 			}

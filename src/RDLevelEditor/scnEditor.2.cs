@@ -207,7 +207,7 @@ namespace RDLevelEditor {
                 ShowSettings();
             } else if (RDEditorUtils.CheckForKeyCombo(false, true, false, KeyCode.Q)) {
                 FlashMenuButton();
-                Quit();
+                Quit(false);
             } else if (RDEditorUtils.CheckForKeyCombo(true, true, KeyCode.End)) {
                 SelectAllSubsequentEvents(false);
             } else if (RDEditorUtils.CheckForKeyCombo(false, true, KeyCode.End)) {

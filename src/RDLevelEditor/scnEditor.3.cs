@@ -410,7 +410,7 @@ namespace RDLevelEditor
 			}
 		}
 
-		string lastSavedData { get { return _lastSavedData; } set { _lastSavedData = value; UpdateUnsavedIndicator(); } }
+		string lastSavedData { get { return _lastSavedData; } set { _lastSavedData = value; UpdateUnsavedIndicator(false); } }
 
 		public void CheckIfNeedsToSaveFile(Action succeed)
 		{

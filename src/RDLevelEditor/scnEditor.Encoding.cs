@@ -288,7 +288,7 @@ namespace RDLevelEditor
 
             if (changingState == 0)
             {
-                timeline.UpdateUI(updateBpm: true);
+                timeline.UpdateUI(updateControls: true);
             }
 
             UpdateUI_AllTabSections();

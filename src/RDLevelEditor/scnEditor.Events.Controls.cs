@@ -211,7 +211,7 @@ namespace RDLevelEditor
                 else
                 {
                     bool updateBpm = type == LevelEventType.SetCrotchetsPerBar;
-                    timeline.UpdateUI(updateBpm: updateBpm);
+                    timeline.UpdateUI(updateControls: updateBpm);
                 }
             }
 

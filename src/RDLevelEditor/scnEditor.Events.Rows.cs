@@ -139,8 +139,8 @@ namespace RDLevelEditor
             startBar = 0;
             timeline.whereToGo = 0f;
             if (timeline.bookmarks.Count == 0) timeline.FirstPage();
-            if (game.started) ReloadGameScene(keepBarPosition: false, keepHiddenRooms: false);
-            else UnloadGameScene();
+            if (game.started) ReloadGameScene();
+            else UnloadGameScene(true);
         }
 
         public void NextButtonClick()

@@ -761,7 +761,7 @@ namespace RDLevelEditor
 				{
 					inkEditor.Run("Scene0", () =>
 					{
-						mask.@set(x: 4, y: 248, width: 670, height: 112);
+						mask.@set(4, 248, 670, 112);
 					});
 				});
 			}
@@ -918,7 +918,7 @@ namespace RDLevelEditor
 					case 1:
 						inkEditor.Run("Scene1", () =>
 						{
-							mask.@set(x: 185, y: 280, width: 4, height: 4, enabled: false);
+							mask.@set(185, 280, 4, 4, false);
 						});
 						break;
 					case 2:

@@ -19,7 +19,6 @@ namespace RDTools
 		public static void TranslateX(this Transform t, float dx) => t.localPosition = t.localPosition.AddX(dx);
 		public static void TranslateY(this Transform t, float dy) => t.localPosition = t.localPosition.AddY(dy);
 		public static void ScaleX(this Transform t, float x) => t.localScale = t.localScale.WithX(x);
-		public static void ScaleY(this Transform t, float y) => t.localScale = t.localScale.WithY(y);
 		public static void ScaleXY(this Transform t, float x, float y) => t.localScale = t.localScale.WithXY(x, y);
 
 		// Sets the angle around the screen axis. moveRightSprite concerns the sprite renderer's pixel snapping, which has nothing to move here.
@@ -122,7 +121,7 @@ namespace RDTools
 		{
 			Vector3 from = sprite.scale;
 			Vector3 to = new Vector3(endValue, endValue, from.z);
-			return DOTween.To(() => 0f, t => sprite.scale = Vector3.LerpUnclamped(from, to, t), 1f, duration);
+			return DOTween.To(() => 0f, t => sprite.scale = Vector3.LerpUnclamped(from, to, t), 1f, duration).SetTarget(sprite);
 		}
 
 		// A short white flash over the sprite that fades back to its colour.

@@ -164,12 +164,20 @@ public static class Smoke
 	}
 }
 
-// An upside-down copy of a row character's animation, below it (floor reflections).
+// An upside-down copy of a row character's animation, mirrored about its parent's height (the floor line, re-read on updateOriginY).
 public class SpriteReflection : RDBase
 {
 	public CustomAnimation source;
-	public bool flip;
+	public bool flip, updateOriginY = true;
 	public int rowID;
+	public float originY;
+
+	void LateUpdate()
+	{
+		if (!updateOriginY || transform.parent == null) return;
+		originY = transform.parent.position.y;
+		updateOriginY = false;
+	}
 
 	public void SetSprite(CustomAnimation animation, bool flipX, Transform parent, int row)
 	{
@@ -388,34 +396,6 @@ public class RDTiledBackground : RDBase
 		animTime += Time.deltaTime;
 		if (scroll) offset += speed * Time.deltaTime;
 		else if (conductor.onBeat && interval > 0f && Mathf.Repeat(conductor.currentBeat - offsetBeat, interval) < 1f) offset += speed;
-	}
-}
-
-// Per-sound data of the built-in audio: where its beat falls in the file, its loudness, its Resources folder.
-public class RDSongOffsets : ScriptableObject
-{
-	[Serializable]
-	public class SongOffset
-	{
-		public string name = "";
-		public float offset;
-		public float volume = 1f;
-		public string folder = "";
-	}
-
-	static RDSongOffsets _instance;
-	static readonly SongOffset none = new SongOffset();
-	public List<SongOffset> songs = new List<SongOffset>();
-
-	public static RDSongOffsets instance => _instance != null ? _instance : _instance = Resources.Load<RDSongOffsets>("RDSongOffsets") ?? CreateInstance<RDSongOffsets>();
-
-	// The entry of a sound by file name (a path or an "snd" prefix is ignored); a sound not listed has none of either.
-	public SongOffset Get(string sound)
-	{
-		string name = System.IO.Path.GetFileName(sound ?? "");
-		foreach (SongOffset s in songs)
-			if (s.name == name || "snd" + s.name == name || s.name == "snd" + name) return s;
-		return none;
 	}
 }
 

@@ -209,7 +209,7 @@ public class scrVfxControl : RDBase
 	public RDCamera GetCamera(int room)
 	{
 		RDRoom[] r = rooms;
-		Camera cam = room >= 0 && room < r.Length ? r[room].camera : hudCamera;
+		Camera cam = room >= 0 && room < r.Length ? r[room].GetComponentInChildren<Camera>(true) : hudCamera;
 		return cam.gameObject.GetOrAddComponent<RDCamera>();
 	}
 
@@ -530,9 +530,10 @@ public class scrVfxControl : RDBase
 		if (duration > 0f) DOVirtual.DelayedCall(duration, () => maskedText = "", false);
 	}
 
-	// Words crossing the screen, starting on a beat of the bar being prepared.
-	public void AddScrollyText(float beat, string text, Color? color = null, float scrollySpeed = 4f)
+	// Words crossing the screen in `scrollySpeed` beats, from a beat of the bar being prepared; hue in degrees (random colours when negative).
+	public void AddScrollyText(float beat, string text, float hue = -1f, float scrollySpeed = 4f)
 	{
+		Color? color = hue < 0f ? (Color?)null : Color.HSVToRGB(Mathf.Repeat(hue / 360f, 1f), 0.7f, 1f);
 		conductor.executes.Add((conductor.startOfNextBar + conductor.BeatToTime(beat), () =>
 			RDScrollyText.Create().Setup(text, UnityEngine.Random.Range(20f, Height - 20f), scrollySpeed, Ease.Linear, 0f, 0f, color == null, color).Run()));
 	}

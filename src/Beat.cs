@@ -237,7 +237,7 @@ public class Beat : RDClass
 					}
 					if (!this.dontPlayMistakeSound)
 					{
-						this.scrConductor.PlayFeedback(GameSoundType.BigMistake, 1.25f, RDUtils.GetMixerGroup(mixerGroupName), 0.8f, this.player, false, false);
+						scrConductor.PlayFeedback(GameSoundType.BigMistake, 1.25f, RDUtils.GetMixerGroup(mixerGroupName), 0.8f, this.player, false, false);
 					}
 				}
 				this.game.FlashBorderFeedback(false, this.row);
@@ -457,7 +457,7 @@ public class Beat : RDClass
 		}
 		if (this.playerDrives7thBeat)
 		{
-			this.scrConductor.PlayImmediately(this.beatHitSound, this.beatHitSoundMultiplier, this.BeatSoundMixerGroup, 1f, 0f, false, false, false);
+			scrConductor.PlayImmediately(this.beatHitSound, this.beatHitSoundMultiplier, this.BeatSoundMixerGroup, 1f, 0f, false, false, false);
 		}
 		if (this.OnDestroyBeat != null)
 		{

@@ -418,7 +418,7 @@ public class CustomLevelSyringe : RDBase
 	public void PlayUnwrapAnimation()
 	{
 		this.boxBrokenAnimation.Play();
-		this.scrConductor.PlayImmediately("sndLibrarySyringeUnwrap", 1f, RDUtils.GetMixerGroup("CustomLevelSelect"), 1f, 0f, false, false, false);
+		scrConductor.PlayImmediately("sndLibrarySyringeUnwrap", 1f, RDUtils.GetMixerGroup("CustomLevelSelect"), 1f, 0f, false, false, false);
 		float num2 = 4f * this.boxBrokenAnimation.singleSpriteDuration;
 		Vector2 boxBrokenStartPos = this.boxBroken.anchoredPosition;
 		this.boxBroken.DOAnchorPosY(-130f, 0.5f, false).SetEase(Ease.InFlash).SetUpdate(true).SetDelay(num2).OnComplete(delegate

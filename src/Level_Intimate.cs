@@ -86,7 +86,7 @@ public class Level_Intimate : LevelBase
 		{
 			case 1:
 			{
-				if (RDClass.debugSettings.Debug)
+				if (debugSettings.Debug)
 				{
 					scrExecuteOnUpdate.Add(() =>
 					{

@@ -34,7 +34,7 @@ public class Level_Lofi : LevelBase
 			{
 				bool lightShouldBeOn = lights[i] == '1';
 				int j = i;
-				this.scrExecuteOnCertainBeat.Add(delegate()
+				scrExecuteOnCertainBeat.Add(delegate()
 				{
 					if (lightShouldBeOn)
 					{

@@ -122,7 +122,7 @@ public class Level_OrientalDubstep : LevelBase
                 this.room0.rowContainer.DOMoveY(0, 1f, false).SetEase(Ease.OutBack);
                 this.room0.rotatingVoxelMode = true;
                 this.room2.rotatingVoxelMode = false;
-                if (!LevelBase.game.reducedFlash)
+                if (!game.reducedFlash)
                 {
                     RDClass.Vfx.Flash(-1, 0.5f, 1f);
                 }

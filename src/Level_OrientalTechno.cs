@@ -142,8 +142,8 @@ public class Level_OrientalTechno : LevelBase
 		case 10:
 			break;
 		case 13:
-			this.LEDSign.status = "";
-			this.LEDSign.showMarginError = false;
+			LEDSign.status = "";
+			LEDSign.showMarginError = false;
 			this.game.rows[1].rowCountingVoiceEnabled = false;
 			if (GC.twoPlayerMode)
 			{
@@ -177,7 +177,7 @@ public class Level_OrientalTechno : LevelBase
 				}
 				base.AddBeat(1, 3.5f, 0.5f, SwingBeatType.Normal, 0f, 0f);
 				base.AddBeat(1, 7.5f, 0.5f, SwingBeatType.Normal, 0f, 0f);
-				this.scrExecuteOnCertainBeat.Add(delegate()
+				scrExecuteOnCertainBeat.Add(delegate()
 				{
 					if (!this.game.reducedFlash)
 					{
@@ -188,7 +188,7 @@ public class Level_OrientalTechno : LevelBase
 				}, 6.5f, null, false, false, LevelEventType.None);
 				break;
 			case 29:
-				this.scrExecuteOnCertainBeat.Add(delegate()
+				scrExecuteOnCertainBeat.Add(delegate()
 				{
 					if (!this.game.reducedFlash)
 					{
@@ -197,7 +197,7 @@ public class Level_OrientalTechno : LevelBase
 					RDClass.Vfx.scrollXMultiplier *= 1.2f;
 					RDClass.Vfx.scrollYMultiplier *= 1.4f;
 				}, 2.5f, null, false, false, LevelEventType.None);
-				this.scrExecuteOnCertainBeat.Add(delegate()
+				scrExecuteOnCertainBeat.Add(delegate()
 				{
 					if (!this.game.reducedFlash)
 					{
@@ -209,7 +209,7 @@ public class Level_OrientalTechno : LevelBase
 				base.AddBeat(1, 3.5f, 0.5f, SwingBeatType.Normal, 0f, 0f);
 				break;
 			case 31:
-				this.scrExecuteOnEveryHB.Add(new Action(this.BeatShake), -1);
+				scrExecuteOnEveryHB.Add(new Action(this.BeatShake), -1);
 				base.AddBeat(1, 1f, 0.5f, SwingBeatType.Normal, 0f, 0f);
 				this.game.DeleteRow(1, 6f, true, false);
 				break;
@@ -276,13 +276,13 @@ public class Level_OrientalTechno : LevelBase
 		case 4:
 			Narration.NarrateRowInfo(this.rows[1], NarrateInfoType.Connect, false, false, null, false, RDPlayer.AutoDetect, new int?(-1));
 			this.game.statusText.SetStatusText(RDString.Get("OrientalTechno.statusStart"), null, 4f, true, false);
-			this.scrExecuteOnCertainBeat.Add(delegate()
+			scrExecuteOnCertainBeat.Add(delegate()
 			{
 				Narration.NarrateRowInfo(this.rows[2], NarrateInfoType.Connect, false, false, null, false, RDPlayer.AutoDetect, new int?(-1));
 			}, 4f, null, false, false, LevelEventType.None);
 			return;
 		case 8:
-			this.scrExecuteOnCertainBeat.Add(delegate()
+			scrExecuteOnCertainBeat.Add(delegate()
 			{
 				this.game.StartCoroutine(this.OpenDoors());
 			}, this.gc.techno_openDoorsBeat, null, false, false, LevelEventType.None);
@@ -295,7 +295,7 @@ public class Level_OrientalTechno : LevelBase
 			base.NarrateDescription("OrientalTechno.desc2");
 			return;
 		case 12:
-			this.scrExecuteOnCertainBeat.Add(delegate()
+			scrExecuteOnCertainBeat.Add(delegate()
 			{
 				this.rowEnt1.transform.DOLocalMoveY(250f, this.gc.techno_rowFlyDuration, true).SetEase(this.gc.techno_rowFlyEase);
 				if (GC.twoPlayerMode)
@@ -304,7 +304,7 @@ public class Level_OrientalTechno : LevelBase
 				}
 				base.NarrateDescription("OrientalTechno.desc3");
 			}, this.gc.techno_rowFlyBeat, null, false, false, LevelEventType.None);
-			this.scrExecuteOnCertainBeat.Add(delegate()
+			scrExecuteOnCertainBeat.Add(delegate()
 			{
 				float time = this.conductor.crotchet * 2f;
 				this.game.StartCoroutine(this.PixelateAnimation(time));
@@ -356,11 +356,11 @@ public class Level_OrientalTechno : LevelBase
 			this.game.SetVisualSpeed(1f);
 			return;
 		case 30:
-			this.scrExecuteOnCertainBeat.Add(delegate()
+			scrExecuteOnCertainBeat.Add(delegate()
 			{
 				RDClass.Vfx.FadeOut(2f, -1);
 			}, 2f, null, false, false, LevelEventType.None);
-			this.scrExecuteOnCertainBeat.Add(delegate()
+			scrExecuteOnCertainBeat.Add(delegate()
 			{
 				for (int j = 0; j < 6; j++)
 				{
@@ -450,7 +450,7 @@ public class Level_OrientalTechno : LevelBase
 				this.rowEnt1.customPosition = false;
 				this.rowEnt1.transform.LocalMoveY(rowsCenter);
 			}
-			this.scrExecuteOnCertainBeat.Add(delegate()
+			scrExecuteOnCertainBeat.Add(delegate()
 			{
 				TweenerCore<float, float, FloatOptions> tween = DOTween.To(() => rowsCenter, delegate(float r)
 				{
@@ -487,7 +487,7 @@ public class Level_OrientalTechno : LevelBase
 			this.room0.wavyRowsFrequency = 5.0010004f;
 			this.tkCam.clearFlags = CameraClearFlags.Depth;
 			this.fallingStars = RDClass.Vfx.AddBg("OrientalTechno/4", -1f, -2f, false, 0);
-			this.scrExecuteOnEveryHB.Add(delegate()
+			scrExecuteOnEveryHB.Add(delegate()
 			{
 				this.CycleFallingStarsColor();
 			}, -1);

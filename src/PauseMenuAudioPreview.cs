@@ -310,7 +310,7 @@ public static class PauseMenuAudioPreview
     {
         if (soundToPlay == string.Empty) return null;
         return audioSources.RDAdd(scrConductor.PlayImmediately(soundToPlay, volume, RDUtils.GetMixerGroup(mixerPath),
-            pitch: pitch, pan: pan, autoRecycle: false, armUnitask: true));
+            pitch: pitch, pan: pan, ignoreListenerPause: false, levelEditor: true));
     }
 
     private static void PlayGarveRixs(string soundToPlay = "", bool is2P = false, float pan = 0)

@@ -75,7 +75,7 @@ public class RDBossStageText : RDBase
 	{
 		RDBaseDllDummy.printem("boo!");
 		glitchPhase = 2;
-		scrConductor.PlayImmediately("sndInsomniacError", 1f, RDUtils.GetMixerGroup("LevelCutscene"), 1f, 0f, isCJ: false, forceIntoAdLib: true, playImmortalSounds: false);
+		scrConductor.PlayImmediately("sndInsomniacError", 1f, RDUtils.GetMixerGroup("LevelCutscene"), 1f, 0f, false, true, false);
 		Image overlay = scnGame.instance.frontOfAllOverlay;
 		overlay.gameObject.SetActive(value: true);
 		overlay.color = new Color(1f, 1f, 1f, 0f);

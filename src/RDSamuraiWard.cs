@@ -79,7 +79,7 @@ public class RDSamuraiWard : RDBase
 		ToggleLanternPositions(enabled: true, fast: false);
 	}
 
-	public void ToggleLanternPositions(bool enabled, bool fast)
+	public void ToggleLanternPositions(bool enabled, bool fast = false)
 	{
 		MoveLanterns(enabled, fast ? fastLanternsDuration : showLanternsDuration, fast ? fastLanternsEase : showLanternsEase);
 	}

@@ -219,12 +219,12 @@ public class RowEntity : InvisibleEntity
 		{
 			if (rdwave.usesMultiPulse)
 			{
-				this.AddWaveRenderer(rdwave.multiPulse_PulseRenderer);
-				this.AddWaveRenderer(rdwave.multiPulse_PolygonRenderer);
+				AddWaveRenderer(rdwave.multiPulse_PulseRenderer);
+				AddWaveRenderer(rdwave.multiPulse_PolygonRenderer);
 			}
 			else
 			{
-				this.AddWaveRenderer(rdwave.waveRenderer);
+				AddWaveRenderer(rdwave.waveRenderer);
 			}
 		}
 		void AddWaveRenderer(RDWaveRenderer rend)

@@ -348,32 +348,32 @@ public class scnBase : RDBase
 
     public void PlayHammerSound(string group = "InterfaceSoundsParent", float pitch = 1f)
     {
-        scrConductor.PlayImmediately("sndHammer", 0.8f, RDUtils.GetMixerGroup(group), pitch, 0f, idle: false,
-            mute: false, enableSFX: false);
+        scrConductor.PlayImmediately("sndHammer", 0.8f, RDUtils.GetMixerGroup(group), pitch, 0f, false,
+            false, false);
     }
 
     public void PlayCursorSound(string group = "InterfaceSoundsParent", float pitch = 1f)
     {
-        scrConductor.PlayImmediately("sndPagerCursorMove", 1f, RDUtils.GetMixerGroup(group), pitch, 0f, idle: false,
-            mute: false, enableSFX: false);
+        scrConductor.PlayImmediately("sndPagerCursorMove", 1f, RDUtils.GetMixerGroup(group), pitch, 0f, false,
+            false, false);
     }
 
     public void PlayButtonSound(string group = "InterfaceSoundsParent", float pitch = 1f)
     {
-        scrConductor.PlayImmediately("sndPagerButton", 1f, RDUtils.GetMixerGroup(group), pitch, 0f, idle: false,
-            mute: false, enableSFX: false);
+        scrConductor.PlayImmediately("sndPagerButton", 1f, RDUtils.GetMixerGroup(group), pitch, 0f, false,
+            false, false);
     }
 
     public void PlayValueSound(string group = "InterfaceSoundsParent", float pitch = 1f)
     {
-        scrConductor.PlayImmediately("sndPagerValue", 1f, RDUtils.GetMixerGroup(group), pitch, 0f, idle: false,
-            mute: false, enableSFX: false);
+        scrConductor.PlayImmediately("sndPagerValue", 1f, RDUtils.GetMixerGroup(group), pitch, 0f, false,
+            false, false);
     }
 
     public void PlayBorderSound(string group = "InterfaceSoundsParent", float pitch = 1f)
     {
         scrConductor.PlayImmediately("sndPagerCursorBorder", 1f, RDUtils.GetMixerGroup(group), pitch, 0f,
-            idle: false, mute: false, enableSFX: false);
+            false, false, false);
     }
 
     public void PlayTypingSound(string group = "InterfaceSoundsParent")

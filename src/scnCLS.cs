@@ -2035,7 +2035,7 @@ public class scnCLS : scnBase {
 
 	public AudioSource CLSPlaySound(string sound = "sndMenuPop", float volume = 1f, string groupPath = "CustomLevelSelect", float pitch = 1f, float pan = 0f)
 	{
-		return scrConductor.PlayImmediately(sound, volume, RDUtils.GetMixerGroup(groupPath), pitch, pan, stopRunning: false, disallowOverlap: true);
+		return scrConductor.PlayImmediately(sound, volume, RDUtils.GetMixerGroup(groupPath), pitch, pan, false, true);
 	}
 
 	public void NarrateWardName(bool fullContext = false)

@@ -398,12 +398,12 @@ public class scnDemoLevels : scnBase {
 			float v = 0;
 			if(RDInput.leftPress) {
 				DOVirtual.DelayedCall(v, () => { 
-					scrConductor.PlayImmediately("sndMenuSquelch", rdmixer: RDUtils.GetMixerGroup("StoryLevelSelect"));
+					scrConductor.PlayImmediately("sndMenuSquelch", group: RDUtils.GetMixerGroup("StoryLevelSelect"));
 					LeftOrRightWasPressed(-1);
 				});
 			} else if(RDInput.rightPress) {
 				DOVirtual.DelayedCall(v, () => { 
-					scrConductor.PlayImmediately("sndMenuSquelch", rdmixer: RDUtils.GetMixerGroup("StoryLevelSelect"));
+					scrConductor.PlayImmediately("sndMenuSquelch", group: RDUtils.GetMixerGroup("StoryLevelSelect"));
 					LeftOrRightWasPressed(1);
 				});
 			}
@@ -492,7 +492,7 @@ public class scnDemoLevels : scnBase {
 
 		isTransitioning = true;
 
-		scrConductor.PlayImmediately("sndMenuSelect", rdmixer: RDUtils.GetMixerGroup("StoryLevelSelect"));
+		scrConductor.PlayImmediately("sndMenuSelect", group: RDUtils.GetMixerGroup("StoryLevelSelect"));
 
 		foreground.gameObject.SetActive(true);
 		foreground.color = Color.white;

@@ -541,7 +541,7 @@ public class scnExpoMenu : scnBase
 				{
                     if (levels1p[i] != "sleevePaint" && levels1p[i] != "rhythmWeightlifter")
                     {
-                        Persistence.SetLevelRank(levels1p[i], Rank.perfected);
+                        Persistence.SetLevelRank(levels1p[i], Rank.Perfect);
                     }
 				}
 				scnBase.GoToScene("scnExpoMenu");
@@ -924,10 +924,10 @@ public class scnExpoMenu : scnBase
 		var levelRank = Persistence.GetLevelRank(levelArray[level]);
 		if (scnBase.isBooth)
 		{
-			levelRank = Rank.perfected;
+			levelRank = Rank.Perfect;
 		}
 		string str;
-		if (levelRank == Rank.perfected)
+		if (levelRank == Rank.Perfect)
 		{
 			str = "perfect";
 		}

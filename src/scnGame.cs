@@ -2557,31 +2557,31 @@ public class scnGame : scnBase, IRequiredControllerPrompt
 
 		if (currentLevel.shouldJyiSayOneshot)
 		{
-			conductor.PlayBeat("sndJyi - RDGS_Get", getTime, pitchParameter: 1f, mixer: oneshotVoiceGroup);
-			conductor.PlayBeat("sndJyi - RDGS_Set", setTime, pitchParameter: 1f, mixer: oneshotVoiceGroup);
+			conductor.PlayBeat("sndJyi - RDGS_Get", getTime, minPitch: 1f, mixerGroup: oneshotVoiceGroup);
+			conductor.PlayBeat("sndJyi - RDGS_Set", setTime, minPitch: 1f, mixerGroup: oneshotVoiceGroup);
 		}
 
-		conductor.PlayBeat("sndClickMid", getTime, pitchParameter: 1f, mixer: oneshotClicksGroup);
-		conductor.PlayBeat("sndClickMid", setTime, pitchParameter: 1f, mixer: oneshotClicksGroup);
+		conductor.PlayBeat("sndClickMid", getTime, minPitch: 1f, mixerGroup: oneshotClicksGroup);
+		conductor.PlayBeat("sndClickMid", setTime, minPitch: 1f, mixerGroup: oneshotClicksGroup);
 
 		if (sayGo)
 		{
 			if (currentLevel.shouldJyiSayOneshot)
 			{
-				conductor.PlayBeat("sndJyi - RDGS_Go", goTime, pitchParameter: 1f, mixer: oneshotVoiceGroup);
+				conductor.PlayBeat("sndJyi - RDGS_Go", goTime, minPitch: 1f, mixerGroup: oneshotVoiceGroup);
 			}
 
-			conductor.PlayBeat("sndClickHi", goTime, pitchParameter: 1f, mixer: oneshotClicksGroup);
+			conductor.PlayBeat("sndClickHi", goTime, minPitch: 1f, mixerGroup: oneshotClicksGroup);
 		}
 
 		if (sayReady)
 		{
 			if (currentLevel.shouldJyiSayOneshot)
 			{
-				conductor.PlayBeat("sndJyi - RDGS_Ready", readyTime, pitchParameter: 1f, mixer: oneshotVoiceGroup);
+				conductor.PlayBeat("sndJyi - RDGS_Ready", readyTime, minPitch: 1f, mixerGroup: oneshotVoiceGroup);
 			}
 
-			conductor.PlayBeat("sndClickLow", readyTime, pitchParameter: 1f, mixer: oneshotClicksGroup);
+			conductor.PlayBeat("sndClickLow", readyTime, minPitch: 1f, mixerGroup: oneshotClicksGroup);
 		}
 
 		var beepPeriod = setBeat - getBeat;

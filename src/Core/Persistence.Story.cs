@@ -111,6 +111,7 @@ public static partial class Persistence
 	public static bool GetPaigeEnding() => slot.GetBool("paigeEnding", false);
 	public static void SetPaigeEnding(bool v) => slot.Set("paigeEnding", v);
 	public static bool GetIanDesktopLogin() => slot.GetBool("ianDesktopLogin", false);
+	public static void SetIanDesktopLogin(bool v) => slot.Set("ianDesktopLogin", v);
 
 	// Cutscenes seen
 	public static bool GetPlayedPassedLevelCutscene() => slot.GetBool("played.passedLevelCutscene", false);

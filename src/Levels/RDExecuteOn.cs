@@ -104,7 +104,7 @@ public class scrExecuteOnCertainBeat
 
 	// The beat counts crotchets from the start of the bar prepared last; disobeyBoss runs it an output latency early;
 	// onTop runs it before the others due at the same time.
-	public static scrExecuteOnCertainBeat Add(Action action, float beat, string debugData = null, bool disobeyBoss = false, bool onTop = false, LevelEventType type = LevelEventType.None)
+	public static scrExecuteOnCertainBeat Add(Action action, float beat = 0f, string debugData = null, bool disobeyBoss = false, bool onTop = false, LevelEventType type = LevelEventType.None)
 	{
 		scrConductor conductor = scrConductor.instance;
 		scrExecuteOnCertainBeat item = new scrExecuteOnCertainBeat();

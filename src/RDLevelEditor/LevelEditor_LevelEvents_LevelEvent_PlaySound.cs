@@ -53,8 +53,8 @@ namespace RDLevelEditor
             RunOnBeat(() =>
             {
                 float time = conductor.BeatToTime(beat - 1);
-                conductor.PlayBeat(soundData.conductorFilename, pitchOffset: soundData.pitchPercentage * levelSpeed, pitchScale: soundData.pitchPercentage * levelSpeed, panStereo: soundData.panPercentage, volume: soundData.volumePercentage,
-                    mixerGroup: RDUtils.GetMixerGroup(GetMixerPath()), gotoTime: time);
+                conductor.PlayBeat(soundData.conductorFilename, minPitch: soundData.pitchPercentage * levelSpeed, maxPitch: soundData.pitchPercentage * levelSpeed, pan: soundData.panPercentage, volume: soundData.volumePercentage,
+                    mixerGroup: RDUtils.GetMixerGroup(GetMixerPath()), when: time);
             });
         }
         public string GetMixerPath() => customSoundType switch

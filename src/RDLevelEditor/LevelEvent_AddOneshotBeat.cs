@@ -294,7 +294,7 @@ namespace RDLevelEditor
 						if (countBeat < 0f && countBeat >= -1f)
 							countBeat = 0f;
 
-						this.scrExecuteOnCertainBeat.Add(() =>
+						scrExecuteOnCertainBeat.Add(() =>
 						{
 							r.ent.targetCharacterRowEnt.subdivisionSpotlightController.DoSubdiv(
 								this.bar, this.beat, this.subdivisions);
@@ -382,7 +382,7 @@ namespace RDLevelEditor
 									
 									int subdivIndex = i;
 									
-									this.scrExecuteOnCertainBeat.Add(() => 
+									scrExecuteOnCertainBeat.Add(() => 
 									{
 										rowEnt.targetCharacterRowEnt.subdivisionSpotlightController.AdvanceSubdiv(bar, beat, subdivIndex);
 									}, subdivBeatMajor + this.actualDelay + this.tick + this.boomOffset);
@@ -397,7 +397,7 @@ namespace RDLevelEditor
 
 							if (this.pulseType == OneshotPulseType.Square)
 							{
-								this.scrExecuteOnCertainBeat.Add(() =>
+								scrExecuteOnCertainBeat.Add(() =>
 								{
 									rowEnt.targetCharacterRowEnt.subdivisionSpotlightController.AdvanceSubdiv(bar, beat, 0);
 								}, this.actualDelay + this.tick + this.boomOffset);
@@ -410,7 +410,7 @@ namespace RDLevelEditor
 								? (this.tick * (1f - (1f / subdivisions)))
 								: 0f;
 
-							this.scrExecuteOnCertainBeat.Add(() =>
+							scrExecuteOnCertainBeat.Add(() =>
 							{
 								float interval = this.conductor.DurationBeatsToTime(this.beat, this.interval - subdivOffset);
 								rowEnt.oneshotRowController.PlaySkipshotAnimation(interval);

@@ -173,7 +173,7 @@ namespace RDLevelEditor
             conductor.PlayBeat(sound, when: triggerTime, volume: _row.syncoVolume * _row.rowSoundVolMultiplier,
                 mixerGroup: RDUtils.GetMixerGroup("CuesoundsParent"), minPitch: _row.syncoPitch * _row.rowSoundMinPitch, 
                 maxPitch: _row.syncoPitch * _row.rowSoundMaxPitch, 
-                pan: _row.rowSoundPanAdjustedFor2P, angleOffset: 0f, limit: true, loop: false);
+                pan: _row.rowSoundPanAdjustedFor2P, offset: 0f, useSoundOffset: true, applyGlobalPanning: false);
         }
     }
 }

@@ -42,7 +42,7 @@ public class Background : RDBase
 	public FollowBeatType followBeat;
 	public Vector2 scrollOffset;
 	public float bobOffset;
-	float animTime;
+	public float animTime;
 	Tween fade;
 
 	public bool visible
@@ -50,8 +50,6 @@ public class Background : RDBase
 		get => gameObject.activeSelf;
 		set => gameObject.SetActive(value);
 	}
-
-	public int currentFrame => frames.Length == 0 ? 0 : frames[Mathf.Min(frames.Length - 1, loopAnimation ? (int)(animTime * fps) % frames.Length : (int)(animTime * fps))];
 
 	public static Background Create(string name, Transform parent, int room)
 	{

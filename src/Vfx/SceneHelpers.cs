@@ -114,13 +114,11 @@ public class RDParticleSystem : RDBase
 	}
 }
 
-// Image effect: the picture drawn in blocks `time` pixels wide (0: off).
+// Image effect: the picture drawn in blocks, coarser as `time` grows (0: off).
 public class RDImageEffectPixelate : MonoBehaviour
 {
 	public Camera referenceCamera;
 	public float time;
-
-	public int blockSize => Mathf.Max(1, Mathf.RoundToInt(Mathf.Pow(2f, time)));
 }
 
 // Image effect: the picture's hue turned by `Hue` (0..1 of the colour wheel).
@@ -313,15 +311,15 @@ public class Perspective2DSprite : MonoBehaviour
 	}
 
 	// Hops to the target in `jumps` arcs of the given height.
-	public Tween DOJump(Vector3 target, float height, int jumps, float duration)
+	public Sequence DOJump(Vector3 target, float height, int jumps, float duration)
 	{
 		Vector3 start = position;
 		int n = Mathf.Max(1, jumps);
-		return DOVirtual.Float(0f, 1f, duration, t =>
+		return DOTween.Sequence().Append(DOVirtual.Float(0f, 1f, duration, t =>
 		{
 			float arc = t * n % 1f;
 			position = Vector3.LerpUnclamped(start, target, t) + Vector3.up * (height * 4f * arc * (1f - arc));
-		});
+		}));
 	}
 }
 
@@ -365,10 +363,8 @@ public class RDTiledBackground : RDBase
 	public Vector2 speed, offset;
 	public float fps, interval = 1f, offsetBeat;
 	public bool scroll = true;
-	float animTime;
+	public float animTime;
 	Tween colorTween;
-
-	public Texture2D currentTexture => textures.Length == 0 ? null : textures[(int)(animTime * fps) % textures.Length];
 
 	public void Show(Texture2D[] textures, ContentMode contentMode, FilterMode filterMode, Color color, RDSortingLayer layer, int sortingOrder = 0,
 		Vector2 speed = default, float fps = 0f, float duration = 0f, Ease easeType = Ease.Linear, bool animType = true, bool resetOffset = false, float interval = 1f, float offsetBeat = 0f)

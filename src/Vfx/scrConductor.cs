@@ -115,13 +115,14 @@ public class scrConductor : RDBase
 
 	public int crotchetsPerBar
 	{
-		get => next.crotchets;
+		get => crotchets;
 		set { crotchets = value; if (Editable) next.crotchets = value; }
 	}
 
 	int crotchets = 8;
 
-	bool Editable => inPrebar || !running;
+	// The bar being prepared can still change until it begins.
+	bool Editable => inPrebar || !running || audioPos < next.start;
 
 	public float unscaledCrotchet => 60f / bpm;
 	public float crotchet => unscaledCrotchet / RDTime.speed;
@@ -154,8 +155,7 @@ public class scrConductor : RDBase
 	public void Awake()
 	{
 		if (_instance != null && _instance != this) { Destroy(gameObject); return; }
-		_instance = this;
-		DontDestroyOnLoad(gameObject);
+		_instance = this; // one per scene: a new scene starts its bars from 1
 		clock = AudioSettings.dspTime;
 		LoadSavedAudioSettings();
 	}
@@ -204,7 +204,7 @@ public class scrConductor : RDBase
 			{
 				lastBeatIndex = index;
 				onBeat = true;
-				scnBase.instance?.OnBeat();
+				if (scnCurrent != null) scnCurrent.OnBeat();
 			}
 		}
 		RunExecutes(now);
@@ -251,9 +251,8 @@ public class scrConductor : RDBase
 		audiosourcesFromPlayBeat.RemoveAll(s => s == null);
 		audiosourcesFromPlayBeatPrevBar = new List<AudioSource>(audiosourcesFromPlayBeat);
 		inPrebar = true;
-		try { scnBase.instance?.OnPreBar(); }
-		finally { inPrebar = false; }
-		bpm = next.endBpm;
+		try { if (scnCurrent != null) scnCurrent.OnPreBar(); }
+		finally { inPrebar = false; bpm = next.endBpm; }
 	}
 
 	void BeginBar(Bar bar)
@@ -268,26 +267,31 @@ public class scrConductor : RDBase
 			currentSong.time = Mathf.Max(0f, currentSong.time - (float)(bar.rewind * currentSong.pitch));
 			startOfSong += bar.rewind;
 		}
-		scnBase.instance?.OnNewBar();
+		if (scnCurrent != null) scnCurrent.OnNewBar();
 	}
 
-	// Sets the tempo from the next bar not yet laid out (the one being prepared, inside a pre-bar); clearBPMChanges drops that bar's tempo changes.
+	// Sets the tempo from the next bar that has not begun; clearBPMChanges drops that bar's tempo changes.
 	public void SetBPM(float newBpm, bool clearBPMChanges = false)
 	{
 		bpm = newBpm;
 		if (!Editable) return;
 		next.bpm = newBpm;
 		if (clearBPMChanges) next.changes.Clear();
+		if (!inPrebar) bpm = next.endBpm;
 	}
 
-	// A tempo change at a beat (0-based) of the bar being prepared.
+	// A tempo change at a beat (0-based) of the next bar that has not begun.
 	public void AddBPMChange(float beat, float newBpm, bool replaceSameBeat = true)
 	{
 		if (!Editable) { bpm = newBpm; return; }
-		if (beat <= 0f) { next.bpm = newBpm; if (!replaceSameBeat) return; }
-		if (replaceSameBeat) next.changes.RemoveAll(c => Mathf.Approximately(c.x, beat));
-		int i = next.changes.FindIndex(c => c.x > beat);
-		next.changes.Insert(i < 0 ? next.changes.Count : i, new Vector2(beat, newBpm));
+		if (beat <= 0f) next.bpm = newBpm;
+		else
+		{
+			if (replaceSameBeat) next.changes.RemoveAll(c => Mathf.Approximately(c.x, beat));
+			int i = next.changes.FindIndex(c => c.x > beat);
+			next.changes.Insert(i < 0 ? next.changes.Count : i, new Vector2(beat, newBpm));
+		}
+		if (!inPrebar) bpm = next.endBpm;
 	}
 
 	// Seconds from the start of the bar being prepared to a beat of it (0-based); unscaled: at normal speed.
@@ -334,6 +338,7 @@ public class scrConductor : RDBase
 		double at = startOfNextBar - SoundOffset(song) / truePitch;
 		AudioSource source = AudioManager.Play(song, ToDsp(at), volume, rdmixer, truePitch, pan);
 		if (source == null) return null;
+		source.SetScheduledStartTime(ToDsp(at));
 		source.loop = loop;
 		source.mute = mutedSong;
 		songs.RemoveAll(s => s == null);
@@ -405,7 +410,9 @@ public class scrConductor : RDBase
 		double at = useSoundOffset ? time - SoundOffset(snd) / Mathf.Max(pitch, 0.01f) : time;
 		AudioSource source = AudioManager.Play(snd, ToDsp(at), volume, group, pitch, pan, 0f, ignoreListenerPause);
 		lastScheduledTime = at;
-		if (source != null && register)
+		if (source == null) return null;
+		source.SetScheduledStartTime(ToDsp(at)); // DSP time runs on while the source is made: pin the start again
+		if (register)
 		{
 			audiosourcesFromPlayBeat.Add(source);
 			audioStartTimesFromPlayBeat[source] = at;

@@ -115,7 +115,6 @@ public class scrVfxControl : RDBase
 	{
 		if (_instance != null && _instance != this) { Destroy(gameObject); return; }
 		_instance = this;
-		DontDestroyOnLoad(gameObject);
 		flashIntensity = Persistence.GetFlashIntensity() * 0.01f;
 		backgroundDimming = Persistence.GetBackgroundDimming() * 0.01f;
 	}
@@ -237,7 +236,7 @@ public class scrVfxControl : RDBase
 		foreach (RDCamera cam in Cameras(room))
 		{
 			cam.ClearRotateShake();
-			cam.rotateShake = cam.transform.DOShakeRotation(duration, new Vector3(0f, 0f, strength).z);
+			cam.rotateShake = cam.transform.DOShakeRotation(duration, strength);
 		}
 	}
 

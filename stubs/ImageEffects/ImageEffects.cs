@@ -22,7 +22,7 @@ public class VideoBloom : MonoBehaviour
 	public enum BlendingMode { Add, Screen }
 
 	public float masterAmount = 1f;
-	public float Threshold, KernelSize, MediumKernelScale = 1f;
+	public float Threshold, KernelSize, MediumKernelScale = 1f, LargeKernelScale = 1f;
 	public Color Tint = Color.white;
 	public bool HighQuality = true;
 

@@ -1,3 +1,5 @@
+// LevelEventControl_Action names BackgroundType _BackgroundType.
+global using _BackgroundType = BackgroundType;
 using RDLevelEditor;
 using UnityEngine;
 

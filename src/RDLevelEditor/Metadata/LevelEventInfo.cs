@@ -202,15 +202,19 @@ public class LevelEventInfo
 	public bool usesRow => attribute.defaultRow != LevelEvent_Base.InvalidRow;
 	public bool showsRowControl => usesRow && attribute.usesBar;
 
-	// Events whose attribute uses the short form, which carries no default row, but that act on a row (sprites on theirs).
+	// What the short form of the attribute leaves unsaid: the events that act on a row (a sprite's row is its place in the
+	// list), and the rooms of those that use some.
 	static readonly string[] rowEvents = { "MoveRow", "HideRow", "ReorderRow", "ChangeCharacter", "NarrateRowInfo",
 		"PulseFreeTimeBeat", "AddOneshotBeat", "SetBeatSound", "MakeSprite" };
+	static readonly Dictionary<string, RoomsUsage> roomEvents = new Dictionary<string, RoomsUsage>
+		{ ["MakeSprite"] = RoomsUsage.OneRoom, ["MaskRoom"] = RoomsUsage.ManyRooms };
 
 	public LevelEventInfo(Type type, LevelEventInfoAttribute attribute)
 	{
 		this.attribute = attribute;
-		if (!usesRow && rowEvents.Contains(type.Name["LevelEvent_".Length..]))
-			attribute.defaultRow = 0;
+		string name = type.Name["LevelEvent_".Length..];
+		if (!usesRow && rowEvents.Contains(name)) attribute.defaultRow = 0;
+		if (attribute.roomsUsage == RoomsUsage.NotUsed && roomEvents.TryGetValue(name, out RoomsUsage rooms)) attribute.roomsUsage = rooms;
 		propertiesInfo = BasePropertyInfo.ForType(type).ToList();
 	}
 }

@@ -216,12 +216,21 @@ namespace RDLevelEditor
 			if (type == typeof(string[])) return RDEditorUtils.DecodeStringArray(value);
 			if (type == typeof(Float2[])) return RDEditorUtils.DecodeFloat2Array(value);
 			if (type == typeof(SoundDataStruct[])) return ((List<object>)value).Select(SoundDataStruct.Decode).ToArray();
+			if (type.IsArray && type.GetElementType().IsEnum)
+			{
+				var items = (List<object>)value;
+				var element = new EnumPropertyInfo(propertyInfo, type.GetElementType());
+				Array array = Array.CreateInstance(element.enumType, items.Count);
+				for (int i = 0; i < items.Count; i++) array.SetValue(element.Decode(items[i]), i);
+				return array;
+			}
 			// A struct with named static values (TilingType): the value of that name.
 			return type.GetField(value.ToString(), BindingFlags.Public | BindingFlags.Static)?.GetValue(null) ?? Activator.CreateInstance(type);
 		}
 
 		public override string Encode(string key, object value, bool isLastKey = false) => value switch
 		{
+			Array array when type.GetElementType().IsEnum => List(key, array.Cast<object>().Select(e => "\"" + e + "\""), isLastKey),
 			Float2 float2 => RDEditorUtils.EncodeFloat2(key, float2, isLastKey),
 			Vector2 vector => RDEditorUtils.EncodeVector2(key, vector, isLastKey),
 			int[] ints => RDEditorUtils.EncodeIntArray(key, ints, isLastKey),

@@ -1,0 +1,9 @@
+namespace RDLevelEditor
+{
+	public partial class scnEditor
+	{
+		// Opening a level clears the song clip, except in the marketplace preview, which this build never enters.
+		public bool marketplaceMode;
+		public RDAudioClip song;
+	}
+}

@@ -13,6 +13,7 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			var so = (ScriptableObject)Activator.CreateInstance(type, true);
+			AssetSerializer.FillDefaults(so);
 			Created(so);
 			return so;
 		}
@@ -66,6 +67,8 @@ namespace UnityEngine
 				foreach (string ext in textExtensions)
 					if (File.Exists(full + ext)) { found = new TextAsset(File.ReadAllBytes(full + ext)); break; }
 			}
+			if (found == null && typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance) && File.Exists(full + ".asset")) found = AssetSerializer.LoadAsset(full + ".asset", systemTypeInstance);
+			if (found == null && systemTypeInstance.IsAssignableFrom(typeof(GameObject)) && File.Exists(full + ".prefab")) found = AssetSerializer.LoadPrefab(full + ".prefab");
 			if (found == null && loaders.TryGetValue(systemTypeInstance, out Func<string, Object> exact)) found = exact(full);
 			if (found == null)
 				foreach (KeyValuePair<Type, Func<string, Object>> l in loaders)

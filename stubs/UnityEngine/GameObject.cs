@@ -71,6 +71,7 @@ namespace UnityEngine
 				foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
 					if (t != null && GetComponent(t) == null) AddComponent(t);
 			var c = (Component)Activator.CreateInstance(type, true);
+			AssetSerializer.FillDefaults(c);
 			Attach(c);
 			Loop.Added(c);
 			return c;

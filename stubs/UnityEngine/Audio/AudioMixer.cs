@@ -1,8 +1,7 @@
-// Stand-in for UnityEngine.Audio.AudioMixer and AudioMixerGroup: the group tree (read from a Unity .mixer asset) and the parameter values; nothing is mixed.
+// Stand-in for UnityEngine.Audio.AudioMixer and AudioMixerGroup: the group tree (read from a .mixer file beside the program) and the parameter values; nothing is mixed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 
 namespace UnityEngine.Audio
 {
@@ -26,31 +25,12 @@ namespace UnityEngine.Audio
 
 		public bool ClearFloat(string name) => values.Remove(name);
 
-		// Reads the groups of a .mixer asset (Unity's YAML): each AudioMixerGroupController's name and children, from the master group down.
-		internal static AudioMixer Parse(string yaml, string name)
+		// Reads a mixer's groups: one group path per line (Master/Music/MenuMusic); '#' starts a comment.
+		internal static AudioMixer Parse(string text, string name)
 		{
-			var names = new Dictionary<string, string>();
-			var children = new Dictionary<string, List<string>>();
-			string master = null;
-			foreach (string doc in Regex.Split(yaml, @"^--- !u!\d+ &", RegexOptions.Multiline).Skip(1))
-			{
-				string id = doc.Substring(0, doc.IndexOfAny(new[] { ' ', '\r', '\n' }));
-				if (doc.Contains("\nAudioMixerController:")) master = Regex.Match(doc, @"m_MasterGroup: \{fileID: (-?\d+)").Groups[1].Value;
-				if (!doc.Contains("\nAudioMixerGroupController:")) continue;
-				names[id] = Regex.Match(doc, @"m_Name: (.*)").Groups[1].Value.Trim();
-				var list = Regex.Match(doc, @"m_Children:\s*\n((?:\s*- \{fileID: -?\d+\}.*\n?)*)").Groups[1].Value;
-				children[id] = Regex.Matches(list, @"fileID: (-?\d+)").Select(m => m.Groups[1].Value).ToList();
-			}
 			var mixer = new AudioMixer { name = name };
-			void Add(string id, string parent)
-			{
-				if (!names.TryGetValue(id, out string n)) return;
-				string path = parent == null ? n : parent + "/" + n;
-				mixer.groups.Add(new AudioMixerGroup { name = n, path = path, audioMixer = mixer });
-				foreach (string c in children[id]) Add(c, path);
-			}
-			if (master != null) Add(master, null);
-			else foreach (string id in names.Keys.Where(k => !children.Values.Any(l => l.Contains(k))).ToList()) Add(id, null);
+			foreach (string line in text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && l[0] != '#'))
+				mixer.groups.Add(new AudioMixerGroup { name = line.Substring(line.LastIndexOf('/') + 1), path = line, audioMixer = mixer });
 			return mixer;
 		}
 	}

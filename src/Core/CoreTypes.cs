@@ -8,6 +8,10 @@ using UnityEngine;
 public static class RDStartup
 {
 	public static string firstScene;
+
+	// The scene the program was started in (a developer may start straight in scnGame: scnGame.Awake).
+	[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+	static void RecordFirstScene() => firstScene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 	public static readonly Dictionary<Type, Dictionary<int, int>> levelDeathsAtBars = new Dictionary<Type, Dictionary<int, int>>();
 }
 

@@ -13,7 +13,8 @@ namespace UnityEngine
 		// True once Application.Quit was accepted; the host stops stepping then.
 		public static bool quitRequested => Application.quitRequested;
 
-		// Runs the [RuntimeInitializeOnLoadMethod] hooks (BeforeSceneLoad kinds first, AfterSceneLoad after the scene's Awake), then loads the scene.
+		// Loads the first scene, running the [RuntimeInitializeOnLoadMethod] hooks as Unity does: the early kinds first,
+		// BeforeSceneLoad once the scene is active but before its objects wake, AfterSceneLoad after their Awake.
 		public static void LoadFirstScene(string sceneName)
 		{
 			if (started) { SceneManager.LoadScene(sceneName); return; }
@@ -29,9 +30,9 @@ namespace UnityEngine
 						if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() is RuntimeInitializeOnLoadMethodAttribute r && m.GetParameters().Length == 0 && !t.ContainsGenericParameters)
 							hooks.Add((r.loadType, m));
 			}
-			RuntimeInitializeLoadType[] before = { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded, RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad };
+			RuntimeInitializeLoadType[] before = { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded, RuntimeInitializeLoadType.BeforeSplashScreen };
 			foreach (RuntimeInitializeLoadType kind in before) Run(hooks, kind);
-			SceneManager.LoadScene(sceneName);
+			SceneManager.LoadFirst(sceneName, () => Run(hooks, RuntimeInitializeLoadType.BeforeSceneLoad));
 			Run(hooks, RuntimeInitializeLoadType.AfterSceneLoad);
 		}
 

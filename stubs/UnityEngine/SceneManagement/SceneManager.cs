@@ -128,7 +128,10 @@ namespace UnityEngine.SceneManagement
 			}
 		}
 
-		static void Load(string name, LoadSceneMode mode)
+		// The first scene: the hooks run once it is the active scene, before its objects wake (Unity's BeforeSceneLoad).
+		internal static void LoadFirst(string name, Action beforeAwake) => Load(name, LoadSceneMode.Single, beforeAwake);
+
+		static void Load(string name, LoadSceneMode mode, Action beforeAwake = null)
 		{
 			var data = new Data { handle = ++lastHandle, name = name };
 			if (mode == LoadSceneMode.Single)
@@ -145,6 +148,7 @@ namespace UnityEngine.SceneManagement
 				Time.levelLoadTime = Time.time;
 				SetActiveScene(new Scene(data.handle));
 			}
+			beforeAwake?.Invoke();
 			var go = new GameObject(name, false);
 			AddRoot(go, data.handle);
 			Type script = FindScript(name);

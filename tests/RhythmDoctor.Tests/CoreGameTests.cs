@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.Loader;
+using RDLevelEditor;
+using RDTools;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace RhythmDoctor.Tests;
+
+// Keeps the game's save data of the test run out of the user's folders.
+static class TestDataFolder
+{
+	[ModuleInitializer]
+	internal static void Init()
+	{
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("RHYTHMDOCTOR_DATA")))
+			Environment.SetEnvironmentVariable("RHYTHMDOCTOR_DATA", Path.Combine(Path.GetTempPath(), "rd-tests-" + Guid.NewGuid().ToString("N")));
+	}
+}
+
+// A second start of the program: the game and the stand-ins loaded afresh (new statics), reading the same data folder.
+sealed class NextStart : IDisposable
+{
+	private readonly AssemblyLoadContext context = new AssemblyLoadContext("next start", isCollectible: true);
+	private readonly Assembly game;
+
+	public NextStart()
+	{
+		string dir = Path.GetDirectoryName(typeof(Persistence).Assembly.Location);
+		context.Resolving += (ctx, name) =>
+		{
+			string path = Path.Combine(dir, name.Name + ".dll");
+			return File.Exists(path) ? ctx.LoadFromAssemblyPath(path) : null;
+		};
+		game = context.LoadFromAssemblyPath(typeof(Persistence).Assembly.Location);
+	}
+
+	public object Call(string type, string method, object[] args = null)
+	{
+		args ??= Array.Empty<object>();
+		MethodInfo m = game.GetType(type).GetMethods(BindingFlags.Public | BindingFlags.Static)
+			.First(mi => mi.Name == method && mi.GetParameters().Length == args.Length && mi.GetParameters()
+				.Zip(args, (p, a) => a == null ? p.ParameterType.IsByRef : p.ParameterType.IsInstanceOfType(a)).All(ok => ok));
+		return m.Invoke(null, args);
+	}
+
+	public void Dispose() => context.Unload();
+}
+
+[Collection("Persistence")]
+public class CoreGameTests
+{
+	// A pause menu as the scene wires it, reduced to what changing one option touches.
+	static PauseModeContentArrows MenuOption(PauseContentName name, PauseModeName category)
+	{
+		// The game's constants asset (fonts, colours) is not in the repository: an empty one stands in for it.
+		FieldInfo constants = typeof(RDConstants).GetField("internalData", BindingFlags.NonPublic | BindingFlags.Static);
+		if (constants.GetValue(null) == null)
+		{
+			var data = ScriptableObject.CreateInstance<RDConstants>();
+			FontPack Pack() => new FontPack { vectorFont = new FontData(), pixelFont = new FontData(), flashFont = new FontData() };
+			data.latinFontPack = data.koreanFontPack = data.japaneseFontPack = data.chineseSimpFontPack = data.chineseTradFontPack = data.arabicFontPack = Pack();
+			constants.SetValue(null, data);
+		}
+		// Persistent managers of the first scene.
+		if (UnityEngine.Object.FindObjectOfType<Narration>() == null)
+		{
+			var narration = new GameObject("Narration").AddComponent<Narration>();
+			var narrationData = ScriptableObject.CreateInstance<NarrationData>();
+			narrationData.actions = new NarrationAction[0];
+			typeof(Narration).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(narration, narrationData);
+		}
+		// The audio source prefab is an asset too: a plain one stands in for it.
+		if (Singleton<AudioManager>.Instance.audioSourcePrefab == null)
+		{
+			var source = new GameObject("Audio Source");
+			source.AddComponent<AudioSource>();
+			Singleton<AudioManager>.Instance.audioSourcePrefab = source;
+		}
+		var menuObject = new GameObject("PauseMenu");
+		var menu = menuObject.AddComponent<PauseMenu>();
+		menu.detailDescription = new GameObject("Description").AddComponent<Text>();
+		menu.detailValue = new GameObject("Value").AddComponent<Text>();
+		menu.confirmationText = new GameObject("Confirmation").AddComponent<Text>();
+		var mode = menuObject.AddComponent<PauseMenuMode>();
+		mode.categories = new List<PauseMenuMode.Category> { new PauseMenuMode.Category(category, "", new List<PauseMenuContentData>()) };
+		typeof(PauseMenu).GetField("instantiatedModes", BindingFlags.NonPublic | BindingFlags.Instance)
+			.SetValue(menu, new Dictionary<PauseModeName, PauseMenuMode> { [menu.currentModeName] = mode });
+
+		var arrows = new GameObject(name.ToString()).AddComponent<PauseModeContentArrows>();
+		arrows.pauseMenu = menu;
+		arrows.valueText = new GameObject("ValueText").AddComponent<Text>();
+		arrows.leftArrow = new PauseModeContentArrows.Arrow { rect = new GameObject("Left").AddComponent<RectTransform>(), direction = -1 };
+		arrows.rightArrow = new PauseModeContentArrows.Arrow { rect = new GameObject("Right").AddComponent<RectTransform>(), direction = 1 };
+		arrows.canChangeContentValue = true;
+		arrows.contentData = new PauseMenuContentData { name = name, valueType = PauseContentValueType.Bool, trueText = "pauseMenu.on", falseText = "pauseMenu.off" };
+		return arrows;
+	}
+
+	[Fact]
+	public void SettingChangedInThePauseMenuIsReadBackByTheNextStart()
+	{
+		bool before = Persistence.GetTapsOnly();
+		PauseModeContentArrows arrows = MenuOption(PauseContentName.TapsOnly, PauseModeName.AccessibilitySettings);
+		arrows.contentData.SetStartValue(before, out _);
+
+		arrows.ChangeContentValue(before ? -1 : 1, false);
+
+		Assert.Equal(!before, Persistence.GetTapsOnly());
+		Assert.Equal(!before, scnGame.tapsOnly);
+		using var next = new NextStart();
+		Assert.Equal(!before, (bool)next.Call("Persistence", "GetTapsOnly"));
+	}
+
+	[Fact]
+	public void CalibrationPresetsAndStepsLandInPersistence()
+	{
+		RDCalibration.SetToPresets(true);
+		Persistence.GetCalibrationValues(out float v, out float i, out float iP2, out float latency);
+		Assert.Equal(RDCalibration.calibration_v, v);
+		Assert.Equal(RDCalibration.calibration_i, i);
+		Assert.Equal(RDCalibration.calibration_i_P2_internal, iP2);
+		Assert.Equal(RDCalibration.latency, latency);
+		if (Application.platform == RuntimePlatform.WindowsPlayer)
+		{
+			Assert.Equal(0.09f, v, 3);
+			Assert.Equal(0.12f, i, 3);
+		}
+		else
+			Assert.Equal(v + 0.03f, i, 3); // desktop: input = visual + 0.03 when slamming
+
+		RDCalibration.IncreaseCalibration();
+		RDCalibration.DecreaseCalibrationV();
+		RDCalibration.IncreaseLatency();
+		Persistence.GetCalibrationValues(out float v2, out float i2, out _, out float latency2);
+		Assert.Equal(i + 0.01f, i2, 4);
+		Assert.Equal(v - 0.01f, v2, 4);
+		Assert.Equal(latency + 0.1f, latency2, 4);
+
+		using var next = new NextStart();
+		object[] args = new object[4];
+		next.Call("Persistence", "GetCalibrationValues", args);
+		Assert.Equal(v2, (float)args[0]);
+		Assert.Equal(i2, (float)args[1]);
+		// Each start sets the audio latency to the platform's (RDCalibration.Setup).
+		Assert.Equal(scnBase.isMobile ? 1f : 0.6f, (float)args[3], 3);
+	}
+
+	[Fact]
+	public void FirstStartGivesCalibrationItsPlatformPresets()
+	{
+		string saved = Environment.GetEnvironmentVariable("RHYTHMDOCTOR_DATA");
+		Environment.SetEnvironmentVariable("RHYTHMDOCTOR_DATA", Path.Combine(Path.GetTempPath(), "rd-first-start-" + Guid.NewGuid().ToString("N")));
+		try
+		{
+			using var first = new NextStart();
+			object[] args = new object[4];
+			first.Call("Persistence", "GetCalibrationValues", args);
+			Assert.NotEqual((float)RDCalibration.NotSet, (float)args[0]);
+			Assert.Equal((float)args[0] + 0.03f, (float)args[1], 3);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("RHYTHMDOCTOR_DATA", saved);
+		}
+	}
+
+	[Fact]
+	public void LevelEventsInfoHoldsEveryLevelEventClass()
+	{
+		var eventClasses = typeof(LevelEvent_Base).Assembly.GetTypes()
+			.Where(t => t.Name.StartsWith("LevelEvent_") && !t.IsAbstract && t != typeof(LevelEvent_Base)
+				&& typeof(LevelEvent_Base).IsAssignableFrom(t))
+			.ToList();
+		Assert.NotEmpty(eventClasses);
+		foreach (Type t in eventClasses)
+		{
+			var type = Enum.Parse<LevelEventType>(t.Name.Substring("LevelEvent_".Length));
+			Assert.True(GC.levelEventsInfo.ContainsKey(type), t.Name + " is missing from GC.levelEventsInfo");
+		}
+		Assert.Equal(eventClasses.Count, GC.levelEventsInfo.Count);
+	}
+
+	[Fact]
+	public void LevelRanksKeepTheBestResultAndMarkFirstPasses()
+	{
+		Persistence.currentSlotIndex = 1;
+		Persistence.DeleteSlotData(1);
+		Assert.Equal(LevelState.NotAvailable, Persistence.GetStateFromLevel(Level.Lofi));
+		Persistence.SetLevelRank(Level.Lofi, (Rank)(-1), false);
+		Assert.Equal(LevelState.NotPassed, Persistence.GetStateFromLevel(Level.Lofi));
+		Persistence.SetLevelRank(Level.Lofi, Rank.A);
+		Assert.Equal(GameResult.LevelJustPassed, Persistence.GetGameResult());
+		Persistence.SetLevelRank(Level.Lofi, Rank.C);
+		Assert.Equal(Rank.A, Persistence.GetLevelRank(Level.Lofi));
+		Assert.True(Persistence.GetLevelRank(Level.Lofi).unlocksNightShift);
+		Persistence.Copy(1, 2, false);
+		Assert.Equal(Rank.A, Persistence.GetLevelRank(Level.Lofi, false, 2));
+
+		using var next = new NextStart();
+		Assert.Equal("A", next.Call("Persistence", "GetLevelRank", new object[] { "Lofi", false, 2 }).ToString());
+	}
+}

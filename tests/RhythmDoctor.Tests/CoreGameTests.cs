@@ -12,17 +12,6 @@ using UnityEngine.UI;
 
 namespace RhythmDoctor.Tests;
 
-// Keeps the game's save data of the test run out of the user's folders.
-static class TestDataFolder
-{
-	[ModuleInitializer]
-	internal static void Init()
-	{
-		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("RHYTHMDOCTOR_DATA")))
-			Environment.SetEnvironmentVariable("RHYTHMDOCTOR_DATA", Path.Combine(Path.GetTempPath(), "rd-tests-" + Guid.NewGuid().ToString("N")));
-	}
-}
-
 // A second start of the program: the game and the stand-ins loaded afresh (new statics), reading the same data folder.
 sealed class NextStart : IDisposable
 {

@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -12,5 +15,16 @@ public abstract class SceneTest
 	{
 		SceneManager.LoadScene("Test");
 		PlayerLoopHost.Step(Frame);
+	}
+}
+
+// Keeps the game's save data of the test run out of the user's folders.
+static class TestDataFolder
+{
+	[ModuleInitializer]
+	internal static void Init()
+	{
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("RHYTHMDOCTOR_DATA")))
+			Environment.SetEnvironmentVariable("RHYTHMDOCTOR_DATA", Path.Combine(Path.GetTempPath(), "rd-tests-" + Guid.NewGuid().ToString("N")));
 	}
 }

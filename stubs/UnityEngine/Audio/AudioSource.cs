@@ -110,9 +110,8 @@ namespace UnityEngine
 
 	public static class AudioSettings
 	{
-		static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-
-		public static double dspTime => clock.Elapsed.TotalSeconds;
+		// The output's clock: the frame clock the sources play on (no device here; frames may be stepped faster than real time).
+		public static double dspTime => Time.unscaledTime;
 		public static int outputSampleRate => 48000;
 
 		public static void GetDSPBufferSize(out int bufferLength, out int numBuffers) { bufferLength = 1024; numBuffers = 4; }

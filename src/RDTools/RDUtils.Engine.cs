@@ -8,6 +8,13 @@ namespace RDTools
 	// Extensions and helpers over engine types: transforms, vectors, colours, components, audio, cameras.
 	public static partial class RDUtils
 	{
+		// Marks a tween whose set-up is finished (WindowDancer: an eased tween of a huge duration must not lose precision);
+		// the tween engine here keeps its times in double, so the tween is ready as it is.
+		public static T Done<T>(this T t) where T : Tween => t;
+
+		// Fades the volume out, then stops the source.
+		public static Tweener DOFadeStop(this AudioSource target, float duration) => target.DOFade(0f, duration).OnComplete(target.Stop);
+
 		public static void LocalMoveX(this Transform t, float x) => t.localPosition = t.localPosition.WithX(x);
 		public static void LocalMoveY(this Transform t, float y) => t.localPosition = t.localPosition.WithY(y);
 		public static void LocalMoveZ(this Transform t, float z) => t.localPosition = t.localPosition.WithZ(z);

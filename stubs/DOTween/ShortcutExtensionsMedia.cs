@@ -31,10 +31,6 @@ namespace DG.Tweening
 		public static TweenerCore<float, float, FloatOptions> DOFade(this AudioSource target, float endValue, float duration) =>
 			DOTween.To(() => target.volume, v => target.volume = v, endValue, duration).SetTarget(target);
 
-		// Fades the volume out, then stops the source.
-		public static TweenerCore<float, float, FloatOptions> DOFadeStop(this AudioSource target, float duration) =>
-			target.DOFade(0f, duration).OnComplete(target.Stop);
-
 		public static TweenerCore<Color, Color, ColorOptions> DOColor(this SpriteRenderer target, Color endValue, float duration) =>
 			DOTween.To(() => target.color, c => target.color = c, endValue, duration).SetTarget(target);
 		public static TweenerCore<Color, Color, ColorOptions> DOFade(this SpriteRenderer target, float endValue, float duration) =>

@@ -120,9 +120,6 @@ namespace DG.Tweening
 			return t;
 		}
 
-		// The game marks a tween whose set-up is finished with Done(); times here are kept in double, so no more is needed.
-		public static T Done<T>(this T t) where T : Tween => t;
-
 		public static T Play<T>(this T t) where T : Tween
 		{
 			if (Ok(t) && !(t.isComplete && !t.isBackwards)) t.isPlaying = true;

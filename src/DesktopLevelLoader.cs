@@ -202,7 +202,7 @@ public static class DesktopLevelLoader {
         foreach (var level in cacheLevelsList) {
             //Open level dictionary
             stringBuilder.Append(RDEditorUtils.OpenDictionary(level.Key, false));
-            stringBuilder.Append(level.Value.Encode());
+            stringBuilder.Append(level.Value.Encode(true));
             //Close level dictionary
             bool isLastLevel = level.Key == cacheLevelsList.Last().Key;
             stringBuilder.Append(RDEditorUtils.CloseDictionary(isLastLevel));

@@ -17,6 +17,7 @@ public class SoundFileOpener : MonoBehaviour
     {
         AudioType audioType = RDUtils.GetAudioType(Path.GetExtension(pathBox.text));
         UnityWebRequest www = UnityWebRequestMultimedia.GetAudioClip(pathBox.text, audioType);
+        www.SendWebRequest();
 
         do
         {

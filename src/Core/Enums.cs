@@ -11,6 +11,9 @@ public enum Level
 	CareLess, Murmurs, StevensonsTango, FreezeshotH, HelpingHands, ArtExercise, Unreachable,
 	BeansHopper, RhythmWeightlifter, MeetAndTweet, SparkLine, Unbeatable, VividStasis, Beatblock,
 	BlackestLuxuryCar, TapeStopNight, The90sDecision, GongXi, Halloween, OpeningCreds, Custom,
+	// Levels with a script of their own (Level_<name>) that the story select does not list: variants, tutorials, test levels.
+	OrientalDubstep, ClassyC, ClassyH, IntimateH, FreezeshotBooth, Lounge, Rollerdisco, Lean, Injury, FlyAway, GAndTonic,
+	FinalRemix, EdegaPerformance, Cutscene_Airport, Tutorial_1, Tutorial_2, Tutorial_3, AfterimageTest, djtest, Dummy, MyLevel, Playground,
 	none = None
 }
 

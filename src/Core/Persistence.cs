@@ -56,7 +56,6 @@ public static partial class Persistence
 			foreach (var kv in other.values) values[kv.Key] = kv.Value;
 		}
 		public IEnumerable<string> Keys => values.Keys.ToList();
-		public bool Has(string key) => values.ContainsKey(key);
 		public void Remove(string key) => values.Remove(key);
 
 		public string GetString(string key, string def = "") => values.TryGetValue(key, out string v) ? v : def;

@@ -85,8 +85,6 @@ public readonly struct Rank : IEquatable<Rank>, IComparable<Rank>
 	public static bool operator !=(Rank a, Rank b) => a.value != b.value;
 	public static bool operator >(Rank a, Rank b) => a.value > b.value;
 	public static bool operator <(Rank a, Rank b) => a.value < b.value;
-	public static bool operator >=(Rank a, Rank b) => a.value >= b.value;
-	public static bool operator <=(Rank a, Rank b) => a.value <= b.value;
 	public bool Equals(Rank other) => value == other.value;
 	public override bool Equals(object obj) => obj is Rank r && r.value == value;
 	public override int GetHashCode() => value;

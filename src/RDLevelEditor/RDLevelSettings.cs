@@ -148,6 +148,8 @@ namespace RDLevelEditor
 			}
 		}
 
+		public RDLevelSettings() : this(67) { } // scnEditor makes its settings with new RDLevelSettings()
+
 		public RDLevelSettings(int version)
 		{
 			this.version = 67;

@@ -180,7 +180,7 @@ namespace RDLevelEditor {
                 OpenWithURL();
             } else if (RDEditorUtils.CheckForKeyCombo(true, true, KeyCode.R)) {
                 RunAsStandaloneCustomLevel();
-            } else if (RDEditorUtils.CheckForKeyCombo(true, false, KeyCode.S)) {
+            } else if (RDEditorUtils.CheckForKeyCombo(true, false, KeyCode.S, true)) {
                 FlashMenuButton();
                 SaveFile();
             } else if (RDEditorUtils.CheckForKeyCombo(true, true, KeyCode.S)) {

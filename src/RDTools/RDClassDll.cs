@@ -2,10 +2,13 @@ using UnityEngine;
 
 namespace RDTools
 {
-	// Base of the game's behaviours: logging that names the class it comes from.
-	public class RDClassDll : MonoBehaviour
+	// Base of the game's plain classes (level events, conditionals, beats, window dancers: all made with new, so no Unity
+	// objects): logging that names the class it comes from, and Instantiate as a component would reach it.
+	public class RDClassDll
 	{
 		public static void printem(object message) => Debug.Log(message);
+
+		protected static Object Instantiate(Object original, Transform parent) => Object.Instantiate(original, parent);
 
 		public void printe(object message) => Debug.Log($"[{GetType().Name}] {message}");
 	}

@@ -49,12 +49,13 @@ public static partial class RDInput
 
 	public static bool actuallySwapped => p1.schemeIndex != 0;
 
-	public static bool p1Press => p1.Main(RDButtonState.WentDown);
-	public static bool p1IsPressed => p1.Main(RDButtonState.IsDown);
-	public static bool p1Release => p1.Main(RDButtonState.WentUp);
-	public static bool p2Press => p2.Main(RDButtonState.WentDown);
-	public static bool p2IsPressed => p2.Main(RDButtonState.IsDown);
-	public static bool p2Release => p2.Main(RDButtonState.WentUp);
+	// A player's main key: their keys or their simulated key (auto-play presses and releases through it).
+	public static bool p1Press => p1.Main(RDButtonState.WentDown) || emuStates[0].GetKey(PlayerEmuKey.Down);
+	public static bool p1IsPressed => p1.Main(RDButtonState.IsDown) || emuStates[0].GetKey(PlayerEmuKey.IsDown);
+	public static bool p1Release => p1.Main(RDButtonState.WentUp) || emuStates[0].GetKey(PlayerEmuKey.Up);
+	public static bool p2Press => p2.Main(RDButtonState.WentDown) || emuStates[1].GetKey(PlayerEmuKey.Down);
+	public static bool p2IsPressed => p2.Main(RDButtonState.IsDown) || emuStates[1].GetKey(PlayerEmuKey.IsDown);
+	public static bool p2Release => p2.Main(RDButtonState.WentUp) || emuStates[1].GetKey(PlayerEmuKey.Up);
 	public static bool anyPlayerPress => p1Press || p2Press;
 	public static bool anyPlayerIsPressed => p1IsPressed || p2IsPressed;
 	public static bool anyPlayerRelease => p1Release || p2Release;
@@ -137,7 +138,6 @@ public static partial class RDInput
 		static readonly KeyCode[][] cancel = {
 			new[] { KeyCode.Escape, KeyCode.Joystick1Button8, KeyCode.Joystick1Button9, KeyCode.Joystick1Button12, KeyCode.Joystick1Button13 },
 			new[] { KeyCode.Joystick2Button8, KeyCode.Joystick2Button9, KeyCode.Joystick2Button12, KeyCode.Joystick2Button13 } };
-		static readonly KeyCode[] none = { };
 
 		public KeyboardScheme(int schemeIndex) { this.schemeIndex = schemeIndex; }
 

@@ -19,8 +19,8 @@ public static class RDTime
 	public static float deltaTimeIndependentPauseAffected => fakePauseEverything || AudioListener.pause ? 0f : Time.unscaledDeltaTime;
 }
 
-// Runs a callback after a delay in seconds, on game time or, with ignoreTimeScale, on real time.
+// Runs a callback after a delay in seconds, on real time unless told otherwise: the pause menu's quit and skip wait on it while the game is paused.
 public static class Timer
 {
-	public static void Add(TweenCallback callback, float delay, bool ignoreTimeScale = false) => DOVirtual.DelayedCall(delay, callback, ignoreTimeScale);
+	public static void Add(TweenCallback callback, float delay, bool ignoreTimeScale = true) => DOVirtual.DelayedCall(delay, callback, ignoreTimeScale);
 }

@@ -208,6 +208,23 @@ public class scrConductor : RDBase
 			}
 		}
 		RunExecutes(now);
+		UpdateBeats(false);
+	}
+
+	public void LateUpdate()
+	{
+		if (!paused && running) UpdateBeats(true);
+	}
+
+	// The level's beats are plain objects kept in scnGame.beats (a beat leaves it when it ends): the clock moves them on each frame.
+	static void UpdateBeats(bool late)
+	{
+		if (scnGame.instance == null) return;
+		foreach (Beat beat in scnGame.instance.beats.ToArray())
+		{
+			if (late) beat.LateUpdate();
+			else beat.Update();
+		}
 	}
 
 	void RunExecutes(double now)

@@ -20,6 +20,8 @@ public class tk2dSpriteCollectionData : MonoBehaviour
 	internal int GetSpriteIdByName(string name) => Array.FindIndex(spriteDefinitions, d => d.name == name);
 }
 
+// drawn through the object's mesh renderer, as in 2D Toolkit
+[RequireComponent(typeof(MeshRenderer), typeof(MeshFilter))]
 public abstract class tk2dBaseSprite : MonoBehaviour
 {
 	public enum Anchor { LowerLeft, LowerCenter, LowerRight, MiddleLeft, MiddleCenter, MiddleRight, UpperLeft, UpperCenter, UpperRight }

@@ -51,7 +51,6 @@ public class tk2dSpriteAnimator : MonoBehaviour
 	public bool Playing { get; private set; }
 	public bool Paused { get; set; }
 	public float ClipFps { get; set; }
-	public float ClipTimeSeconds => ClipFps > 0f ? clipTime / ClipFps : 0f;
 
 	public tk2dSpriteAnimationClip GetClipByName(string name, bool logWarning = true)
 	{

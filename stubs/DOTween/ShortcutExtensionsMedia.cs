@@ -8,9 +8,6 @@ namespace DG.Tweening
 	public static partial class ShortcutExtensions
 	{
 		public static int DOKill(this Material target, bool complete = false) => DOTween.Kill(target, complete);
-
-		public static TweenerCore<Color, Color, ColorOptions> DOColor(this Material target, Color endValue, float duration) =>
-			DOTween.To(() => target.color, c => target.color = c, endValue, duration).SetTarget(target);
 		public static TweenerCore<Color, Color, ColorOptions> DOColor(this Material target, Color endValue, string property, float duration) =>
 			target.DOColor(endValue, Shader.PropertyToID(property), duration);
 		public static TweenerCore<Color, Color, ColorOptions> DOColor(this Material target, Color endValue, int propertyID, float duration) =>

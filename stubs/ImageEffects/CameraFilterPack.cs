@@ -15,5 +15,5 @@ public class CameraFilterPack_TV_VHS_Rewind : MonoBehaviour { }
 
 public class CameraFilterPack_FlipScreen : MonoBehaviour
 {
-	public bool flipX, flipY;
+	public bool flipY;
 }

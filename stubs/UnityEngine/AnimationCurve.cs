@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AnimationCurve, Keyframe, WrapMode and LayerMask: curves evaluated over their keyframes (Hermite, as Unity).
+// Stand-in for UnityEngine.AnimationCurve, Keyframe and WrapMode: curves evaluated over their keyframes (Hermite, as Unity).
 using System;
 using System.Collections.Generic;
 
@@ -23,7 +23,6 @@ namespace UnityEngine
 
 		public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
 		public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
-		public int length => keyList.Count;
 		public Keyframe this[int index] => keyList[index];
 		public Keyframe[] keys
 		{
@@ -62,12 +61,5 @@ namespace UnityEngine
 			WrapMode.PingPong => start + Mathf.PingPong(t - start, len),
 			_ => t,
 		};
-	}
-
-	public struct LayerMask
-	{
-		public int value;
-		public static implicit operator int(LayerMask mask) => mask.value;
-		public static implicit operator LayerMask(int intVal) => new LayerMask { value = intVal };
 	}
 }

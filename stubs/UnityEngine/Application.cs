@@ -26,8 +26,8 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		// Root of persistentDataPath and dataPath; set RHYTHMDOCTOR_DATA to move it.
-		static readonly string root = Environment.GetEnvironmentVariable("RHYTHMDOCTOR_DATA") is string s && s != ""
+		// Root of persistentDataPath and dataPath; set RHYTHMDOCTOR_DATA to move it (read at each use, so a host can move it between starts).
+		static string root => Environment.GetEnvironmentVariable("RHYTHMDOCTOR_DATA") is string s && s != ""
 			? s : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "RhythmDoctor");
 
 		static string Folder(string name) { string p = Path.Combine(root, name); Directory.CreateDirectory(p); return p; }
@@ -84,7 +84,6 @@ namespace UnityEngine
 		public static Resolution currentResolution => current;
 		public static Resolution[] resolutions => new[] { current };
 		public static Rect safeArea => new Rect(0, 0, width, height);
-		public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
 		public static void SetResolution(int width, int height, FullScreenMode mode)
 		{
 			Screen.width = width;

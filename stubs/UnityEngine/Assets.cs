@@ -41,7 +41,6 @@ namespace UnityEngine
 		internal TextAsset(byte[] bytes) { data = bytes; }
 		public string text => Encoding.UTF8.GetString(data.AsSpan(data.Length >= 3 && data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF ? 3 : 0));
 		public byte[] bytes => data;
-		public long dataSize => data.Length;
 		public override string ToString() => text;
 	}
 
@@ -82,7 +81,6 @@ namespace UnityEngine
 		}
 
 		// Loads at once; the request is already done when returned.
-		public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
 		public static ResourceRequest LoadAsync(string path, Type type)
 		{

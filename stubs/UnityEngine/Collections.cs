@@ -10,15 +10,10 @@ namespace Unity.Collections
 	public struct NativeArray<T> : IEnumerable<T>, IDisposable where T : struct
 	{
 		readonly T[] data;
-		public NativeArray(T[] array, Allocator allocator) { data = (T[])array.Clone(); }
-		public NativeArray(int length, Allocator allocator) { data = new T[length]; }
 		// A view over an engine-owned array: writes go straight to it (used for texture data).
 		internal NativeArray(T[] backing) { data = backing; }
 		public int Length => data.Length;
-		public bool IsCreated => data != null;
 		public T this[int index] { get => data[index]; set => data[index] = value; }
-		public T[] ToArray() => (T[])data.Clone();
-		public void CopyFrom(T[] array) => Array.Copy(array, data, data.Length);
 		public void Dispose() { }
 		public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)data).GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => data.GetEnumerator();

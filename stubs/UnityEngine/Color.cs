@@ -1,6 +1,5 @@
-// Stand-in for UnityEngine.Color, Color32, ColorUtility and Gradient: colour values and their math.
+// Stand-in for UnityEngine.Color, Color32 and ColorUtility: colour values and their math.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -9,11 +8,6 @@ namespace UnityEngine
 		public float r, g, b, a;
 		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
-		public float this[int i]
-		{
-			get => i switch { 0 => r, 1 => g, 2 => b, 3 => a, _ => throw new IndexOutOfRangeException() };
-			set { switch (i) { case 0: r = value; break; case 1: g = value; break; case 2: b = value; break; case 3: a = value; break; default: throw new IndexOutOfRangeException(); } }
-		}
 		public static Color red => new Color(1, 0, 0, 1);
 		public static Color green => new Color(0, 1, 0, 1);
 		public static Color blue => new Color(0, 0, 1, 1);
@@ -83,69 +77,5 @@ namespace UnityEngine
 	{
 		public static string ToHtmlStringRGB(Color c) { Color32 k = c; return $"{k.r:X2}{k.g:X2}{k.b:X2}"; }
 		public static string ToHtmlStringRGBA(Color c) { Color32 k = c; return $"{k.r:X2}{k.g:X2}{k.b:X2}{k.a:X2}"; }
-		// Accepts #RGB, #RRGGBB, #RRGGBBAA (with or without '#') and a few colour names, like Unity.
-		public static bool TryParseHtmlString(string s, out Color color)
-		{
-			color = new Color(0, 0, 0, 1);
-			if (string.IsNullOrEmpty(s)) return false;
-			switch (s.ToLowerInvariant())
-			{
-				case "red": color = Color.red; return true;
-				case "white": color = Color.white; return true;
-				case "black": color = Color.black; return true;
-				case "green": color = Color.green; return true;
-				case "blue": color = Color.blue; return true;
-				case "yellow": color = Color.yellow; return true;
-				case "clear": color = Color.clear; return true;
-			}
-			string h = s[0] == '#' ? s.Substring(1) : s;
-			if (h.Length == 3 || h.Length == 4) h = string.Concat(Array.ConvertAll(h.ToCharArray(), ch => new string(ch, 2)));
-			if ((h.Length != 6 && h.Length != 8) || !uint.TryParse(h, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint v)) return false;
-			if (h.Length == 6) v = (v << 8) | 0xFF;
-			color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
-			return true;
-		}
-	}
-
-	public struct GradientColorKey
-	{
-		public Color color;
-		public float time;
-		public GradientColorKey(Color col, float time) { color = col; this.time = time; }
-	}
-
-	public struct GradientAlphaKey
-	{
-		public float alpha, time;
-		public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
-	}
-
-	[Serializable]
-	public class Gradient
-	{
-		public GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0), new GradientColorKey(Color.white, 1) };
-		public GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1, 0), new GradientAlphaKey(1, 1) };
-		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
-		public Color Evaluate(float time)
-		{
-			Color c = Color.white;
-			for (int i = 0; i < colorKeys.Length; i++)
-			{
-				if (i == 0 && time <= colorKeys[0].time) { c = colorKeys[0].color; break; }
-				if (i == colorKeys.Length - 1) { c = colorKeys[i].color; break; }
-				var k0 = colorKeys[i]; var k1 = colorKeys[i + 1];
-				if (time <= k1.time) { c = Color.Lerp(k0.color, k1.color, Mathf.InverseLerp(k0.time, k1.time, time)); break; }
-			}
-			float alpha = 1;
-			for (int i = 0; i < alphaKeys.Length; i++)
-			{
-				if (i == 0 && time <= alphaKeys[0].time) { alpha = alphaKeys[0].alpha; break; }
-				if (i == alphaKeys.Length - 1) { alpha = alphaKeys[i].alpha; break; }
-				var k0 = alphaKeys[i]; var k1 = alphaKeys[i + 1];
-				if (time <= k1.time) { alpha = Mathf.Lerp(k0.alpha, k1.alpha, Mathf.InverseLerp(k0.time, k1.time, time)); break; }
-			}
-			c.a = alpha;
-			return c;
-		}
 	}
 }

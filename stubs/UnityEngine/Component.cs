@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour: parts of a GameObject; MonoBehaviours get Unity's messages and coroutines.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -18,18 +17,12 @@ namespace UnityEngine
 
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
 		public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
-		public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-		public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
 		public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
 		public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
-		public Component GetComponentInChildren(Type type, bool includeInactive = false) => gameObject.GetComponentInChildren(type, includeInactive);
 		public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-		public T GetComponentInParent<T>(bool includeInactive) => gameObject.GetComponentInParent<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInChildren(includeInactive, results);
 		public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.SendMessage(methodName, value, options);
 
 		// An enabled-able component that is enabled (Behaviours answer their flag; others are always on).
 		internal virtual bool IsEnabled => true;
@@ -74,11 +67,5 @@ namespace UnityEngine
 		public void StopCoroutine(IEnumerator routine) => Loop.StopCoroutines(this, c => c.root == routine);
 		public void StopCoroutine(Coroutine routine) => Loop.StopCoroutines(this, c => c == routine);
 		public void StopAllCoroutines() => Loop.StopCoroutines(this, c => true);
-
-		public void Invoke(string methodName, float time) => Loop.AddInvoke(this, methodName, time, -1f);
-		public void InvokeRepeating(string methodName, float time, float repeatRate) => Loop.AddInvoke(this, methodName, time, repeatRate);
-		public void CancelInvoke() => Loop.CancelInvokes(this, null);
-		public void CancelInvoke(string methodName) => Loop.CancelInvokes(this, methodName);
-		public bool IsInvoking(string methodName) => Loop.IsInvoking(this, methodName);
 	}
 }

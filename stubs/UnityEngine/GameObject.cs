@@ -47,7 +47,6 @@ namespace UnityEngine
 		public bool activeSelf => active;
 		public bool activeInHierarchy => active && !destroyed && (transformField.parent is null || transformField.parent.gameObject.activeInHierarchy);
 		public Scene scene => new Scene(transformField.root.gameObject.sceneHandle);
-		public bool CompareTag(string tag) => this.tag == tag;
 
 		public void SetActive(bool value)
 		{
@@ -88,7 +87,6 @@ namespace UnityEngine
 		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 
 		public T[] GetComponents<T>() { var l = new List<T>(); CollectOwn(typeof(T), l); return l.ToArray(); }
-		public void GetComponents<T>(List<T> results) { results.Clear(); CollectOwn(typeof(T), results); }
 
 		void CollectOwn<T>(Type type, List<T> into)
 		{
@@ -117,11 +115,9 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T), false);
-		public T GetComponentInParent<T>(bool includeInactive) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
 
 		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); CollectInChildren(typeof(T), includeInactive, l); return l.ToArray(); }
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); CollectInChildren(typeof(T), includeInactive, results); }
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { var l = new List<Component>(); CollectInChildren(type, includeInactive, l); return l.ToArray(); }
 
 		internal void CollectInChildren<T>(Type type, bool includeInactive, List<T> into)
@@ -137,19 +133,6 @@ namespace UnityEngine
 			for (Transform t = transformField; t != null; t = t.parent)
 				if (includeInactive || t.gameObject.activeInHierarchy) t.gameObject.CollectOwn(typeof(T), l);
 			return l.ToArray();
-		}
-
-		public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-		public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
-		{
-			if (!activeInHierarchy) return;
-			bool received = false;
-			foreach (Component c in components.ToArray())
-				if (c is MonoBehaviour && !c.destroyed) received |= Loop.CallByName(c, methodName, value);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError($"SendMessage {methodName} has no receiver!");
 		}
 
 		public static GameObject Find(string name)

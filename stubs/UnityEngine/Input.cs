@@ -10,9 +10,7 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
-		public int tapCount { get; set; }
 	}
 
 	public static class Input
@@ -32,8 +30,6 @@ namespace UnityEngine
 		}
 		public static void SetMousePosition(Vector3 position) => mousePosition = position;
 		public static void SetMouseScroll(Vector2 delta) => mouseScrollDelta = delta;
-		public static void SetAxis(string axisName, float value) => axes[axisName] = value;
-		public static void SetTouches(params Touch[] touches) => touchList = touches ?? Array.Empty<Touch>();
 
 		internal static void BeginFrame()
 		{
@@ -106,7 +102,5 @@ namespace UnityEngine
 		public KeyCode keyCode { get; set; }
 		public char character { get; set; }
 		public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
-		public bool isMouse => type <= EventType.MouseDrag;
-		public void Use() => type = EventType.Used;
 	}
 }

@@ -45,11 +45,8 @@ namespace UnityEngine
 
 		public static implicit operator bool(Object o) => !IsNull(o);
 
-		public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, false, null);
 		public static Object Instantiate(Object original, Transform parent) => Cloner.Instantiate(original, parent, false, null);
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Cloner.Instantiate(original, parent, instantiateInWorldSpace, null);
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Cloner.Instantiate(original, null, true, (position, rotation));
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Cloner.Instantiate(original, parent, true, (position, rotation));
 		public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false, null);
 		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, false, null);
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Instantiate(original, parent, worldPositionStays, null);
@@ -82,11 +79,6 @@ namespace UnityEngine
 			foreach (Object o in Loop.AllObjects(typeof(T), includeInactive)) return (T)o;
 			return null;
 		}
-		public static Object FindObjectOfType(Type type)
-		{
-			foreach (Object o in Loop.AllObjects(type, false)) return o;
-			return null;
-		}
 		public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
 		public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
 		{
@@ -94,6 +86,5 @@ namespace UnityEngine
 			foreach (Object o in Loop.AllObjects(typeof(T), includeInactive)) list.Add((T)o);
 			return list.ToArray();
 		}
-		public static Object[] FindObjectsOfType(Type type) => new List<Object>(Loop.AllObjects(type, false)).ToArray();
 	}
 }

@@ -1,11 +1,9 @@
 // Stand-in for UnityEngine.Time: the frame clock, advanced by the host through PlayerLoopHost.Step.
-using System.Diagnostics;
 
 namespace UnityEngine
 {
 	public static class Time
 	{
-		static readonly Stopwatch clock = Stopwatch.StartNew();
 		static float scale = 1f;
 		internal static float levelLoadTime;
 
@@ -18,8 +16,9 @@ namespace UnityEngine
 		public static float maximumDeltaTime { get; set; } = 1f / 3f;
 		public static int frameCount { get; private set; }
 		public static float timeSinceLevelLoad => time - levelLoadTime;
-		public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
-		public static double realtimeSinceStartupAsDouble => clock.Elapsed.TotalSeconds;
+		// The host's clock is the player's real time: frames may be stepped faster than the wall clock, and runs repeat exactly.
+		public static float realtimeSinceStartup => unscaledTime;
+		public static double realtimeSinceStartupAsDouble => unscaledTime;
 		public static float timeScale
 		{
 			get => scale;

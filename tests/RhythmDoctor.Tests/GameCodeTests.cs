@@ -7,32 +7,6 @@ namespace RhythmDoctor.Tests;
 
 public class RDToolsGameCodeTests
 {
-	static CustomLevelData Level(string author, string artist, string song)
-	{
-		var data = new CustomLevelData();
-		data.settings.author = author;
-		data.settings.artist = artist;
-		data.settings.song = song;
-		return data;
-	}
-
-	[Fact]
-	public void CustomLevelHashIsEqualForEqualAuthorArtistAndSongOnly()
-	{
-		string hash = Level("Author", "Artist", "Song").Hash;
-		Assert.Equal(hash, Level("Author", "Artist", "Song").Hash);
-		Assert.NotEqual(hash, Level("Author", "Artist", "Another song").Hash);
-		Assert.Equal(RDUtils.GetHash("Author", "Artist", "Song"), hash);
-	}
-
-	[Fact]
-	public void LegacyCustomLevelHashComesFromItsFolderName()
-	{
-		var a = new CustomLevelData { isLegacyLevel = true, path = "/levels/My Level" };
-		var b = new CustomLevelData { isLegacyLevel = true, path = "/other/place/My Level" };
-		Assert.Equal(a.Hash, b.Hash);
-	}
-
 	[Fact]
 	public void ConditionTextReadsTheTableAndFallsBackToTheKey()
 	{

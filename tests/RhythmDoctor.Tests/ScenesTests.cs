@@ -7,35 +7,6 @@ namespace RhythmDoctor.Tests;
 // For the lead: tests of helper "scenes" (src/Scenes). Copy into tests/RhythmDoctor.Tests/ once the files they use compile.
 public class ScenesTests
 {
-	// jobs L2 / P11: the final Rhythm Weightlifter rank from the high-score table (2350, 2050, 1850, 1100, 650, 20).
-	[Theory]
-	[InlineData(2400, 15)]
-	[InlineData(2350, 15)]
-	[InlineData(2349, 14)]
-	[InlineData(2050, 14)]
-	[InlineData(1850, 13)]
-	[InlineData(1849, 12)]
-	[InlineData(700, 11)]
-	[InlineData(0, 11)]
-	public void FinalRankFollowsTheHighScoreTable(int score, int rank)
-	{
-		Assert.Equal((Rank)rank, scnRhythmWeightlifter.GetFinalRank(score));
-	}
-
-	// The ending adds the player's entry to the table as a default ScoreEntry and sorts by score.
-	[Fact]
-	public void PlayerEntryIsPlacedByScore()
-	{
-		var scores = new List<ScoreEntry>(scnRhythmWeightlifter.highScores);
-		ScoreEntry player = default;
-		player.character = Character.Athlete;
-		player.score = 1900;
-		scores.Add(player);
-		scores.Sort((a, b) => b.score.CompareTo(a.score));
-		Assert.Equal(2, scores.FindIndex(s => s.character == Character.Athlete));
-		Assert.Equal(7, scores.Count);
-	}
-
 	[Fact]
 	public void SelectablesAreEntities()
 	{

@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
 
 namespace RhythmDoctor.Tests;
 
@@ -13,8 +15,24 @@ public abstract class SceneTest
 
 	protected SceneTest()
 	{
+		Leftovers.Reset();
 		SceneManager.LoadScene("Test");
 		PlayerLoopHost.Step(Frame);
+	}
+}
+
+// What one test leaves for the next beyond its scene (Unity keeps it across loads), set back as a start has it: the game's
+// pause, the scene the player came from (the level select and booth menu open differently after the basement computer),
+// and the booth menu's idle timer (a DontDestroyOnLoad object that, 180 s after the last key, sends any scene to the booth menu).
+static class Leftovers
+{
+	internal static void Reset()
+	{
+		Time.timeScale = 1f;
+		AudioListener.pause = false;
+		scnBase.lastSceneName = null;
+		if (typeof(BoothTimer).GetField("runner", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) is Component timer && timer != null)
+			Object.DestroyImmediate(timer.gameObject);
 	}
 }
 

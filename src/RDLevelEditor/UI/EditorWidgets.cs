@@ -11,8 +11,6 @@ public delegate void RDPointerEventData(PointerEventData eventData);
 public class ClickEvent : MonoBehaviour, IPointerClickHandler
 {
 	public UnityEvent PointerClick = new UnityEvent();
-
-	public void OnPointerClick(PointerEventData eventData) => PointerClick?.Invoke();
 }
 
 // Tints a label while the pointer is over it: enterColor on enter, exitColor on exit.
@@ -29,8 +27,6 @@ public class RDColorHoverEventTrigger : MonoBehaviour, IPointerEnterHandler, IPo
 	}
 
 	public void OnPointerEnter(PointerEventData eventData) { if (isActiveAndEnabled && target != null) target.color = enterColor; }
-
-	public void OnPointerExit(PointerEventData eventData) { if (isActiveAndEnabled && target != null) target.color = exitColor; }
 }
 
 // A text outline drawn in eight directions (rendering only holds its settings here).

@@ -16,9 +16,6 @@ namespace UnityEngine
 		public int channels { get; private set; }
 		public int frequency { get; private set; }
 		public float length => frequency == 0 ? 0f : (float)samples / frequency;
-		public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
-
-		public bool LoadAudioData() => true;
 
 		internal static AudioClip FromSamples(string name, float[] data, int channels, int frequency)
 			=> new AudioClip { name = name, data = data, channels = channels, frequency = frequency, samples = data.Length / channels };

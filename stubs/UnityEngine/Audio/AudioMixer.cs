@@ -23,8 +23,6 @@ namespace UnityEngine.Audio
 
 		public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
 
-		public bool ClearFloat(string name) => values.Remove(name);
-
 		// Reads a mixer's groups: one group path per line (Master/Music/MenuMusic); '#' starts a comment.
 		internal static AudioMixer Parse(string text, string name)
 		{

@@ -65,11 +65,6 @@ namespace UnityEngine
 
 		public void SetScheduledEndTime(double time) { Advance(); endAt = Clock + time - AudioSettings.dspTime; }
 
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-		{
-			if (clip != null) oneShotEnd = System.Math.Max(oneShotEnd, Clock + clip.length / System.Math.Abs(_pitch));
-		}
-
 		public void Stop()
 		{
 			playing = paused = false;
@@ -112,9 +107,6 @@ namespace UnityEngine
 	{
 		// The output's clock: the frame clock the sources play on (no device here; frames may be stepped faster than real time).
 		public static double dspTime => Time.unscaledTime;
-		public static int outputSampleRate => 48000;
-
-		public static void GetDSPBufferSize(out int bufferLength, out int numBuffers) { bufferLength = 1024; numBuffers = 4; }
 	}
 
 	public enum AudioType { UNKNOWN = 0, AIFF = 2, MPEG = 13, OGGVORBIS = 14, VORBIS = 14, WAV = 20 }

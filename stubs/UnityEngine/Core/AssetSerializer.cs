@@ -1,6 +1,6 @@
 // Stand-in for Unity's serialization of scripts: a script's saved fields are never null (arrays and lists are
 // empty, strings "", serializable classes made), and the data assets beside the program (.asset for a
-// ScriptableObject, .prefab for a GameObject) are read in their plainest form, JSON of the saved fields.
+// ScriptableObject, .prefab for a GameObject) are read in their plainest form, JSON of the saved fields (an asset field: its Resources path).
 using System;
 using System.IO;
 using System.Linq;
@@ -26,6 +26,10 @@ namespace UnityEngine
 			for (; t != null && t != typeof(object) && t != typeof(Object) && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType) yield return t;
 		}
 
+		// Unity saves a list or array only of elements it can save (no lists of lists, no plain classes): other ones stay null.
+		static bool Saves(Type e) => (e.IsSerializable || typeof(Object).IsAssignableFrom(e) || e.Assembly == typeof(Object).Assembly) && !e.IsArray
+			&& !(e.IsGenericType && e.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>));
+
 		// Fills the null saved fields of a game script as Unity's serializer leaves them (the engine's own types keep theirs).
 		internal static void FillDefaults(object o, int depth = 0)
 		{
@@ -33,10 +37,12 @@ namespace UnityEngine
 			foreach (FieldInfo f in SavedFields(o.GetType()))
 			{
 				Type t = f.FieldType;
+				if (t.IsValueType && !t.IsPrimitive && !t.IsEnum && t.IsSerializable && t.Assembly != typeof(Object).Assembly)
+				{ object s = f.GetValue(o); FillDefaults(s, depth + 1); f.SetValue(o, s); continue; } // a saved struct's classes are made too
 				if (f.GetValue(o) != null) continue;
 				if (t == typeof(string)) f.SetValue(o, "");
-				else if (t.IsArray) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
-				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) f.SetValue(o, Activator.CreateInstance(t));
+				else if (t.IsArray) { if (t.GetArrayRank() == 1 && Saves(t.GetElementType())) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0)); } // Unity saves no multidimensional arrays
+				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) { if (Saves(t.GetGenericArguments()[0])) f.SetValue(o, Activator.CreateInstance(t)); }
 				else if (t.IsClass && !t.IsAbstract && t.IsSerializable && !typeof(Object).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
 				{
 					object v = Activator.CreateInstance(t);
@@ -53,7 +59,9 @@ namespace UnityEngine
 			FieldInfo[] fields = SavedFields(o.GetType());
 			foreach (JsonProperty p in json.EnumerateObject())
 				if (fields.FirstOrDefault(f => f.Name == p.Name) is FieldInfo f)
-					f.SetValue(o, JsonSerializer.Deserialize(p.Value.GetRawText(), f.FieldType, options));
+					f.SetValue(o, typeof(Object).IsAssignableFrom(f.FieldType) && p.Value.ValueKind == JsonValueKind.String
+						? Resources.Load(p.Value.GetString(), f.FieldType) // a reference to another asset, by its path under Resources
+						: JsonSerializer.Deserialize(p.Value.GetRawText(), f.FieldType, options));
 		}
 
 		// A ScriptableObject asset: a JSON object of its saved fields.

@@ -21,8 +21,11 @@ namespace UnityEngine
 			started = true;
 			SceneManager.LoadAssembliesBesideProgram();
 			var hooks = new List<(RuntimeInitializeLoadType type, MethodInfo method)>();
+			string engine = typeof(Object).Assembly.GetName().Name;
 			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
 			{
+				// Only assemblies using the engine hold scripts; others (a test runner's) may carry attributes that do not load.
+				if (a != typeof(Object).Assembly && Array.TrueForAll(a.GetReferencedAssemblies(), r => r.Name != engine)) continue;
 				Type[] types;
 				try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = Array.FindAll(e.Types, t => t != null); }
 				foreach (Type t in types)

@@ -57,11 +57,6 @@ namespace UnityEngine.EventSystems
 	{
 		readonly EventSystem eventSystem;
 		public BaseEventData(EventSystem eventSystem) => this.eventSystem = eventSystem;
-		public GameObject selectedObject
-		{
-			get => eventSystem?.currentSelectedGameObject;
-			set => eventSystem?.SetSelectedGameObject(value, this);
-		}
 	}
 
 	public enum MoveDirection { Left, Up, Right, Down, None }
@@ -69,7 +64,6 @@ namespace UnityEngine.EventSystems
 	public class AxisEventData : BaseEventData
 	{
 		public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
-		public MoveDirection moveDir { get; set; } = MoveDirection.None;
 	}
 
 	public class PointerEventData : BaseEventData

@@ -14,7 +14,6 @@ namespace UnityEngine
 		public float fieldOfView { get; set; } = 60f;
 		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-		public int cullingMask { get; set; } = -1;
 		public float depth { get; set; }
 		public RenderTexture targetTexture { get; set; }
 

@@ -62,11 +62,9 @@ namespace UnityEngine
 		public Color GetColor(int nameID) => props.TryGetValue(nameID, out object v) ? v is Vector4 w ? (Color)w : (Color)v : default;
 		public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
 		public void SetVector(int nameID, Vector4 value) => props[nameID] = value;
-		public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
 		public Vector4 GetVector(int nameID) => props.TryGetValue(nameID, out object v) ? v is Color c ? (Vector4)c : (Vector4)v : default;
 		public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
 		public void SetTexture(int nameID, Texture value) => props[nameID] = value;
-		public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
 		public Texture GetTexture(int nameID) => Get<Texture>(nameID);
 
 		// A texture's scale and offset live in its "_ST" vector (scale.xy, offset.zw), as in Unity's shaders.

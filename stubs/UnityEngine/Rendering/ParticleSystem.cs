@@ -27,7 +27,6 @@ namespace UnityEngine
 		public float time { get; set; }
 		public uint randomSeed { get; set; }
 		public int particleCount => particles.Count;
-		public bool isPlaying => playing && !paused;
 		public MainModule main => new MainModule(this);
 		public EmissionModule emission => new EmissionModule(this);
 		public ShapeModule shape => new ShapeModule(this);

@@ -72,8 +72,6 @@ namespace UnityEngine
 	{
 		Vector3[] positions = new Vector3[2];
 
-		public int positionCount { get => positions.Length; set => System.Array.Resize(ref positions, value); }
-
 		public void SetPosition(int index, Vector3 position) => positions[index] = position;
 
 		public void SetPositions(Vector3[] positions)

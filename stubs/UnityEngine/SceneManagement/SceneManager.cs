@@ -19,14 +19,9 @@ namespace UnityEngine.SceneManagement
 		SceneManager.Data D => SceneManager.Find(id);
 		public int handle => id;
 		public string name => D?.name;
-		public string path => D == null ? null : "Assets/Scenes/" + D.name + ".unity";
-		public int buildIndex => -1;
 		public bool isLoaded => D?.loaded ?? false;
-		public int rootCount => D?.roots.Count ?? 0;
 		public bool IsValid() => D != null;
 		public GameObject[] GetRootGameObjects() => D?.roots.ConvertAll(t => t.gameObject).ToArray() ?? Array.Empty<GameObject>();
-		public static bool operator ==(Scene a, Scene b) => a.id == b.id;
-		public static bool operator !=(Scene a, Scene b) => a.id != b.id;
 		public bool Equals(Scene o) => id == o.id;
 		public override bool Equals(object o) => o is Scene s && s.id == id;
 		public override int GetHashCode() => id;
@@ -36,7 +31,6 @@ namespace UnityEngine.SceneManagement
 	public static class SceneUtility
 	{
 		public static string GetScenePathByBuildIndex(int buildIndex) => "";
-		public static int GetBuildIndexByScenePath(string scenePath) => -1;
 	}
 
 	public static class SceneManager
@@ -81,7 +75,6 @@ namespace UnityEngine.SceneManagement
 		public static int sceneCount => scenes.Count;
 		public static int sceneCountInBuildSettings => 0;
 		public static Scene GetActiveScene() => new Scene(activeHandle);
-		public static Scene GetSceneAt(int index) => new Scene(scenes[index].handle);
 		public static Scene GetSceneByName(string name) => new Scene(scenes.Find(s => s.name == name)?.handle ?? 0);
 		public static bool SetActiveScene(Scene scene)
 		{
@@ -100,7 +93,6 @@ namespace UnityEngine.SceneManagement
 			else Load(sceneName, mode);
 		}
 
-		public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{
 			var op = new AsyncOperation { progress = 0.9f };
@@ -108,7 +100,6 @@ namespace UnityEngine.SceneManagement
 			return op;
 		}
 
-		public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
 		public static AsyncOperation UnloadSceneAsync(Scene scene)
 		{
 			if (!scene.IsValid() || scenes.Count < 2) return null;

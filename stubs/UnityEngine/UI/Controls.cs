@@ -40,16 +40,6 @@ namespace UnityEngine.UI
 			if (value && grouped) m_Group.NotifyToggleOn(this, sendCallback);
 			if (sendCallback) onValueChanged.Invoke(m_IsOn);
 		}
-
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (eventData.button == PointerEventData.InputButton.Left) OnSubmit(eventData);
-		}
-
-		public virtual void OnSubmit(BaseEventData eventData)
-		{
-			if (IsActive() && IsInteractable()) isOn = !isOn;
-		}
 	}
 
 	public class ToggleGroup : UIBehaviour
@@ -136,8 +126,6 @@ namespace UnityEngine.UI
 			base.OnPointerDown(eventData);
 			UpdateDrag(eventData);
 		}
-
-		public virtual void OnDrag(PointerEventData eventData) => UpdateDrag(eventData);
 	}
 
 	public class Scrollbar : Selectable
@@ -213,12 +201,6 @@ namespace UnityEngine.UI
 			RefreshShownValue();
 		}
 
-		// The option list is not built (nothing is drawn): the dropdown only records whether it is open.
-		public void Show() { if (IsActive() && IsInteractable()) expanded = true; }
 		public void Hide() => expanded = false;
-
-		public virtual void OnPointerClick(PointerEventData eventData) => Show();
-		public virtual void OnSubmit(BaseEventData eventData) => Show();
-		public virtual void OnCancel(BaseEventData eventData) => Hide();
 	}
 }

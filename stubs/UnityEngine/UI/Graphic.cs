@@ -11,7 +11,10 @@ namespace UnityEngine.UI
 		[SerializeField] bool m_RaycastTarget = true;
 
 		public virtual Color color { get => m_Color; set { m_Color = value; SetVerticesDirty(); } }
-		public virtual Material material { get => m_Material; set { m_Material = value; SetMaterialDirty(); } }
+		// With none set, a graphic uses the UI's default material, as in Unity.
+		static Material defaultGraphicMaterial;
+		public virtual Material defaultMaterial => defaultGraphicMaterial ??= new Material(Shader.Find("UI/Default"));
+		public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set { m_Material = value; SetMaterialDirty(); } }
 		public virtual Material materialForRendering => material;
 		public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
 		public RectTransform rectTransform => transform as RectTransform;
@@ -125,7 +128,6 @@ namespace UnityEngine.UI
 
 	public abstract class BaseMeshEffect : UIBehaviour
 	{
-		public Graphic graphic => GetComponent<Graphic>();
 	}
 
 	public class Shadow : BaseMeshEffect

@@ -155,11 +155,6 @@ namespace UnityEngine.UI
 			if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField();
 		}
 
-		public virtual void OnSubmit(BaseEventData eventData)
-		{
-			if (IsActive() && IsInteractable() && !isFocused) activateNextUpdate = true;
-		}
-
 		protected virtual void LateUpdate()
 		{
 			if (activateNextUpdate)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.ScrollRect: moves its content inside the viewport by scroll, drag or normalized position (kept in range, no inertia) and reports changes.
+// Stand-in for UnityEngine.UI.ScrollRect: moves its content inside the viewport by scroll or normalized position (kept in range, no inertia) and reports changes.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -13,8 +13,7 @@ namespace UnityEngine.UI
 		public RectTransform content, viewport;
 		public bool horizontal = true, vertical = true;
 		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
-		Vector2 dragStartPointer, dragStartContent, lastPosition = new Vector2(float.NaN, float.NaN);
-		bool dragging;
+		Vector2 lastPosition = new Vector2(float.NaN, float.NaN);
 
 		RectTransform ViewRect => viewport != null ? viewport : (RectTransform)transform;
 
@@ -81,30 +80,6 @@ namespace UnityEngine.UI
 			if (vertical && !horizontal && Mathf.Abs(delta.x) > Mathf.Abs(delta.y)) delta.y = delta.x;
 			if (horizontal && !vertical && Mathf.Abs(delta.y) > Mathf.Abs(delta.x)) delta.x = delta.y;
 			MoveContent(content.anchoredPosition + delta);
-		}
-
-		bool PointerInView(PointerEventData data, out Vector2 local)
-		{
-			Canvas c = GetComponentInParent<Canvas>();
-			return RectTransformUtility.ScreenPointToLocalPointInRectangle(ViewRect, data.position, c != null ? c.ScreenCamera : null, out local);
-		}
-
-		public virtual void OnBeginDrag(PointerEventData data)
-		{
-			if (data.button != PointerEventData.InputButton.Left || !IsActive() || content == null) return;
-			dragging = PointerInView(data, out dragStartPointer);
-			dragStartContent = content.anchoredPosition;
-		}
-
-		public virtual void OnDrag(PointerEventData data)
-		{
-			if (!dragging || data.button != PointerEventData.InputButton.Left || !IsActive()) return;
-			if (PointerInView(data, out Vector2 local)) MoveContent(dragStartContent + local - dragStartPointer);
-		}
-
-		public virtual void OnEndDrag(PointerEventData data)
-		{
-			if (data.button == PointerEventData.InputButton.Left) dragging = false;
 		}
 
 		// Reports a moved position (also when the content or viewport changed size).

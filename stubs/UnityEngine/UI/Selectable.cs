@@ -23,8 +23,7 @@ namespace UnityEngine.UI
 		public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
 
 		public Mode mode;
-		public bool wrapAround;
-		public Selectable selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
+		public Selectable selectOnUp, selectOnDown;
 
 		public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
 	}
@@ -70,8 +69,6 @@ namespace UnityEngine.UI
 		public virtual void OnSelect(BaseEventData eventData) => hasSelection = true;
 		public virtual void OnDeselect(BaseEventData eventData) => hasSelection = false;
 		public virtual void OnPointerEnter(PointerEventData eventData) => isPointerInside = true;
-		public virtual void OnPointerExit(PointerEventData eventData) => isPointerInside = false;
-		public virtual void OnPointerUp(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) isPointerDown = false; }
 
 		// A left press selects the control (when it can be navigated to).
 		public virtual void OnPointerDown(PointerEventData eventData)
@@ -81,22 +78,6 @@ namespace UnityEngine.UI
 				EventSystem.current.SetSelectedGameObject(gameObject, eventData);
 			isPointerDown = true;
 		}
-
-		public virtual void OnMove(AxisEventData eventData)
-		{
-			Selectable next = eventData.moveDir switch
-			{
-				MoveDirection.Left => FindSelectableOnLeft(),
-				MoveDirection.Right => FindSelectableOnRight(),
-				MoveDirection.Up => FindSelectableOnUp(),
-				MoveDirection.Down => FindSelectableOnDown(),
-				_ => null,
-			};
-			if (next != null && next.IsActive()) eventData.selectedObject = next.gameObject;
-		}
-
-		public virtual Selectable FindSelectableOnLeft() => Find(Vector3.left, Navigation.Mode.Horizontal, m_Navigation.selectOnLeft);
-		public virtual Selectable FindSelectableOnRight() => Find(Vector3.right, Navigation.Mode.Horizontal, m_Navigation.selectOnRight);
 		public virtual Selectable FindSelectableOnUp() => Find(Vector3.up, Navigation.Mode.Vertical, m_Navigation.selectOnUp);
 		public virtual Selectable FindSelectableOnDown() => Find(Vector3.down, Navigation.Mode.Vertical, m_Navigation.selectOnDown);
 
@@ -133,17 +114,5 @@ namespace UnityEngine.UI
 		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
 		public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
-
-		void Press()
-		{
-			if (IsActive() && IsInteractable()) m_OnClick.Invoke();
-		}
-
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (eventData.button == PointerEventData.InputButton.Left) Press();
-		}
-
-		public virtual void OnSubmit(BaseEventData eventData) => Press();
 	}
 }

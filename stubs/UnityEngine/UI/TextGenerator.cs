@@ -33,7 +33,6 @@ namespace UnityEngine
 		public int startCharIdx;
 		public int height;
 		public float topY;
-		public float leading;
 	}
 
 	public struct UICharInfo

@@ -1,0 +1,229 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace RhythmDoctor.Tests;
+
+// Jobs A5-A7: the main menu, its save slots and credits, on a scnMenu wired as its scene would wire it (art left blank).
+public class AMenuTests : SceneTest
+{
+	// Gives each empty scene reference of c a blank object of its own under c (the game's components wired in turn, to depth).
+	internal static T Wire<T>(T c, int depth = 2) where T : Component
+	{
+		foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
+			Type t = f.FieldType;
+			object old = f.GetValue(c);
+			if (typeof(scnBase).IsAssignableFrom(t) || (old != null && !(old is Sprite[] { Length: 0 }))) continue;
+			object v = null;
+			if (t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract))
+			{
+				var go = new GameObject(f.Name, typeof(RectTransform));
+				go.transform.SetParent(c.transform, false);
+				Component made = t == typeof(GameObject) ? null : go.GetComponent(t) ?? go.AddComponent(t);
+				if (made != null && depth > 0 && t.Assembly == typeof(scnBase).Assembly) Wire(made, depth - 1);
+				v = t == typeof(GameObject) ? go : made;
+			}
+			else if (typeof(ScriptableObject).IsAssignableFrom(t)) v = ScriptableObject.CreateInstance(t);
+			else if (t == typeof(Material)) v = new Material((Shader)null);
+			else if (t == typeof(Sprite[])) v = new Sprite[3];
+			if (v != null) f.SetValue(c, v);
+		}
+		return c;
+	}
+
+	static readonly string[] options = { "storyMode", "customLevels", "levelEditor", "calibration", "settings", "credits", "music", "quit" };
+
+	static T Child<T>(Component parent, string name) where T : Component
+	{
+		var go = new GameObject(name, typeof(RectTransform));
+		go.transform.SetParent(parent.transform, false);
+		return go.GetComponent<T>() ?? go.AddComponent<T>();
+	}
+
+	// What the first scene leaves running, and the parts of the constants asset that are art or data not in the repository:
+	// a placeholder font, one skin colour and the slots' default arm skins.
+	internal static void FirstSceneManagers()
+	{
+		if (UnityEngine.Object.FindObjectOfType<Narration>() == null)
+		{
+			var narration = new GameObject("Narration").AddComponent<Narration>();
+			var data = ScriptableObject.CreateInstance<NarrationData>();
+			data.actions = new NarrationAction[0];
+			typeof(Narration).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(narration, data);
+		}
+		if (scrGameManager.instance == null)
+		{
+			var go = new GameObject("GameManager");
+			go.SetActive(false);
+			var gm = go.AddComponent<scrGameManager>();
+			gm.hudCamera = Child<Camera>(gm, "HUD Camera");
+			go.SetActive(true);
+		}
+		RDString.currentFontPack.vectorFont.font ??= new Font();
+		RDString.currentFontPack.pixelFont.font ??= new Font();
+		RDConstants gc = RDConstants.data;
+		typeof(Persistence).GetField("_skins", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		gc.skinColors = gc.sleeveColors = gc.nailColors = new[] { Color.white };
+		gc.defaultP1SkinColor = gc.defaultP1SleeveColor = gc.defaultP1NailColor = gc.defaultP2SkinColor = gc.defaultP2SleeveColor = gc.defaultP2NailColor = new int[3];
+		gc.defaultP1PalmLightness = gc.defaultP2PalmLightness = new float[3];
+	}
+
+	// The menu scene: a canvas holding scnMenu with its option list, three save slots, two credit pages and the settings phone.
+	internal static scnMenu Menu(params string[] moreOptions)
+	{
+		FirstSceneManagers();
+		var root = new GameObject("scnMenu", typeof(RectTransform), typeof(Canvas));
+		root.SetActive(false);
+		((RectTransform)root.transform).sizeDelta = new Vector2(352f, 198f);
+		var menu = root.AddComponent<scnMenu>();
+		menu.slots = Enumerable.Range(0, 3).Select(i => Child<SlotUI>(menu, "slot" + i)).ToArray();
+		for (int i = 0; i < 3; i++)
+		{
+			menu.slots[i].slot = i;
+			menu.slots[i].rectTransform = (RectTransform)menu.slots[i].transform;
+			Wire(menu.slots[i]).arm.material = new Material((Shader)null);
+		}
+		menu.creditsPages = Enumerable.Range(0, 2).Select(i => Child<CreditsScroller>(menu, "credits" + i)).ToArray();
+		foreach (CreditsScroller page in menu.creditsPages) page.length = page.speed = 100f; // a second each
+		Wire(menu);
+		foreach (RectTransform arrow in new[] { menu.mainLeftArrow, menu.mainRightArrow, menu.slotLeftArrow, menu.slotRightArrow })
+			arrow.gameObject.AddComponent<Text>();
+		foreach (string name in options.Concat(moreOptions)) Child<Text>(menu.optionsContainer, name);
+		Wire(menu.mainWard.gameObject.AddComponent<RDMainWard>());
+		menu.redeemCode.gameObject.SetActive(false);
+		menu.logo.gameObject.SetActive(false);
+		menu.settingsMenu.canvasGroup.alpha = 0f;
+		Child<KeyInfoPanel>(menu, "KeyInfoPanel");
+		root.SetActive(true);
+		return menu;
+	}
+
+	internal static void Press(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		PlayerLoopHost.Step(Frame);
+		Input.SetKey(key, false);
+		PlayerLoopHost.Step(Frame);
+	}
+
+	internal static void Wait(float seconds)
+	{
+		for (float t = 0; t < seconds; t += Frame) PlayerLoopHost.Step(Frame);
+	}
+
+	static string Active => SceneManager.GetActiveScene().name;
+
+	// From the title screen: any key shows the main menu; then down (or up, for a negative index) moves to an option and space picks it.
+	static void Pick(int option)
+	{
+		Wait(0.1f);
+		Press(KeyCode.Return);
+		Wait(0.4f);
+		for (int i = 0; i < Math.Abs(option); i++) Press(option > 0 ? KeyCode.DownArrow : KeyCode.UpArrow);
+		Press(KeyCode.Space);
+	}
+
+	[Fact]
+	public void TitleScreenThenMainMenuOptionOpensItsScene()
+	{
+		Menu();
+		Pick(Array.IndexOf(options, "customLevels"));
+		Wait(1.5f);
+		Assert.Equal("scnCLS", Active);
+	}
+
+	[Fact]
+	public void MenuHidesWhatTheBuildLacksAndWrapsUpToQuit()
+	{
+		// Without scnExpoMenu in the build, the expo and Rhythm Weightlifter entries (listed after quit) are hidden.
+		scnMenu menu = Menu("rhythmWeightlifter", "expoMode");
+		Assert.False(menu.optionsContainer.Find("expoMode").gameObject.activeSelf);
+		bool asked = false;
+		FieldInfo handlers = typeof(Application).GetField("wantsToQuit", BindingFlags.NonPublic | BindingFlags.Static);
+		object before = handlers.GetValue(null); // other scenes' handlers, left by earlier tests
+		handlers.SetValue(null, (Func<bool>)(() => { asked = true; return false; }));
+		try
+		{
+			Pick(-1);
+			Assert.True(asked);
+		}
+		finally { handlers.SetValue(null, before); }
+	}
+
+	[Fact]
+	public void ChosenSlotBecomesCurrentAndGoesToCalibrationFirst()
+	{
+		Persistence.DeleteSlotData(1);
+		Menu();
+		Pick(0);
+		Wait(0.6f);
+		Press(KeyCode.RightArrow);
+		Press(KeyCode.Space);
+		Press(KeyCode.Space);
+		Wait(1.5f);
+		Assert.Equal("scnCalibration", Active);
+		Assert.Equal(1, Persistence.currentSlotIndex);
+		Assert.Equal("", scnCalibration.nextSceneName);
+	}
+
+	[Fact]
+	public void SlotIsCopiedOntoTheNextAndErasedAfterConfirming()
+	{
+		Persistence.currentSlotIndex = 0;
+		Persistence.SetLevelRank(Level.Lofi, Rank.A);
+		Persistence.DeleteSlotData(1);
+		Menu();
+		Pick(0);
+		Wait(0.6f);
+		foreach (KeyCode k in new[] { KeyCode.Space, KeyCode.DownArrow, KeyCode.Space, KeyCode.Space }) Press(k);
+		Assert.Equal(Rank.A, Persistence.GetLevelRank(Level.Lofi, false, 1));
+		// Right to slot 2, open, down to copy, right to erase, then cancel once before confirming.
+		foreach (KeyCode k in new[] { KeyCode.RightArrow, KeyCode.Space, KeyCode.DownArrow, KeyCode.RightArrow, KeyCode.Space, KeyCode.Space })
+			Press(k);
+		Assert.Equal(Rank.A, Persistence.GetLevelRank(Level.Lofi, false, 1));
+		foreach (KeyCode k in new[] { KeyCode.Space, KeyCode.RightArrow, KeyCode.Space }) Press(k);
+		Assert.NotEqual(Rank.A, Persistence.GetLevelRank(Level.Lofi, false, 1));
+		Assert.Equal(Rank.A, Persistence.GetLevelRank(Level.Lofi, false, 0));
+	}
+
+	[Fact]
+	public void CreditsPlayEachPageThenReturnToTheMenu()
+	{
+		scnMenu menu = Menu();
+		Pick(Array.IndexOf(options, "credits"));
+		Wait(0.2f);
+		Assert.True(menu.creditsPages[0].gameObject.activeSelf && !menu.creditsPages[1].gameObject.activeSelf);
+		Wait(1f);
+		Assert.True(menu.creditsPages[1].gameObject.activeSelf);
+		Wait(1.6f);
+		Assert.False(menu.creditsTransform.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void PreordersPageListsEveryBacker()
+	{
+		string file = Path.Combine(AppContext.BaseDirectory, "Resources", "A7Backers.csv");
+		File.WriteAllText(file, "Name\nAda\nBo\nCy\n");
+		try
+		{
+			var credits = Wire(new GameObject("Credits", typeof(RectTransform)).AddComponent<RDCredits>());
+			foreach (HorizontalCredits h in new[] { credits.hCred, credits.hCredCJK })
+			{
+				h.asset = "A7Backers";
+				h.colors = new[] { Color.red, Color.blue };
+			}
+			credits.SwitchToPreorders();
+			Assert.False(credits.main.activeSelf);
+			Assert.True(credits.preorders.activeSelf);
+			string shown = credits.hCred.topText.text + credits.hCred.bottomText.text;
+			Assert.All(new[] { "Ada", "Bo", "Cy" }, name => Assert.Contains(">" + name + "<", shown));
+			Assert.DoesNotContain("Name", shown);
+		}
+		finally { File.Delete(file); }
+	}
+}

@@ -1,0 +1,379 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace RhythmDoctor.Tests;
+
+// The game scene (jobs C1-C9): a custom level played in scnGame as the scene wires it, blank objects standing in for its art.
+public class CGameplayTests : SceneTest, IDisposable
+{
+	// A custom level: its rows, its song from bar 1 at 120 BPM (8 crotchets a bar: a bar is 4 s), and its events.
+	static string Level(string[] rows, params string[] events) => @"{ ""settings"": { ""version"": 60, ""song"": ""Test"",
+		""rankMaxMistakes"": [20, 15, 10, 5], ""rankDescription"": [""F"", ""D"", ""C"", ""B"", ""A"", ""S""] }, ""rows"": [" + string.Join(",", rows)
+		+ @"], ""events"": [ { ""bar"": 1, ""beat"": 1, ""y"": 0, ""type"": ""PlaySong"", ""song"": { ""filename"": ""song.wav"", ""volume"": 100 }, ""bpm"": 120 }"
+		+ string.Concat(events.Select(e => ", " + e)) + "] }";
+
+	static string Row(int row, string player = "P1") =>
+		$@"{{ ""character"": ""Samurai"", ""rowType"": ""Classic"", ""row"": {row}, ""rooms"": [0], ""player"": ""{player}"" }}";
+
+	static string Event(int bar, string type, string fields = "", int y = 0) => $@"{{ ""bar"": {bar}, ""beat"": 1, ""y"": {y}, ""type"": ""{type}"" {fields} }}";
+
+	// Seven beats from the bar's start, a crotchet apart: at bar 2 the seventh (the press) comes 7 s into the song.
+	static string ClassicBeat(int row = 0, int bar = 2) => Event(bar, "AddClassicBeat", $@", ""row"": {row}, ""tick"": 1");
+
+	static readonly string OneRow = Level(new[] { Row(0) }, ClassicBeat());
+
+	static readonly Assembly engine = typeof(GameObject).Assembly;
+
+	// Fills a scene script's inspector references as its prefab would: the object of that type above it, else a new blank part;
+	// a list gets the parts below it. Scenes and volume trackers are no parts (they are made at run time).
+	static void Wire(Component c, int depth = 0)
+	{
+		var fields = new List<FieldInfo>();
+		for (Type t = c.GetType(); t != null && t.Assembly != engine; t = t.BaseType)
+			fields.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+				.Where(f => !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)))));
+		foreach (FieldInfo f in fields.OrderBy(f => f.FieldType.IsArray))
+		{
+			Type ft = f.FieldType, element = ft.GetElementType();
+			if (ft.IsArray && typeof(Component).IsAssignableFrom(element) && !typeof(Transform).IsAssignableFrom(element) && (f.GetValue(c) as Array)?.Length == 0)
+			{
+				Component[] parts = c.gameObject.GetComponentsInChildren(element, true).Where(p => p != c).ToArray();
+				Array list = Array.CreateInstance(element, parts.Length);
+				Array.Copy(parts, list, parts.Length);
+				f.SetValue(c, list);
+			}
+			if (f.GetValue(c) as UnityEngine.Object != null) continue;
+			if (ft == typeof(GameObject)) f.SetValue(c, Child(c, f.Name));
+			else if (typeof(ScriptableObject).IsAssignableFrom(ft) && !ft.IsAbstract) f.SetValue(c, ScriptableObject.CreateInstance(ft));
+			else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && !typeof(scnBase).IsAssignableFrom(ft) && ft != typeof(scrVolumeTracker))
+			{
+				Component above = ft == typeof(Transform) ? null : c.gameObject.GetComponentInParent(ft, true);
+				if (above != null) f.SetValue(c, above);
+				else if (depth <= 5) f.SetValue(c, Part(c, ft, f.Name, depth + 1));
+			}
+		}
+	}
+
+	// A blank part: a sprite gets a renderer with a blank material (and tk2d parts), a camera script its camera.
+	static Component Part(Component parent, Type type, string name, int depth = 0)
+	{
+		GameObject go = Child(parent, name);
+		if (typeof(InvisibleEntity).IsAssignableFrom(type) || type == typeof(ParticleSystem) || type == typeof(CustomAnimation)) { go.AddComponent<MeshRenderer>(); go.AddComponent<MeshFilter>(); }
+		if (typeof(RhythmDoctor.Entity).IsAssignableFrom(type)) { go.AddComponent<tk2dSprite>(); go.AddComponent<tk2dSpriteAnimator>(); }
+		if (typeof(RDCamera).IsAssignableFrom(type) || type == typeof(BlitterCamera)) go.AddComponent<Camera>();
+		Component made = type == typeof(Transform) ? go.transform : go.AddComponent(type);
+		if (go.GetComponent<Renderer>() is Renderer r) r.sharedMaterial = new Material((Shader)null);
+		if (type.Assembly != engine) Wire(made, depth);
+		return made;
+	}
+
+	static GameObject Child(Component parent, string name)
+	{
+		var go = new GameObject(name, typeof(RectTransform)); // parts in a canvas need one; the others do not mind
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+
+	static T Prefab<T>(Transform prefabs) where T : Component
+	{
+		var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+		go.transform.SetParent(prefabs, false);
+		T c = go.AddComponent<T>();
+		Wire(c);
+		return c;
+	}
+
+	static scnGame BuildGame()
+	{
+		// Art the game reads that is not in the repository: fonts, arm skins and the hand palette, characters, row markers.
+		RDConstants gc = RDConstants.data;
+		if (gc.latinFontPack.vectorFont == null)
+		{
+			FontPack Pack() => new FontPack { vectorFont = new FontData(), pixelFont = new FontData(), flashFont = new FontData() };
+			gc.latinFontPack = gc.koreanFontPack = gc.japaneseFontPack = gc.chineseSimpFontPack = gc.chineseTradFontPack = gc.arabicFontPack = Pack();
+		}
+		if (gc.skinColors.Length == 0)
+		{
+			gc.sleeveColors = gc.skinColors = gc.nailColors = new[] { Color.white };
+			gc.defaultP1SleeveColor = gc.defaultP1SkinColor = gc.defaultP1NailColor = gc.defaultP2SleeveColor = gc.defaultP2SkinColor = gc.defaultP2NailColor = new int[Persistence.SlotCount];
+			gc.defaultP1PalmLightness = gc.defaultP2PalmLightness = new float[Persistence.SlotCount];
+		}
+		string palette = Path.Combine(AppContext.BaseDirectory, "Resources", "Palettes", "Palette_Hand.png");
+		Directory.CreateDirectory(Path.GetDirectoryName(palette));
+		if (!File.Exists(palette)) File.WriteAllBytes(palette, new Texture2D(256, 1).EncodeToPNG());
+		scrChar.baseCharacterAnimations ??= Enum.GetValues<Character>().Distinct().ToDictionary(c => c,
+			c => new CustomAnimationData { name = c.ToString(), clips = new Dictionary<string, CustomAnimationClip>(), jsonErrors = new List<CustomAnimationData.JsonError>() });
+		RowEntity.markersDict ??= new Dictionary<string, Sprite>();
+		if (UnityEngine.Object.FindObjectOfType<Narration>() == null)
+		{
+			var narration = new GameObject("Narration").AddComponent<Narration>();
+			var data = ScriptableObject.CreateInstance<NarrationData>();
+			data.actions = new NarrationAction[0];
+			typeof(Narration).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(narration, data);
+		}
+
+		// The scene, built inactive and woken at once as a loaded scene is; prefabs sit under an inactive object.
+		var prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		var root = new GameObject("scnGame");
+		root.SetActive(false);
+		Wire(root.AddComponent<scrGameManager>());
+		scnGame game = root.AddComponent<scnGame>();
+		game.Room = Prefab<RDRoom>(prefabs.transform).gameObject;
+		var row = new GameObject("RowEntity");
+		row.transform.SetParent(prefabs.transform, false);
+		var ent = row.AddComponent<RowEntity>();
+		ent.classicRowController = (ClassicRowController)Part(ent, typeof(ClassicRowController), "Classic");
+		for (int i = 0; i < 6; i++) Part(ent.classicRowController, typeof(scrBeatbox), "Beatbox" + i);
+		Wire(ent.classicRowController);
+		Wire(ent);
+		game.RowEntity = row;
+		Wire(game);
+		RDBase.Vfx.hitStripPrefab = Prefab<RDHitStrip>(prefabs.transform).gameObject;
+		game.simulateWD.virtualWindowPrefab = Prefab<VirtualWindowView>(prefabs.transform).gameObject;
+		game.timerText.transform.SetParent(game.timerGO.transform, false);
+		game.handControllerOnTop.room = scrHandController.OnTopRoomIndex;
+		game.rankscreen.header.gameObject.AddComponent<RDStringToUIText>();
+		// The pause phone, hidden until the game pauses: a page with Continue, Restart and Quit.
+		PauseMenu menu = game.pauseMenu;
+		menu.gameObject.SetActive(false);
+		menu.screenColors = new Color[3];
+		menu.firstModeName = PauseModeName.Game;
+		PauseContentName[] items = { PauseContentName.Continue, PauseContentName.Restart, PauseContentName.Quit };
+		menu.pauseMenuData.contents = items.Select(n => new PauseMenuContentData { name = n }).ToArray();
+		menu.pauseMenuData.modes = new[] { new PauseMenuModeData { name = PauseModeName.Game, localizedText = "pauseMenu", contentNames = items } };
+		var mode = Prefab<PauseMenuMode>(prefabs.transform);
+		mode.separatorContainer.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+		Part(mode.contentPrefab.transform, typeof(UnityEngine.UI.Text), "Label");
+		menu.modePrefab = mode.gameObject;
+		root.SetActive(true);
+		return game;
+	}
+
+	// As the custom level screen starts a level: its path to scnBase.GoToLevel, then the game scene; wait: until it can start.
+	static scnGame Play(string rdlevel, bool wait = true)
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "c-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(folder);
+		File.WriteAllText(Path.Combine(folder, "main.rdlevel"), rdlevel);
+		using (var w = new BinaryWriter(File.Create(Path.Combine(folder, "song.wav")))) // 20 s of silence: 8 kHz mono 16-bit
+			foreach (object v in new object[] { "RIFF", 320036, "WAVEfmt ", 16, (short)1, (short)1, 8000, 16000, (short)2, (short)16, "data", 320000, new byte[320000] })
+				if (v is string text) w.Write(text.ToCharArray()); else if (v is int i) w.Write(i); else if (v is short h) w.Write(h); else w.Write((byte[])v);
+		scnBase.GoToLevel(Path.Combine(folder, "main.rdlevel"), false);
+		scnGame game = BuildGame();
+		if (wait)
+		{
+			StepUntil(() => game.levelFinishedLoading);
+			StepUntil(() => !game.handControllerOnTop.slidingIn); // the hands are in: the player may start
+		}
+		return game;
+	}
+
+	static void StepUntil(Func<bool> done, int maxFrames = 3000)
+	{
+		for (int i = 0; i < maxFrames && !done(); i++) PlayerLoopHost.Step(Frame);
+		Assert.True(done(), "condition not reached");
+	}
+
+	static void Press(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		PlayerLoopHost.Step(Frame);
+		Input.SetKey(key, false);
+		PlayerLoopHost.Step(Frame);
+	}
+
+	static scrConductor conductor => scrConductor.instance;
+
+	static Beat NextBeat(scnGame game)
+	{
+		StepUntil(() => game.beats.Count > 0);
+		return game.beats[0];
+	}
+
+	// A press on the beat's seventh beat, offset seconds late.
+	static void PressAt(Beat beat, KeyCode key = KeyCode.Space, double offset = 0)
+	{
+		StepUntil(() => conductor.audioPos >= beat.inputTime + offset - Frame);
+		Press(key);
+	}
+
+	readonly WindowMovement movement = RDC.windowMovement;
+
+	public CGameplayTests() => Reset();
+
+	public void Dispose()
+	{
+		Reset();
+		RDC.windowMovement = movement;
+	}
+
+	// The settings and modes these tests change, as a new start has them.
+	static void Reset()
+	{
+		GC.twoPlayerMode = false;
+		scnGame.levelSpeed = RDTime.speed = Time.timeScale = 1f;
+		AudioListener.pause = false;
+		RDBase.debugSettings.Debug = RDBase.debugSettings.Auto = false;
+		scnBase.currentLevelSelect = null;
+		scnCLS.CachedData.ClearData(); // a level started from the custom level screen keys its rank by that screen's data
+		RDInput.p1.schemeIndex = 0;
+		RDInput.p2.schemeIndex = 1;
+		Persistence.SetDefibrillatorP1(DefibMode.Normal);
+		Persistence.SetSwapP1AndP2Controls(false);
+	}
+
+	[Fact]
+	public void CustomLevelPlaysAndAPressOnTheSeventhBeatIsAHit()
+	{
+		scnGame game = Play(OneRow);
+		Assert.NotNull(game.rows[0].ent);
+		Press(KeyCode.Space); // press to begin
+		Assert.Equal(GameState.Handmode, game.gameState);
+		Beat beat = NextBeat(game);
+		Assert.Equal(7.0, beat.inputTime - RDCalibration.calibration_i - conductor.startOfSong, 2);
+		PressAt(beat);
+		Assert.Equal(OffsetType.Perfect, Assert.Single(game.allHitOffsets).offsetType);
+		Assert.Equal(0f, game.mistakesManager.mistakes);
+	}
+
+	[Fact]
+	public void OnHardALatePressIsAMistakeAndSoIsABeatLetPass()
+	{
+		Persistence.SetDefibrillatorP1(DefibMode.Hard); // the settings' defibrillator
+		scnGame game = Play(Level(new[] { Row(0) }, ClassicBeat(0, 2), ClassicBeat(0, 3)));
+		Press(KeyCode.Space);
+		PressAt(NextBeat(game), offset: 0.06); // within Normal's 0.08 s, not Hard's 0.04 s
+		Assert.Equal(OffsetType.SlightlyLate, Assert.Single(game.allHitOffsets).offsetType);
+		Assert.Equal(1f, game.mistakesManager.mistakes);
+		StepUntil(() => game.allHitOffsets.Count == 2); // the next one passes without a press
+		Assert.Equal(OffsetType.Missed, game.allHitOffsets[1].offsetType);
+		Assert.Equal(2f, game.mistakesManager.mistakes);
+		Assert.Equal(2, game.mistakesManager.consecutiveMistakesP1);
+	}
+
+	[Fact]
+	public void EscapePausesTheSongAndTheGameAndContinueResumesThem()
+	{
+		scnGame game = Play(OneRow);
+		Press(KeyCode.Space);
+		Beat beat = NextBeat(game);
+		Press(KeyCode.Escape);
+		Assert.True(game.paused);
+		Assert.True(Time.timeScale == 0f && AudioListener.pause);
+		double at = conductor.audioPos;
+		for (int i = 0; i < 400; i++) PlayerLoopHost.Step(Frame); // past the beat's time
+		Assert.Equal(at, conductor.audioPos, 3); // the song clock stands still
+		Assert.Empty(game.allHitOffsets); // and the beat is not missed
+		Press(KeyCode.Space); // the pause menu's first item: Continue
+		StepUntil(() => !game.paused);
+		Assert.Equal(1f, Time.timeScale);
+		PressAt(beat);
+		Assert.Equal(OffsetType.Perfect, Assert.Single(game.allHitOffsets).offsetType);
+	}
+
+	[Fact]
+	public void RestartInThePauseMenuReloadsTheGameAndQuitReturnsToTheLevelList()
+	{
+		scnBase.currentLevelSelect = "scnCLS"; // the custom level screen started the level
+		foreach ((KeyCode key, string scene) in new[] { (KeyCode.R, "scnGame"), (KeyCode.Q, "scnCLS") })
+		{
+			SceneManager.LoadScene("Test");
+			Play(OneRow);
+			Press(KeyCode.Space);
+			Press(KeyCode.Escape);
+			StepUntil(() => !PauseMenu.inputsLocked);
+			Press(key);
+			StepUntil(() => SceneManager.GetActiveScene().name == scene);
+		}
+		Assert.True(scnLevelSelect.playerQuitLevel && Time.timeScale == 1f);
+	}
+
+	[Fact]
+	public void InTwoPlayerModeEachPlayerHitsTheirOwnRowAndTheSidesCanBeSwapped()
+	{
+		GC.twoPlayerMode = true;
+		scnGame game = Play(Level(new[] { Row(0, "P1"), Row(1, "P2") }, ClassicBeat(0), ClassicBeat(1, 3)));
+		Press(KeyCode.LeftArrow); // on the start screen the players swap sides: P1 takes the W key
+		Assert.True(RDInput.actuallySwapped && Persistence.GetSwapP1AndP2Controls());
+		Input.SetKey(KeyCode.Space, true); // both players hold their key to begin
+		PlayerLoopHost.Step(Frame);
+		Press(KeyCode.W);
+		Input.SetKey(KeyCode.Space, false);
+		Beat p1Beat = NextBeat(game);
+		Assert.Equal(RDPlayer.P1, p1Beat.player);
+		PressAt(p1Beat, KeyCode.W);
+		StepUntil(() => game.beats.Any(b => b.player == RDPlayer.P2));
+		PressAt(game.beats.First(b => b.player == RDPlayer.P2), KeyCode.Space);
+		Assert.Equal(new[] { OffsetType.Perfect, OffsetType.Perfect }, game.allHitOffsets.Select(h => h.offsetType));
+		Assert.Equal(2, game.rowsHitOffsets.Count(r => r.Count == 1));
+	}
+
+	[Fact]
+	public void AtChiliSpeedTheSongAndBeatsRunFasterAndTheRankIsKeptForThatSpeed()
+	{
+		scnGame.levelSpeed = 1.5f; // chosen on the custom level screen
+		scnGame game = Play(Level(new[] { Row(0) }, ClassicBeat(), Event(3, "FinishLevel")));
+		Press(KeyCode.Space);
+		Assert.Equal(1.5f, RDTime.speed);
+		Beat beat = NextBeat(game);
+		Assert.Equal(7.0 / 1.5, beat.inputTime - RDCalibration.calibration_i - conductor.startOfSong, 2);
+		PressAt(beat);
+		StepUntil(() => game.rankscreen.rankscreen.activeSelf); // the level finished
+		Press(KeyCode.Space); // on to the rank
+		string level = RDUtils.GetHash(new[] { Path.GetFileName(Path.GetDirectoryName(scnGame.currentLevelPath)) });
+		Assert.Equal((int)Rank.SPlus, Persistence.GetCustomLevelRank(level, 1.5f));
+		Assert.NotEqual((int)Rank.SPlus, Persistence.GetCustomLevelRank(level, 1f));
+	}
+
+	[Fact]
+	public void WindowDanceIsSimulatedAndItsEventsMoveTheWindows()
+	{
+		RDC.windowMovement = WindowMovement.Simulate; // the settings' window movement
+		scnGame game = Play(Level(new[] { Row(0) }, Event(2, "WindowResize", @", ""tab"": ""Windows"", ""scale"": [2, 2], ""duration"": 1", 1)));
+		var dance = Assert.IsType<VirtualWindowChoreographer>(game.windowChoreographer);
+		Assert.True(dance.setup);
+		Assert.Equal(2, dance.dancers.Length);
+		Press(KeyCode.Space);
+		StepUntil(() => conductor.barNumberUpdateOnBar == 3);
+		Assert.Equal(new Vector2(2f, 2f), dance.dancers[1].windowScale);
+	}
+
+	[Fact]
+	public void InDebugModeShiftAStartsAutoplayWhichHitsTheBeats()
+	{
+		RDBase.debugSettings.Debug = true;
+		scnGame game = Play(OneRow);
+		Press(KeyCode.Space);
+		Input.SetKey(KeyCode.LeftShift, true);
+		Press(KeyCode.A);
+		Input.SetKey(KeyCode.LeftShift, false);
+		Assert.True(RDBase.debugSettings.Auto);
+		NextBeat(game);
+		StepUntil(() => game.allHitOffsets.Count > 0);
+		Assert.Equal(OffsetType.Perfect, Assert.Single(game.allHitOffsets).offsetType);
+		Assert.Equal(0f, game.mistakesManager.mistakes);
+	}
+
+	[Fact]
+	public void SpeedrunTimersSeeTheLoadingTheStartAndTheRankScreen()
+	{
+		scnGame game = Play(Level(new[] { Row(0) }, Event(2, "FinishLevel")), wait: false);
+		PlayerLoopHost.Step(Frame);
+		Assert.True(SpeedrunValues.isLoading);
+		StepUntil(() => game.levelFinishedLoading);
+		Assert.False(SpeedrunValues.isLoading);
+		Assert.Equal(GameState.SpacePressedPreStart, SpeedrunValues.currentGameState);
+		StepUntil(() => !game.handControllerOnTop.slidingIn);
+		Press(KeyCode.Space);
+		Assert.Equal(GameState.Handmode, SpeedrunValues.currentGameState);
+		StepUntil(() => game.rankscreen.rankscreen.activeSelf);
+		Press(KeyCode.Space);
+		Assert.Equal(GameState.RankShown, SpeedrunValues.currentGameState);
+	}
+}

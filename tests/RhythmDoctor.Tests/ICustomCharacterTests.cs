@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Linq;
+using RDLevelEditor;
+using UnityEngine;
+
+namespace RhythmDoctor.Tests;
+
+// Job I20 / P9: custom characters: a <name>.json (sprite size, clips) beside a <name>.png spritesheet. The row panel's
+// "load custom character" copies them into the level folder (RDEditorUtils.InitializeCustomCharacterFromPath).
+// The template generator draws on the game's art (Resources/Characters), which is not in the project.
+public class ICustomCharacterTests : SceneTest, IDisposable
+{
+	readonly string work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rd-cc-" + Guid.NewGuid().ToString("N"))).FullName;
+
+	public void Dispose() => Directory.Delete(work, true);
+
+	const string Bird = @"{ ""name"": ""Bird"", ""voice"": ""Bird"", ""size"": [8, 8], ""clips"": [
+		{ ""name"": ""neutral"", ""frames"": [0, 1], ""loop"": ""yes"", ""fps"": 6 },
+		{ ""name"": ""happy"", ""frames"": [2, 3], ""loop"": ""onBeat"", ""fps"": 12 } ] }";
+
+	// An editor with a level open, and a character in another folder.
+	string Character(string json)
+	{
+		IEditorScene.Editor().openedFilePath = Path.Combine(Directory.CreateDirectory(Path.Combine(work, "level")).FullName, "main.rdlevel");
+		string dir = Directory.CreateDirectory(Path.Combine(work, "downloads")).FullName;
+		var sheet = new Texture2D(16, 16);
+		sheet.SetPixels(Enumerable.Range(0, 256).Select(i => i % 3 == 0 ? Color.red : Color.clear).ToArray());
+		File.WriteAllBytes(Path.Combine(dir, "Bird.png"), sheet.EncodeToPNG());
+		File.WriteAllBytes(Path.Combine(dir, "Bird_happy.wav"), new byte[] { 1, 2, 3 });
+		File.WriteAllText(Path.Combine(dir, "Bird.json"), json);
+		return Path.Combine(dir, "Bird.json");
+	}
+
+	[Fact]
+	public void LoadedCharacterIsCopiedIntoTheLevelWithGeneratedOutlineGlowAndFreeze()
+	{
+		Assert.True(RDEditorUtils.InitializeCustomCharacterFromPath(Character(Bird)));
+		IEditorScene.Answer(0); // "secondary textures not found": generate them
+		string level = Path.Combine(work, "level");
+		Assert.Equal(new[] { "Bird.json", "Bird.png", "Bird_freeze.png", "Bird_glow.png", "Bird_happy.wav", "Bird_outline.png" },
+			Directory.GetFiles(level).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+		var outline = new Texture2D(2, 2);
+		outline.LoadImage(File.ReadAllBytes(Path.Combine(level, "Bird_outline.png")));
+		Assert.Equal((16, 16), (outline.width, outline.height));
+
+		var data = new CustomAnimationData();
+		data.LoadFromJson(File.ReadAllText(Path.Combine(level, "Bird.json")));
+		Assert.Empty(data.jsonErrors);
+		Assert.Equal(("Bird", "Bird", new Vector2Int(8, 8), 1), (data.name, data.voice, data.spriteSize, data.rowPreviewFrame));
+		Assert.Equal((AnimationType.LoopOnBeat, 12f), (data.clips["Happy"].type, data.clips["happy"].fps));
+	}
+
+	[Fact]
+	public void BrokenCharacterFilesAreRefusedWithTheirErrors()
+	{
+		CustomAnimationData.JsonError[] Errors(string json)
+		{
+			var data = new CustomAnimationData();
+			data.LoadFromJson(json);
+			return data.jsonErrors.ToArray();
+		}
+		Assert.Equal(new[] { CustomAnimationData.JsonError.FailedDeserializing }, Errors("{ not json"));
+		Assert.Equal(new[] { CustomAnimationData.JsonError.NoSizeKey, CustomAnimationData.JsonError.NoClipsKey }, Errors("{}"));
+		Assert.Equal(new[] { CustomAnimationData.JsonError.WrongSizeLength, CustomAnimationData.JsonError.NoFpsKey, CustomAnimationData.JsonError.NoNeutralAnim },
+			Errors(@"{ ""size"": [8], ""clips"": [ { ""name"": ""happy"", ""frames"": [0], ""loop"": ""no"" } ] }"));
+
+		// Sprites larger than the sheet: the editor says why and copies nothing.
+		Assert.False(RDEditorUtils.InitializeCustomCharacterFromPath(Character(Bird.Replace("[8, 8]", "[32, 8]"))));
+		Assert.StartsWith(RDString.Get("editor.MakeRow.customCharacter.failedLoading"), scnEditor.instance.dialog.message.text);
+		Assert.Empty(Directory.GetFiles(Path.Combine(work, "level")));
+	}
+}

@@ -1,0 +1,336 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace RhythmDoctor.Tests;
+
+// A scene as Unity loads it: each saved object reference of the main script gets an object of the field's type, wired the same
+// way further down (one object per game script type, shared; two fields of a type on one script are two; arrays get 8 items,
+// in a container). Art (sprites, fonts, clips) is a blank placeholder. The log (exceptions included) goes to `log`.
+static class WiredScene
+{
+	public static readonly StringWriter log = new StringWriter();
+	static readonly TextWriter stdout = Console.Out, stderr = Console.Error;
+	static readonly Dictionary<Type, Component> shared = new Dictionary<Type, Component>();
+	static Transform constantsArt;
+
+	public static T Build<T>(Action<T> setUp = null) where T : Component
+	{
+		DG.Tweening.DOTween.KillAll(); // the previous test's tweens
+		UnityEngine.SceneManagement.SceneManager.LoadScene(typeof(T).Name + " test");
+		Frames(1);
+		Console.SetError(log);
+		Console.SetOut(log);
+		log.GetStringBuilder().Clear();
+		shared.Clear();
+		// The first scene's persistent managers, and the assets not in the repository: an empty narration table and ink
+		// punctuation table, placeholders for the art of the constants asset.
+		if (Object.FindObjectOfType<Narration>() == null)
+		{
+			var narration = new GameObject("Narration").AddComponent<Narration>();
+			var data = ScriptableObject.CreateInstance<NarrationData>();
+			data.actions = new NarrationAction[0];
+			typeof(Narration).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(narration, data);
+		}
+		if (scrGameManager.instance == null)
+		{
+			var manager = new GameObject("GameManager");
+			manager.SetActive(false);
+			Object.DontDestroyOnLoad(manager);
+			manager.AddComponent<scrGameManager>().hudCamera = (Camera)Make(typeof(Camera), "HUD camera", manager.transform, 9);
+			manager.SetActive(true);
+		}
+		RDInk.punctuationDelay ??= new Dictionary<char, float>();
+		// Other tests put their own art (fonts without a Font) into the shared constants asset: fill in what is missing each time.
+		if (constantsArt == null)
+		{
+			constantsArt = new GameObject("RDConstants art").transform;
+			Object.DontDestroyOnLoad(constantsArt.gameObject);
+		}
+		Wire(RDConstants.data, constantsArt, 1);
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		var root = new GameObject(typeof(T).Name, typeof(RectTransform));
+		root.SetActive(false);
+		var main = (T)Make(typeof(T), typeof(T).Name, root.transform, 0);
+		setUp?.Invoke(main);
+		root.SetActive(true);
+		return main;
+	}
+
+	// A prefab: an object outside the scene, made like the scene's own, that the game instantiates.
+	public static GameObject Prefab<T>() where T : Component
+	{
+		var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+		go.SetActive(false);
+		var saved = new Dictionary<Type, Component>(shared);
+		Wire(go.AddComponent<T>(), go.transform, 1);
+		shared.Clear();
+		foreach (var kv in saved) shared[kv.Key] = kv.Value;
+		return go;
+	}
+
+	static bool IsGame(Type t) => t.Assembly == typeof(scnBase).Assembly;
+
+	static void Wire(object o, Transform parent, int depth)
+	{
+		var seen = new HashSet<Type>();
+		for (Type t = o.GetType(); t != null && IsGame(t); t = t.BaseType)
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (f.IsNotSerialized || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+				Type ft = f.FieldType, item = ft.IsArray ? ft.GetElementType() : null;
+				object v = f.GetValue(o);
+				if (ft == typeof(string)) v ??= "";
+				else if (item != null && (v == null || ((Array)v).Length == 0))
+				{
+					var group = (Transform)Make(typeof(Transform), f.Name, parent, depth);
+					object first = Make(item, f.Name + 0, group, depth, true);
+					var a = Array.CreateInstance(item, first == null ? 0 : 8);
+					for (int i = 0; i < a.Length; i++) a.SetValue(i == 0 ? first : Make(item, f.Name + i, group, depth, true), i);
+					v = a;
+				}
+				else if (v is IList list && ft.IsGenericType && list.Count == 0 && !typeof(Object).IsAssignableFrom(item = ft.GetGenericArguments()[0]))
+					for (int i = 0; i < 8 && Make(item, f.Name + i, parent, depth) is object made; i++) list.Add(made);
+				else if (v == null || v is Object obj && obj == null) v = Make(ft, f.Name, parent, depth, !seen.Add(ft));
+				else if (depth < 4 && IsGame(ft) && !ft.IsEnum && !(v is Object)) Wire(v, parent, depth + 1); // a struct is boxed in v
+				f.SetValue(o, v);
+			}
+	}
+
+	static object Make(Type type, string name, Transform parent, int depth, bool own = false)
+	{
+		if (type == typeof(scrVolumeTracker)) return null; // made at run time only
+		if (type == typeof(UnityEngine.EventSystems.EventSystem)) return UnityEngine.EventSystems.EventSystem.current;
+		if (type == typeof(Font)) return new Font { name = name };
+		if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+		if (type == typeof(GameObject) || type == typeof(Transform) || type == typeof(RectTransform))
+		{
+			var go = new GameObject(name, typeof(RectTransform));
+			go.transform.SetParent(parent, false);
+			return type == typeof(GameObject) ? go : go.transform;
+		}
+		if (IsGame(type) && typeof(ScriptableObject).IsAssignableFrom(type)) return ScriptableObject.CreateInstance(type);
+		if (IsGame(type) && type.IsClass && !typeof(Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null && depth < 4)
+		{
+			object plain = Activator.CreateInstance(type);
+			Wire(plain, (Transform)Make(typeof(Transform), name, parent, depth), depth + 1);
+			return plain;
+		}
+		if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract) return null;
+		if (IsGame(type) && !own && shared.TryGetValue(type, out Component one)) return one;
+		Component c = ((GameObject)Make(typeof(GameObject), name, parent, depth)).AddComponent(type);
+		if (c is InputField input)
+		{
+			input.textComponent = (Text)Make(typeof(Text), "Text", c.transform, depth);
+			input.placeholder = (Text)Make(typeof(Text), "Placeholder", c.transform, depth);
+		}
+		if (c is ScrollRect scroll) scroll.content = (RectTransform)Make(typeof(RectTransform), "Content", c.transform, depth);
+		if (c is AudioSource source) source.clip = AudioClip.Create(name, 1, 1, 44100, false);
+		if (IsGame(type))
+		{
+			if (!own) shared[type] = c;
+			if (depth < 6) Wire(c, c.transform, depth + 1);
+		}
+		return c;
+	}
+
+	public static void Restore()
+	{
+		Console.SetOut(stdout);
+		Console.SetError(stderr);
+	}
+
+	// Fails with the exceptions the frame loop logged (and the tweens that threw).
+	public static void NoExceptions()
+	{
+		bool trace = false;
+		string[] thrown = log.ToString().Split('\n').Where(l => (trace = l.StartsWith("Exception") || trace && l.StartsWith("   at ")) || l.Contains("tween threw")).ToArray();
+		if (thrown.Length > 0) Assert.Fail(string.Join("\n", thrown));
+	}
+
+	public static void Frames(int n)
+	{
+		for (int i = 0; i < n; i++) PlayerLoopHost.Step(1f / 100f);
+	}
+
+	public static void Press(KeyCode key, int framesAfter = 2)
+	{
+		Input.SetKey(key, true);
+		Frames(1);
+		Input.SetKey(key, false);
+		Frames(framesAfter);
+	}
+}
+
+public class JCustomLevelsTests : SceneTest, IDisposable
+{
+	public void Dispose() => WiredScene.Restore();
+
+	public JCustomLevelsTests()
+	{
+		foreach (string dir in Directory.GetDirectories(LevelValidation.CustomLevelsPath)) Directory.Delete(dir, true);
+		scnCLS.CachedData.hasSavedData = false;
+		scnCLS.urlProtocolArg = null;
+		scnGame.levelToLoadSource = LevelSource.InternalPath;
+	}
+
+	static string Level(string folder, string song)
+	{
+		string dir = Path.Combine(LevelValidation.CustomLevelsPath, folder);
+		Directory.CreateDirectory(dir);
+		File.WriteAllText(Path.Combine(dir, "main.rdlevel"), "{ \"settings\": { \"version\": 67, \"song\": \"" + song
+			+ "\", \"artist\": \"Artist\", \"author\": \"Me\", \"previewImage\": \"preview.png\" }, \"rows\": [], \"events\": [] }");
+		File.WriteAllBytes(Path.Combine(dir, "preview.png"), new Texture2D(4, 4).EncodeToPNG());
+		return dir;
+	}
+
+	// A level packed as the editor publishes it, outside the levels folder.
+	internal static string Rdzip(string name, string song)
+	{
+		string dir = Level("pack-" + name, song), zip = Path.Combine(Persistence.DataPath, "packs-" + Guid.NewGuid().ToString("N"), name + ".rdzip");
+		Directory.CreateDirectory(Path.GetDirectoryName(zip));
+		System.IO.Compression.ZipFile.CreateFromDirectory(dir, zip);
+		Directory.Delete(dir, true);
+		return zip;
+	}
+
+	static string Hash(string song) => new CustomLevelData { settings = { author = "Me", artist = "Artist", song = song } }.Hash;
+
+	// The custom level select as its scene wires it, with the scene's option lists and the components found on its objects.
+	static scnCLS Ward() => WiredScene.Build<scnCLS>(cls =>
+	{
+		cls.customLevelPrefab = WiredScene.Prefab<CustomLevelSyringe>();
+		cls.dialog.gameObject.SetActive(false);
+		cls.previewSongPlayer.gameObject.AddComponent<BpmAnimationManager>();
+		cls.wardOptions = cls.wardOptions.Take(4).ToList();
+		for (int i = 0; i < 4; i++) cls.wardOptions[i].name = (scnCLS.WardOptionName)i;
+		LevelDetail detail = cls.levelDetail;
+		detail.playableOptions = detail.playableOptions.Take(6).ToArray();
+		for (int i = 0; i < 6; i++) detail.playableOptions[i].optionName = (LevelDetail.DetailOptionName)i;
+		for (int i = 0; i < 3; i++) detail.levelPlayModes.Add(new LevelDetail.CustomLevelPlayMode { name = (LevelPlayMode)i });
+		detail.startLeftArrow.gameObject.AddComponent<Image>();
+		detail.startRightArrow.gameObject.AddComponent<Image>();
+		LevelImporter importer = cls.levelImporter;
+		importer.dragAndDrop.AddComponent<FileDragAndDrop>();
+		foreach (Button b in new[] { importer.closeButton, importer.insertUrl, importer.browseButton, importer.stopButton, importer.installButton, importer.startOverButton, importer.backToLevelsInstalledButton })
+			b.transform.SetParent(importer.options.transform);
+		importer.importLevelPrefab = WiredScene.Prefab<ImportLevel>();
+		importer.importLevelPrefab.GetComponent<ImportLevel>().progressText.AddComponent<Text>();
+	});
+
+	// The ward, then its first sign (Library) with the main key.
+	static scnCLS Library()
+	{
+		scnCLS cls = Ward();
+		WiredScene.Frames(100);
+		WiredScene.Press(KeyCode.Space, 200);
+		return cls;
+	}
+
+	[Fact]
+	public void LibraryListsTheLocalLevelsNeverPlayedFirst()
+	{
+		Level("z", "Zulu");
+		Level("b", "Beta");
+		Level("a", "Alpha");
+		Persistence.SetCustomLevelRank(Hash("Beta"), Rank.A, 1f);
+		Persistence.SetCustomLevelRank(Hash("Alpha"), Rank.Incomplete, 1f);
+		Persistence.SetCustomLevelRank(Hash("Zulu"), Rank.NotAvailable, 1f);
+
+		scnCLS cls = Library();
+
+		Assert.DoesNotContain(cls.wardOptions, w => w.name == scnCLS.WardOptionName.OpenSteamWorkshop); // no Steam here
+		Assert.Equal(new[] { "Zulu", "Alpha", "Beta" }, cls.levelsData.Select(l => l.settings.song));
+		// The syringes show song and artist; a level started but never passed is still in its box.
+		Assert.Equal(new[] { "ZuluArtistFalse", "AlphaArtistTrue", "BetaArtistFalse" },
+			cls.visibleLevels.Select(s => s.songText.text + s.artistText.text + s.box.gameObject.activeSelf));
+		WiredScene.NoExceptions();
+	}
+
+	[Fact]
+	public void LegacyLevelIdentityIsItsFolderName()
+	{
+		var a = new CustomLevelData { isLegacyLevel = true, path = "/levels/My Level" };
+		Assert.Equal(a.Hash, new CustomLevelData { isLegacyLevel = true, path = "/other/My Level" }.Hash);
+		Assert.NotEqual(a.Hash, new CustomLevelData { isLegacyLevel = true, path = "/levels/Other" }.Hash);
+	}
+
+	[Fact]
+	public void StartLevelPlaysTheSelectedLevelFile()
+	{
+		string dir = Level("play", "Alpha");
+		scnCLS cls = Library();
+		WiredScene.Press(KeyCode.Space, 100); // select the level
+		Assert.Equal(LevelDetail.DetailOptionName.StartLevel, cls.levelDetail.CurrentOption.optionName);
+		WiredScene.NoExceptions();
+		WiredScene.Press(KeyCode.Space, 300);
+		Assert.Equal(LevelSource.ExternalPath, scnGame.levelToLoadSource);
+		Assert.Equal(Path.Combine(dir, "main.rdlevel"), scnGame.currentLevelPath);
+		Assert.Equal("scnGame", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+	}
+
+	[Fact]
+	public void LevelsCacheKeepsSettingsUntilTheLevelFileChanges()
+	{
+		string file = Path.Combine(Level("cache", "Old"), "main.rdlevel");
+		Level("gone", "Gone");
+		Library();
+		Directory.Delete(Path.Combine(LevelValidation.CustomLevelsPath, "gone"), true);
+		DateTime written = File.GetLastWriteTimeUtc(file);
+		File.WriteAllText(file, File.ReadAllText(file).Replace("Old", "New"));
+		File.SetLastWriteTimeUtc(file, written);
+		Assert.Equal(new[] { "Old" }, Library().levelsData.Select(l => l.settings.song));
+
+		File.SetLastWriteTimeUtc(file, written.AddMinutes(1));
+		Assert.Equal(new[] { "New" }, Library().levelsData.Select(l => l.settings.song));
+		string cache = File.ReadAllText(Path.Combine(Persistence.DataPath, "LevelsCache.rd"));
+		Assert.Contains("\"Local/cache\"", cache);
+		Assert.DoesNotContain("Local/gone", cache);
+		WiredScene.NoExceptions();
+	}
+
+	[Fact]
+	public void DroppedPackagesAreInstalledExceptALevelAlreadyThere()
+	{
+		Level("alpha", "Alpha");
+		string[] dropped = { Rdzip("Gamma", "Gamma"), Rdzip("Alpha again", "Alpha") };
+		scnCLS cls = Ward();
+		WiredScene.Frames(100);
+		WiredScene.Press(KeyCode.I, 100);
+		Assert.True(cls.levelImporter.Showing);
+		cls.levelImporter.dragAndDrop.GetComponent<FileDragAndDrop>().OnFilesDropped(dropped);
+		WiredScene.Frames(5);
+		cls.levelImporter.Install_Public();
+		WiredScene.Frames(20);
+
+		Assert.Equal(new[] { "alpha", "Gamma" }, Directory.GetDirectories(LevelValidation.CustomLevelsPath).Select(Path.GetFileName).OrderBy(n => n));
+		Assert.Equal((int)Rank.NeverSelected, Persistence.GetCustomLevelRank(Hash("Gamma"), 1f));
+		Assert.Single(cls.levelImporter.errorsIS.levels);
+		Assert.Contains("\"Local/Gamma\"", File.ReadAllText(Path.Combine(Persistence.DataPath, "LevelsCache.rd")));
+		WiredScene.NoExceptions();
+	}
+
+	// No network here: the level is listed from the URL, and its download fails into the issues section.
+	[Fact]
+	public void LaunchedWithALevelUrlTheImporterListsItAndReportsTheFailedDownload()
+	{
+		scnCLS.urlProtocolArg = "https://levels.example/My%20Level.rdzip";
+		LevelImporter importer = Ward().levelImporter;
+		WiredScene.Frames(100);
+		Assert.True(importer.Showing);
+		ImportLevel level = importer.toInstallIS.levels.Single();
+		Assert.True(level.isUrl);
+		importer.Install_Public();
+		WiredScene.Frames(20);
+		Assert.Same(level, importer.errorsIS.levels.Single());
+		Assert.StartsWith("customLevelSelect.import.downloadError", level.errorToken);
+		Assert.Empty(Directory.GetDirectories(LevelValidation.CustomLevelsPath));
+		WiredScene.NoExceptions();
+	}
+}

@@ -398,7 +398,7 @@ public class Narration : RDBase
 				speech = patient;
 
 			// Include row length on non-disconnect patients
-			if (row.rowType == RowType.Row && infoType != NarrateInfoType.Disconnect)
+			if (row.rowType == RowType.Classic && infoType != NarrateInfoType.Disconnect)
 			{
 				speech += GetRowLengthSpeech(row, customRowLength);
 

@@ -168,7 +168,7 @@ public enum DiscordPresence { Full, NoEditor, NoCustom, Never, Disabled }
 public enum DefibMode { Disabled, Unmissable, UltraEasy, VeryEasy, Easy, Normal, Hard }
 public enum WindowMovement { Full, OneScreen, Simulate, Off, Normal, AllScreensAtOnce, None }
 
-public enum RowType { Classic, Oneshot, Hold, Row, None }
+public enum RowType { Classic, Oneshot, Hold, None }
 public enum RowVisibilityMode { Visible, Hidden, OnlyRow, OnlyCharacter, AlwaysVisible }
 public enum ShowAnimationType { FullAnimation, InstantWithEffects, InstantNoEffects, Instant }
 public enum RowEffect { None, Electric }

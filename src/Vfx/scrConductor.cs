@@ -268,8 +268,10 @@ public class scrConductor : RDBase
 		audiosourcesFromPlayBeat.RemoveAll(s => s == null);
 		audiosourcesFromPlayBeatPrevBar = new List<AudioSource>(audiosourcesFromPlayBeat);
 		inPrebar = true;
+		bool scrubbing = isScrubbing; // the bar scrubbed to is played, not skipped over: it is prepared as such
+		if (scrubDestination > 0 && next.number >= scrubDestination) isScrubbing = false;
 		try { if (scnCurrent != null) scnCurrent.OnPreBar(); }
-		finally { inPrebar = false; bpm = next.endBpm; }
+		finally { inPrebar = false; bpm = next.endBpm; isScrubbing = scrubbing; }
 	}
 
 	void BeginBar(Bar bar)

@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using System.Reflection;
+
+namespace RhythmDoctor.Tests;
+
+// Platform services that are not here. Steam is not initialized: the custom level select's own branch on that (no Workshop sign,
+// local levels listed) is checked in JCustomLevelsTests. Discord is not running (D6): what is left of the game's own is below.
+public class DDiscordTests : SceneTest
+{
+	// The presence is set up all the same, keeps trying to reconnect without a fault, and the booth menus greet the player by
+	// the account name in place of the Discord one.
+	[Fact]
+	public void WithoutDiscordThePresenceRetriesQuietlyAndTheBoothGreetsTheAccountName()
+	{
+		Persistence.SetDiscordPresence(DiscordPresence.Full);
+		TextWriter stderr = Console.Error;
+		var errors = new StringWriter();
+		Console.SetError(errors);
+		try
+		{
+			RDRichPresence.Instance.UpdatePresence();
+			BScene.Wait(6f); // past the 5 s between reconnects
+		}
+		finally { Console.SetError(stderr); }
+		Assert.DoesNotContain("Exception:", errors.ToString());
+		Assert.Null(RDRichPresence.UserName);
+		Assert.Equal(Environment.UserName, typeof(scnExpoMenu).GetMethod("auz", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
+	}
+}

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace RhythmDoctor.Tests;
+
+// The old microphone calibration (legacy scene): Ian's "diaCalibration" dialogue, then space starts a recording that is read back after SECONDS + 0.5 s.
+[Collection("Persistence")]
+public class EMicCalibrationTests : SceneTest
+{
+	// Compiled ink (the dialogues are not in the repository): === Start === one line, then the end.
+	const string Dialogue = @"{""inkVersion"":21,""root"":[[[""done"",{""#n"":""g-0""}],null],""done"",{
+""Start"":[""^Let us calibrate."",""\n"",""end"",{""#f"":1}],
+""global decl"":[""ev"",""str"",""^Passive"",""/str"",{""VAR="":""type""},""/ev"",""end"",null]}],""listDefs"":{}}";
+
+	[Fact]
+	public void AfterTheDialogueSpaceRecordsAndTheRecordingIsReadIntoTheCalibrationTexts()
+	{
+		string dir = Path.Combine(AppContext.BaseDirectory, "Resources", "Dialogues", "Auto");
+		Directory.CreateDirectory(dir);
+		File.WriteAllText(Path.Combine(dir, $"diaCalibration_{RDString.language}.json"), Dialogue);
+		var gm = new GameObject("GameManager");
+		gm.SetActive(false);
+		var manager = gm.AddComponent<scrGameManager>();
+		manager.hudCamera = gm.AddComponent<Camera>();
+		manager.inkDialogue = GDialogueTests.Box();
+		gm.SetActive(true);
+
+		var go = new GameObject("scnCalibrationOld");
+		go.SetActive(false);
+		var scene = go.AddComponent<scnCalibrationOld>();
+		// What the microphone would have recorded (1000 samples a second, 4 s): the beep at 1.2 s, the space bar at 2 s.
+		var mic = go.AddComponent<AudioSource>();
+		mic.clip = AudioClip.Create("mic", 4000, 1, 1000, false);
+		var samples = new float[4000];
+		(samples[1200], samples[2000]) = (0.8f, -0.9f);
+		mic.clip.SetData(samples, 0);
+		T Ui<T>(string name) where T : Component => DPauseMenuTests.Ui<T>(name, go.transform);
+		(scene.beepSource, scene.btnRestart, scene.btnLeave) = (Ui<AudioSource>("Beep"), Ui<Button>("Restart"), Ui<Button>("Leave"));
+		(scene.txtInputCal, scene.txtVisualCal, scene.txtDialogue) = (Ui<Text>("Input"), Ui<Text>("Visual"), Ui<Text>("Dialogue"));
+		go.SetActive(true);
+
+		DPauseMenuTests.Frames(300); // the dialogue plays out
+		Assert.False(manager.inkDialogue.isPlaying);
+		Assert.StartsWith("Press the space bar", scene.txtDialogue.text);
+		Assert.Equal("Input Calibration: 0.00", scene.txtInputCal.text);
+		DPauseMenuTests.Press(KeyCode.Space, 400);
+		Assert.Equal("Wait...", scene.txtDialogue.text);
+		Assert.False(scene.btnRestart.gameObject.activeSelf);
+
+		DPauseMenuTests.Frames(60); // past 4.5 s
+		// The press time is never taken (nothing sets isTimeForText), so the space peak counts from 0: the legacy scene always fails.
+		Assert.Equal(("Calibration Failed!", "Calibration Failed!"), (scene.txtInputCal.text, scene.txtVisualCal.text));
+		Assert.True(scene.btnRestart.gameObject.activeSelf && scene.btnLeave.gameObject.activeSelf);
+		scene.StartCalibration(); // Restart
+		Assert.False(scene.btnRestart.gameObject.activeSelf);
+		Assert.Equal("Input Calibration: 0.00", scene.txtInputCal.text);
+	}
+}

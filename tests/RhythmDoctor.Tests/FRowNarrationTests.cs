@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using RDLevelEditor;
+using UnityEngine;
+
+namespace RhythmDoctor.Tests;
+
+// Row / patient info narration: the sentence the game builds and hands to the speech queue (what F5 repeats; nothing is spoken here).
+[Collection("Persistence")]
+public class FRowNarrationTests : SceneTest, IDisposable
+{
+	// The narration lines of the text table (not in the repository), as test data.
+	static readonly Dictionary<string, string> Lines = new()
+	{
+		["narration.patient.connect"] = "[patientName] connected,", ["narration.patient.update"] = "[patientName] update,",
+		["narration.patient.disconnect"] = "[patientName] disconnected", ["narration.patient.rowLength"] = "length [amount],",
+		["narration.patient.skipBeats"] = "skips [beats][unstable]", ["narration.patient.skipBeatsNone"] = "no skips[unstable]",
+		["narration.patient.skipsUnstable"] = " unstable", ["narration.gameplay.player2"] = "Player 2:", ["enum.Character.Samurai.short"] = "Samurai",
+		["narration.shortPause"] = ",", ["narration.shortPause1"] = ",", ["narration.shortPause2"] = ",",
+		["narration.longPause"] = ".", ["narration.longPause1"] = ".", ["narration.longPause2"] = ".",
+	};
+
+	static Dictionary<string, string> English => (Dictionary<string, string>)typeof(RDString).GetMethod("Table", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { SystemLanguage.English });
+
+	static string Spoken => (string)typeof(Narration).GetField("lastNonInstructionSpeech", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UnityEngine.Object.FindObjectOfType<Narration>());
+
+	public FRowNarrationTests()
+	{
+		foreach (var line in Lines) English[line.Key] = line.Value;
+		DPauseMenuTests.Persistent();
+		Persistence.SetNarration(true);
+		Narration.LoadNarration();
+		Narration.InitializeNarrateRowInfo();
+	}
+
+	public void Dispose()
+	{
+		foreach (string key in Lines.Keys) English.Remove(key);
+		GC.twoPlayerMode = false;
+		Persistence.SetNarration(false);
+		Narration.LoadNarration();
+	}
+
+	// The game scene reduced to what the events read: the game with its rows, its level and the conductor's clock.
+	static Row GameWithARow()
+	{
+		scnGame game = IEditorScene.Part<scnGame>(false);
+		typeof(scnBase).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, game);
+		game.currentLevel = new CustomLevel(null) { i0 = 3 };
+		var go = new GameObject("Row");
+		go.SetActive(false);
+		var row = new Row(0) { rowType = RowType.Classic, ent = go.AddComponent<RowEntity>() };
+		row.ent.character = go.AddComponent<scrChar>();
+		row.ent.character.character = Character.Samurai;
+		game.rows = new Row[16];
+		game.rows[0] = row;
+		PlayerLoopHost.Step(0.01f);
+		scrConductor.instance.PlayNoSong();
+		return row;
+	}
+
+	[Fact]
+	public void LevelEventsNarrateTheRowInfoAndReadTheirText()
+	{
+		GameWithARow();
+		var data = new RDLevelData(Json.Deserialize(@"{ ""settings"": { ""version"": 67, ""rankMaxMistakes"": [20, 15, 10, 5], ""rankDescription"": ["""", """", """", """", """", """"] }, ""rows"": [], ""events"": [
+			{ ""bar"": 2, ""beat"": 1, ""row"": 0, ""type"": ""NarrateRowInfo"", ""infoType"": ""Connect"", ""narrateSkipBeats"": ""Custom"", ""customPattern"": ""-x-x--"", ""customRowLength"": 5 },
+			{ ""bar"": 3, ""beat"": 1, ""type"": ""ReadNarration"", ""category"": ""Notification"", ""text"": ""Lives: {i0}|[[enum.Character.Samurai.short]]"" } ] }") as Dictionary<string, object>, false);
+		scrConductor conductor = scrConductor.instance;
+		foreach ((LevelEvent_Base ev, string said) in new[] { (data.levelEvents[0], "Samurai connected, length 5, skips 2 4."), (data.levelEvents[1], "Lives: 3 Samurai.") })
+		{
+			ev.Run();
+			double end = conductor.startOfNextBar + conductor.barLength;
+			while (conductor.audioPos < end) PlayerLoopHost.Step(0.01f);
+			Assert.Equal(said, Spoken);
+		}
+	}
+
+	[Fact]
+	public void RepeatsSayOnlyTheSkipsDisconnectsNoLengthAndTwoPlayersNameThePlayer()
+	{
+		Row row = GameWithARow();
+		row.SetBeatSkips(Row.ShowBeatsFromString("--x---"));
+		Narration.NarrateRowInfo(row, NarrateInfoType.Update, customRowLength: null);
+		Assert.Equal("Samurai update, skips 3.", Spoken); // length 7 (the usual) is not said
+		Narration.NarrateRowInfo(row, NarrateInfoType.Update, soundOnly: true, customPattern: "------", skipsUnstable: true);
+		Assert.Equal("no skips unstable.", Spoken);
+		GC.twoPlayerMode = true;
+		row.multiplayerToChangeInto = RDPlayer.P2;
+		Narration.NarrateRowInfo(row, NarrateInfoType.Disconnect);
+		Assert.Equal("Player 2: Samurai disconnected.", Spoken);
+	}
+}

@@ -542,7 +542,7 @@ namespace RhythmWeightlifter {
             inGameInk.Load("diaRhythmWeightlifter");
             inGameInk.weightlifterInGameDialogue = true;
             outGameInk.Load("diaRhythmWeightlifter");
-            soundController = TempoStudio.TempoAudio.IsAvailable ? new RWSoundController_Tempo() : new RWSoundController_Unity();
+            soundController = new RWSoundController_Tempo();
             soundController.Setup();
             flexHigh.Setup();
             flexHighAlt.Setup();

@@ -1,8 +1,8 @@
 using RhythmWeightlifter;
 using UnityEngine;
 
-// A Rhythm Weightlifter sound: the AudioSource set up in the scene (clip, volume, pan) is played through a sound handler,
-// TempoStudio's engine when it is available, otherwise Unity's AudioSource path (RWSoundHandler_Unity).
+// A Rhythm Weightlifter sound: the AudioSource set up in the scene (clip, volume, pan) is played through TempoStudio's engine,
+// as the scene's sound controller is (RWSoundController_Tempo).
 public class RWSound : AudioSource
 {
 	// The handler's coroutine host: its own component, so unscheduling stops only this sound's coroutines.
@@ -15,7 +15,7 @@ public class RWSound : AudioSource
 
 	public void Setup()
 	{
-		handler = TempoStudio.TempoAudio.IsAvailable ? new RWSoundHandler_Tempo() : new RWSoundHandler_Unity();
+		handler = new RWSoundHandler_Tempo();
 		handler.context = gameObject.AddComponent<Runner>();
 		handler.Setup(clip, volume, panStereo, transform);
 	}

@@ -1,29 +1,32 @@
-// Stand-in for TempoStudio's native audio engine (TempoAudio, TempoSound): the engine is not available here; TempoAudio.IsAvailable is false and every other call throws PlatformNotSupportedException, so the game uses its Unity AudioSource path (RWSoundController_Unity, RWSoundHandler_Unity).
-using System;
+// Stand-in for TempoStudio's native audio engine (TempoAudio, TempoSound): there is no audio device here; the engine's clock
+// runs on the audio clock (AudioSettings.dspTime) from StartClock, and sounds keep their settings and schedule; nothing is heard.
 using UnityEngine;
 
 namespace TempoStudio
 {
 	public static class TempoAudio
 	{
-		public static bool IsAvailable => false;
-		public static double Clock => throw Unsupported();
-		public static float Volume { set => throw Unsupported(); }
+		static double clockStart;
 
-		public static void StartClock(int startSample) => throw Unsupported();
+		// Seconds since the clock started, counted from its start sample (48 kHz output).
+		public static double Clock => AudioSettings.dspTime - clockStart;
+		public static float Volume { get; set; } = 1f;
 
-		internal static PlatformNotSupportedException Unsupported() => new PlatformNotSupportedException("TempoStudio audio engine is not available here");
+		public static void StartClock(int startSample) => clockStart = AudioSettings.dspTime - startSample / 48000d;
 	}
 
 	public class TempoSound : MonoBehaviour
 	{
-		public float Volume { get => throw TempoAudio.Unsupported(); set => throw TempoAudio.Unsupported(); }
-		public float Pan { get => throw TempoAudio.Unsupported(); set => throw TempoAudio.Unsupported(); }
+		public AudioClip clip;
+		public double? scheduledTime;
 
-		public void Init(AudioClip clip) => throw TempoAudio.Unsupported();
-		public void Play() => throw TempoAudio.Unsupported();
-		public void Schedule(double time) => throw TempoAudio.Unsupported();
-		public void Unschedule() => throw TempoAudio.Unsupported();
+		public float Volume { get; set; } = 1f;
+		public float Pan { get; set; }
+
+		public void Init(AudioClip clip) => this.clip = clip;
+		public void Play() => scheduledTime = TempoAudio.Clock;
+		public void Schedule(double time) => scheduledTime = time;
+		public void Unschedule() => scheduledTime = null;
 	}
 }
 

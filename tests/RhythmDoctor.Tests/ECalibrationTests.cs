@@ -12,8 +12,8 @@ public class ECalibrationTests : SceneTest
 {
 	static T Ui<T>(GameObject parent, string name = null) where T : Component => DPauseMenuTests.Ui<T>(name ?? typeof(T).Name, parent.transform);
 
-	// Recalibrating from the menu (already calibrated once, so Ian's dialogues are skipped): the input page with the scene's objects.
-	static scnCalibration CalibrationScene()
+	// The persistent game manager with its HUD camera and dialogue box, as the scenes find it.
+	internal static scrGameManager GameManager()
 	{
 		var gm = new GameObject("GameManager");
 		gm.SetActive(false);
@@ -21,6 +21,13 @@ public class ECalibrationTests : SceneTest
 		manager.hudCamera = gm.AddComponent<Camera>();
 		manager.inkDialogue = GDialogueTests.Box();
 		gm.SetActive(true);
+		return manager;
+	}
+
+	// Recalibrating from the menu (already calibrated once, so Ian's dialogues are skipped): the input page with the scene's objects.
+	static scnCalibration CalibrationScene()
+	{
+		GameManager();
 
 		var go = new GameObject("scnCalibration");
 		go.SetActive(false);

@@ -20,12 +20,7 @@ public class EMicCalibrationTests : SceneTest
 		string dir = Path.Combine(AppContext.BaseDirectory, "Resources", "Dialogues", "Auto");
 		Directory.CreateDirectory(dir);
 		File.WriteAllText(Path.Combine(dir, $"diaCalibration_{RDString.language}.json"), Dialogue);
-		var gm = new GameObject("GameManager");
-		gm.SetActive(false);
-		var manager = gm.AddComponent<scrGameManager>();
-		manager.hudCamera = gm.AddComponent<Camera>();
-		manager.inkDialogue = GDialogueTests.Box();
-		gm.SetActive(true);
+		scrGameManager manager = ECalibrationTests.GameManager();
 
 		var go = new GameObject("scnCalibrationOld");
 		go.SetActive(false);

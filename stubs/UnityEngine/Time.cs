@@ -7,9 +7,12 @@ namespace UnityEngine
 		static float scale = 1f;
 		internal static float levelLoadTime;
 
-		public static float time { get; private set; }
+		// Held in double and read as float, as Unity does: a float sum of frame steps drifts with the clock's size (by 0.1% after
+		// 256 s, 2% after 4096 s), so timing would depend on how long the player (or the tests before) had run.
+		static double clock, unscaledClock;
+		public static float time => (float)clock;
 		public static float deltaTime { get; private set; }
-		public static float unscaledTime { get; private set; }
+		public static float unscaledTime => (float)unscaledClock;
 		public static float unscaledDeltaTime { get; private set; }
 		public static float smoothDeltaTime => deltaTime;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -18,7 +21,7 @@ namespace UnityEngine
 		public static float timeSinceLevelLoad => time - levelLoadTime;
 		// The host's clock is the player's real time: frames may be stepped faster than the wall clock, and runs repeat exactly.
 		public static float realtimeSinceStartup => unscaledTime;
-		public static double realtimeSinceStartupAsDouble => unscaledTime;
+		public static double realtimeSinceStartupAsDouble => unscaledClock;
 		public static float timeScale
 		{
 			get => scale;
@@ -29,9 +32,9 @@ namespace UnityEngine
 		{
 			frameCount++;
 			unscaledDeltaTime = seconds;
-			unscaledTime += seconds;
+			unscaledClock += seconds;
 			deltaTime = Mathf.Min(seconds, maximumDeltaTime) * scale;
-			time += deltaTime;
+			clock += deltaTime;
 		}
 	}
 }

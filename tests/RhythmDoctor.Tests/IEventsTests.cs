@@ -69,7 +69,6 @@ public class IEventRulesTests
 	[Fact]
 	public void ExpressionsAreKeptAsTextAndNumbersAsNumbers()
 	{
-		System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 		Assert.Equal("12.5", FloatExpression.FromString("12.5").ToJsonValue());
 		Assert.Equal("\"i0 * \\\"2\\\"\"", FloatExpression.FromString("i0 * \"2\"").ToJsonValue());
 		Assert.Equal("null", FloatExpression.FromString("").ToJsonValue());

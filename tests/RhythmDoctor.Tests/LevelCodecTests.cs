@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using RDLevelEditor;
 
@@ -95,7 +94,6 @@ public class LevelCodecTests
 	[Fact]
 	public void LevelDecodesToWhatItHolds()
 	{
-		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		RDLevelData data = Decode(Level);
 
 		Assert.Equal(LevelErrorName.None, data.errorName);
@@ -172,7 +170,6 @@ public class LevelCodecTests
 	[Fact]
 	public void EncodedLevelDecodesToTheSameData()
 	{
-		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		RDLevelData first = Decode(Level);
 		string text = first.Encode();
 		RDLevelData second = Decode(text);

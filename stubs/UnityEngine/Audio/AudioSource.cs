@@ -91,13 +91,13 @@ namespace UnityEngine
 			set
 			{
 				if (value == _pause) return;
-				if (value) pausedAt = (double)Time.unscaledTime;
-				else pausedFor += (double)Time.unscaledTime - pausedAt;
+				if (value) pausedAt = Time.realtimeSinceStartupAsDouble;
+				else pausedFor += Time.realtimeSinceStartupAsDouble - pausedAt;
 				_pause = value;
 			}
 		}
 
-		internal static double Clock(bool ignorePause) => ignorePause ? (double)Time.unscaledTime : (_pause ? pausedAt : (double)Time.unscaledTime) - pausedFor;
+		internal static double Clock(bool ignorePause) => ignorePause ? Time.realtimeSinceStartupAsDouble : (_pause ? pausedAt : Time.realtimeSinceStartupAsDouble) - pausedFor;
 
 		// Nothing is heard: the spectrum is silence.
 		public static void GetSpectrumData(float[] samples, int channel, FFTWindow window) => System.Array.Clear(samples, 0, samples.Length);
@@ -106,7 +106,7 @@ namespace UnityEngine
 	public static class AudioSettings
 	{
 		// The output's clock: the frame clock the sources play on (no device here; frames may be stepped faster than real time).
-		public static double dspTime => Time.unscaledTime;
+		public static double dspTime => Time.realtimeSinceStartupAsDouble;
 	}
 
 	public enum AudioType { UNKNOWN = 0, AIFF = 2, MPEG = 13, OGGVORBIS = 14, VORBIS = 14, WAV = 20 }

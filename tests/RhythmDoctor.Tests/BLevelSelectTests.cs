@@ -83,7 +83,7 @@ public class BLevelSelectTests : SceneTest
 ""1-2"": {""type"": ""character"", ""levels"": {""Normal"": ""Intimate""}, ""group"": 1, ""normalEnabled"": true},
 ""ExitSVTWard"": {""type"": ""object"", ""action"": ""transition:1-1"", ""group"": 1, ""normalEnabled"": true, ""hardEnabled"": false}}";
 
-	static scnLevelSelect LevelSelect()
+	internal static scnLevelSelect LevelSelect()
 	{
 		File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "levelSequence.json"), Wards);
 		foreach (string id in new[] { "1-1", "1-2", "ExitSVTWard" }) new GameObject(id, typeof(tk2dSprite)).GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);

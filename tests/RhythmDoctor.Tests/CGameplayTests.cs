@@ -88,7 +88,7 @@ public class CGameplayTests : SceneTest, IDisposable
 		return c;
 	}
 
-	static scnGame BuildGame()
+	internal static scnGame BuildGame()
 	{
 		// Art the game reads that is not in the repository: fonts, arm skins and the hand palette, characters, row markers.
 		RDConstants gc = RDConstants.data;

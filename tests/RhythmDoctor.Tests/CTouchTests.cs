@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 
 namespace RhythmDoctor.Tests;
@@ -33,7 +32,7 @@ public class CTouchTests : SceneTest, IDisposable
 		BScene.FreshSlot();
 		Persistence.SetSwitchFlag(true);
 		// The level select of BLevelSelectTests: one ward of two patients and the door out.
-		var select = (scnLevelSelect)typeof(BLevelSelectTests).GetMethod("LevelSelect", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+		scnLevelSelect select = BLevelSelectTests.LevelSelect();
 		Assert.Equal("1-1", select.selectedEntity.id);
 		Swipe(0.7f, -0.3f); // finger to the left: the next one
 		Assert.Equal("1-2", select.selectedEntity.id);

@@ -89,14 +89,14 @@ public class HAudioTests : SceneTest
 	}
 
 	[Fact]
-	public void SoundFileTestPlaysTheTypedPath()
+	public async Task SoundFileTestPlaysTheTypedPath()
 	{
 		var opener = new GameObject("SoundFileOpener").AddComponent<SoundFileOpener>();
 		AudioSource source = opener.gameObject.AddComponent<AudioSource>();
 		opener.pathBox = new GameObject("Path").AddComponent<InputField>();
 		opener.pathBox.text = Path.Combine(Folder(), "tone.ogg");
 
-		Assert.True(Task.Run(opener.PlayFile).Wait(5000), "PlayFile never finished");
+		await Task.Run(opener.PlayFile).WaitAsync(TimeSpan.FromSeconds(5)); // it waits for its request to be done
 		Assert.True(source.isPlaying);
 		Assert.Equal(0.3f, source.clip.length, 2);
 	}

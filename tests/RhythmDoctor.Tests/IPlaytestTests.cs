@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using RDLevelEditor;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,7 +12,6 @@ namespace RhythmDoctor.Tests;
 // editor) is built as its scene wires it, the way the gameplay tests build it, in place of the bare script the stand-in loads.
 public class IPlaytestTests : EditorTest, IDisposable
 {
-	static readonly MethodInfo buildGame = typeof(CGameplayTests).GetMethod("BuildGame", BindingFlags.NonPublic | BindingFlags.Static);
 
 	public IPlaytestTests()
 	{
@@ -37,7 +35,7 @@ public class IPlaytestTests : EditorTest, IDisposable
 		foreach (GameObject root in scene.GetRootGameObjects()) Object.DestroyImmediate(root);
 		Scene editorScene = SceneManager.GetActiveScene();
 		SceneManager.SetActiveScene(scene);
-		buildGame.Invoke(null, null);
+		CGameplayTests.BuildGame();
 		SceneManager.SetActiveScene(editorScene);
 	}
 

@@ -579,14 +579,14 @@ public class Narration : RDBase
 		instance.InternalSet(speech, itemIndex, itemsLength, elementType, typeData, description, isDialogue);
 	}
 
-	public static void Say(string speech, NarrationCategory category = NarrationCategory.Unknown, bool flipCategoryQueueBehaviour = false, params NarrationActionName[] actions)
+	public static void Say(string speech, NarrationCategory category = NarrationCategory.Unknown, bool interrupt = false, params NarrationActionName[] actionNames)
 	{
-		instance.InternalSay(speech, category, -1, -1, ElementType.None, null, null, flipCategoryQueueBehaviour, actions);
+		instance.InternalSay(speech, category, -1, -1, ElementType.None, null, null, interrupt, actionNames);
 	}
 
-	public static void Say(string speech, NarrationCategory category, int itemIndex, int itemsLength, ElementType elementType, object typeData = null, string description = null, bool flipCategoryQueueBehaviour = false, params NarrationActionName[] actions)
+	public static void Say(string speech, NarrationCategory category, int itemIndex, int itemsLength, ElementType elementType, object typeData = null, string description = null, bool interrupt = false, params NarrationActionName[] actions)
 	{
-		instance.InternalSay(speech, category, itemIndex, itemsLength, elementType, typeData, description, flipCategoryQueueBehaviour, actions);
+		instance.InternalSay(speech, category, itemIndex, itemsLength, elementType, typeData, description, interrupt, actions);
 	}
 
 	public static void SetInstructions(string speech = "", params NarrationActionName[] actions)

@@ -2149,7 +2149,7 @@ public class RDInk : RDBase
 		});
 		story.BindExternalFunction("animCharacter", delegate(string cname, string animation)
 		{
-			scrChar.Named(cname).PlayAnim(animation, forceRestart: true);
+			scrChar.Named(cname).PlayAnim(animation, true);
 		});
 		story.BindExternalFunction("playExpression", delegate(string goName, string expression)
 		{

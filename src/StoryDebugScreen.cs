@@ -217,16 +217,16 @@ public class StoryDebugScreen : MonoBehaviour {
 
 		if(show || scnBase.isBooth) {
 			if(Input.GetKeyDown(KeyCode.Alpha1))
-				SetCurrentLevelRank((Rank)(-2));
+				SetCurrentLevelRank(-2);
 
 			if(Input.GetKeyDown(KeyCode.Alpha2))
-				SetCurrentLevelRank((Rank)(-1));
+				SetCurrentLevelRank(-1);
 
 			if(Input.GetKeyDown(KeyCode.Alpha3))
-				SetCurrentLevelRank((Rank)4);
+				SetCurrentLevelRank(4);
 
 			if(Input.GetKeyDown(KeyCode.Alpha4))
-				SetCurrentLevelRank((Rank)15);
+				SetCurrentLevelRank(15);
 		}
 
 		if(screenContainer.activeSelf != show)

@@ -14,5 +14,4 @@ namespace RDTools.Narration { }
 namespace RDTools.Narration.Legacy { }
 namespace RDTools.RDText.CustomTags { }
 namespace SceneNames { }
-namespace SeizureWarning { }
 namespace StudioCore { }

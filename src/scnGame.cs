@@ -1511,7 +1511,7 @@ public class scnGame : scnBase, IRequiredControllerPrompt
 				if (!narratedLevelReady)
 				{
 					if (GC.twoPlayerMode)
-						Narration.Say(beginLevel, NarrationCategory.Instruction, actions: new NarrationActionName[] { NarrationActionName.ToSwitchPlayers });
+						Narration.Say(beginLevel, NarrationCategory.Instruction, actionNames: new NarrationActionName[] { NarrationActionName.ToSwitchPlayers });
 					else
 						Narration.Say(beginLevel, NarrationCategory.Instruction);
 

@@ -708,7 +708,7 @@ public class scnMenu : scnBase
 						{
 							PlayValueSound("MainMenu");
 							confirmUIOption = 0;
-							Narration.Say(eraseCancel.text, NarrationCategory.Navigation, false, NarrationActionName.ToConfirm, NarrationActionName.ToEraseSlot, NarrationActionName.ToGoBack);
+							Narration.Say(eraseCancel.text, NarrationCategory.Navigation, interrupt: false, NarrationActionName.ToConfirm, NarrationActionName.ToEraseSlot, NarrationActionName.ToGoBack);
 						}
 						else
 						{
@@ -754,7 +754,7 @@ public class scnMenu : scnBase
 							{
 								RDBase.PlaySound("sndLevelDetailsDeleteHover", 1f, RDUtils.GetMixerGroup("MainMenu"));
 								confirmUIOption = 1;
-								Narration.Say(eraseConfirm.text, NarrationCategory.Navigation, false, NarrationActionName.ToConfirm, NarrationActionName.ToGoBack);
+								Narration.Say(eraseConfirm.text, NarrationCategory.Navigation, interrupt: false, NarrationActionName.ToConfirm, NarrationActionName.ToGoBack);
 							}
 							else
 							{
@@ -786,7 +786,7 @@ public class scnMenu : scnBase
 		if (on)
 		{
 			Narration.Set(eraseMessage.text, -1, 2, ElementType.HorizontalList);
-			Narration.Say(RDString.Get("slotMenu.eraseCancel"), NarrationCategory.Navigation, false, NarrationActionName.ToCancelSpace, NarrationActionName.ToEraseSlot, NarrationActionName.ToGoBack);
+			Narration.Say(RDString.Get("slotMenu.eraseCancel"), NarrationCategory.Navigation, interrupt: false, NarrationActionName.ToCancelSpace, NarrationActionName.ToEraseSlot, NarrationActionName.ToGoBack);
 		}
 		else
 		{
@@ -794,7 +794,7 @@ public class scnMenu : scnBase
 			string eraseText = RDString.Get("slotMenu.erase");
 			string message = slotActionTemplate.Replace("[slotAction]", eraseText).Replace("[actionDescription]", slotInstructions.text);
 			Narration.Set(RDString.Get("narration.copyOrErase"), ElementType.HorizontalList, 2);
-			Narration.Say(message, NarrationCategory.Navigation, false, NarrationActionName.ToConfirm, NarrationActionName.ToNavigateHorizontal, NarrationActionName.ToCancelErase, NarrationActionName.ToGoBack);
+			Narration.Say(message, NarrationCategory.Navigation, interrupt: false, NarrationActionName.ToConfirm, NarrationActionName.ToNavigateHorizontal, NarrationActionName.ToCancelErase, NarrationActionName.ToGoBack);
 		}
 	}
 
@@ -873,7 +873,7 @@ public class scnMenu : scnBase
 		int sourceNumber = currentSlotIndex + 1;
 		int targetNumber = copySlotIndex + 1;
 		slotInstructions.text = RDString.Get("slotMenu.instructions.copyConfirm").Replace("[number1]", sourceNumber.ToString()).Replace("[number2]", targetNumber.ToString());
-		Narration.Say(slotInstructions.text + RDString.Get("narration.shortPause") + RDString.Get("slotMenu.instructions.selectConfirm"), NarrationCategory.Navigation, false, NarrationActionName.ToNavigateHorizontal, NarrationActionName.ToGoBack);
+		Narration.Say(slotInstructions.text + RDString.Get("narration.shortPause") + RDString.Get("slotMenu.instructions.selectConfirm"), NarrationCategory.Navigation, interrupt: false, NarrationActionName.ToNavigateHorizontal, NarrationActionName.ToGoBack);
 	}
 
 	private void SelectOpenSlotOption(OpenSlotOption newOption)
@@ -926,7 +926,7 @@ public class scnMenu : scnBase
 			string actionSuccess = (justErasedSlot ? RDString.Get("narration.eraseSuccess") : string.Empty);
 			justErasedSlot = false;
 			Narration.Say(RDString.Get("narration.slotSelected").Replace("[actionSuccess]", actionSuccess).Replace("[index]", (currentSlotIndex + 1).ToString())
-				.Replace("[pressToConfirm]", slotInstructions.text), NarrationCategory.Navigation, false, NarrationActionName.ToCopyOrEraseSaveFile, NarrationActionName.ToGoBack);
+				.Replace("[pressToConfirm]", slotInstructions.text), NarrationCategory.Navigation, interrupt: false, NarrationActionName.ToCopyOrEraseSaveFile, NarrationActionName.ToGoBack);
 		}
 		else
 		{
@@ -938,7 +938,7 @@ public class scnMenu : scnBase
 			string actionText = ((newOption == OpenSlotOption.CopySlot) ? RDString.Get("slotMenu.copy") : RDString.Get("slotMenu.erase"));
 			string message = slotActionTemplate.Replace("[slotAction]", actionText).Replace("[actionDescription]", slotInstructions.text);
 			NarrationActionName nextActionName = ((newOption != OpenSlotOption.CopySlot) ? NarrationActionName.ToCancelErase : NarrationActionName.ToCancelCopy);
-			Narration.Say(message, NarrationCategory.Navigation, false, NarrationActionName.ToConfirm, NarrationActionName.ToNavigateHorizontal, nextActionName, NarrationActionName.ToGoBack);
+			Narration.Say(message, NarrationCategory.Navigation, interrupt: false, NarrationActionName.ToConfirm, NarrationActionName.ToNavigateHorizontal, nextActionName, NarrationActionName.ToGoBack);
 		}
 	}
 
@@ -963,7 +963,7 @@ public class scnMenu : scnBase
 					FocusArrowsOnText(mainLeftArrow, mainRightArrow, target, animated: false);
 					showingPauseMenu = false;
 					Narration.Set(RDString.Get("narration.mainMenu"), -1, optionsText.Length, ElementType.VerticalList, null, RDString.Get("narration.pressF1"));
-					Narration.Say(optionsText[currentOption].text, NarrationCategory.Navigation, false, NarrationActionName.ToNavigateVertical, NarrationActionName.ToSelect, NarrationActionName.ToGoBack, NarrationActionName.ForContextInstructions, NarrationActionName.ToRepeatLastMessage, NarrationActionName.ToToggleNarration);
+					Narration.Say(optionsText[currentOption].text, NarrationCategory.Navigation, interrupt: false, NarrationActionName.ToNavigateVertical, NarrationActionName.ToSelect, NarrationActionName.ToGoBack, NarrationActionName.ForContextInstructions, NarrationActionName.ToRepeatLastMessage, NarrationActionName.ToToggleNarration);
 				}
 			});
 		if (showingSettings)
@@ -996,7 +996,7 @@ public class scnMenu : scnBase
 			{
 				message = message + RDString.Get("narration.shortPause") + RDString.Get("narration.unavailable");
 			}
-			Narration.Say(message, NarrationCategory.Navigation, currentOption + 1, optionsText.Length, ElementType.None, null, null, false, NarrationActionName.ToNavigateVertical, NarrationActionName.ToSelect, NarrationActionName.ToGoBack);
+			Narration.Say(message, NarrationCategory.Navigation, currentOption + 1, optionsText.Length, ElementType.None, null, null, interrupt: false, NarrationActionName.ToNavigateVertical, NarrationActionName.ToSelect, NarrationActionName.ToGoBack);
 		}
 	}
 
@@ -1235,12 +1235,12 @@ public class scnMenu : scnBase
 		if (section == MenuSection.TitleScreen)
 		{
 			Narration.Set(RDString.Get("narration.titleAndVersion").Replace("[versionNumber]", Application.version));
-			Narration.Say(logoInstructions.text, NarrationCategory.Navigation, false, NarrationActionName.ForContextInstructions, NarrationActionName.ToRepeatLastMessage, NarrationActionName.ToToggleNarration);
+			Narration.Say(logoInstructions.text, NarrationCategory.Navigation, interrupt: false, NarrationActionName.ForContextInstructions, NarrationActionName.ToRepeatLastMessage, NarrationActionName.ToToggleNarration);
 		}
 		else if (section == MenuSection.MainMenu)
 		{
 			Narration.Set(RDString.Get("narration.mainMenu"), -1, optionsText.Length, ElementType.VerticalList, null, RDString.Get("narration.pressF1"));
-			Narration.Say(optionsText[currentOption].text, NarrationCategory.Navigation, false, NarrationActionName.ToNavigateVertical, NarrationActionName.ToSelect, NarrationActionName.ToGoBack, NarrationActionName.ForContextInstructions, NarrationActionName.ToRepeatLastMessage, NarrationActionName.ToToggleNarration);
+			Narration.Say(optionsText[currentOption].text, NarrationCategory.Navigation, interrupt: false, NarrationActionName.ToNavigateVertical, NarrationActionName.ToSelect, NarrationActionName.ToGoBack, NarrationActionName.ForContextInstructions, NarrationActionName.ToRepeatLastMessage, NarrationActionName.ToToggleNarration);
 		}
 		else if (section == MenuSection.SlotMenu)
 		{
@@ -1378,7 +1378,7 @@ public class scnMenu : scnBase
 		}
 		Narration.Say(RDString.Get("narration.slotDescription").Replace("[index]", (currentSlotIndex + 1).ToString()).Replace("[slotsLength]", slots.Length.ToString()).Replace("[starsNumber]", slots[currentSlotIndex].stars.text)
 			.Replace("[scrollsNumber]", slots[currentSlotIndex].scrolls.text)
-			.Replace("[percentage]", slots[currentSlotIndex].percent.text.Replace("%", string.Empty)), NarrationCategory.Navigation, false, NarrationActionName.ToSelect, NarrationActionName.ToNavigateHorizontal, NarrationActionName.ToGoBack);
+			.Replace("[percentage]", slots[currentSlotIndex].percent.text.Replace("%", string.Empty)), NarrationCategory.Navigation, interrupt: false, NarrationActionName.ToSelect, NarrationActionName.ToNavigateHorizontal, NarrationActionName.ToGoBack);
 	}
 
 	private void LateUpdate()

@@ -17,11 +17,6 @@ public enum Level
 	none = None
 }
 
-public static class LevelExtensions
-{
-	public static bool Locked(this Level level) => RDUtils.Locked(level);
-}
-
 public enum LevelType { Regular, Boss, Tutorial, Intro, Cutscene, Intermission, Interlude, Challenge }
 public enum LevelState { NotAvailable, NotPassed, Passed }
 public enum LevelSource { InternalPath, ExternalPath, CutscenesPath, CustomLevelPath, Custom }

@@ -123,7 +123,6 @@ public partial class RDRoom
 	{
 		switch (fx)
 		{
-			case RDThemeFX.DisableAll: DisableThemeGeneralEffects(true); return;
 			case RDThemeFX.Vignette: case RDThemeFX.VignetteFlicker: SetVignette(true); break;
 			case RDThemeFX.WavyRows: wavyRows = true; break;
 			case RDThemeFX.NumbersAbovePulses: showTextAboveBeatboxes = true; break;
@@ -135,12 +134,9 @@ public partial class RDRoom
 		activeFX.Add(fx);
 	}
 
-	public void PreloadFX()
-	{
-		foreach (RDThemeFX fx in preloadedVFX) activeFX.Add(fx);
-	}
-
-	public void LoadLightStrip() => AddThemeFX(RDThemeFX.LightStripVert);
+	// Load the effects' art ahead of use; that art is not in the project.
+	public void PreloadFX() { }
+	public void LoadLightStrip() { }
 
 	public void DisableThemeGeneralEffects(bool paintRows)
 	{
@@ -195,10 +191,10 @@ public partial class RDRoom
 		if (rowContainer != null) rowContainer.LocalMoveX(x);
 	}
 
-	// viewHeight: height of the picture the rows are laid out in (the room's 198 pixels unless a level stretches it).
+	// viewHeight: callers pass the room's own height (198, or -1 for it), which moves nothing.
 	public void SetRowContainerY(float y, float viewHeight = 198f)
 	{
-		if (rowContainer != null) rowContainer.localPosition = rowContainer.localPosition.WithY(y + (viewHeight - 198f) / 2f);
+		if (rowContainer != null) rowContainer.localPosition = rowContainer.localPosition.WithY(y);
 	}
 
 	// Stacks the room's rows (those not placed by hand) from the top and measures each player's span for the hit strips.

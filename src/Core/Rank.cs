@@ -79,7 +79,7 @@ public readonly struct Rank : IEquatable<Rank>, IComparable<Rank>
 	}
 
 	public override string ToString() => names.TryGetValue(value, out string n) ? n : value.ToString();
-	public static explicit operator Rank(int value) => new Rank(value);
+	public static implicit operator Rank(int value) => new Rank(value);
 	public static explicit operator int(Rank rank) => rank.value;
 	public static bool operator ==(Rank a, Rank b) => a.value == b.value;
 	public static bool operator !=(Rank a, Rank b) => a.value != b.value;

@@ -55,9 +55,7 @@ public partial class LevelBase
 		switch (fx)
 		{
 			case RDThemeFX.ShakeOnHeartBeat: scrExecuteOnEveryHB.Add(BeatShake); break;
-			case RDThemeFX.ShakeOnHit: scrExecuteOnHit.Add(BeatShake, HitType.Hit, true); break;
 			case RDThemeFX.BassDropOnHit: scrExecuteOnHit.Add(() => RDBase.Vfx.BassDropNew(0, 1f, 0.35f, 0.5f, 14), HitType.Hit, true); break;
-			default: printe("Theme effect not available here: " + fx); break;
 		}
 	}
 

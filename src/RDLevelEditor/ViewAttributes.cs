@@ -6,7 +6,7 @@ namespace RDLevelEditor
 {
     #region Basic Attributes
 
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Field)]
     public class ControlAttribute : Attribute
     {
         public bool multiline;
@@ -92,7 +92,7 @@ namespace RDLevelEditor
         public InputFieldAttribute(string suffix, int preferredWidth, int fontSize) : this(suffix, InputField.LineType.SingleLine, preferredWidth, fontSize) { }
     }
 
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Field)]
     public class ColorAttribute : ControlAttribute
     {
         public readonly bool alignToLeft;
@@ -107,13 +107,11 @@ namespace RDLevelEditor
     public class DropdownAttribute : ControlAttribute
     {
         public readonly string[] options;
-        public readonly bool useSorted;
 
         // options: the option names, or an enum type whose names they are.
         public DropdownAttribute(object options = null, bool multiline = false, bool useSorted = false) : base(multiline, 14)
         {
             this.options = options as string[] ?? (options is Type type ? Enum.GetNames(type) : null);
-            this.useSorted = useSorted;
         }
 
         public DropdownAttribute(string o1, string o2, string o3, string o4, string o5, string o6, string o7, string o8, string o9, string o10, string o11, string o12, string o13, string o14,
@@ -172,11 +170,9 @@ namespace RDLevelEditor
         public readonly string customIcon;
         public readonly float expandInputBy;
         public readonly bool expandToLeft;
-        public readonly bool noValue;
 
         public SliderAttribute(string unit = null, string customIcon = null, float expandInputBy = 0, bool expandToLeft = true, bool multiline = false, bool noValue = false) : base(multiline, 14)
         {
-            this.noValue = noValue;
             this.unit = unit;
             this.customIcon = customIcon;
             this.expandInputBy = expandInputBy;
@@ -187,8 +183,8 @@ namespace RDLevelEditor
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class SliderAlphaAttribute : ControlAttribute
     {
-        public readonly bool useTextbox;
-        public SliderAlphaAttribute(bool multiline = false, bool useTextbox = true) : base(multiline) => this.useTextbox = useTextbox;
+        public SliderAlphaAttribute(bool multiline = false, bool useTextbox = true) : base(multiline)
+        { }
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
@@ -268,7 +264,7 @@ namespace RDLevelEditor
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Field)]
     public class LetterMovementPickerAttribute : ControlAttribute
     {
         public readonly LetterMovementType[] availableLetterMovementTypes;
@@ -302,7 +298,6 @@ namespace RDLevelEditor
         public readonly bool updateTimeline;
         public readonly bool calculateOffset;
         public readonly string optionsMethod;
-        public readonly bool allowNone;
 
         public SoundAttribute(bool customFile = true, bool playSoundOnEdit = true, bool updateTimeline = false, bool calculateOffset = false, string optionsMethod = null, bool multiline = true, int labelHeight = 16) : base(multiline, labelHeight)
         {
@@ -314,8 +309,7 @@ namespace RDLevelEditor
         }
 
         // order: the label height.
-        public SoundAttribute(string optionsMethod = null, bool allowNone = false, int volume = 100, int pitch = 100, int order = 16) : this(true, true, false, false, optionsMethod, true, order)
-            => this.allowNone = allowNone;
+        public SoundAttribute(string optionsMethod = null, bool allowNone = false, int volume = 100, int pitch = 100, int order = 16) : this(true, true, false, false, optionsMethod, true, order) { }
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]

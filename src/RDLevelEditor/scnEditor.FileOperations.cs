@@ -54,7 +54,7 @@ namespace RDLevelEditor
 
             yield return new WaitForSeconds(1f);
             if (!editor.marketplaceMode) editor.song = new RDAudioClip();
-            OpenFileWithPath(RDPackageInstaller.UnzipAndFindLevel(path));
+            LoadLevel(path);
             CancelOpeningUrl();
             openingLevel = false;
         }

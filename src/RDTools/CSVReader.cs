@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 
-// Reads a comma-separated text asset into grid[column, row] (with a spare last column and row); quoted fields may hold commas, quotes ("") and line breaks.
+// Reads a comma-separated text asset into grid[column, row] (with a spare last row); quoted fields may hold commas, quotes ("") and line breaks.
 public class CSVReader
 {
 	public string[,] grid;
@@ -37,7 +37,7 @@ public class CSVReader
 		rows.Add(row);
 		int columns = 0;
 		foreach (List<string> r in rows) columns = Mathf.Max(columns, r.Count);
-		grid = new string[columns + 1, rows.Count + 1]; // one spare column and row past the data, as readers' bounds expect
+		grid = new string[columns, rows.Count + 1]; // one spare row past the data, as readers' bounds expect
 		for (int y = 0; y < rows.Count; y++)
 			for (int x = 0; x < rows[y].Count; x++)
 				grid[x, y] = rows[y][x];

@@ -25,8 +25,7 @@ namespace RDTools
 		public static void MoveXY(this Transform t, Vector3 position) => t.position = t.position.WithXY(position.x, position.y);
 		public static void TranslateX(this Transform t, float dx) => t.localPosition = t.localPosition.AddX(dx);
 		public static void TranslateY(this Transform t, float dy) => t.localPosition = t.localPosition.AddY(dy);
-		public static void ScaleX(this Transform t, float x) => t.localScale = t.localScale.WithX(x);
-		public static void ScaleX(this Component c, float x) => c.transform.ScaleX(x);
+		public static void ScaleX(this Component c, float x) => c.transform.localScale = c.transform.localScale.WithX(x);
 		public static void ScaleY(this Component c, float y) => c.transform.localScale = c.transform.localScale.WithY(y);
 		public static void ScaleXY(this Transform t, float x, float y) => t.localScale = t.localScale.WithXY(x, y);
 

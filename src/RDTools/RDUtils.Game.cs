@@ -14,7 +14,7 @@ namespace RDTools
 
 		public static bool Passed(Level level) => GetRank(level).passed;
 
-		public static bool Locked(Level level) => Persistence.GetStateFromLevel(level) == LevelState.NotAvailable;
+		public static bool Locked(this Level level) => Persistence.GetStateFromLevel(level) == LevelState.NotAvailable;
 
 		// Accessibility options apply to story levels, and to every level when the player asks for it.
 		public static bool IsInAccessibilityScope()

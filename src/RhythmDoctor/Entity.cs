@@ -116,10 +116,10 @@ namespace RhythmDoctor
 			return clipByName != null;
 		}
 
-		public void PlayAnim(string animationName, bool forceRestart = true)
+		public void PlayAnim(string animationName, bool shouldReset = true)
 		{
 			string clipName = this.GetAnimPath(animationName);
-			this.animator.Play(clipName, forceRestart);
+			this.animator.Play(clipName, shouldReset);
 		}
 
 		public bool IsCurrentEntityClip(string animstr)

@@ -19,11 +19,6 @@ public class KeyInfoPanel : MonoBehaviour
 		if (rect == null) rect = GetComponent<RectTransform>();
 	}
 
-	void OnDestroy()
-	{
-		if (instance == this) instance = null;
-	}
-
 	public void UpdateShortcutsPanel(bool show) => gameObject.SetActive(show);
 
 	public void UpdateShortcutsRow(KeyCode[] keys)

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
-// The MIDI piano roll of Cole in Montage 2 (a level asset): patterns of note sprites. When none are set in the asset,
-// each child is a pattern and the sprites under it its notes.
+// The MIDI piano roll of Cole in Montage 2 (a level asset): patterns of note sprites.
 public class ColeMidi : MonoBehaviour
 {
 	[Serializable]
@@ -20,13 +19,6 @@ public class ColeMidi : MonoBehaviour
 	}
 
 	public List<Pattern> patterns = new List<Pattern>();
-
-	void Awake()
-	{
-		if (patterns.Count > 0) return;
-		foreach (Transform child in transform)
-			patterns.Add(new Pattern { notes = Array.ConvertAll(child.GetComponentsInChildren<SpriteRenderer>(true), r => new Note { renderer = r }) });
-	}
 }
 
 // The storm of baseballs falling over the stadium in the athlete ward: ballsPerSecond balls a second fall from the top of the area.

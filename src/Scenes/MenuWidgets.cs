@@ -62,11 +62,11 @@ public class BarTransition : MonoBehaviour
 // A credits page that scrolls up from its start when shown; finished once all of it has gone by.
 public class CreditsScroller : MonoBehaviour
 {
-	public RectTransform content;
 	public float speed = 30f;
 	public float length = 600f;
 	float startY;
 	bool started;
+	RectTransform content => (RectTransform)transform;
 
 	public bool finished => content.anchoredPosition.y - startY >= length;
 
@@ -74,7 +74,6 @@ public class CreditsScroller : MonoBehaviour
 	{
 		if (!started)
 		{
-			if (content == null) content = (RectTransform)transform;
 			startY = content.anchoredPosition.y;
 			started = true;
 		}

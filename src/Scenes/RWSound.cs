@@ -5,9 +5,6 @@ using UnityEngine;
 // as the scene's sound controller is (RWSoundController_Tempo).
 public class RWSound : AudioSource
 {
-	// The handler's coroutine host: its own component, so unscheduling stops only this sound's coroutines.
-	class Runner : MonoBehaviour { }
-
 	RWSoundHandler handler;
 
 	public float Volume { get => handler.Volume; set => handler.Volume = value; }
@@ -16,7 +13,6 @@ public class RWSound : AudioSource
 	public void Setup()
 	{
 		handler = new RWSoundHandler_Tempo();
-		handler.context = gameObject.AddComponent<Runner>();
 		handler.Setup(clip, volume, panStereo, transform);
 	}
 

@@ -137,7 +137,6 @@ public class scnIanDesktop : scnBase
 	new void Start()
 	{
 		base.Start();
-		if (tempres == null) tempres = FindObjectOfType<TempresManager>();
 		bool loggedIn = Persistence.GetIanDesktopLogin();
 		if (tempres != null)
 		{

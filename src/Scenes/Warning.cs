@@ -27,9 +27,3 @@ namespace SeizureWarning
 		}
 	}
 }
-
-// The scene-name namespace scnMenu imports holds no type the game uses.
-namespace SceneNames
-{
-	static class Unused { }
-}

@@ -1,4 +1,3 @@
-using System;
 using DG.Tweening;
 using UnityEngine;
 
@@ -7,7 +6,7 @@ public enum TileType { None = 0, Horizontal = 1, Vertical = 2, Both = 3 }
 public enum SpriteMode { None, Glow, Outline, Silhouette }
 
 // How a texture layer moves: scrolls at a steady speed, or jumps by its speed every interval of beats.
-public readonly struct TilingType : IEquatable<TilingType>
+public readonly struct TilingType
 {
 	readonly int value;
 
@@ -16,9 +15,6 @@ public readonly struct TilingType : IEquatable<TilingType>
 	public static readonly TilingType Scroll = new TilingType(0);
 	public static readonly TilingType Pulse = new TilingType(1);
 
-	public bool Equals(TilingType other) => value == other.value;
-	public override bool Equals(object obj) => obj is TilingType other && Equals(other);
-	public override int GetHashCode() => value;
 	public override string ToString() => value == 1 ? "Pulse" : "Scroll";
 	public static bool operator ==(TilingType a, TilingType b) => a.value == b.value;
 	public static bool operator !=(TilingType a, TilingType b) => a.value != b.value;

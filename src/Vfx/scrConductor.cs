@@ -416,11 +416,7 @@ public class scrConductor : RDBase
 
 	double ToDsp(double time) => AudioSettings.dspTime + (time - audioPos);
 
-	static float SoundOffset(string sound)
-	{
-		RDSongOffsets offsets = RDSongOffsets.instance;
-		return offsets == null ? 0f : offsets.Get(sound).offset;
-	}
+	static float SoundOffset(string sound) => RDSongOffsets.instance.Get(sound).offset;
 
 	// Schedules a sound to be heard at an absolute time (started earlier by the file's lead-in when useSoundOffset);
 	// register keeps it in the lists that beat stopping and scrubbing go through.

@@ -17,8 +17,8 @@ namespace TempoStudio
 
 	public class TempoSound : MonoBehaviour
 	{
-		public AudioClip clip;
-		public double? scheduledTime;
+		AudioClip clip;
+		double? scheduledTime;
 
 		public float Volume { get; set; } = 1f;
 		public float Pan { get; set; }

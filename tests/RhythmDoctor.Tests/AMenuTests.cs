@@ -5,6 +5,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using static RhythmDoctor.Tests.BScene;
 
 namespace RhythmDoctor.Tests;
 
@@ -38,39 +39,21 @@ public class AMenuTests : SceneTest
 
 	static readonly string[] options = { "storyMode", "customLevels", "levelEditor", "calibration", "settings", "credits", "music", "quit" };
 
-	static T Child<T>(Component parent, string name) where T : Component
-	{
-		var go = new GameObject(name, typeof(RectTransform));
-		go.transform.SetParent(parent.transform, false);
-		return go.GetComponent<T>() ?? go.AddComponent<T>();
-	}
-
-	// What the first scene leaves running, and the parts of the constants asset that are art or data not in the repository:
-	// a placeholder font, one skin colour and the slots' default arm skins.
+	// What the first scene leaves running, a placeholder font (art not in the repository) and the slots' arm skins read afresh.
 	internal static void FirstSceneManagers()
 	{
-		if (UnityEngine.Object.FindObjectOfType<Narration>() == null)
-		{
-			var narration = new GameObject("Narration").AddComponent<Narration>();
-			var data = ScriptableObject.CreateInstance<NarrationData>();
-			data.actions = new NarrationAction[0];
-			typeof(Narration).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(narration, data);
-		}
+		BScene.Narrator();
 		if (scrGameManager.instance == null)
 		{
 			var go = new GameObject("GameManager");
 			go.SetActive(false);
 			var gm = go.AddComponent<scrGameManager>();
-			gm.hudCamera = Child<Camera>(gm, "HUD Camera");
+			gm.hudCamera = Ui<Camera>("HUD Camera", gm.transform);
 			go.SetActive(true);
 		}
 		RDString.currentFontPack.vectorFont.font ??= new Font();
 		RDString.currentFontPack.pixelFont.font ??= new Font();
-		RDConstants gc = RDConstants.data;
 		typeof(Persistence).GetField("_skins", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		gc.skinColors = gc.sleeveColors = gc.nailColors = new[] { Color.white };
-		gc.defaultP1SkinColor = gc.defaultP1SleeveColor = gc.defaultP1NailColor = gc.defaultP2SkinColor = gc.defaultP2SleeveColor = gc.defaultP2NailColor = new int[3];
-		gc.defaultP1PalmLightness = gc.defaultP2PalmLightness = new float[3];
 	}
 
 	// The menu scene: a canvas holding scnMenu with its option list, three save slots, two credit pages and the settings phone.
@@ -81,39 +64,26 @@ public class AMenuTests : SceneTest
 		root.SetActive(false);
 		((RectTransform)root.transform).sizeDelta = new Vector2(352f, 198f);
 		var menu = root.AddComponent<scnMenu>();
-		menu.slots = Enumerable.Range(0, 3).Select(i => Child<SlotUI>(menu, "slot" + i)).ToArray();
+		menu.slots = Enumerable.Range(0, 3).Select(i => Ui<SlotUI>("slot" + i, menu.transform)).ToArray();
 		for (int i = 0; i < 3; i++)
 		{
 			menu.slots[i].slot = i;
 			menu.slots[i].rectTransform = (RectTransform)menu.slots[i].transform;
 			Wire(menu.slots[i]).arm.material = new Material((Shader)null);
 		}
-		menu.creditsPages = Enumerable.Range(0, 2).Select(i => Child<CreditsScroller>(menu, "credits" + i)).ToArray();
+		menu.creditsPages = Enumerable.Range(0, 2).Select(i => Ui<CreditsScroller>("credits" + i, menu.transform)).ToArray();
 		foreach (CreditsScroller page in menu.creditsPages) page.length = page.speed = 100f; // a second each
 		Wire(menu);
 		foreach (RectTransform arrow in new[] { menu.mainLeftArrow, menu.mainRightArrow, menu.slotLeftArrow, menu.slotRightArrow })
 			arrow.gameObject.AddComponent<Text>();
-		foreach (string name in options.Concat(moreOptions)) Child<Text>(menu.optionsContainer, name);
+		foreach (string name in options.Concat(moreOptions)) Ui<Text>(name, menu.optionsContainer);
 		Wire(menu.mainWard.gameObject.AddComponent<RDMainWard>());
 		menu.redeemCode.gameObject.SetActive(false);
 		menu.logo.gameObject.SetActive(false);
 		menu.settingsMenu.canvasGroup.alpha = 0f;
-		Child<KeyInfoPanel>(menu, "KeyInfoPanel");
+		Ui<KeyInfoPanel>("KeyInfoPanel", menu.transform);
 		root.SetActive(true);
 		return menu;
-	}
-
-	internal static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		PlayerLoopHost.Step(Frame);
-		Input.SetKey(key, false);
-		PlayerLoopHost.Step(Frame);
-	}
-
-	internal static void Wait(float seconds)
-	{
-		for (float t = 0; t < seconds; t += Frame) PlayerLoopHost.Step(Frame);
 	}
 
 	static string Active => SceneManager.GetActiveScene().name;

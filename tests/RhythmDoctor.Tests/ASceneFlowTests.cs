@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static RhythmDoctor.Tests.AMenuTests;
+using static RhythmDoctor.Tests.BScene;
 
 namespace RhythmDoctor.Tests;
 
@@ -214,6 +215,8 @@ public class ASceneFlowTests : SceneTest
 			Assert.Equal(t, LevelSelector.GetLevelTypeFromEnum(LevelSelector.LevelFromString(t.Name.Substring(6))));
 	}
 
+	// P15 / I26: on Windows the editor registers .rdlevel and opens a level named on its command line; on Linux it is built
+	// without that step (no registry): only the argument scan is plain logic.
 	[Fact]
 	public void FileExtensionIsLookedForInTheCommandLine()
 	{

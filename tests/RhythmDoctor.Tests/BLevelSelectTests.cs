@@ -1,79 +1,9 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace RhythmDoctor.Tests;
-
-// Scene objects a test builds in place of a scene asset: every object the inspector would wire is a blank one (the art is not here).
-static class BScene
-{
-	static void Wire(Component c, int depth)
-	{
-		for (Type t = c.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				Type ft = f.FieldType;
-				if ((!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetValue(c) != null) continue;
-				if (typeof(ScriptableObject).IsAssignableFrom(ft) && !ft.IsAbstract) f.SetValue(c, ScriptableObject.CreateInstance(ft));
-				if (ft != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(ft) || ft.IsAbstract || typeof(scnBase).IsAssignableFrom(ft) || typeof(LevelBase).IsAssignableFrom(ft))) continue;
-				var go = new GameObject(f.Name);
-				go.transform.SetParent(c.transform, false);
-				if (ft == typeof(GameObject)) { f.SetValue(c, go); continue; }
-				Component made = go.AddComponent(ft);
-				f.SetValue(c, made);
-				if (depth > 0) Wire(made, depth - 1);
-			}
-	}
-
-	// The component on a new object, its inspector fields wired before it wakes.
-	public static T Build<T>(Action<T> setup = null, int depth = 1) where T : Component
-	{
-		var root = new GameObject(typeof(T).Name);
-		root.SetActive(false);
-		T c = root.AddComponent<T>();
-		Wire(c, depth);
-		setup?.Invoke(c);
-		root.SetActive(true);
-		return c;
-	}
-
-	// The persistent narration service of the first scene, with no narration data.
-	public static void Narrator()
-	{
-		if (UnityEngine.Object.FindObjectOfType<Narration>() != null) return;
-		var narration = new GameObject("Narration").AddComponent<Narration>();
-		var data = ScriptableObject.CreateInstance<NarrationData>();
-		data.actions = new NarrationAction[0];
-		typeof(Narration).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(narration, data);
-	}
-
-	public static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Wait(0.01f);
-		Input.SetKey(key, false);
-		Wait(0.01f);
-	}
-
-	public static void Wait(float seconds) { for (float t = 0; t < seconds; t += 0.01f) PlayerLoopHost.Step(0.01f); }
-
-	// A fresh save slot, as after choosing an empty slot. The constants asset holds no arm colours: plain ones stand in for them.
-	public static void FreshSlot()
-	{
-		RDConstants gc = RDConstants.data;
-		if (gc.skinColors == null || gc.skinColors.Length == 0)
-		{
-			gc.skinColors = gc.sleeveColors = gc.nailColors = new[] { Color.white };
-			gc.defaultP1SkinColor = gc.defaultP1SleeveColor = gc.defaultP1NailColor = new int[Persistence.SlotCount];
-			gc.defaultP2SkinColor = gc.defaultP2SleeveColor = gc.defaultP2NailColor = new int[Persistence.SlotCount];
-			gc.defaultP1PalmLightness = gc.defaultP2PalmLightness = new float[Persistence.SlotCount];
-		}
-		Persistence.currentSlotIndex = 1;
-		Persistence.DeleteSlotData(1);
-	}
-}
 
 public class BLevelSelectTests : SceneTest
 {

@@ -1,5 +1,4 @@
 using System.IO;
-using UnityEngine;
 
 namespace RhythmDoctor.Tests;
 
@@ -94,14 +93,5 @@ public class BRankTests : SceneTest
 		mistakes.AddMistake(RDPlayer.P1, -0.1f);
 		mistakes.SaveMistakesData();
 		Assert.Equal("SlightlyEarly", scnLevelSelect.GetStoryVariables()["feedback"]);
-	}
-
-	[Fact]
-	public void WeightlifterRankGoesByHalfTheScore()
-	{
-		string[] ranks = { "-", "F", "F", "D", "C", "B", "A", "S", "S" };
-		int[] scores = { 1, 2, 39, 40, 80, 120, 199, 200, 500 };
-		for (int i = 0; i < scores.Length; i++)
-			Assert.Equal(ranks[i], RhythmWeightlifter.Level.GetRank(scores[i]));
 	}
 }

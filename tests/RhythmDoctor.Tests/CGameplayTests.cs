@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using static RhythmDoctor.Tests.BScene;
 
 namespace RhythmDoctor.Tests;
 
@@ -90,32 +91,11 @@ public class CGameplayTests : SceneTest, IDisposable
 
 	internal static scnGame BuildGame()
 	{
-		// Art the game reads that is not in the repository: fonts, arm skins and the hand palette, characters, row markers.
-		RDConstants gc = RDConstants.data;
-		if (gc.latinFontPack.vectorFont == null)
-		{
-			FontPack Pack() => new FontPack { vectorFont = new FontData(), pixelFont = new FontData(), flashFont = new FontData() };
-			gc.latinFontPack = gc.koreanFontPack = gc.japaneseFontPack = gc.chineseSimpFontPack = gc.chineseTradFontPack = gc.arabicFontPack = Pack();
-		}
-		if (gc.skinColors.Length == 0)
-		{
-			gc.sleeveColors = gc.skinColors = gc.nailColors = new[] { Color.white };
-			gc.defaultP1SleeveColor = gc.defaultP1SkinColor = gc.defaultP1NailColor = gc.defaultP2SleeveColor = gc.defaultP2SkinColor = gc.defaultP2NailColor = new int[Persistence.SlotCount];
-			gc.defaultP1PalmLightness = gc.defaultP2PalmLightness = new float[Persistence.SlotCount];
-		}
-		string palette = Path.Combine(AppContext.BaseDirectory, "Resources", "Palettes", "Palette_Hand.png");
-		Directory.CreateDirectory(Path.GetDirectoryName(palette));
-		if (!File.Exists(palette)) File.WriteAllBytes(palette, new Texture2D(256, 1).EncodeToPNG());
+		// Art the game reads that is not in the repository: characters, row markers.
 		scrChar.baseCharacterAnimations ??= Enum.GetValues<Character>().Distinct().ToDictionary(c => c,
 			c => new CustomAnimationData { name = c.ToString(), clips = new Dictionary<string, CustomAnimationClip>(), jsonErrors = new List<CustomAnimationData.JsonError>() });
 		RowEntity.markersDict ??= new Dictionary<string, Sprite>();
-		if (UnityEngine.Object.FindObjectOfType<Narration>() == null)
-		{
-			var narration = new GameObject("Narration").AddComponent<Narration>();
-			var data = ScriptableObject.CreateInstance<NarrationData>();
-			data.actions = new NarrationAction[0];
-			typeof(Narration).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(narration, data);
-		}
+		Narrator();
 
 		// The scene, built inactive and woken at once as a loaded scene is; prefabs sit under an inactive object.
 		var prefabs = new GameObject("Prefabs");
@@ -172,20 +152,6 @@ public class CGameplayTests : SceneTest, IDisposable
 			StepUntil(() => !game.handControllerOnTop.slidingIn); // the hands are in: the player may start
 		}
 		return game;
-	}
-
-	static void StepUntil(Func<bool> done, int maxFrames = 3000)
-	{
-		for (int i = 0; i < maxFrames && !done(); i++) PlayerLoopHost.Step(Frame);
-		Assert.True(done(), "condition not reached");
-	}
-
-	static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		PlayerLoopHost.Step(Frame);
-		Input.SetKey(key, false);
-		PlayerLoopHost.Step(Frame);
 	}
 
 	static scrConductor conductor => scrConductor.instance;

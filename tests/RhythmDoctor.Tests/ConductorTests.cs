@@ -1,5 +1,5 @@
-using System;
 using UnityEngine;
+using static RhythmDoctor.Tests.BScene;
 
 namespace RhythmDoctor.Tests;
 
@@ -7,12 +7,6 @@ namespace RhythmDoctor.Tests;
 // Frames are stepped through the engine stand-in, so the clock and the audio sources advance together.
 public class ConductorTests : SceneTest
 {
-	static void StepUntil(Func<bool> done, int maxFrames = 10000)
-	{
-		for (int i = 0; i < maxFrames && !done(); i++) PlayerLoopHost.Step(Frame);
-		Assert.True(done(), "condition not reached");
-	}
-
 	static scrConductor NewConductor()
 	{
 		foreach (scrConductor old in UnityEngine.Object.FindObjectsOfType<scrConductor>()) UnityEngine.Object.DestroyImmediate(old.gameObject);
@@ -22,25 +16,23 @@ public class ConductorTests : SceneTest
 		return scrConductor.instance;
 	}
 
-	// A sound the AudioManager can find, and the object it copies for each sound it plays.
-	static void PrepareAudio(string sound)
-	{
-		AudioManager audio = Singleton<AudioManager>.Instance;
-		if (audio.audioSourcePrefab == null)
-		{
-			audio.audioSourcePrefab = new GameObject("Audio Source");
-			audio.audioSourcePrefab.AddComponent<AudioSource>();
-		}
-		audio.audioLib[sound] = AudioClip.Create(sound, 48000, 1, 48000, false);
-	}
-
-	[Fact]
-	public void BarsFollowTheTempoAndATempoChangeStartsAtTheNextBar()
+	// A new conductor's clock running without a song at 120 BPM, 4 crotchets a bar (a bar is 2 s).
+	static scrConductor Playing()
 	{
 		scrConductor conductor = NewConductor();
 		conductor.SetBPM(120f);
 		conductor.crotchetsPerBar = 4;
-		conductor.PlayNoSong(); // the clock starts: bar 1 is the start of the song
+		conductor.PlayNoSong();
+		return conductor;
+	}
+
+	// A sound the AudioManager can find.
+	static void PrepareAudio(string sound) => Singleton<AudioManager>.Instance.audioLib[sound] = AudioClip.Create(sound, 48000, 1, 48000, false);
+
+	[Fact]
+	public void BarsFollowTheTempoAndATempoChangeStartsAtTheNextBar()
+	{
+		scrConductor conductor = Playing(); // the clock starts: bar 1 is the start of the song
 		double song = conductor.startOfSong;
 		Assert.Equal(1, conductor.barNumber);
 		Assert.Equal(0.5f, conductor.crotchet);
@@ -66,10 +58,7 @@ public class ConductorTests : SceneTest
 	[Fact]
 	public void ATempoChangeInsideABarMovesItsLaterBeatsAndItsEnd()
 	{
-		scrConductor conductor = NewConductor();
-		conductor.SetBPM(120f);
-		conductor.crotchetsPerBar = 4;
-		conductor.PlayNoSong();
+		scrConductor conductor = Playing();
 		double song = conductor.startOfSong;
 		// In bar 1's pre-bar: from beat 3 (0-based 2) at 60 BPM: beats 3 and 4 take a second each.
 		conductor.AddBPMChange(2f, 60f);
@@ -83,11 +72,8 @@ public class ConductorTests : SceneTest
 	[Fact]
 	public void PlayBeatSchedulesItsSoundAtThatSongTime()
 	{
-		scrConductor conductor = NewConductor();
 		PrepareAudio("sndConductorTest");
-		conductor.SetBPM(120f);
-		conductor.crotchetsPerBar = 4;
-		conductor.PlayNoSong();
+		scrConductor conductor = Playing();
 		double song = conductor.startOfSong;
 		StepUntil(() => conductor.barNumber == 3);
 
@@ -108,10 +94,7 @@ public class ConductorTests : SceneTest
 	[Fact]
 	public void ScrubbingJumpsBarByBarToTheDestination()
 	{
-		scrConductor conductor = NewConductor();
-		conductor.SetBPM(120f);
-		conductor.crotchetsPerBar = 4;
-		conductor.PlayNoSong();
+		scrConductor conductor = Playing();
 		StepUntil(() => conductor.barNumberUpdateOnBar == 1);
 		conductor.ScrubToBarNumNoCoroutine(5);
 		Assert.Equal(5, conductor.barNumberUpdateOnBar);
@@ -124,10 +107,7 @@ public class ConductorTests : SceneTest
 	[Fact]
 	public void AFrozenBarRepeatsUntilThePlayStyleResumesOnTheNextBar()
 	{
-		scrConductor conductor = NewConductor();
-		conductor.SetBPM(120f);
-		conductor.crotchetsPerBar = 4;
-		conductor.PlayNoSong();
+		scrConductor conductor = Playing();
 		StepUntil(() => conductor.barNumber == 2);
 		conductor.Freeze(PlayStyleChange.Prolong);
 		int prepared = conductor.barNumberMonotonic;

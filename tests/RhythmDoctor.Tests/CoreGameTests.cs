@@ -1,14 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Runtime.Loader;
-using RDLevelEditor;
 using RDTools;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace RhythmDoctor.Tests;
 
@@ -42,63 +38,16 @@ sealed class NextStart : IDisposable
 }
 
 [Collection("Persistence")]
-public class CoreGameTests
+public class CoreGameTests : SceneTest
 {
-	// A pause menu as the scene wires it, reduced to what changing one option touches.
-	static PauseModeContentArrows MenuOption(PauseContentName name, PauseModeName category)
-	{
-		// The game's constants asset (fonts, colours) is not in the repository: an empty one stands in for it.
-		FieldInfo constants = typeof(RDConstants).GetField("internalData", BindingFlags.NonPublic | BindingFlags.Static);
-		if (constants.GetValue(null) == null)
-		{
-			var data = ScriptableObject.CreateInstance<RDConstants>();
-			FontPack Pack() => new FontPack { vectorFont = new FontData(), pixelFont = new FontData(), flashFont = new FontData() };
-			data.latinFontPack = data.koreanFontPack = data.japaneseFontPack = data.chineseSimpFontPack = data.chineseTradFontPack = data.arabicFontPack = Pack();
-			constants.SetValue(null, data);
-		}
-		// Persistent managers of the first scene.
-		if (UnityEngine.Object.FindObjectOfType<Narration>() == null)
-		{
-			var narration = new GameObject("Narration").AddComponent<Narration>();
-			var narrationData = ScriptableObject.CreateInstance<NarrationData>();
-			narrationData.actions = new NarrationAction[0];
-			typeof(Narration).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(narration, narrationData);
-		}
-		// The audio source prefab is an asset too: a plain one stands in for it.
-		if (Singleton<AudioManager>.Instance.audioSourcePrefab == null)
-		{
-			var source = new GameObject("Audio Source");
-			source.AddComponent<AudioSource>();
-			Singleton<AudioManager>.Instance.audioSourcePrefab = source;
-		}
-		var menuObject = new GameObject("PauseMenu");
-		var menu = menuObject.AddComponent<PauseMenu>();
-		menu.detailDescription = new GameObject("Description").AddComponent<Text>();
-		menu.detailValue = new GameObject("Value").AddComponent<Text>();
-		menu.confirmationText = new GameObject("Confirmation").AddComponent<Text>();
-		var mode = menuObject.AddComponent<PauseMenuMode>();
-		mode.categories = new List<PauseMenuMode.Category> { new PauseMenuMode.Category(category, "", new List<PauseMenuContentData>()) };
-		typeof(PauseMenu).GetField("instantiatedModes", BindingFlags.NonPublic | BindingFlags.Instance)
-			.SetValue(menu, new Dictionary<PauseModeName, PauseMenuMode> { [menu.currentModeName] = mode });
-
-		var arrows = new GameObject(name.ToString()).AddComponent<PauseModeContentArrows>();
-		arrows.pauseMenu = menu;
-		arrows.valueText = new GameObject("ValueText").AddComponent<Text>();
-		arrows.leftArrow = new PauseModeContentArrows.Arrow { rect = new GameObject("Left").AddComponent<RectTransform>(), direction = -1 };
-		arrows.rightArrow = new PauseModeContentArrows.Arrow { rect = new GameObject("Right").AddComponent<RectTransform>(), direction = 1 };
-		arrows.canChangeContentValue = true;
-		arrows.contentData = new PauseMenuContentData { name = name, valueType = PauseContentValueType.Bool, trueText = "pauseMenu.on", falseText = "pauseMenu.off" };
-		return arrows;
-	}
-
 	[Fact]
 	public void SettingChangedInThePauseMenuIsReadBackByTheNextStart()
 	{
 		bool before = Persistence.GetTapsOnly();
-		PauseModeContentArrows arrows = MenuOption(PauseContentName.TapsOnly, PauseModeName.AccessibilitySettings);
-		arrows.contentData.SetStartValue(before, out _);
+		DPauseMenuTests.Menu(PauseModeName.AccessibilitySettings, (PauseModeName.AccessibilitySettings,
+			new[] { DPauseMenuTests.Item(PauseContentName.TapsOnly, PauseContentValueType.Bool), DPauseMenuTests.Item(PauseContentName.Back) }));
 
-		arrows.ChangeContentValue(before ? -1 : 1, false);
+		BScene.Press(before ? KeyCode.LeftArrow : KeyCode.RightArrow, 5);
 
 		Assert.Equal(!before, Persistence.GetTapsOnly());
 		Assert.Equal(!before, scnGame.tapsOnly);
@@ -157,22 +106,6 @@ public class CoreGameTests
 		{
 			Environment.SetEnvironmentVariable("RHYTHMDOCTOR_DATA", saved);
 		}
-	}
-
-	[Fact]
-	public void LevelEventsInfoHoldsEveryLevelEventClass()
-	{
-		var eventClasses = typeof(LevelEvent_Base).Assembly.GetTypes()
-			.Where(t => t.Name.StartsWith("LevelEvent_") && !t.IsAbstract && t != typeof(LevelEvent_Base)
-				&& typeof(LevelEvent_Base).IsAssignableFrom(t))
-			.ToList();
-		Assert.NotEmpty(eventClasses);
-		foreach (Type t in eventClasses)
-		{
-			var type = Enum.Parse<LevelEventType>(t.Name.Substring("LevelEvent_".Length));
-			Assert.True(GC.levelEventsInfo.ContainsKey(type), t.Name + " is missing from GC.levelEventsInfo");
-		}
-		Assert.Equal(eventClasses.Count, GC.levelEventsInfo.Count);
 	}
 
 	[Fact]

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
+using static RhythmDoctor.Tests.BScene;
 
 namespace RhythmDoctor.Tests;
 
@@ -11,13 +11,6 @@ namespace RhythmDoctor.Tests;
 [Collection("Persistence")]
 public class DPauseMenuTests : SceneTest
 {
-	internal static T Ui<T>(string name, Transform parent = null) where T : Component
-	{
-		var go = new GameObject(name, typeof(RectTransform));
-		if (parent != null) go.transform.SetParent(parent, false);
-		return go.GetComponent<T>() ?? go.AddComponent<T>();
-	}
-
 	internal static void Persistent()
 	{
 		// The fonts are art, not in the repository: empty ones stand in.
@@ -30,11 +23,7 @@ public class DPauseMenuTests : SceneTest
 			constants.latinFontPack = constants.koreanFontPack = constants.japaneseFontPack = constants.chineseSimpFontPack = constants.chineseTradFontPack = constants.arabicFontPack = Pack();
 			RDString.UpdateFontPack();
 		}
-		if (UnityEngine.Object.FindObjectOfType<Narration>() != null) return;
-		var narration = new GameObject("Narration").AddComponent<Narration>();
-		var data = ScriptableObject.CreateInstance<NarrationData>();
-		data.actions = new NarrationAction[0];
-		typeof(Narration).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(narration, data);
+		Narrator();
 	}
 
 	internal static PauseMenu Menu(PauseModeName first, params (PauseModeName mode, PauseMenuContentData[] items)[] modes)
@@ -78,19 +67,6 @@ public class DPauseMenuTests : SceneTest
 	internal static PauseMenuContentData Item(PauseContentName name, PauseContentValueType type = PauseContentValueType.None) =>
 		new PauseMenuContentData { name = name, valueType = type, minIntValue = 0, maxIntValue = 10, changeIntValue = 1, shiftChangeIntValue = 1 };
 
-	internal static void Frames(int n)
-	{
-		for (int i = 0; i < n; i++) PlayerLoopHost.Step(Frame);
-	}
-
-	internal static void Press(KeyCode key, int framesAfter = 50)
-	{
-		Input.SetKey(key, true);
-		PlayerLoopHost.Step(Frame);
-		Input.SetKey(key, false);
-		Frames(framesAfter);
-	}
-
 	[Fact]
 	public void KeysOpenASettingsPageGoBackAndCloseTheMenu()
 	{
@@ -101,11 +77,11 @@ public class DPauseMenuTests : SceneTest
 		menu.toggleVisibility += s => shown = s;
 		Assert.True(menu.showing);
 
-		Press(KeyCode.Space);
+		Press(KeyCode.Space, 50);
 		Assert.Equal(PauseModeName.AudioSettings, menu.currentModeName);
-		Press(KeyCode.Escape);
+		Press(KeyCode.Escape, 50);
 		Assert.Equal(PauseModeName.MainMenuSettings, menu.currentModeName);
-		Press(KeyCode.Escape);
+		Press(KeyCode.Escape, 50);
 		Assert.False(menu.showing);
 		Assert.False(shown);
 		Assert.False(menu.gameObject.activeSelf);
@@ -123,7 +99,7 @@ public class DPauseMenuTests : SceneTest
 			new[] { Item(PauseContentName.MusicVolume, PauseContentValueType.Int), Item(PauseContentName.RestoreDefaultSettings), Item(PauseContentName.Back) }));
 
 		Press(KeyCode.DownArrow, 5);
-		Press(KeyCode.Space);
+		Press(KeyCode.Space, 50);
 
 		Assert.Equal((7, 7, 10, false), (Persistence.GetGlobalVolume(), Persistence.GetAmbienceVolume(), Persistence.GetMusicVolume(), Persistence.GetMuteInBackground()));
 		Assert.Equal("10", menu.currentMode.contentArrowsDict[PauseContentName.MusicVolume].valueText.text);
@@ -143,10 +119,10 @@ public class DPauseMenuTests : SceneTest
 		Menu(PauseModeName.MainMenuSettings, (PauseModeName.MainMenuSettings,
 			new[] { Item(PauseContentName.ResetCalibrationDialogue), Item(PauseContentName.CalibrationScreen) }));
 
-		Press(KeyCode.Space);
+		Press(KeyCode.Space, 50);
 		Assert.False(Persistence.GetDidCalibration());
 		Press(KeyCode.DownArrow, 5);
-		Press(KeyCode.Space);
+		Press(KeyCode.Space, 50);
 		Assert.Equal("scnCalibration", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		Assert.Equal("scnMenu", scnCalibration.nextSceneName);
 	}

@@ -10,7 +10,7 @@ namespace RhythmDoctor.Tests;
 [Collection("Persistence")]
 public class ECalibrationTests : SceneTest
 {
-	static T Ui<T>(GameObject parent, string name = null) where T : Component => DPauseMenuTests.Ui<T>(name ?? typeof(T).Name, parent.transform);
+	static T Ui<T>(GameObject parent, string name = null) where T : Component => BScene.Ui<T>(name ?? typeof(T).Name, parent.transform);
 
 	// The persistent game manager with its HUD camera and dialogue box, as the scenes find it.
 	internal static scrGameManager GameManager()
@@ -59,7 +59,7 @@ public class ECalibrationTests : SceneTest
 		scnCalibration.nextSceneName = "scnMenu";
 		RDCalibration.calibration_i = 0.5f;
 		scnCalibration scene = CalibrationScene();
-		DPauseMenuTests.Frames(150); // the page's instructions
+		BScene.Frames(150); // the page's instructions
 
 		// Ten taps, each 30 ms after the seventh beat's beep starts.
 		AudioSource seventh = scene.audioSources[6];
@@ -68,8 +68,8 @@ public class ECalibrationTests : SceneTest
 		{
 			if (seventh.time > 0 && !was)
 			{
-				DPauseMenuTests.Frames(2);
-				DPauseMenuTests.Press(KeyCode.Space, 0);
+				BScene.Frames(2);
+				BScene.Press(KeyCode.Space, 0);
 				taps++;
 			}
 			was = seventh.time > 0;
@@ -79,8 +79,8 @@ public class ECalibrationTests : SceneTest
 		Persistence.GetCalibrationValues(out _, out float saved, out float savedP2, out _);
 		Assert.Equal((RDCalibration.calibration_i, RDCalibration.calibration_i), (saved, savedP2));
 
-		DPauseMenuTests.Frames(60);
-		DPauseMenuTests.Press(KeyCode.Space, 2);
+		BScene.Frames(60);
+		BScene.Press(KeyCode.Space, 2);
 		Assert.Equal("scnMenu", SceneManager.GetActiveScene().name);
 		Assert.Equal("", scnCalibration.nextSceneName);
 	}
@@ -110,7 +110,7 @@ public class ECalibrationTests : SceneTest
 		panel.p2InputOffset.ActivateInputField();
 		PlayerLoopHost.Step(Frame);
 		panel.p2InputOffset.text = "-25";
-		DPauseMenuTests.Press(KeyCode.Return, 1);
+		BScene.Press(KeyCode.Return);
 		Assert.Equal(-0.025f, RDCalibration.calibration_i_P2_internal, 4);
 		Persistence.GetCalibrationValues(out _, out _, out float p2, out _);
 		Assert.Equal(-0.025f, p2, 4);

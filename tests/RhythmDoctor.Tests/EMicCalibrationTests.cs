@@ -31,20 +31,20 @@ public class EMicCalibrationTests : SceneTest
 		var samples = new float[4000];
 		(samples[1200], samples[2000]) = (0.8f, -0.9f);
 		mic.clip.SetData(samples, 0);
-		T Ui<T>(string name) where T : Component => DPauseMenuTests.Ui<T>(name, go.transform);
+		T Ui<T>(string name) where T : Component => BScene.Ui<T>(name, go.transform);
 		(scene.beepSource, scene.btnRestart, scene.btnLeave) = (Ui<AudioSource>("Beep"), Ui<Button>("Restart"), Ui<Button>("Leave"));
 		(scene.txtInputCal, scene.txtVisualCal, scene.txtDialogue) = (Ui<Text>("Input"), Ui<Text>("Visual"), Ui<Text>("Dialogue"));
 		go.SetActive(true);
 
-		DPauseMenuTests.Frames(300); // the dialogue plays out
+		BScene.Frames(300); // the dialogue plays out
 		Assert.False(manager.inkDialogue.isPlaying);
 		Assert.StartsWith("Press the space bar", scene.txtDialogue.text);
 		Assert.Equal("Input Calibration: 0.00", scene.txtInputCal.text);
-		DPauseMenuTests.Press(KeyCode.Space, 400);
+		BScene.Press(KeyCode.Space, 400);
 		Assert.Equal("Wait...", scene.txtDialogue.text);
 		Assert.False(scene.btnRestart.gameObject.activeSelf);
 
-		DPauseMenuTests.Frames(60); // past 4.5 s
+		BScene.Frames(60); // past 4.5 s
 		// The press time is never taken (nothing sets isTimeForText), so the space peak counts from 0: the legacy scene always fails.
 		Assert.Equal(("Calibration Failed!", "Calibration Failed!"), (scene.txtInputCal.text, scene.txtVisualCal.text));
 		Assert.True(scene.btnRestart.gameObject.activeSelf && scene.btnLeave.gameObject.activeSelf);

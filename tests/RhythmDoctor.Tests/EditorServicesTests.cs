@@ -5,10 +5,10 @@ using System.IO;
 using System.Linq;
 using RDLevelEditor;
 using UnityEngine;
-using Xunit;
 
-// The custom level services: publishing a level folder as an .rdzip and importing it back (as LevelImporter.Install does),
-// and the settings checks whose errors the publish popup and the level list show.
+// The rules of the custom level services that the import (JCustomLevelsTests) and publish (IPublishTests) jobs rest on:
+// where a package's level is found, the errors of bad packages and downloads, and the settings checks whose errors the
+// publish popup and the level list show.
 public class EditorServicesTests : IDisposable
 {
 	readonly string work = Path.Combine(Path.GetTempPath(), "rd-edsvc-" + Guid.NewGuid().ToString("N"));
@@ -49,43 +49,6 @@ public class EditorServicesTests : IDisposable
 	}
 
 	[Fact]
-	public void RdzipMadeByZipUtilsImportsBackIntoTheCustomLevelsFolder()
-	{
-		string levelDir = MakeLevelFolder("My Level");
-		string rdzip = Path.Combine(work, "My Level.rdzip");
-		ZipUtils.Zip(rdzip, Directory.GetFiles(levelDir));
-
-		// LevelImporter.Install: check, unzip into TempLevels, find the level, move it into CustomLevels.
-		RDPackageInstaller.CheckFileIsZip(rdzip);
-		Assert.False(RDPackageInstaller.anyErrors, RDPackageInstaller.errorMessage);
-		string unzipped = RDUtils.GetAvailableDirectoryName(Path.Combine(LevelValidation.TempLevelsFolder, Path.GetFileNameWithoutExtension(rdzip)));
-		made.Add(unzipped);
-		ZipUtils.Unzip(rdzip, unzipped);
-		string found = RDPackageInstaller.FindRDLevel(unzipped);
-		Assert.False(RDPackageInstaller.anyErrors);
-		Assert.Equal(Path.Combine(unzipped, "main.rdlevel"), found);
-
-		string installed = RDPackageInstaller.MoveRDLevelFolder(unzipped, LevelValidation.CustomLevelsPath);
-		made.Add(installed);
-		Assert.False(RDPackageInstaller.anyErrors, RDPackageInstaller.errorMessage);
-		Assert.Equal(Path.GetFullPath(LevelValidation.CustomLevelsPath), Path.GetDirectoryName(installed));
-		Assert.False(Directory.Exists(unzipped));
-		Assert.Equal(LevelText, File.ReadAllText(Path.Combine(installed, "main.rdlevel")));
-		Assert.Equal(File.ReadAllBytes(Path.Combine(levelDir, "song.ogg")), File.ReadAllBytes(Path.Combine(installed, "song.ogg")));
-		Assert.Equal(new[] { "icon.png", "main.rdlevel", "preview.png", "song.ogg" }, Directory.GetFiles(installed).Select(Path.GetFileName).OrderBy(n => n));
-		// As the level list reads it (DesktopLevelLoader.LoadLevelPreview).
-		Assert.Equal(Path.Combine(installed, "main.rdlevel"), RDPackageInstaller.FindRDLevel(installed));
-
-		// A second import of the same package gets a free folder name.
-		string again = RDPackageInstaller.UnzipAndFindLevel(rdzip);
-		made.Add(Path.GetDirectoryName(again));
-		string second = RDPackageInstaller.MoveRDLevelFolder(Path.GetDirectoryName(again), LevelValidation.CustomLevelsPath);
-		made.Add(second);
-		Assert.NotEqual(installed, second);
-		Assert.True(File.Exists(Path.Combine(second, "main.rdlevel")));
-	}
-
-	[Fact]
 	public void PlainZipWithTheLevelInASubfolderIsFound()
 	{
 		string outer = Path.Combine(work, "outer");
@@ -104,7 +67,7 @@ public class EditorServicesTests : IDisposable
 	}
 
 	[Fact]
-	public void NotAZipOrNoLevelOrNoNetworkAreReportedAsErrors()
+	public void NotAZipOrNoLevelAreReportedAsErrorsAndAFileUrlIsFetched()
 	{
 		string text = Path.Combine(work, "notes.rdzip");
 		File.WriteAllText(text, "not a zip");
@@ -117,12 +80,8 @@ public class EditorServicesTests : IDisposable
 		Assert.Null(RDPackageInstaller.FindRDLevel(empty));
 		Assert.True(RDPackageInstaller.anyErrors);
 
-		// No network here: an http download fails the way the importer handles; a file:// URL is fetched.
+		// A file:// URL is fetched (a failed http download: JCustomLevelsTests).
 		string target = Path.Combine(work, "dl", "level.rdzip");
-		Run(RDPackageInstaller.DownloadPackage("https://example.invalid/level.rdzip", target, null));
-		Assert.True(RDPackageInstaller.anyErrors);
-		Assert.False(File.Exists(target));
-
 		string levelDir = MakeLevelFolder("Net");
 		string rdzip = Path.Combine(work, "Net.rdzip");
 		ZipUtils.Zip(rdzip, Directory.GetFiles(levelDir));
@@ -147,17 +106,11 @@ public class EditorServicesTests : IDisposable
 	}
 
 	[Fact]
-	public void GoodSettingsHaveNoErrors()
-	{
-		string dir = MakeLevelFolder("Good");
-		Assert.Empty(LevelValidation.GetLevelSettingsErrors(dir, GoodSettings()));
-		Assert.Equal(LevelErrorName.None, LevelValidation.GetSignatureImageError(dir, GoodSettings()));
-	}
-
-	[Fact]
 	public void BadSettingsGiveTheErrorsThePanelShows()
 	{
 		string dir = MakeLevelFolder("Bad");
+		Assert.Empty(LevelValidation.GetLevelSettingsErrors(dir, GoodSettings()));
+		Assert.Equal(LevelErrorName.None, LevelValidation.GetSignatureImageError(dir, GoodSettings()));
 		File.WriteAllBytes(Path.Combine(dir, "icon.png"), Png(32, 20));
 		RDLevelSettings settings = GoodSettings();
 		settings.artist = "";

@@ -19,17 +19,17 @@ public class FNarrationTests : SceneTest
 		Narration.LoadNarration();
 		Assert.False(Narration.IsEnabled);
 
-		DPauseMenuTests.Press(KeyCode.F8, 1);
+		BScene.Press(KeyCode.F8);
 		Assert.True(Narration.IsEnabled && Persistence.GetNarration() && Played("sndNarrationEnabled"));
-		DPauseMenuTests.Press(KeyCode.F7, 1);
+		BScene.Press(KeyCode.F7);
 		Assert.False(Persistence.GetNarrateSubtitles() || Narration.CheckCategoryEnabled(NarrationCategory.Subtitles));
 		Assert.True(Played("sndNarrationSubtitlesDisabled"));
 
 		DPauseMenuTests.Menu(PauseModeName.NarrationSettings, (PauseModeName.NarrationSettings, new[] { DPauseMenuTests.Item(PauseContentName.Back) }));
-		DPauseMenuTests.Press(KeyCode.F8, 1);
+		BScene.Press(KeyCode.F8);
 		Assert.True(Narration.IsEnabled);
-		DPauseMenuTests.Press(KeyCode.Escape); // back out of the settings: the hotkeys work again
-		DPauseMenuTests.Press(KeyCode.F8, 1);
+		BScene.Press(KeyCode.Escape, 50); // back out of the settings: the hotkeys work again
+		BScene.Press(KeyCode.F8);
 		Assert.False(Narration.IsEnabled || Persistence.GetNarration());
 	}
 }

@@ -42,12 +42,10 @@ public class FRowNarrationTests : SceneTest, IDisposable
 		Narration.LoadNarration();
 	}
 
-	// The game scene reduced to what the events read: the game with its rows, its level and the conductor's clock.
+	// The game scene reduced to what the events read, with its first row.
 	static Row GameWithARow()
 	{
-		scnGame game = IEditorScene.Part<scnGame>(false);
-		typeof(scnBase).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, game);
-		game.currentLevel = new CustomLevel(null) { i0 = 3 };
+		scnGame game = IEditorScene.Game(new CustomLevel(null) { i0 = 3 });
 		var go = new GameObject("Row");
 		go.SetActive(false);
 		var row = new Row(0) { rowType = RowType.Classic, ent = go.AddComponent<RowEntity>() };
@@ -55,8 +53,6 @@ public class FRowNarrationTests : SceneTest, IDisposable
 		row.ent.character.character = Character.Samurai;
 		game.rows = new Row[16];
 		game.rows[0] = row;
-		PlayerLoopHost.Step(0.01f);
-		scrConductor.instance.PlayNoSong();
 		return row;
 	}
 
@@ -67,12 +63,10 @@ public class FRowNarrationTests : SceneTest, IDisposable
 		var data = new RDLevelData(Json.Deserialize(@"{ ""settings"": { ""version"": 67, ""rankMaxMistakes"": [20, 15, 10, 5], ""rankDescription"": ["""", """", """", """", """", """"] }, ""rows"": [], ""events"": [
 			{ ""bar"": 2, ""beat"": 1, ""row"": 0, ""type"": ""NarrateRowInfo"", ""infoType"": ""Connect"", ""narrateSkipBeats"": ""Custom"", ""customPattern"": ""-x-x--"", ""customRowLength"": 5 },
 			{ ""bar"": 3, ""beat"": 1, ""type"": ""ReadNarration"", ""category"": ""Notification"", ""text"": ""Lives: {i0}|[[enum.Character.Samurai.short]]"" } ] }") as Dictionary<string, object>, false);
-		scrConductor conductor = scrConductor.instance;
 		foreach ((LevelEvent_Base ev, string said) in new[] { (data.levelEvents[0], "Samurai connected, length 5, skips 2 4."), (data.levelEvents[1], "Lives: 3 Samurai.") })
 		{
 			ev.Run();
-			double end = conductor.startOfNextBar + conductor.barLength;
-			while (conductor.audioPos < end) PlayerLoopHost.Step(0.01f);
+			IEditorScene.PlayBar();
 			Assert.Equal(said, Spoken);
 		}
 	}

@@ -38,7 +38,7 @@ public class GDialogueTests : SceneTest
 		RDInk.punctuationDelay ??= new Dictionary<char, float> { ['.'] = 0.2f, ['?'] = 0.2f, ['!'] = 0.2f, [','] = 0.1f };
 		var root = new GameObject("Dialogue");
 		root.SetActive(false);
-		T Ui<T>(string name) where T : Component => DPauseMenuTests.Ui<T>(name, root.transform);
+		T Ui<T>(string name) where T : Component => BScene.Ui<T>(name, root.transform);
 		RDInk ink = root.AddComponent<RDInk>();
 		ink.canvas = Ui<Canvas>("Canvas");
 		ink.overlay = Ui<RectTransform>("Overlay").gameObject;
@@ -58,10 +58,10 @@ public class GDialogueTests : SceneTest
 		ink.speechLowPass = root.AddComponent<AudioLowPassFilter>();
 		ink.speechDistortion = root.AddComponent<AudioDistortionFilter>();
 		ink.choicesUI = Ui<RectTransform>("Choices").gameObject;
-		ink.firstChoice = DPauseMenuTests.Ui<RDChoiceControl>("Choice", ink.choicesUI.transform);
+		ink.firstChoice = BScene.Ui<RDChoiceControl>("Choice", ink.choicesUI.transform);
 		ink.firstChoice.arrow = new GameObject("Arrow");
 		ink.firstChoice.arrow.transform.SetParent(ink.firstChoice.transform);
-		ink.firstChoice.text = DPauseMenuTests.Ui<Text>("ChoiceText", ink.firstChoice.transform);
+		ink.firstChoice.text = BScene.Ui<Text>("ChoiceText", ink.firstChoice.transform);
 		root.SetActive(true);
 		return ink;
 	}
@@ -85,18 +85,18 @@ public class GDialogueTests : SceneTest
 		RDInk ink = Box();
 		bool done = false;
 		ink.Run(Install(), "Greeting", () => done = true);
-		DPauseMenuTests.Frames(5);
+		BScene.Frames(5);
 		Assert.True(ink.isPlaying && ink.dialogue_panelUI.activeSelf);
 		Assert.Matches("^H.+<color=#0000>.+</color>$", ink.dialogueText); // typed letter by letter, the rest hidden
-		DPauseMenuTests.Frames(300);
+		BScene.Frames(300);
 
 		Assert.True(ink.choicesUI.activeSelf);
 		var choices = ink.choicesUI.GetComponentsInChildren<RDChoiceControl>().Select(c => c.text.text).ToList();
 		Assert.Equal(new[] { "Fine", "Tired" }, choices);
 		Assert.StartsWith("How are you?", ink.dialogueText);
 
-		DPauseMenuTests.Press(KeyCode.DownArrow, 2);
-		DPauseMenuTests.Press(KeyCode.Space, 300);
+		BScene.Press(KeyCode.DownArrow, 2);
+		BScene.Press(KeyCode.Space, 300);
 		Assert.True(done);
 		Assert.False(ink.isPlaying);
 		Assert.StartsWith("Get some rest.", ink.dialogueText);

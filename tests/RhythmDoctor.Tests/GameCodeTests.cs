@@ -1,5 +1,5 @@
-// Tests through game code that rests on RDTools (issue 9), for tests/RhythmDoctor.Tests once CustomLevelData
-// and the editor's conditionals compile. Resources/ (the shipped Localization tables) must be beside the test program.
+// Job I15 (the language condition): its text is read from the shipped Localization table (Resources/, beside the test
+// program), a key missing from it reads as the key.
 using RDLevelEditor;
 using UnityEngine;
 

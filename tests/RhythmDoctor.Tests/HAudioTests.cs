@@ -28,7 +28,7 @@ public class HAudioTests : SceneTest
 	{
 		AudioManager audio = Singleton<AudioManager>.Instance;
 		var load = new CoroutineWithData(audio, audio.FindOrLoadAudioClipExternal(path));
-		DPauseMenuTests.Frames(2);
+		BScene.Frames(2);
 		return (RDAudioLoadResult)load.result;
 	}
 
@@ -52,9 +52,9 @@ public class HAudioTests : SceneTest
 			Assert.Same(result.clip, Load(path).clip);
 
 			AudioSource source = AudioManager.PlayExternal(result.clip, AudioSettings.dspTime, 1f, false);
-			DPauseMenuTests.Frames(20);
+			BScene.Frames(20);
 			Assert.True(source.isPlaying);
-			DPauseMenuTests.Frames((int)(result.clip.length * 100) - 19);
+			BScene.Frames((int)(result.clip.length * 100) - 19);
 			Assert.False(source.isPlaying);
 		}
 	}
@@ -77,13 +77,13 @@ public class HAudioTests : SceneTest
 		DPauseMenuTests.Menu(PauseModeName.AudioSettings, (PauseModeName.AudioSettings,
 			new[] { DPauseMenuTests.Item(PauseContentName.GameplayVolume, PauseContentValueType.Int), DPauseMenuTests.Item(PauseContentName.Back) }));
 
-		DPauseMenuTests.Press(KeyCode.RightArrow, 5);
+		BScene.Press(KeyCode.RightArrow, 5);
 		Assert.Equal(2, Persistence.GetGameplayVolume());
 		Singleton<AudioManager>.Instance.Mixer.GetFloat("GameplayVolume", out float db);
 		Assert.Equal(20f * Mathf.Log10(0.2f), db, 3);
 
-		DPauseMenuTests.Press(KeyCode.LeftArrow, 5);
-		DPauseMenuTests.Press(KeyCode.LeftArrow, 5);
+		BScene.Press(KeyCode.LeftArrow, 5);
+		BScene.Press(KeyCode.LeftArrow, 5);
 		Singleton<AudioManager>.Instance.Mixer.GetFloat("GameplayVolume", out db);
 		Assert.Equal(-80f, db);
 	}

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using RDLevelEditor;
 using UnityEngine;
 
 namespace RhythmDoctor.Tests;
 
-// Job I15: conditionals. Events carry them in "if" ("0&~p d1.5": ids, ~ for not, global p f n o h, a duration); when an
+// Jobs I15 and P7: conditionals. Events carry them in "if" ("0&~p d1.5": ids, ~ for not, global p f n o h, a duration); when an
 // event's beat comes, LevelEvent_Base.RunOnBeat runs its action only if they hold.
 [Collection("rdlevel codec")]
 public class IConditionalTests : SceneTest
@@ -23,14 +22,8 @@ public class IConditionalTests : SceneTest
 	public void EventsRunOnlyWhenTheirConditionsHold()
 	{
 		var data = new RDLevelData(Json.Deserialize(Level) as Dictionary<string, object>, false);
-		// The game scene reduced to what running an event reads: the game, its level's variables and the conductor's clock.
-		scnGame game = IEditorScene.Part<scnGame>(false);
-		typeof(scnBase).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, game);
 		var level = new CustomLevel(null); // the test runs the events itself, as their Run() does
-		(game.currentLevel, RDCalibration.latency) = (level, 0.6f);
-		PlayerLoopHost.Step(0.01f);
-		scrConductor conductor = scrConductor.instance;
-		conductor.PlayNoSong();
+		IEditorScene.Game(level);
 		LevelEvent_Base once = data.levelEvents[0], notEnoughHits = data.levelEvents[1];
 		int ranOnce = 0, ranOther = 0;
 		// Bar by bar: 1P with few hits, 2P, 1P with enough hits, 1P with few hits again.
@@ -39,8 +32,7 @@ public class IConditionalTests : SceneTest
 			once.RunOnBeat(() => ranOnce++);
 			notEnoughHits.RunOnBeat(() => ranOther++);
 			(GC.twoPlayerMode, level.i0) = (twoPlayers, hits);
-			double end = conductor.startOfNextBar + conductor.barLength;
-			while (conductor.audioPos < end) PlayerLoopHost.Step(0.01f);
+			IEditorScene.PlayBar();
 		}
 		Assert.Equal((1, 1, 2), (ranOnce, once.timesRun, ranOther));
 		GC.twoPlayerMode = false;

@@ -31,12 +31,7 @@ static class IEditorScene
 	{
 		Assert.True(scnEditor.instance.dialog.gameObject.activeSelf, "no dialog is shown");
 		scnEditor.instance.dialog.buttons[option].onClick.Invoke();
-		Wait(0.3f);
-	}
-
-	public static void Wait(float seconds)
-	{
-		for (int frame = 0; frame < Mathf.RoundToInt(seconds * 100f); frame++) PlayerLoopHost.Step(0.01f);
+		BScene.Wait(0.3f);
 	}
 
 	// Wired as the scene asset would: each empty object field gets a plain object of its type, inactive (it wakes when
@@ -74,6 +69,25 @@ static class IEditorScene
 		return c;
 	}
 
+	// The game scene reduced to what running an event reads: the game, its level's variables and the conductor's clock.
+	public static scnGame Game(LevelBase level)
+	{
+		scnGame game = Part<scnGame>(false);
+		typeof(scnBase).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, game);
+		(game.currentLevel, RDCalibration.latency) = (level, 0.6f);
+		PlayerLoopHost.Step(0.01f);
+		scrConductor.instance.PlayNoSong();
+		return game;
+	}
+
+	// Frames until the bar after the one being prepared has played.
+	public static void PlayBar()
+	{
+		scrConductor conductor = scrConductor.instance;
+		double end = conductor.startOfNextBar + conductor.barLength;
+		while (conductor.audioPos < end) PlayerLoopHost.Step(0.01f);
+	}
+
 	public static LevelEventControl_Base Control(LevelEvent_Base ev)
 	{
 		LevelEventControl_Action control = Part<LevelEventControl_Action>(false);
@@ -82,7 +96,7 @@ static class IEditorScene
 	}
 }
 
-// Jobs I16, I18, I21, I22 (snap), I24, I25, I26.
+// Jobs I16, I18, I21, I22 (snap), I24, I25 (I26: ASceneFlowTests.FileExtensionIsLookedForInTheCommandLine).
 [Collection("Persistence")]
 public class IEditorExtrasTests : SceneTest, IDisposable
 {
@@ -115,13 +129,13 @@ public class IEditorExtrasTests : SceneTest, IDisposable
 		editor.Quit(false);
 		Assert.Equal(RDString.Get("editor.dialog.unsavedChanges"), editor.dialog.message.text);
 		IEditorScene.Answer(2); // cancel
-		IEditorScene.Wait(1.5f);
+		BScene.Wait(1.5f);
 		Assert.Equal("Test", SceneManager.GetActiveScene().name);
 
 		editor.Quit(false);
 		IEditorScene.Answer(1); // discard
 		Assert.Equal((3, 6), (Persistence.GetLevelEditorScaleFactor(), Persistence.GetLevelEditorTimelineHeight()));
-		IEditorScene.Wait(1.5f); // the fade to black
+		BScene.Wait(1.5f); // the fade to black
 		Assert.Equal("scnMenu", SceneManager.GetActiveScene().name);
 	}
 
@@ -168,7 +182,7 @@ public class IEditorExtrasTests : SceneTest, IDisposable
 			Input.SetKey(KeyCode.Space, true);
 			PlayerLoopHost.Step(0.01f);
 			Input.SetKey(KeyCode.Space, false);
-			IEditorScene.Wait(0.49f);
+			BScene.Wait(0.49f);
 		}
 		Assert.Equal((120.0, 120f), (bpm, calculator.audioBPM));
 		Assert.InRange(offset, 0.0, 0.5);
@@ -206,15 +220,5 @@ public class IEditorExtrasTests : SceneTest, IDisposable
 		editor.UpdateFreetimeSnapValue("12");
 		editor.UpdateFreetimeSnapValue("0");
 		Assert.Equal((12, "12"), (editor.denominator, editor.snapValueInput.text));
-	}
-
-	// On Windows the editor registers .rdlevel and opens a level named on its command line; on Linux it is built without
-	// that step (no registry): only the argument scan is plain logic.
-	[Fact]
-	public void CommandLineLevelIsTheFirstArgumentWithItsExtension()
-	{
-		string first = Environment.GetCommandLineArgs()[0];
-		Assert.Null(ExtensionAssociation.CheckForFileExtension(".rdlevel"));
-		Assert.Equal(first, ExtensionAssociation.CheckForFileExtension(Path.GetFileName(first)));
 	}
 }

@@ -5,8 +5,8 @@ using UnityEngine;
 
 namespace RhythmDoctor.Tests;
 
-// Job I13 and P3/P7/P8: an event picked from the list and edited in its inspector panel; the settings, conditional and
-// expression rules the panels and the file rest on.
+// Job I13 and P3/P8: an event picked from the list and edited in its inspector panel; the settings and expression rules the
+// panels and the file rest on (P7: IConditionalTests).
 public class IEventsTests : EditorTest
 {
 	[Fact]
@@ -52,18 +52,6 @@ public class IEventRulesTests
 		Assert.Equal(new[] { "booleansDefaultToTrue" }, settings.mods);
 		Assert.Contains("\"version\": 67", settings.Encode());
 		Assert.Contains("\"version\": 55", settings.Encode(includeCacheData: true));
-	}
-
-	[Fact]
-	public void TimesExecutedHoldsUntilTheEventRanItsTimesAndNegationFlipsIt()
-	{
-		var condition = new Conditional_TimesExecuted(0) { maxTimes = 2 };
-		var ev = new LevelEvent_Comment { timesRun = 1 };
-		Assert.True(condition.Check(ev, false));
-		Assert.False(condition.Check(ev, true));
-		ev.timesRun = 2;
-		Assert.False(condition.Check(ev, false));
-		Assert.True(condition.Check(ev, true));
 	}
 
 	[Fact]

@@ -5,6 +5,7 @@ using RDLevelEditor;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
+using static RhythmDoctor.Tests.BScene;
 
 namespace RhythmDoctor.Tests;
 
@@ -12,7 +13,6 @@ namespace RhythmDoctor.Tests;
 // editor) is built as its scene wires it, the way the gameplay tests build it, in place of the bare script the stand-in loads.
 public class IPlaytestTests : EditorTest, IDisposable
 {
-
 	public IPlaytestTests()
 	{
 		GC.twoPlayerMode = false;
@@ -37,12 +37,6 @@ public class IPlaytestTests : EditorTest, IDisposable
 		SceneManager.SetActiveScene(scene);
 		CGameplayTests.BuildGame();
 		SceneManager.SetActiveScene(editorScene);
-	}
-
-	static void StepUntil(Func<bool> done, int maxFrames = 2000)
-	{
-		for (int i = 0; i < maxFrames && !done(); i++) PlayerLoopHost.Step(Frame);
-		Assert.True(done(), "condition not reached");
 	}
 
 	static scrConductor conductor => scrConductor.instance;

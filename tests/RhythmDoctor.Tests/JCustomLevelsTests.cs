@@ -24,20 +24,14 @@ static class WiredScene
 	{
 		DG.Tweening.DOTween.KillAll(); // the previous test's tweens
 		UnityEngine.SceneManagement.SceneManager.LoadScene(typeof(T).Name + " test");
-		Frames(1);
+		BScene.Frames(1);
 		Console.SetError(log);
 		Console.SetOut(log);
 		log.GetStringBuilder().Clear();
 		shared.Clear();
 		// The first scene's persistent managers, and the assets not in the repository: an empty narration table and ink
 		// punctuation table, placeholders for the art of the constants asset.
-		if (Object.FindObjectOfType<Narration>() == null)
-		{
-			var narration = new GameObject("Narration").AddComponent<Narration>();
-			var data = ScriptableObject.CreateInstance<NarrationData>();
-			data.actions = new NarrationAction[0];
-			typeof(Narration).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(narration, data);
-		}
+		BScene.Narrator();
 		if (scrGameManager.instance == null)
 		{
 			var manager = new GameObject("GameManager");
@@ -153,19 +147,6 @@ static class WiredScene
 		string[] thrown = log.ToString().Split('\n').Where(l => (trace = l.StartsWith("Exception") || trace && l.StartsWith("   at ")) || l.Contains("tween threw")).ToArray();
 		if (thrown.Length > 0) Assert.Fail(string.Join("\n", thrown));
 	}
-
-	public static void Frames(int n)
-	{
-		for (int i = 0; i < n; i++) PlayerLoopHost.Step(1f / 100f);
-	}
-
-	public static void Press(KeyCode key, int framesAfter = 2)
-	{
-		Input.SetKey(key, true);
-		Frames(1);
-		Input.SetKey(key, false);
-		Frames(framesAfter);
-	}
 }
 
 public class JCustomLevelsTests : SceneTest, IDisposable
@@ -228,8 +209,8 @@ public class JCustomLevelsTests : SceneTest, IDisposable
 	static scnCLS Library()
 	{
 		scnCLS cls = Ward();
-		WiredScene.Frames(100);
-		WiredScene.Press(KeyCode.Space, 200);
+		BScene.Frames(100);
+		BScene.Press(KeyCode.Space, 200);
 		return cls;
 	}
 
@@ -266,10 +247,10 @@ public class JCustomLevelsTests : SceneTest, IDisposable
 	{
 		string dir = Level("play", "Alpha");
 		scnCLS cls = Library();
-		WiredScene.Press(KeyCode.Space, 100); // select the level
+		BScene.Press(KeyCode.Space, 100); // select the level
 		Assert.Equal(LevelDetail.DetailOptionName.StartLevel, cls.levelDetail.CurrentOption.optionName);
 		WiredScene.NoExceptions();
-		WiredScene.Press(KeyCode.Space, 300);
+		BScene.Press(KeyCode.Space, 300);
 		Assert.Equal(LevelSource.ExternalPath, scnGame.levelToLoadSource);
 		Assert.Equal(Path.Combine(dir, "main.rdlevel"), scnGame.currentLevelPath);
 		Assert.Equal("scnGame", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
@@ -301,13 +282,13 @@ public class JCustomLevelsTests : SceneTest, IDisposable
 		Level("alpha", "Alpha");
 		string[] dropped = { Rdzip("Gamma", "Gamma"), Rdzip("Alpha again", "Alpha") };
 		scnCLS cls = Ward();
-		WiredScene.Frames(100);
-		WiredScene.Press(KeyCode.I, 100);
+		BScene.Frames(100);
+		BScene.Press(KeyCode.I, 100);
 		Assert.True(cls.levelImporter.Showing);
 		cls.levelImporter.dragAndDrop.GetComponent<FileDragAndDrop>().OnFilesDropped(dropped);
-		WiredScene.Frames(5);
+		BScene.Frames(5);
 		cls.levelImporter.Install_Public();
-		WiredScene.Frames(20);
+		BScene.Frames(20);
 
 		Assert.Equal(new[] { "alpha", "Gamma" }, Directory.GetDirectories(LevelValidation.CustomLevelsPath).Select(Path.GetFileName).OrderBy(n => n));
 		Assert.Equal((int)Rank.NeverSelected, Persistence.GetCustomLevelRank(Hash("Gamma"), 1f));
@@ -322,12 +303,12 @@ public class JCustomLevelsTests : SceneTest, IDisposable
 	{
 		scnCLS.urlProtocolArg = "https://levels.example/My%20Level.rdzip";
 		LevelImporter importer = Ward().levelImporter;
-		WiredScene.Frames(100);
+		BScene.Frames(100);
 		Assert.True(importer.Showing);
 		ImportLevel level = importer.toInstallIS.levels.Single();
 		Assert.True(level.isUrl);
 		importer.Install_Public();
-		WiredScene.Frames(20);
+		BScene.Frames(20);
 		Assert.Same(level, importer.errorsIS.levels.Single());
 		Assert.StartsWith("customLevelSelect.import.downloadError", level.errorToken);
 		Assert.Empty(Directory.GetDirectories(LevelValidation.CustomLevelsPath));

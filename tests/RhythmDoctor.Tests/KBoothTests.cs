@@ -48,11 +48,11 @@ public class KBoothTests : SceneTest, IDisposable
 		GC.twoPlayerMode = true;
 		scnGame.internalIdentifier = null;
 		Expo();
-		WiredScene.Frames(10);
-		WiredScene.Press(KeyCode.Space, 100); // Start
-		WiredScene.Press(KeyCode.Space, 100); // one player
+		BScene.Frames(10);
+		BScene.Press(KeyCode.Space, 100); // Start
+		BScene.Press(KeyCode.Space, 100); // one player
 		WiredScene.NoExceptions();
-		WiredScene.Press(KeyCode.Space, 300); // the first level
+		BScene.Press(KeyCode.Space, 300); // the first level
 		Assert.Equal(LevelSource.InternalPath, scnGame.levelToLoadSource);
 		Assert.Equal("Intro", scnGame.internalIdentifier);
 		Assert.False(GC.twoPlayerMode);
@@ -63,10 +63,10 @@ public class KBoothTests : SceneTest, IDisposable
 	{
 		Persistence.DeleteSlotData(2);
 		Expo();
-		WiredScene.Frames(10);
+		BScene.Frames(10);
 		Assert.True(RDC.booth);
-		for (int i = 0; i < 8; i++) WiredScene.Press(KeyCode.RightArrow);
-		WiredScene.Press(KeyCode.Space, 10);
+		for (int i = 0; i < 8; i++) BScene.Press(KeyCode.RightArrow, 2);
+		BScene.Press(KeyCode.Space, 10);
 		Assert.False(RDC.booth);
 		Assert.Equal("scnMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		Assert.Equal(0, Persistence.currentSlotIndex);
@@ -87,11 +87,11 @@ public class KBoothTests : SceneTest, IDisposable
 			Named("OnePlayer", Named("Scenes", root).transform);
 			Levels(root, "Level1P_", 8, 3);
 		});
-		WiredScene.Frames(10);
+		BScene.Frames(10);
 		Transform levels = demo.transform.parent;
 		Assert.Equal(new[] { true, true, true, true, false, false, false, true }, Enumerable.Range(0, 8).Select(i => levels.Find("Level1P_" + i).gameObject.activeSelf));
-		WiredScene.Press(KeyCode.LeftArrow);
-		WiredScene.Press(KeyCode.LeftArrow);
+		BScene.Press(KeyCode.LeftArrow, 2);
+		BScene.Press(KeyCode.LeftArrow, 2);
 		Assert.Equal("Level1P_3", demo.spotlightShouldFocus.name);
 		WiredScene.NoExceptions();
 	}
@@ -106,13 +106,13 @@ public class KBoothTests : SceneTest, IDisposable
 		try
 		{
 			WiredScene.Build<RDWrldSRT>();
-			WiredScene.Frames(5);
-			WiredScene.Press(KeyCode.L);
+			BScene.Frames(5);
+			BScene.Press(KeyCode.L, 2);
 		}
 		finally { Environment.SetEnvironmentVariable(UnityFileDialog.FileBrowser.PathVariable, null); }
 		Assert.Equal("main.rdlevel", Path.GetFileName(RDWrldSRT.loadedFilePath));
 		Assert.Contains("Booth Song", File.ReadAllText(RDWrldSRT.loadedFilePath));
-		WiredScene.Press(KeyCode.Space);
+		BScene.Press(KeyCode.Space, 2);
 		Assert.Equal(LevelSource.ExternalPath, scnGame.levelToLoadSource);
 		Assert.Equal(RDWrldSRT.loadedFilePath, scnGame.currentLevelPath);
 	}

@@ -14,7 +14,7 @@ public class LWeightlifterTests : SceneTest, IDisposable
 	[Fact]
 	public void LevelLettersAndFinalRanksFollowTheScoreTables()
 	{
-		Assert.Equal("-FDCBAS", string.Concat(new[] { 0, 39, 40, 80, 150, 199, 200 }.Select(RWLevel.GetRank)));
+		Assert.Equal("-FFDCBAS", string.Concat(new[] { 1, 2, 39, 40, 80, 150, 199, 200 }.Select(RWLevel.GetRank)));
 		Assert.Equal(new[] { 15, 15, 14, 13, 12, 11, 11 }, new[] { 2400, 2350, 2349, 1850, 1849, 650, 0 }.Select(s => (int)scnRhythmWeightlifter.GetFinalRank(s)));
 	}
 
@@ -63,7 +63,7 @@ public class LWeightlifterTests : SceneTest, IDisposable
 		for (int i = 1; i < 13; i++) Singleton<AudioManager>.Instance.audioLib["sndSportsAnnouncer-" + i.ToString("d3")] = AudioClip.Create("announcer", 100, 1, 44100, false);
 		// The compiled dialogue (diaRhythmWeightlifter) is an asset not in the repository: an empty story stands in.
 		foreach (RDInk ink in new[] { game.inGameInk, game.outGameInk }) ink.LoadFromJSONText("{\"inkVersion\":21,\"root\":[[\"done\",null],\"done\",null],\"listDefs\":{}}");
-		WiredScene.Frames(200);
+		BScene.Frames(200);
 		Both(true, 100); // hold to begin
 		Both(false, 200);
 		for (int i = 0; i < 12; i++)
@@ -71,7 +71,7 @@ public class LWeightlifterTests : SceneTest, IDisposable
 			Both(true, 1); // a lift each quarter second
 			Both(false, 24);
 		}
-		WiredScene.Frames(100);
+		BScene.Frames(100);
 		Assert.Equal(1, Persistence.GetRhythmWeightlifterLastLevel());
 		Assert.Equal(200, Persistence.GetRhythmWeightlifterScore(0)); // lifts in steady time: full consistency and speed
 		WiredScene.NoExceptions();
@@ -82,6 +82,6 @@ public class LWeightlifterTests : SceneTest, IDisposable
 	{
 		Input.SetKey(KeyCode.Space, down);
 		Input.SetKey(KeyCode.W, down);
-		WiredScene.Frames(frames);
+		BScene.Frames(frames);
 	}
 }

@@ -57,7 +57,6 @@ public class LevelEventInfoAttribute : Attribute
 	public RoomsUsage roomsUsage { get; set; }
 	public bool usesBar { get; set; }
 	public bool usesBeat { get; set; }
-	public bool onTimeline { get; set; }
 	public bool usesTargetId { get; set; }
 	public int defaultRow { get; set; }
 	public bool constantConditionalsOnly { get; set; }
@@ -103,7 +102,6 @@ public class LevelEventInfoAttribute : Attribute
 		this.roomsUsage = roomsUsage;
 		this.usesBar = usesBar;
 		this.usesBeat = usesBeat;
-		this.onTimeline = onTimeline;
 		this.usesTargetId = usesTargetId;
 		this.defaultRow = defaultRow;
 		this.constantConditionalsOnly = constantConditionalsOnly;

@@ -23,7 +23,6 @@ public class RDColorHoverEventTrigger : MonoBehaviour, IPointerEnterHandler, IPo
 	void Awake()
 	{
 		if (target == null) target = GetComponent<Text>() ?? GetComponentInChildren<Text>() ?? GetComponent<Graphic>();
-		if (exitColor == default && target != null) exitColor = target.color;
 	}
 
 	public void OnPointerEnter(PointerEventData eventData) { if (isActiveAndEnabled && target != null) target.color = enterColor; }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's serialization of scripts: a script's saved fields are never null (arrays and lists are
 // empty, strings "", serializable classes made), and the data assets beside the program (.asset for a
-// ScriptableObject, .prefab for a GameObject) are read in their plainest form, JSON of the saved fields (an asset field: its Resources path).
+// ScriptableObject, .prefab for a GameObject) are read in their plainest form, JSON of the saved fields.
 using System;
 using System.IO;
 using System.Linq;
@@ -14,7 +14,7 @@ namespace UnityEngine
 	{
 		static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true, Converters = { new JsonStringEnumConverter() } };
 
-		static bool IsSaved(FieldInfo f) => !f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(f.FieldType)
+		internal static bool IsSaved(FieldInfo f) => !f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(f.FieldType)
 			&& (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
 
 		static FieldInfo[] SavedFields(Type type) =>
@@ -59,16 +59,14 @@ namespace UnityEngine
 			FieldInfo[] fields = SavedFields(o.GetType());
 			foreach (JsonProperty p in json.EnumerateObject())
 				if (fields.FirstOrDefault(f => f.Name == p.Name) is FieldInfo f)
-					f.SetValue(o, typeof(Object).IsAssignableFrom(f.FieldType) && p.Value.ValueKind == JsonValueKind.String
-						? Resources.Load(p.Value.GetString(), f.FieldType) // a reference to another asset, by its path under Resources
-						: JsonSerializer.Deserialize(p.Value.GetRawText(), f.FieldType, options));
+					f.SetValue(o, JsonSerializer.Deserialize(p.Value.GetRawText(), f.FieldType, options));
 		}
 
 		// A ScriptableObject asset: a JSON object of its saved fields.
 		internal static ScriptableObject LoadAsset(string file, Type type)
 		{
 			var so = (ScriptableObject)Activator.CreateInstance(type, true);
-			using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip }))
+			using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file)))
 				Overwrite(so, doc.RootElement);
 			FillDefaults(so);
 			ScriptableObject.Created(so);

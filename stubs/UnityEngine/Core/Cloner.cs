@@ -87,8 +87,7 @@ namespace UnityEngine
 				bool engineType = all || t.Assembly == engine;
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-					if (!engineType && (f.IsNotSerialized || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)))) continue;
+					if (typeof(Delegate).IsAssignableFrom(f.FieldType) || (!engineType && !AssetSerializer.IsSaved(f))) continue;
 					if (CopyValue(f.GetValue(from), map, depth, engineType, out object v)) f.SetValue(to, v);
 				}
 			}

@@ -13,14 +13,14 @@ namespace UnityEngine
 		// True once Application.Quit was accepted; the host stops stepping then.
 		public static bool quitRequested => Application.quitRequested;
 
-		// Loads the first scene, running the [RuntimeInitializeOnLoadMethod] hooks as Unity does: the early kinds first,
-		// BeforeSceneLoad once the scene is active but before its objects wake, AfterSceneLoad after their Awake.
+		// Loads the first scene, running the [RuntimeInitializeOnLoadMethod(BeforeSceneLoad)] hooks (the only kind the game has)
+		// as Unity does: once the scene is active but before its objects wake.
 		public static void LoadFirstScene(string sceneName)
 		{
 			if (started) { SceneManager.LoadScene(sceneName); return; }
 			started = true;
 			SceneManager.LoadAssembliesBesideProgram();
-			var hooks = new List<(RuntimeInitializeLoadType type, MethodInfo method)>();
+			var hooks = new List<MethodInfo>();
 			string engine = typeof(Object).Assembly.GetName().Name;
 			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
 			{
@@ -30,23 +30,15 @@ namespace UnityEngine
 				try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = Array.FindAll(e.Types, t => t != null); }
 				foreach (Type t in types)
 					foreach (MethodInfo m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() is RuntimeInitializeOnLoadMethodAttribute r && m.GetParameters().Length == 0 && !t.ContainsGenericParameters)
-							hooks.Add((r.loadType, m));
+						if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()?.loadType == RuntimeInitializeLoadType.BeforeSceneLoad && m.GetParameters().Length == 0 && !t.ContainsGenericParameters)
+							hooks.Add(m);
 			}
-			RuntimeInitializeLoadType[] before = { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded, RuntimeInitializeLoadType.BeforeSplashScreen };
-			foreach (RuntimeInitializeLoadType kind in before) Run(hooks, kind);
-			SceneManager.LoadFirst(sceneName, () => Run(hooks, RuntimeInitializeLoadType.BeforeSceneLoad));
-			Run(hooks, RuntimeInitializeLoadType.AfterSceneLoad);
-		}
-
-		static void Run(List<(RuntimeInitializeLoadType type, MethodInfo method)> hooks, RuntimeInitializeLoadType kind)
-		{
-			foreach ((RuntimeInitializeLoadType type, MethodInfo method) in hooks)
+			SceneManager.LoadFirst(sceneName, () =>
 			{
-				if (type != kind) continue;
-				try { method.Invoke(null, null); }
-				catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
-			}
+				foreach (MethodInfo method in hooks)
+					try { method.Invoke(null, null); }
+					catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+			});
 		}
 
 		// Runs one frame of deltaSeconds: Start, Update, Invoke, coroutines, LateUpdate, end of frame, Destroy, pending scene loads.

@@ -12,9 +12,8 @@ namespace UnityEngine.UI
 
 		public virtual Color color { get => m_Color; set { m_Color = value; SetVerticesDirty(); } }
 		// With none set, a graphic uses the UI's default material, as in Unity.
-		static Material defaultGraphicMaterial;
-		public virtual Material defaultMaterial => defaultGraphicMaterial ??= new Material(Shader.Find("UI/Default"));
-		public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set { m_Material = value; SetMaterialDirty(); } }
+		static Material defaultMaterial;
+		public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial ??= new Material(Shader.Find("UI/Default")); set { m_Material = value; SetMaterialDirty(); } }
 		public virtual Material materialForRendering => material;
 		public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
 		public RectTransform rectTransform => transform as RectTransform;

@@ -39,7 +39,7 @@ public static class Platform
 
 public static class FeatureSet
 {
-	public const string Desktop = "Desktop", SteamDeck = "SteamDeck", Mobile = "Mobile", Console = "Console";
+	public const string Desktop = "Desktop", SteamDeck = "SteamDeck", Mobile = "Mobile";
 }
 
 public enum Achievement { LevelSelectHeadache, LevelSelectSpam, Eavesdropping, RhythmDogtor }

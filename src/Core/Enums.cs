@@ -19,7 +19,7 @@ public enum Level
 
 public enum LevelType { Regular, Boss, Tutorial, Intro, Cutscene, Intermission, Interlude, Challenge }
 public enum LevelState { NotAvailable, NotPassed, Passed }
-public enum LevelSource { InternalPath, ExternalPath, CutscenesPath, CustomLevelPath, Custom }
+public enum LevelSource { InternalPath, ExternalPath, CutscenesPath }
 public enum LevelPlayMode { BothModes, OnePlayerOnly, TwoPlayerOnly, Playing, Cabinet, PlayOnly, PlayAndPractice }
 public enum LevelDifficulty { Easy, Medium, Tough, VeryTough }
 public enum Difficulty { Tutorial, Normal, Hard }

@@ -9,9 +9,7 @@ namespace Discord
 
 	public class ResultException : Exception
 	{
-		public readonly Result Result;
-
-		public ResultException(Result result) : base("Discord: " + result) => Result = result;
+		public ResultException(Result result) : base("Discord: " + result) { }
 	}
 
 	public struct ActivityAssets

@@ -3,6 +3,5 @@ namespace Steamworks
 {
 	public struct PublishedFileId_t
 	{
-		public ulong m_PublishedFileId;
 	}
 }

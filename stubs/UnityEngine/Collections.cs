@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace Unity.Collections
 {
-	public enum Allocator { Invalid, None, Temp, TempJob, Persistent }
-
 	public struct NativeArray<T> : IEnumerable<T>, IDisposable where T : struct
 	{
 		readonly T[] data;

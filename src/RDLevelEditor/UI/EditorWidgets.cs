@@ -11,6 +11,8 @@ public delegate void RDPointerEventData(PointerEventData eventData);
 public class ClickEvent : MonoBehaviour, IPointerClickHandler
 {
 	public UnityEvent PointerClick = new UnityEvent();
+
+	public void OnPointerClick(PointerEventData eventData) => PointerClick?.Invoke();
 }
 
 // Tints a label while the pointer is over it: enterColor on enter, exitColor on exit.
@@ -23,9 +25,12 @@ public class RDColorHoverEventTrigger : MonoBehaviour, IPointerEnterHandler, IPo
 	void Awake()
 	{
 		if (target == null) target = GetComponent<Text>() ?? GetComponentInChildren<Text>() ?? GetComponent<Graphic>();
+		if (exitColor == default && target != null) exitColor = target.color;
 	}
 
 	public void OnPointerEnter(PointerEventData eventData) { if (isActiveAndEnabled && target != null) target.color = enterColor; }
+
+	public void OnPointerExit(PointerEventData eventData) { if (isActiveAndEnabled && target != null) target.color = exitColor; }
 }
 
 // A text outline drawn in eight directions (rendering only holds its settings here).

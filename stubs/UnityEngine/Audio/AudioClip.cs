@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine.AudioClip: interleaved float samples in memory, or a stream fed by a reader callback.
 namespace UnityEngine
 {
-	public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
-
 	public sealed class AudioClip : Object
 	{
 		public delegate void PCMReaderCallback(float[] data);

@@ -7,7 +7,6 @@ namespace UnityEngine.Audio
 {
 	public class AudioMixerGroup : Object
 	{
-		public AudioMixer audioMixer { get; internal set; }
 		internal string path;
 	}
 
@@ -28,7 +27,7 @@ namespace UnityEngine.Audio
 		{
 			var mixer = new AudioMixer { name = name };
 			foreach (string line in text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && l[0] != '#'))
-				mixer.groups.Add(new AudioMixerGroup { name = line.Substring(line.LastIndexOf('/') + 1), path = line, audioMixer = mixer });
+				mixer.groups.Add(new AudioMixerGroup { name = line.Substring(line.LastIndexOf('/') + 1), path = line });
 			return mixer;
 		}
 	}

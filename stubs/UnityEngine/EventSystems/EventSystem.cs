@@ -59,8 +59,6 @@ namespace UnityEngine.EventSystems
 		public BaseEventData(EventSystem eventSystem) => this.eventSystem = eventSystem;
 	}
 
-	public enum MoveDirection { Left, Up, Right, Down, None }
-
 	public class AxisEventData : BaseEventData
 	{
 		public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }

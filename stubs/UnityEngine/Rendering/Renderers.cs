@@ -134,10 +134,9 @@ namespace UnityEngine
 		public Color color { get; set; } = Color.white;
 	}
 
-	// Animation clips are engine assets the stand-in lacks: Play only records that the component is playing.
+	// Animation clips are engine assets the stand-in lacks: Play has no clip to play (false, as Unity answers without one).
 	public class Animation : Behaviour
 	{
-		public bool isPlaying { get; private set; }
-		public bool Play() => isPlaying = true;
+		public bool Play() => false;
 	}
 }

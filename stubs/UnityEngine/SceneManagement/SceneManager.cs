@@ -59,8 +59,6 @@ namespace UnityEngine.SceneManagement
 		static bool assembliesLoaded, loading;
 
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-		public static event UnityAction<Scene> sceneUnloaded;
-		public static event UnityAction<Scene, Scene> activeSceneChanged;
 
 		static SceneManager()
 		{
@@ -79,9 +77,7 @@ namespace UnityEngine.SceneManagement
 		public static bool SetActiveScene(Scene scene)
 		{
 			if (!scene.isLoaded || scene.handle == dontDestroy.handle) return false;
-			Scene old = GetActiveScene();
 			activeHandle = scene.handle;
-			activeSceneChanged?.Invoke(old, scene);
 			return true;
 		}
 
@@ -159,7 +155,6 @@ namespace UnityEngine.SceneManagement
 			d.loaded = false;
 			scenes.Remove(d);
 			if (activeHandle == d.handle && scenes.Count > 0) activeHandle = scenes[0].handle;
-			sceneUnloaded?.Invoke(new Scene(d.handle));
 		}
 
 		// The game's MonoBehaviour named like the scene, in any assembly loaded or lying beside the program.

@@ -76,27 +76,16 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(Canvas))]
 	public class CanvasScaler : UIBehaviour
 	{
-		public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-
-		public ScaleMode uiScaleMode;
 		public Vector2 referenceResolution = new Vector2(800, 600);
-		public float matchWidthOrHeight;
 		public float scaleFactor = 1f;
 		public float dynamicPixelsPerUnit = 1f;
 
-		// Sets the canvas scale each frame: fixed, or from the screen against the reference resolution, matching width (0) to height (1)
-		// on a log scale. There is no screen DPI here, so physical size is 1:1.
+		// Sets the canvas scale each frame (Unity's default mode, a constant pixel size).
 		protected virtual void Update()
 		{
 			var canvas = GetComponent<Canvas>();
 			if (canvas == null) return;
-			float scale = uiScaleMode == ScaleMode.ConstantPixelSize ? scaleFactor : 1f;
-			if (uiScaleMode == ScaleMode.ScaleWithScreenSize && referenceResolution.x > 0 && referenceResolution.y > 0)
-			{
-				float w = Mathf.Log(Screen.width / referenceResolution.x, 2f), h = Mathf.Log(Screen.height / referenceResolution.y, 2f);
-				scale = Mathf.Pow(2f, Mathf.Lerp(w, h, matchWidthOrHeight));
-			}
-			canvas.scaleFactor = scale;
+			canvas.scaleFactor = scaleFactor;
 		}
 	}
 

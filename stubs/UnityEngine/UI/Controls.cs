@@ -40,6 +40,16 @@ namespace UnityEngine.UI
 			if (value && grouped) m_Group.NotifyToggleOn(this, sendCallback);
 			if (sendCallback) onValueChanged.Invoke(m_IsOn);
 		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left) OnSubmit(eventData);
+		}
+
+		public virtual void OnSubmit(BaseEventData eventData)
+		{
+			if (IsActive() && IsInteractable()) isOn = !isOn;
+		}
 	}
 
 	public class ToggleGroup : UIBehaviour
@@ -85,7 +95,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Slider : Selectable, IDragHandler
+	public class Slider : Selectable
 	{
 		[System.Serializable]
 		public class SliderEvent : UnityEvent<float> { }
@@ -110,7 +120,7 @@ namespace UnityEngine.UI
 			if (sendCallback) onValueChanged.Invoke(v);
 		}
 
-		// Pressing or dragging sets the value where the pointer is across the slider's rect, left to right.
+		// Pressing sets the value where the pointer is across the slider's rect, left to right.
 		void UpdateDrag(PointerEventData eventData)
 		{
 			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
@@ -150,7 +160,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
+	public class Dropdown : Selectable
 	{
 		[System.Serializable]
 		public class OptionData

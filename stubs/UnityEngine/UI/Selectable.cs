@@ -7,13 +7,12 @@ namespace UnityEngine.UI
 {
 	public struct ColorBlock
 	{
-		public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
-		public float colorMultiplier, fadeDuration;
+		public Color normalColor, highlightedColor, selectedColor, disabledColor;
 
 		public static ColorBlock defaultColorBlock => new ColorBlock
 		{
-			normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f),
-			selectedColor = new Color(0.96f, 0.96f, 0.96f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f), colorMultiplier = 1f, fadeDuration = 0.1f,
+			normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f),
+			selectedColor = new Color(0.96f, 0.96f, 0.96f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
 		};
 	}
 
@@ -23,13 +22,12 @@ namespace UnityEngine.UI
 		public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
 
 		public Mode mode;
-		public Selectable selectOnUp, selectOnDown;
 
 		public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
 	}
 
 	[RequireComponent(typeof(RectTransform))]
-	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler, IMoveHandler
+	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerEnterHandler, ISelectHandler, IDeselectHandler
 	{
 		static readonly List<Selectable> enabledSelectables = new List<Selectable>();
 
@@ -78,14 +76,10 @@ namespace UnityEngine.UI
 				EventSystem.current.SetSelectedGameObject(gameObject, eventData);
 			isPointerDown = true;
 		}
-		public virtual Selectable FindSelectableOnUp() => Find(Vector3.up, Navigation.Mode.Vertical, m_Navigation.selectOnUp);
-		public virtual Selectable FindSelectableOnDown() => Find(Vector3.down, Navigation.Mode.Vertical, m_Navigation.selectOnDown);
+		public virtual Selectable FindSelectableOnUp() => Find(Vector3.up);
+		public virtual Selectable FindSelectableOnDown() => Find(Vector3.down);
 
-		Selectable Find(Vector3 localDir, Navigation.Mode axis, Selectable explicitTarget)
-		{
-			if (m_Navigation.mode == Navigation.Mode.Explicit) return explicitTarget;
-			return (m_Navigation.mode & axis) != 0 ? FindSelectable(transform.rotation * localDir) : null;
-		}
+		Selectable Find(Vector3 localDir) => (m_Navigation.mode & Navigation.Mode.Vertical) != 0 ? FindSelectable(transform.rotation * localDir) : null;
 
 		// The nearest navigable control lying in the direction, favouring those straight ahead.
 		Selectable FindSelectable(Vector3 dir)
@@ -114,5 +108,17 @@ namespace UnityEngine.UI
 		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
 		public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+
+		void Press()
+		{
+			if (IsActive() && IsInteractable()) m_OnClick.Invoke();
+		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left) Press();
+		}
+
+		public virtual void OnSubmit(BaseEventData eventData) => Press();
 	}
 }

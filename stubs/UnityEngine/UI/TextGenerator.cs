@@ -32,12 +32,10 @@ namespace UnityEngine
 	{
 		public int startCharIdx;
 		public int height;
-		public float topY;
 	}
 
 	public struct UICharInfo
 	{
-		public Vector2 cursorPos;
 		public float charWidth;
 	}
 
@@ -104,10 +102,10 @@ namespace UnityEngine
 				for (int j = to - 1; j >= from && (str[j] == ' ' || widths[j] == 0); j--) width -= widths[j];
 				float x = xMin + (ext.x - width) * h * 0.5f, y = top - l * lineH;
 				left = Math.Min(left, x); right = Math.Max(right, x + width);
-				lineList.Add(new UILineInfo { startCharIdx = from, height = Mathf.RoundToInt(lineH), topY = y });
+				lineList.Add(new UILineInfo { startCharIdx = from, height = Mathf.RoundToInt(lineH) });
 				for (int j = from; j < to; j++)
 				{
-					charList.Add(new UICharInfo { cursorPos = new Vector2(x, y), charWidth = widths[j] });
+					charList.Add(new UICharInfo { charWidth = widths[j] });
 					if (widths[j] > 0 && !char.IsWhiteSpace(str[j]))
 						foreach (Vector2 corner in new[] { new Vector2(0, 0), new Vector2(widths[j], 0), new Vector2(widths[j], -size), new Vector2(0, -size) })
 							vertList.Add(new UIVertex { position = new Vector3(x + corner.x, y + corner.y), color = color });

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
@@ -12,6 +13,15 @@ public static class RDStartup
 	// The scene the program was started in (a developer may start straight in scnGame: scnGame.Awake).
 	[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
 	static void RecordFirstScene() => firstScene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+
+	// Before the first scene: the game writes and reads numbers (level files, expressions, dialogue speeds) with ToString and
+	// Parse, so it runs in the invariant culture whatever the machine's; levels play with the saved window movement.
+	[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+	static void Boot()
+	{
+		CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+		RDC.windowMovement = Persistence.GetWindowMovement();
+	}
 	public static readonly Dictionary<Type, Dictionary<int, int>> levelDeathsAtBars = new Dictionary<Type, Dictionary<int, int>>();
 }
 

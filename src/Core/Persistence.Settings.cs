@@ -64,7 +64,8 @@ public static partial class Persistence
 	public static void SetFlashIntensity(int v) => SetSetting("flashIntensity", v);
 	public static float GetBackgroundDimming() => Int("backgroundDimming", 0);
 	public static void SetBackgroundDimming(int v) => SetSetting("backgroundDimming", v);
-	public static WindowMovement GetWindowMovement() => generalPrefs.GetEnum("windowMovement", WindowMovement.Full);
+	// Default: the first window movement the platform offers (PauseMenuContentData; Linux, mobile and consoles offer only Simulate).
+	public static WindowMovement GetWindowMovement() => generalPrefs.GetEnum("windowMovement", PauseMenuContentData.WindowMovements[0]);
 	public static void SetWindowMovement(WindowMovement v) => SetSetting("windowMovement", v);
 	public static bool GetReducePixelFontUsage() => Bool("reducePixelFontUsage", false);
 	public static void SetReducePixelFontUsage(bool v) => SetSetting("reducePixelFontUsage", v);

@@ -1,8 +1,9 @@
 using MultiWindow;
 using UnityEngine;
 
-// OS windows of the window dance, through the MultiWindow plugin. Where it has no OS windows, constructing one throws
-// PlatformNotSupportedException (the plugin's answer) and the dance falls to VirtualWindowChoreographer.
+// OS windows of the window dance, through the MultiWindow plugin (RealWindowChoreographer, taken when the window movement
+// is not Simulate). Where it has no OS windows, constructing one throws PlatformNotSupportedException (the plugin's answer);
+// nothing falls back: such platforms offer only Simulate (PauseMenuContentData.WindowMovements), the default setting there.
 public abstract class RealWindow : Window
 {
 	public BaseWindow Window { get; protected set; }

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -7,16 +5,10 @@ namespace RhythmDoctor.Tests;
 
 public class BLevelSelectTests : SceneTest
 {
-	// The level-select data asset (levelSequence) is not in the repository: one ward of two patients and the door out stands in for it.
-	const string Wards = @"{
-""1-1"": {""type"": ""character"", ""levels"": {""Normal"": ""OrientalTechno""}, ""group"": 1, ""normalEnabled"": true, ""unlocks"": [""Intimate""]},
-""1-2"": {""type"": ""character"", ""levels"": {""Normal"": ""Intimate""}, ""group"": 1, ""normalEnabled"": true},
-""ExitSVTWard"": {""type"": ""object"", ""action"": ""transition:1-1"", ""group"": 1, ""normalEnabled"": true, ""hardEnabled"": false}}";
-
+	// The wards of Resources/levelSequence as far as the scene holds them: two patients of the main ward, the SVT ward's boss and its doors.
 	internal static scnLevelSelect LevelSelect()
 	{
-		File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "levelSequence.json"), Wards);
-		foreach (string id in new[] { "1-1", "1-2", "ExitSVTWard" }) new GameObject(id, typeof(tk2dSprite)).GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		foreach (string id in new[] { "1-1", "1-2", "GoToSVTWard", "2-X", "ExitSVTWard" }) new GameObject(id, typeof(tk2dSprite)).GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
 		BScene.Narrator();
 		BScene.Build<KeyInfoPanel>();
 		BScene.Build<scrGameManager>();
@@ -75,8 +67,9 @@ public class BLevelSelectTests : SceneTest
 	{
 		BScene.FreshSlot();
 		Persistence.SetFirstTimePlaying(false);
-		Persistence.SetLevelRank(Level.Intimate, (Rank)(-1), false);
+		Persistence.SetLevelRank(Level.Garden, (Rank)(-1), false); // what 2-X unlocks: no unlock scene on return
 		Persistence.SetLevelRank(Level.Boss2, Rank.B, false);
+		Persistence.SetLastPlayedLevel(Level.Boss2); // back at the SVT ward's boss
 		scnLevelSelect select = LevelSelect();
 		BScene.Press(KeyCode.LeftArrow);
 		Assert.Equal("ExitSVTWard", select.selectedEntity.id);

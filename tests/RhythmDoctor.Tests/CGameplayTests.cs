@@ -91,10 +91,9 @@ public class CGameplayTests : SceneTest, IDisposable
 
 	internal static scnGame BuildGame()
 	{
-		// Art the game reads that is not in the repository: characters, row markers.
+		// Art the game reads that is not in the repository: characters.
 		scrChar.baseCharacterAnimations ??= Enum.GetValues<Character>().Distinct().ToDictionary(c => c,
 			c => new CustomAnimationData { name = c.ToString(), clips = new Dictionary<string, CustomAnimationClip>(), jsonErrors = new List<CustomAnimationData.JsonError>() });
-		RowEntity.markersDict ??= new Dictionary<string, Sprite>();
 		Narrator();
 
 		// The scene, built inactive and woken at once as a loaded scene is; prefabs sit under an inactive object.
@@ -300,7 +299,6 @@ public class CGameplayTests : SceneTest, IDisposable
 	[Fact]
 	public void WindowDanceIsSimulatedAndItsEventsMoveTheWindows()
 	{
-		RDC.windowMovement = WindowMovement.Simulate; // the settings' window movement
 		scnGame game = Play(Level(new[] { Row(0) }, Event(2, "WindowResize", @", ""tab"": ""Windows"", ""scale"": [2, 2], ""duration"": 1", 1)));
 		var dance = Assert.IsType<VirtualWindowChoreographer>(game.windowChoreographer);
 		Assert.True(dance.setup);

@@ -31,7 +31,7 @@ public class CTouchTests : SceneTest, IDisposable
 	{
 		BScene.FreshSlot();
 		Persistence.SetSwitchFlag(true);
-		// The level select of BLevelSelectTests: one ward of two patients and the door out.
+		// The level select of BLevelSelectTests: the main ward's two patients.
 		scnLevelSelect select = BLevelSelectTests.LevelSelect();
 		Assert.Equal("1-1", select.selectedEntity.id);
 		Swipe(0.7f, -0.3f); // finger to the left: the next one

@@ -10,24 +10,10 @@ namespace RhythmDoctor.Tests;
 [Collection("Persistence")]
 public class FRowNarrationTests : SceneTest, IDisposable
 {
-	// The narration lines of the text table (not in the repository), as test data.
-	static readonly Dictionary<string, string> Lines = new()
-	{
-		["narration.patient.connect"] = "[patientName] connected,", ["narration.patient.update"] = "[patientName] update,",
-		["narration.patient.disconnect"] = "[patientName] disconnected", ["narration.patient.rowLength"] = "length [amount],",
-		["narration.patient.skipBeats"] = "skips [beats][unstable]", ["narration.patient.skipBeatsNone"] = "no skips[unstable]",
-		["narration.patient.skipsUnstable"] = " unstable", ["narration.gameplay.player2"] = "Player 2:", ["enum.Character.Samurai.short"] = "Samurai",
-		["narration.shortPause"] = ",", ["narration.shortPause1"] = ",", ["narration.shortPause2"] = ",",
-		["narration.longPause"] = ".", ["narration.longPause1"] = ".", ["narration.longPause2"] = ".",
-	};
-
-	static Dictionary<string, string> English => (Dictionary<string, string>)typeof(RDString).GetMethod("Table", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { SystemLanguage.English });
-
 	static string Spoken => (string)typeof(Narration).GetField("lastNonInstructionSpeech", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UnityEngine.Object.FindObjectOfType<Narration>());
 
 	public FRowNarrationTests()
 	{
-		foreach (var line in Lines) English[line.Key] = line.Value;
 		DPauseMenuTests.Persistent();
 		Persistence.SetNarration(true);
 		Narration.LoadNarration();
@@ -36,7 +22,6 @@ public class FRowNarrationTests : SceneTest, IDisposable
 
 	public void Dispose()
 	{
-		foreach (string key in Lines.Keys) English.Remove(key);
 		GC.twoPlayerMode = false;
 		Persistence.SetNarration(false);
 		Narration.LoadNarration();

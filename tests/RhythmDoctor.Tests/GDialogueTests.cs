@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -32,10 +31,6 @@ public class GDialogueTests : SceneTest
 	internal static RDInk Box()
 	{
 		DPauseMenuTests.Persistent();
-		RDConstants gc = RDConstants.data; // the dialogue timings of the constants asset (tuning data, not in the repository)
-		(gc.ink_baseTimePerCharacterPassive, gc.ink_passiveReadingTimePerCharacter, gc.ink_minTimeBetweenLinesPassive, gc.ink_maxTimeBetweenLinesPassive) = (0.05f, 0.06f, 0.5f, 2f);
-		(gc.ink_punctuationMarkFastMultiplier, gc.ink_fastforward) = (1f, 4f);
-		RDInk.punctuationDelay ??= new Dictionary<char, float> { ['.'] = 0.2f, ['?'] = 0.2f, ['!'] = 0.2f, [','] = 0.1f };
 		var root = new GameObject("Dialogue");
 		root.SetActive(false);
 		T Ui<T>(string name) where T : Component => BScene.Ui<T>(name, root.transform);

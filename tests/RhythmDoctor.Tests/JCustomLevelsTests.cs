@@ -40,7 +40,6 @@ static class WiredScene
 			manager.AddComponent<scrGameManager>().hudCamera = (Camera)Make(typeof(Camera), "HUD camera", manager.transform, 9);
 			manager.SetActive(true);
 		}
-		RDInk.punctuationDelay ??= new Dictionary<char, float>();
 		// Other tests put their own art (fonts without a Font) into the shared constants asset: fill in what is missing each time.
 		if (constantsArt == null)
 		{

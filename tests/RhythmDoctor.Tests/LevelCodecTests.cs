@@ -170,6 +170,7 @@ public class LevelCodecTests
 	[Fact]
 	public void EncodedLevelDecodesToTheSameData()
 	{
+		// The tests' machine culture writes decimal commas (TestDataFolder): the round trip holds as the start-up sets the invariant one.
 		RDLevelData first = Decode(Level);
 		string text = first.Encode();
 		RDLevelData second = Decode(text);

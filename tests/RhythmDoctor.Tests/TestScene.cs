@@ -118,7 +118,7 @@ static class Leftovers
 	}
 }
 
-// Keeps the game's save data of the test run out of the user's folders.
+// Keeps the game's save data of the test run out of the user's folders, then starts the program.
 static class TestDataFolder
 {
 	[ModuleInitializer]
@@ -126,7 +126,9 @@ static class TestDataFolder
 	{
 		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("RHYTHMDOCTOR_DATA")))
 			Environment.SetEnvironmentVariable("RHYTHMDOCTOR_DATA", Path.Combine(Path.GetTempPath(), "rd-tests-" + Guid.NewGuid().ToString("N")));
-		// Numbers in level files and expressions are written with the machine's culture; the tests expect the dot.
-		System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+		// The program starts as the player host starts it (its first scene is an empty one), on a machine whose culture writes
+		// decimal commas: the game's start-up sets the culture it writes and reads numbers in (level files, expressions).
+		System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		PlayerLoopHost.LoadFirstScene("Start");
 	}
 }

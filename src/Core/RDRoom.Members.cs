@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
+using RDLevelEditor;
 using UnityEngine;
 
 // The state and objects of a room that RDRoom.cs (themes) and the levels use: the room prefab wires the objects;
@@ -47,10 +48,39 @@ public partial class RDRoom
 	public Tween scrollTween;
 	public List<RDThemeFX> preloadedVFX = new List<RDThemeFX>();
 	private readonly HashSet<RDThemeFX> activeFX = new HashSet<RDThemeFX>();
+	// The objects of the effects that have them (light strip, particle streams), made on load or first use; the actions of those that react to hits.
+	private readonly Dictionary<RDThemeFX, GameObject> fxObjects = new Dictionary<RDThemeFX, GameObject>();
+	private readonly List<RDExecuteOn> fxReactions = new List<RDExecuteOn>();
+	private Tween vignetteFlicker;
 
 	public bool showTextAboveBeatboxes, beatboxVerticalStrip, enableSyncText, wavyRows, followedByWindow;
-	public float wavyRowsAmplitude = 1f, wavyRowsFrequency = 1f, rotatingVoxelSpeed = 1f, yOffset;
-	public ContentMode contentMode;
+	// Wavy rows: each beatbox of the room's classic rows bobs by up to wavyRowsAmplitude x 4 pixels, the wave crossing a row wavyRowsFrequency times.
+	public float wavyRowsAmplitude = 1f, wavyRowsFrequency = 1f, rotatingVoxelSpeed = 1f;
+	private bool rowsWaved;
+	private float _yOffset;
+	private ContentMode _contentMode;
+
+	// The room's content moved up or down by a share of its height (the camera moves the other way).
+	public float yOffset
+	{
+		get => _yOffset;
+		set
+		{
+			camera.transform.localPosition += Vector3.down * ((value - _yOffset) * 198f);
+			_yOffset = value;
+		}
+	}
+
+	// How the room's picture fills its place on screen: squeezed into it (ScaleToFill), or at its own scale, cropped to it.
+	public ContentMode contentMode
+	{
+		get => _contentMode;
+		set
+		{
+			_contentMode = value;
+			FitContent();
+		}
+	}
 
 	// Room transform set by level events (move, rotate, perspective, fade)
 	public bool customTransform, roomMovedByLevelEvent;
@@ -67,11 +97,8 @@ public partial class RDRoom
 
 	// Masks
 	public Texture2D[] roomMask;
-	public bool usingMask, usingChromakey, maskAlphaInverted;
 	public int maskSourceRoom = -1;
 	public float maskFps;
-	public Color chromakeyColor;
-	public float chromakeyCutoff, chromakeyFeathering;
 	private readonly Dictionary<RDSortingLayer, RDTiledBackground> textureLayers = new Dictionary<RDSortingLayer, RDTiledBackground>();
 
 	// Window dance: the room shows what lies under an OS window ("peek").
@@ -119,27 +146,167 @@ public partial class RDRoom
 		HideAllThemeBackgrounds();
 	}
 
-	public void AddThemeFX(RDThemeFX fx)
+	// Turns an effect on with a level event's parameters: intensity in percent, colour (the effect's own when not given), bloom
+	// threshold, x/y, and the seconds and ease it takes to get there. Effects the room's picture shader draws are values of the
+	// room's material named after them ("_Aberration", with "_AberrationColor" and "_AberrationXY" where they have them).
+	public void AddThemeFX(RDThemeFX fx, float intensity = 100f, Color? color = null, float threshold = 0.3f, float x = 0f, float y = 0f,
+		float duration = 0f, Ease ease = Ease.Linear)
 	{
+		RDEditorConstants.VFXInfos.TryGetValue(fx, out RDEditorConstants.VFXInfo info);
+		Color tint = color ?? info.defaultColor ?? Color.white;
+		float amount = info.hasIntensity ? intensity / 100f : 1f;
+		bool first = !activeFX.Contains(fx);
 		switch (fx)
 		{
-			case RDThemeFX.Vignette: case RDThemeFX.VignetteFlicker: SetVignette(true); break;
-			case RDThemeFX.WavyRows: wavyRows = true; break;
+			case RDThemeFX.Vignette: SetVignette(true); break;
+			case RDThemeFX.VignetteFlicker:
+				SetVignette(true);
+				if (first) vignetteFlicker = DOVirtual.Float(1f, 0.5f, 0.1f, SetVignetteAlpha).SetLoops(-1, LoopType.Yoyo);
+				break;
+			case RDThemeFX.CutsceneMode: RDBase.Vfx.ShowLetterbox(true); break;
+			case RDThemeFX.WavyRows:
+				wavyRows = true;
+				TweenTo(() => wavyRowsAmplitude, v => wavyRowsAmplitude = v, amount, duration, ease);
+				break;
 			case RDThemeFX.NumbersAbovePulses: showTextAboveBeatboxes = true; break;
+			case RDThemeFX.ColourfulShockwaves: break; // MakeShockwave asks for it
+			case RDThemeFX.ShakeOnHeartBeat: if (first) fxReactions.Add(scrExecuteOnEveryHB.Add(() => RDBase.Vfx.ShakeCam(2, 2, index))); break;
+			case RDThemeFX.ShakeOnHit: if (first) fxReactions.Add(scrExecuteOnHit.Add(() => RDBase.Vfx.ShakeCam(2, 2, index), HitType.Hit, true)); break;
+			case RDThemeFX.BassDropOnHit: if (first) fxReactions.Add(scrExecuteOnHit.Add(() => RDBase.Vfx.BassDropNew(index), HitType.Hit, true)); break;
+			case RDThemeFX.SilhouettesOnHBeat:
+				if (first) fxReactions.Add(scrExecuteOnEveryHB.Add(() =>
+				{
+					SetGlowColor(SpriteMode.Silhouette, Color.black, 1f);
+					DOVirtual.DelayedCall(0.1f, () => SetGlowColor(SpriteMode.None, Color.clear, 0f), false);
+				}));
+				break;
 			case RDThemeFX.RowGlowWhite: SetGlowColor(SpriteMode.Glow, Color.white, 1f); break;
 			case RDThemeFX.RowOutline: SetGlowColor(SpriteMode.Outline, Color.black, 1f); break;
-			case RDThemeFX.RowSilhouetteGlow: SetGlowColor(SpriteMode.Silhouette, Color.white, 1f); break;
+			case RDThemeFX.RowShadow: SetGlowColor(SpriteMode.Glow, Color.black.WithAlpha(0.6f), 1f); break;
+			case RDThemeFX.RowAllWhite: case RDThemeFX.RowSilhouetteGlow: SetGlowColor(SpriteMode.Silhouette, Color.white, 1f); break;
 			case RDThemeFX.RowPlain: SetGlowColor(SpriteMode.None, Color.clear, 0f); break;
+			case RDThemeFX.LightStripVert: FXObject(fx).SetActive(true); break;
+			case RDThemeFX _ when streamFX.Contains(fx):
+				GameObject fxObject = FXObject(fx);
+				fxObject.SetActive(true);
+				RDParticleSystem stream = fxObject.GetComponent<RDParticleSystem>();
+				stream.speedMultiplier = amount;
+				// the instant ones start with the screen full, the burst is only that
+				if (first) stream.StartStream(fx == RDThemeFX.ConfettiBurst ? 0f : -1f, fx == RDThemeFX.FallingPetalsInstant || fx == RDThemeFX.ConfettiBurst ? 20 : 0);
+				break;
+			case RDThemeFX.Rain:
+				var rain = CameraEffect<CameraFilterPack_Atmosphere_Rain_Pro>(true);
+				TweenTo(() => rain.Fade, v => rain.Fade = v, amount, duration, ease);
+				break;
+			case RDThemeFX.Embers:
+				kaleidoscopeModeEmbers = true;
+				emberBloom.enabled = true;
+				emberBloom.Tint = tint;
+				TweenTo(() => emberBloom.MasterAmount, v => emberBloom.MasterAmount = v, amount, duration, ease);
+				break;
+			case RDThemeFX.Matrix: foreach (Background bg in tblMatrix) bg.visible = true; break;
+			case RDThemeFX.VHS: CameraEffect<CameraFilterPack_TV_VHS>(true); break;
+			case RDThemeFX.VHSRewind:
+				var rewind = CameraEffect<CameraFilterPack_TV_VHS_Rewind>(true);
+				TweenTo(() => rewind.Fade, v => rewind.Fade = v, amount, duration, ease);
+				break;
+			case RDThemeFX.HueShift:
+				var hue = CameraEffect<RDHueShift>(true);
+				TweenTo(() => hue.Hue, v => hue.Hue = v, amount, duration, ease);
+				break;
+			case RDThemeFX.HallOfMirrors: camera.clearFlags = CameraClearFlags.Depth; break;
+			case RDThemeFX.GlitchObstruction: RDBase.Vfx.fxGlitch.visible = true; break;
+			case RDThemeFX.Noise: RDBase.Vfx.fxNoise.visible = true; break;
+			case RDThemeFX.Blackout: RDBase.Vfx.BlackScreenOn(index); break;
+			case RDThemeFX.Bloom: Bloom(tint, threshold, camBloom.KernelSize, amount, duration, ease); break;
+			case RDThemeFX.OrangeBloom: Bloom(RDUtils.RGBAToColor(0xff6215ffu), 0.4f, 59f, 2.18f, duration, ease); break;
+			case RDThemeFX.BlueBloom: Bloom(RDUtils.RGBAToColor(0x2641fbffu), 0.14f, 74.9f, 3.36f, duration, ease); break;
+			default:
+				string property = "_" + fx;
+				shaderFX.Add(fx);
+				TweenTo(() => quadMaterial.GetFloat(property), v => quadMaterial.SetFloat(property, v), amount, duration, ease);
+				if (info.hasColor) quadMaterial.SetColor(property + "Color", tint);
+				if (info.hasXY || info.hasXYSpeed) quadMaterial.SetVector(property + "XY", new Vector4(x, y, 0f, 0f));
+				break;
 		}
 		activeFX.Add(fx);
 	}
 
-	// Load the effects' art ahead of use; that art is not in the project.
-	public void PreloadFX() { }
-	public void LoadLightStrip() { }
+	private readonly HashSet<RDThemeFX> shaderFX = new HashSet<RDThemeFX>();
+
+	// An image effect on the room's camera, turned on or off.
+	private T CameraEffect<T>(bool on) where T : Behaviour
+	{
+		T effect = camera.GetOrAddComponent<T>();
+		effect.enabled = on;
+		return effect;
+	}
+
+	private void Bloom(Color tint, float threshold, float kernelSize, float amount, float duration, Ease ease)
+	{
+		camBloom.enabled = true;
+		camBloom.Tint = tint;
+		camBloom.Threshold = threshold;
+		camBloom.KernelSize = kernelSize;
+		TweenTo(() => camBloom.MasterAmount, v => camBloom.MasterAmount = v, amount, duration, ease);
+	}
+
+	private static void TweenTo(System.Func<float> get, System.Action<float> set, float to, float duration, Ease ease)
+	{
+		if (duration <= 0f) set(to);
+		else DOTween.To(() => get(), v => set(v), to, duration).SetEase(ease);
+	}
+
+	// The effect's object in the room, made hidden: the light strip, or a particle stream.
+	private GameObject FXObject(RDThemeFX fx)
+	{
+		if (fxObjects.TryGetValue(fx, out GameObject fxObject) && fxObject != null) return fxObject;
+		fxObject = fx == RDThemeFX.LightStripVert ? new GameObject(name + " " + fx) : RDBase.Vfx.SpawnParticles(fx.ToString(), index).gameObject;
+		fxObject.transform.SetParent(transform, false);
+		fxObject.SetActive(false);
+		return fxObjects[fx] = fxObject;
+	}
+
+	private static readonly RDThemeFX[] streamFX = { RDThemeFX.FallingPetals, RDThemeFX.FallingPetalsInstant, RDThemeFX.FallingPetalsSnow,
+		RDThemeFX.FallingLeaves, RDThemeFX.Snow, RDThemeFX.Blizzard, RDThemeFX.Confetti, RDThemeFX.ConfettiBurst, RDThemeFX.Balloons };
+
+	// Makes the objects of the effects listed in preloadedVFX (those that have one) ahead of use.
+	public void PreloadFX()
+	{
+		foreach (RDThemeFX fx in preloadedVFX)
+			if (fx == RDThemeFX.LightStripVert || streamFX.Contains(fx)) FXObject(fx);
+	}
+
+	public void LoadLightStrip() => FXObject(RDThemeFX.LightStripVert);
 
 	public void DisableThemeGeneralEffects(bool paintRows)
 	{
+		foreach (RDThemeFX fx in activeFX)
+			switch (fx)
+			{
+				case RDThemeFX.CutsceneMode: RDBase.Vfx.ShowLetterbox(false); break;
+				case RDThemeFX.Rain: CameraEffect<CameraFilterPack_Atmosphere_Rain_Pro>(false); break;
+				case RDThemeFX.VHS: CameraEffect<CameraFilterPack_TV_VHS>(false); break;
+				case RDThemeFX.VHSRewind: CameraEffect<CameraFilterPack_TV_VHS_Rewind>(false); break;
+				case RDThemeFX.HueShift: CameraEffect<RDHueShift>(false); break;
+				case RDThemeFX.HallOfMirrors: camera.clearFlags = CameraClearFlags.SolidColor; break;
+				case RDThemeFX.Matrix: foreach (Background bg in tblMatrix) bg.visible = false; break;
+				case RDThemeFX.GlitchObstruction: RDBase.Vfx.fxGlitch.visible = false; break;
+				case RDThemeFX.Noise: RDBase.Vfx.fxNoise.visible = false; break;
+				case RDThemeFX.Blackout: RDBase.Vfx.GetRoomOverlay(index).SetColor(Color.clear); break;
+			}
+		foreach (RDThemeFX fx in shaderFX) quadMaterial.SetFloat("_" + fx, 0f);
+		shaderFX.Clear();
+		foreach (GameObject fxObject in fxObjects.Values)
+		{
+			if (fxObject == null) continue;
+			RDParticleSystem stream = fxObject.GetComponent<RDParticleSystem>();
+			if (stream != null) { stream.StopStream(); stream.KillAllParticles(); }
+			fxObject.SetActive(false);
+		}
+		foreach (RDExecuteOn reaction in fxReactions) reaction.Remove();
+		fxReactions.Clear();
+		vignetteFlicker?.Kill();
 		activeFX.Clear();
 		if (camBloom != null) camBloom.enabled = false;
 		if (emberBloom != null) emberBloom.enabled = false;
@@ -191,10 +358,32 @@ public partial class RDRoom
 		if (rowContainer != null) rowContainer.LocalMoveX(x);
 	}
 
-	// viewHeight: callers pass the room's own height (198, or -1 for it), which moves nothing.
+	// viewHeight: height of the picture the rows are laid out in (-1: the room's own 198 pixels); the rows keep their distance from its top.
 	public void SetRowContainerY(float y, float viewHeight = 198f)
 	{
-		if (rowContainer != null) rowContainer.localPosition = rowContainer.localPosition.WithY(y);
+		if (viewHeight < 0f) viewHeight = 198f;
+		if (rowContainer != null) rowContainer.localPosition = rowContainer.localPosition.WithY(y + (viewHeight - 198f) / 2f);
+	}
+
+	// The room's camera sees the part of the room its place on screen has room for, unless the picture is squeezed into it.
+	public void FitContent()
+	{
+		if (rdCamera != null) rdCamera.customScale.y = contentMode == ContentMode.ScaleToFill ? 1f : RDBase.Vfx.roomHeights[index];
+	}
+
+	private void LateUpdate()
+	{
+		if (!wavyRows && !rowsWaved) return;
+		rowsWaved = wavyRows;
+		foreach (Row row in RoomRows())
+		{
+			if (row.rowType != RowType.Classic) continue;
+			foreach (scrBeatbox box in row.ent.classicRowController.beatboxes)
+			{
+				float phase = 2f * Mathf.PI * (wavyRowsFrequency * box.transform.localPosition.x / 352f - Time.time);
+				box.transform.localPosition = box.transform.localPosition.WithY(wavyRows ? 4f * wavyRowsAmplitude * Mathf.Sin(phase) : 0f);
+			}
+		}
 	}
 
 	// Stacks the room's rows (those not placed by hand) from the top and measures each player's span for the hit strips.
@@ -260,19 +449,19 @@ public partial class RDRoom
 
 	public void SetColorMask(Color color, float cutoff, float feathering)
 	{
-		chromakeyColor = color;
-		chromakeyCutoff = cutoff;
-		chromakeyFeathering = feathering;
+		quadMaterial.SetColor("_ChromakeyColor", color);
+		quadMaterial.SetFloat("_ChromakeyCutoff", cutoff);
+		quadMaterial.SetFloat("_ChromakeyFeathering", feathering);
 	}
 
-	public void SetUsingMask(bool on) => usingMask = on;
-	public void SetUsingChromakey(bool on) => usingChromakey = on;
-	public void SetMaskAlphaMode(bool inverted) => maskAlphaInverted = inverted;
+	public void SetUsingMask(bool on) => quadMaterial.SetFloat("_UseMask", on ? 1f : 0f);
+	public void SetUsingChromakey(bool on) => quadMaterial.SetFloat("_UseChromakey", on ? 1f : 0f);
+	public void SetMaskAlphaMode(bool inverted) => quadMaterial.SetFloat("_MaskAlphaInverted", inverted ? 1f : 0f);
 
-	// Pulse effect above a beatbox; the number shows only where the level asks for text above beatboxes.
+	// Pulse effect above a beatbox; the number shows only where the level asks for text above beatboxes, the strip where it asks for one.
 	public void BeatboxPulsed(Vector3 position, int number = 0, string text = "", float scale = 1f)
 	{
-		if (RDBase.Vfx != null) RDBase.Vfx.BeatboxPulsed(position, showTextAboveBeatboxes ? number : 0, text, scale, index);
+		if (RDBase.Vfx != null) RDBase.Vfx.BeatboxPulsed(position, showTextAboveBeatboxes ? number : 0, text, scale, index, beatboxVerticalStrip);
 	}
 
 	// A heart exploded: with the colourful shockwaves effect on, the room shows a pulse there.

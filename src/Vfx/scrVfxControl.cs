@@ -7,8 +7,8 @@ using UnityEngine.Audio;
 using UnityEngine.UI;
 
 // The screen effects levels and events drive: flashes and fades (overlay quads per room and over everything), camera shakes,
-// flips and zoom, backdrops, sprite shader modes, room layout, texts and particles, and the window/resolution settings.
-// Effects that only a renderer would show (bloom, inversion, vignette, scroll speeds...) are kept as state for it.
+// flips and zoom, image effects on the cameras, backdrops, sprite shader modes, room layout, texts, spotlight and particles,
+// and the window/resolution settings.
 public class scrVfxControl : RDBase
 {
 	internal const float Width = 352f, Height = 198f;
@@ -43,22 +43,19 @@ public class scrVfxControl : RDBase
 	public readonly Dictionary<int, LyricsGame> allLyrics = new Dictionary<int, LyricsGame>();
 	public readonly List<Background> backgrounds = new List<Background>();
 	public SpriteMode spriteMode;
-	public bool infiniteZoom, invertScreen, hiResVideoBloom, matrixMode, ScaleBackgroundsAndRows = true;
-	public bool horizontalStripsVisible = true, letterboxVisible;
+	public bool infiniteZoom, hiResVideoBloom, matrixMode, ScaleBackgroundsAndRows = true;
 	public Color matrixModeColor = Color.green;
 	public float scrollXMultiplier = 1f, scrollYMultiplier = 1f, roomsAnimationDuration = 0.5f;
 	public float flashIntensity = 1f, backgroundDimming;
 	public string debugText = "";
 	public int greenScreenRoom = -1;
-	public readonly bool[] invertedRooms = new bool[4], flipX = new bool[4], flipY = new bool[4];
-	public readonly float[] vignetteAlpha = new float[4], roomHeights = { 1f, 0f, 0f, 0f };
+	public readonly bool[] flipX = new bool[4], flipY = new bool[4];
+	public readonly float[] roomHeights = { 1f, 0f, 0f, 0f };
 	public int[] roomOrder = { 0, 1, 2, 3 };
-	public readonly bool[] roomVisible = { true, false, false, false };
 	public float spotlightX = Width / 2f, spotlightY, spotlightAlpha, spotlightOpening = 1f;
 	public Transform spotlightParent;
-	public string maskedText = "";
-	public int maskedTextSize;
 	public readonly List<string> flashTexts = new List<string>();
+	bool _invertScreen;
 
 	Camera _hudCamera;
 	scrQuad _hudCameraOverlay;
@@ -68,7 +65,10 @@ public class scrVfxControl : RDBase
 	readonly Dictionary<int, scrQuad> roomOverlays = new Dictionary<int, scrQuad>(), roomBackgroundOverlays = new Dictionary<int, scrQuad>();
 	readonly Dictionary<int, RDTiledBackground> foregroundLayers = new Dictionary<int, RDTiledBackground>();
 	readonly List<Tween> flashTextTweens = new List<Tween>();
-	Tween roomsTween, spotlightTween;
+	Tween roomsTween, spotlightTween, maskedTextTween;
+	GameObject _letterbox;
+	scrQuad _spotlight;
+	TextMesh _flashText, _maskedText;
 	int overlayColorIndex;
 	static readonly Color[] overlayColors = { Color.red, Color.yellow, Color.green, Color.cyan, Color.blue, Color.magenta };
 
@@ -94,6 +94,31 @@ public class scrVfxControl : RDBase
 	public GameObject uiFxGlitch => _uiFxGlitch != null ? _uiFxGlitch : _uiFxGlitch = Child("UI Glitch");
 	public Background fxGlitch => _fxGlitch != null ? _fxGlitch : _fxGlitch = Hidden(AddBgSingle("Glitch"));
 	public Background fxNoise => _fxNoise != null ? _fxNoise : _fxNoise = Hidden(AddBgSingle("Noise"));
+	TextMesh flashText => _flashText != null ? _flashText : _flashText = Child("Flash Text").AddComponent<TextMesh>();
+	TextMesh maskedText => _maskedText != null ? _maskedText : _maskedText = Child("Masked Text").AddComponent<TextMesh>();
+
+	// Black bars over the top and bottom of the screen.
+	GameObject letterbox
+	{
+		get
+		{
+			if (_letterbox != null) return _letterbox;
+			_letterbox = new GameObject("Letterbox");
+			_letterbox.transform.SetParent(hudCamera.transform, false);
+			foreach (float side in new[] { 1f, -1f })
+			{
+				Transform bar = scrQuad.Create("Letterbox Bar", _letterbox.transform, Color.black).transform;
+				bar.localPosition = new Vector3(0f, side * (Height - LetterboxHeight) / 2f, 0f);
+				bar.localScale = new Vector3(1f, LetterboxHeight / Height, 1f);
+			}
+			return _letterbox;
+		}
+	}
+
+	const float LetterboxHeight = 20f;
+
+	// The dark veil of the spotlight, its hole at (spotlightX, spotlightY), as wide as spotlightOpening lets it.
+	scrQuad spotlight => _spotlight != null ? _spotlight : _spotlight = scrQuad.Create("Spotlight", transform, Color.black);
 
 	public Color spriteGlowColor { get => globalShaderData.borderColor; set => globalShaderData.borderColor = value; }
 	public float spriteGlowPower { get => globalShaderData.glowPower; set => globalShaderData.glowPower = value; }
@@ -181,6 +206,7 @@ public class scrVfxControl : RDBase
 	public void LoadGameEffects()
 	{
 		ResetEffects();
+		ShowRooms("0", 0f);
 		roomOverlays.Clear();
 		roomBackgroundOverlays.Clear();
 		foregroundLayers.Clear();
@@ -190,11 +216,11 @@ public class scrVfxControl : RDBase
 	{
 		globalShaderData = new RDShaderProperties();
 		spriteMode = SpriteMode.None;
-		infiniteZoom = invertScreen = matrixMode = letterboxVisible = false;
-		horizontalStripsVisible = true;
+		infiniteZoom = invertScreen = matrixMode = false;
+		ShowLetterbox(false);
 		scrollXMultiplier = scrollYMultiplier = 1f;
 		greenScreenRoom = -1;
-		for (int i = 0; i < 4; i++) { invertedRooms[i] = flipX[i] = flipY[i] = false; vignetteAlpha[i] = 0f; }
+		for (int i = 0; i < 4; i++) flipX[i] = flipY[i] = false;
 		KillFlashTextUIAnimations();
 		foreach (Background bg in backgrounds) if (bg != null) Destroy(bg.gameObject);
 		backgrounds.Clear();
@@ -265,10 +291,13 @@ public class scrVfxControl : RDBase
 		}
 	}
 
+	public bool invertScreen { get => _invertScreen; set => InvertScreenColors(value); }
+
+	// The colours of a room's picture (every room's with -1, the picture on top with 4) turned to their opposites.
 	public void InvertScreenColors(bool invert, int room = -1)
 	{
-		for (int i = 0; i < 4; i++) if (room == -1 || room == i) invertedRooms[i] = invert;
-		if (room == -1) invertScreen = invert;
+		if (room == -1) _invertScreen = invert;
+		foreach (RDCamera cam in Cameras(room)) cam.gameObject.GetOrAddComponent<CameraFilterPack_Color_Invert>().enabled = invert;
 	}
 
 	public void SetBloomParams(float threshold, float intensity, float kernelSize, uint tintRGBA, VideoBloom.BlendingMode mode, int room = -1)
@@ -289,7 +318,8 @@ public class scrVfxControl : RDBase
 
 	public void SetVignetteAlpha(float alpha, int room = -1)
 	{
-		for (int i = 0; i < 4; i++) if (room == -1 || room == i) vignetteAlpha[i] = alpha;
+		RDRoom[] r = rooms;
+		for (int i = 0; i < r.Length; i++) if (room == -1 || room == i) r[i].SetVignetteAlpha(alpha);
 	}
 
 	// ---- Overlays: flashes and fades ----
@@ -354,25 +384,38 @@ public class scrVfxControl : RDBase
 		greenScreenRoom = room;
 	}
 
-	public void SetHorizontalStripsVisible(bool visible) => horizontalStripsVisible = visible;
+	// The strip behind each row that shows whose row it is.
+	public void SetHorizontalStripsVisible(bool visible)
+	{
+		foreach (Row row in game.rows) if (row?.ent != null) row.ent.playerIndicator.enabled = visible;
+	}
 
-	public void ShowLetterbox(bool show) => letterboxVisible = show;
+	public void ShowLetterbox(bool show) => letterbox.SetActive(show);
 
 	// ---- Sprites' shader ----
 
+	// The rows of a room (of every room with -1) and, with includeCharacters, the characters: the rows' own and, with -1, those a
+	// level placed, which share the global data.
 	public void SetSpriteMode(SpriteMode mode, Color color, int room = -1, float power = 1f, bool includeCharacters = true)
 	{
-		spriteMode = mode;
-		globalShaderData.outline = mode == SpriteMode.Outline ? 1 : 0;
-		globalShaderData.glowPower = mode == SpriteMode.Glow ? power : 0f;
-		globalShaderData.borderColor = mode == SpriteMode.None ? Color.clear : color;
-		globalShaderData.overlayColor = mode == SpriteMode.Silhouette ? color : Color.clear;
-		spriteModeRoom = room;
-		spriteModeIncludesCharacters = includeCharacters;
+		if (room == -1) spriteMode = mode;
+		if (room == -1 && includeCharacters) SetSpriteMode(globalShaderData, mode, color, power);
+		if (game == null || game.rows == null) return;
+		foreach (Row row in game.rows)
+		{
+			if (row?.ent == null || (room != -1 && row.room != room)) continue;
+			SetSpriteMode(row.ent.shaderData, mode, color, power);
+			if (includeCharacters) SetSpriteMode(row.ent.character.shaderData, mode, color, power);
+		}
 	}
 
-	public int spriteModeRoom = -1;
-	public bool spriteModeIncludesCharacters = true;
+	static void SetSpriteMode(RDShaderProperties data, SpriteMode mode, Color color, float power)
+	{
+		data.outline = mode == SpriteMode.Outline ? 1 : 0;
+		data.glowPower = mode == SpriteMode.Glow ? power : 0f;
+		data.borderColor = mode == SpriteMode.None ? Color.clear : color;
+		data.overlayColor = mode == SpriteMode.Silhouette ? color : Color.clear;
+	}
 
 	public Color GetRandomColor() => Color.HSVToRGB(UnityEngine.Random.value, 0.7f, 1f);
 
@@ -479,39 +522,59 @@ public class scrVfxControl : RDBase
 		var target = new float[4];
 		for (int i = 0; i < 4; i++)
 		{
-			roomVisible[i] = visible[i];
 			float given = heights == null ? -1f : heights.Length == 4 ? heights[i] : newOrder.IndexOf(i) < heights.Length ? heights[newOrder.IndexOf(i)] : 0f;
 			target[i] = !visible[i] ? 0f : given >= 0f ? (given > 1f ? given / 100f : given) : 1f / Mathf.Max(1, shown);
 		}
 		roomsTween?.Kill();
 		float[] start = (float[])roomHeights.Clone();
-		if (duration <= 0f) Array.Copy(target, roomHeights, 4);
-		else roomsTween = DOVirtual.Float(0f, 1f, duration, t => { for (int i = 0; i < 4; i++) roomHeights[i] = Mathf.Lerp(start[i], target[i], t); }).SetEase(ease);
+		if (duration <= 0f) { Array.Copy(target, roomHeights, 4); LayoutRooms(); }
+		else roomsTween = DOVirtual.Float(0f, 1f, duration, t =>
+		{
+			for (int i = 0; i < 4; i++) roomHeights[i] = Mathf.Lerp(start[i], target[i], t);
+			LayoutRooms();
+		}).SetEase(ease);
+	}
+
+	// Each room's picture on screen: the rooms with a height stacked from the top in roomOrder, the others hidden.
+	void LayoutRooms()
+	{
+		float top = Height / 2f;
+		foreach (int i in roomOrder)
+		{
+			if (i >= rooms.Length) continue;
+			RDRoom room = rooms[i];
+			float height = roomHeights[i] * Height;
+			room.renderQuad.SetActive(height > 0f);
+			Transform quad = room.renderQuad.transform;
+			quad.localPosition = quad.localPosition.WithY(top - height / 2f);
+			quad.localScale = quad.localScale.WithY(height);
+			room.FitContent();
+			top -= height;
+		}
 	}
 
 	public void ShowRooms(string order, float[] heights = null, Ease ease = Ease.InOutSine) => ShowRooms(order, roomsAnimationDuration, heights, ease);
 
 	// ---- Texts and particles ----
 
+	// Texts on screen, one after the other, each from a beat (in crotchets from now) for `duration` seconds (0: until cleared).
 	public void FlashTextUI(string text, float beat, float duration, int fontSize = 32, bool overwrite = false)
 	{
 		if (overwrite) KillFlashTextUIAnimations();
 		Tween show = DOVirtual.DelayedCall(beat * conductor.crotchet, () =>
 		{
 			flashTexts.Add(text);
-			if (duration > 0f) flashTextTweens.Add(DOVirtual.DelayedCall(duration, () => flashTexts.Remove(text), false));
+			ShowFlashTexts(fontSize);
+			if (duration > 0f) flashTextTweens.Add(DOVirtual.DelayedCall(duration, () => { flashTexts.Remove(text); ShowFlashTexts(fontSize); }, false));
 		}, false);
 		flashTextTweens.Add(show);
-		flashTextSize = fontSize;
 	}
-
-	public int flashTextSize = 32;
 
 	public void FlashTextUIInstant(string text, int fontSize = 32)
 	{
 		KillFlashTextUIAnimations();
 		flashTexts.Add(text);
-		flashTextSize = fontSize;
+		ShowFlashTexts(fontSize);
 	}
 
 	public void KillFlashTextUIAnimations()
@@ -519,14 +582,27 @@ public class scrVfxControl : RDBase
 		foreach (Tween t in flashTextTweens) t.Kill();
 		flashTextTweens.Clear();
 		flashTexts.Clear();
+		if (_flashText != null) _flashText.text = "";
 	}
 
-	// Big text shown through a mask over the screen ("[blank]" clears it).
+	void ShowFlashTexts(int fontSize)
+	{
+		flashText.text = string.Concat(flashTexts);
+		flashText.fontSize = fontSize;
+	}
+
+	// Big text shown through a mask over the screen ("[blank]" clears it), for `duration` seconds when given, fading out over them with fadeOut.
 	public void ShowMaskedText(string text, int size = 40, float duration = 0f, bool fadeOut = false)
 	{
-		maskedText = text == "[blank]" ? "" : text;
-		maskedTextSize = size;
-		if (duration > 0f) DOVirtual.DelayedCall(duration, () => maskedText = "", false);
+		TextMesh display = maskedText;
+		maskedTextTween?.Kill();
+		display.text = text == "[blank]" ? "" : text;
+		display.fontSize = size;
+		display.color = display.color.WithAlpha(1f);
+		if (duration <= 0f) return;
+		maskedTextTween = fadeOut
+			? DOTween.To(() => display.color.a, a => display.color = display.color.WithAlpha(a), 0f, duration)
+			: DOVirtual.DelayedCall(duration, () => display.text = "", false);
 	}
 
 	// Words crossing the screen in `scrollySpeed` beats, from a beat of the bar being prepared; hue in degrees (random colours when negative).
@@ -546,7 +622,7 @@ public class scrVfxControl : RDBase
 		return lyrics;
 	}
 
-	// A floating text of a level event, kept by its id.
+	// A floating text of a level event, kept by its id; a font other than the default is the vector Latin one (Arial Bold) or the Chinese one.
 	public LyricsGame MakeLyrics(string text, TextFont font, Vector2 position, int size, float angle, Color color, int roomIndex, int id, float fadeOutDuration,
 		bool hideAbruptly, Color outlineColor, TextAnchor anchor, bool visible, bool tagged)
 	{
@@ -561,6 +637,7 @@ public class scrVfxControl : RDBase
 		lyrics.baseColor = color;
 		lyrics.outlineColor = outlineColor;
 		lyrics.textDisplay.fontSize = size;
+		if (font != TextFont.Default) lyrics.textDisplay.font = font == TextFont.Chinese ? RDConstants.data.chineseSimpFontPack.font : RDConstants.data.latinFontPack.vectorFont.font;
 		lyrics.textDisplay.alignment = anchor;
 		lyrics.textDisplay.color = color;
 		lyrics.gameObject.SetActive(visible);
@@ -591,46 +668,81 @@ public class scrVfxControl : RDBase
 		return ps;
 	}
 
-	// A ring and a number bursting from a beatbox (a pulse, a heal).
-	public void BeatboxPulsed(Vector3 position, int number = 0, string text = "", float scale = 1f, int room = 0)
+	// A ring and a number (or text) bursting from a beatbox (a pulse, a heal), growing to `scale` and gone in half a second;
+	// with verticalStrip a strip of light runs up and down the screen there.
+	public void BeatboxPulsed(Vector3 position, int number = 0, string text = "", float scale = 1f, int room = 0, bool verticalStrip = false)
 	{
-		beatboxPulses.Add((position, number, text, scale, room));
-		if (beatboxPulses.Count > 32) beatboxPulses.RemoveAt(0);
+		var pulse = new GameObject("Beatbox Pulse");
+		pulse.transform.SetParent(BackgroundParent(room), false);
+		pulse.transform.position = position;
+		pulse.transform.localScale = Vector3.zero;
+		pulse.transform.DOScale(scale, 0.3f).SetEase(Ease.OutExpo);
+		pulse.AddComponent<TextMesh>().text = number != 0 ? number.ToString() : text;
+		if (verticalStrip) scrQuad.Create("Vertical Strip", pulse.transform, Color.white.WithAlpha(0.5f)).transform.localScale = new Vector3(0.05f, 1f, 1f);
+		Destroy(pulse, 0.5f);
 	}
 
-	public readonly List<(Vector3 position, int number, string text, float scale, int room)> beatboxPulses = new List<(Vector3, int, string, float, int)>();
-
-	// The bass-drop burst of a room: a strong shake and flash (drum, red ring and particles are drawn by the renderer).
+	// The bass-drop burst of a room: a strong shake and flash, the drum's base effect, a red ring and particles that run for
+	// particleRuntimeDurationSeconds.
 	public void BassDropNew(int reactorId = -1, float strength = 1f, float redOutterLineWidthMultiplier = 0.35f, float drumBaseEffectScaleMultiplier = 0.5f, int particleRuntimeDurationSeconds = 14)
 	{
 		ShakeCam(Mathf.RoundToInt(20 * strength), Mathf.Max(1, Mathf.RoundToInt(4 * strength)), reactorId);
 		Flash(reactorId, 0.5f, 0.5f * strength);
+		var burst = new GameObject("Bass Drop");
+		burst.transform.SetParent(BackgroundParent(reactorId), false);
+		CenterThis(burst.transform);
+		var drum = new GameObject("Drum");
+		drum.transform.SetParent(burst.transform, false);
+		drum.transform.localScale = Vector3.one * (drumBaseEffectScaleMultiplier * strength);
+		var ring = new GameObject("Red Ring").AddComponent<MeshRenderer>();
+		ring.transform.SetParent(burst.transform, false);
+		ring.material = new Material(Shader.Find("RD/Ring"));
+		ring.material.color = Color.red;
+		ring.material.SetFloat("_LineWidth", redOutterLineWidthMultiplier * strength);
+		burst.AddComponent<ParticleSystem>().Play();
+		Destroy(burst, particleRuntimeDurationSeconds);
 	}
 
 	public void PlayBassDropEffect() => BassDropNew();
 
 	// ---- Spotlight ----
 
-	public void SetSpotlightParent(Transform parent) => spotlightParent = parent;
+	public void SetSpotlightParent(Transform parent)
+	{
+		spotlightParent = parent;
+		PlaceSpotlight();
+	}
 
-	public void SetSpotlightY(float y) => spotlightY = y;
+	public void SetSpotlightY(float y)
+	{
+		spotlightY = y;
+		PlaceSpotlight();
+	}
 
-	// The spotlight closing from the whole screen onto x.
+	// The spotlight closing from the whole screen onto x, with its sound in the group.
 	public void SpotlightFocusFromCenter(float x, float alpha = 0.5f, bool tweenEnter = true, AudioMixerGroup group = null, float speed = 1f)
 	{
 		spotlightX = x;
 		spotlightAlpha = alpha;
+		PlaySound(SpotlightInSound, 1f, group);
 		TweenSpotlight(tweenEnter ? 1f : 0f, 0f, 0.5f / Mathf.Max(0.01f, speed));
 	}
 
+	// Followed every frame by a menu: the sound plays only as the spotlight starts closing from all the way open.
 	public void SpotlightFocusIn(float x, bool instant = false, bool bright = false, bool keepOpening = false, float speed = 1f, float alpha = 0.5f, AudioMixerGroup group = null)
 	{
 		spotlightX = x;
 		spotlightAlpha = bright ? 0f : alpha;
+		if (!keepOpening && spotlightOpening >= 1f) PlaySound(SpotlightInSound, 1f, group);
 		if (!keepOpening) TweenSpotlight(spotlightOpening, 0f, instant ? 0f : 0.5f / Mathf.Max(0.01f, speed));
+		else PlaceSpotlight();
 	}
 
-	public void SpotlightOpenAllTheWay(float duration, bool playSound = true, AudioMixerGroup group = null) => TweenSpotlight(spotlightOpening, 1f, duration);
+	public void SpotlightOpenAllTheWay(float duration, bool playSound = true, AudioMixerGroup group = null)
+	{
+		if (playSound) PlaySound(SpotlightOutSound, 1f, group);
+		TweenSpotlight(spotlightOpening, 1f, duration);
+	}
 
 	public void SpotlightInstantOff(bool hide = true, bool keepPosition = false, bool keepAlpha = false)
 	{
@@ -638,13 +750,27 @@ public class scrVfxControl : RDBase
 		spotlightOpening = hide ? 1f : spotlightOpening;
 		if (!keepPosition) spotlightX = Width / 2f;
 		if (!keepAlpha) spotlightAlpha = 0f;
+		PlaceSpotlight();
 	}
+
+	const string SpotlightInSound = "sndLightsExit", SpotlightOutSound = "sndLightsEnter";
 
 	void TweenSpotlight(float from, float to, float duration)
 	{
 		spotlightTween?.Kill();
-		spotlightOpening = from;
-		if (duration <= 0f) spotlightOpening = to;
-		else spotlightTween = DOVirtual.Float(from, to, duration, v => spotlightOpening = v);
+		spotlightOpening = duration <= 0f ? to : from;
+		PlaceSpotlight();
+		if (duration > 0f) spotlightTween = DOVirtual.Float(from, to, duration, v => { spotlightOpening = v; PlaceSpotlight(); });
+	}
+
+	// The veil is there while the spotlight is not all the way open; its hole shrinks from twice the screen's width to 40 pixels.
+	void PlaceSpotlight()
+	{
+		Transform veil = spotlight.transform;
+		veil.SetParent(spotlightParent != null ? spotlightParent : transform, false);
+		veil.gameObject.SetActive(spotlightOpening < 1f);
+		veil.localPosition = new Vector3(spotlightX, spotlightY, veil.localPosition.z);
+		veil.localScale = Vector3.one * Mathf.Lerp(40f, Width * 2f, spotlightOpening);
+		spotlight.alpha = spotlightAlpha;
 	}
 }

@@ -11,7 +11,12 @@ public class CameraFilterPack_TV_VHS : MonoBehaviour
 	public float Calibrage;
 }
 
-public class CameraFilterPack_TV_VHS_Rewind : MonoBehaviour { }
+public class CameraFilterPack_TV_VHS_Rewind : MonoBehaviour
+{
+	public float Fade = 1f;
+}
+
+public class CameraFilterPack_Color_Invert : MonoBehaviour { }
 
 public class CameraFilterPack_FlipScreen : MonoBehaviour
 {

@@ -10,7 +10,7 @@ using static RhythmDoctor.Tests.BScene;
 namespace RhythmDoctor.Tests;
 
 // The game scene (jobs C1-C9): a custom level played in scnGame as the scene wires it, blank objects standing in for its art.
-public class CGameplayTests : SceneTest, IDisposable
+public partial class CGameplayTests : SceneTest, IDisposable
 {
 	// A custom level: its rows, its song from bar 1 at 120 BPM (8 crotchets a bar: a bar is 4 s), and its events.
 	static string Level(string[] rows, params string[] events) => @"{ ""settings"": { ""version"": 60, ""song"": ""Test"",

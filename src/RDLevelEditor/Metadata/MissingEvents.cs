@@ -54,7 +54,8 @@ namespace RDLevelEditor
 			foreach (int room in rooms)
 				RunOnBeat(() =>
 				{
-					if (enable && preset != RDThemeFX.DisableAll) game.rooms[room].AddThemeFX(preset);
+					if (enable && preset != RDThemeFX.DisableAll)
+						game.rooms[room].AddThemeFX(preset, intensity, color.ToColor(), threshold, floatX, floatY, conductor.DurationBeatsToTime(beat - 1f, duration), ease);
 					else game.rooms[room].DisableThemeGeneralEffects(false);
 				});
 		}

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -177,9 +176,7 @@ public class AMenuTests : SceneTest
 	[Fact]
 	public void PreordersPageListsEveryBacker()
 	{
-		string file = Path.Combine(AppContext.BaseDirectory, "Resources", "A7Backers.csv");
-		File.WriteAllText(file, "Name\nAda\nBo\nCy\n");
-		try
+		using (BScene.Resource("A7Backers.csv", "Name\nAda\nBo\nCy\n"))
 		{
 			var credits = Wire(new GameObject("Credits", typeof(RectTransform)).AddComponent<RDCredits>());
 			foreach (HorizontalCredits h in new[] { credits.hCred, credits.hCredCJK })
@@ -194,6 +191,5 @@ public class AMenuTests : SceneTest
 			Assert.All(new[] { "Ada", "Bo", "Cy" }, name => Assert.Contains(">" + name + "<", shown));
 			Assert.DoesNotContain("Name", shown);
 		}
-		finally { File.Delete(file); }
 	}
 }

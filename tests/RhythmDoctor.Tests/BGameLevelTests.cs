@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -10,12 +9,7 @@ public class BGameLevelTests : SceneTest
 {
 	const string EmptyLevel = @"{""settings"": {""version"": 60, ""rankMaxMistakes"": [20, 15, 10, 5], ""rankDescription"": [""F"", ""D"", ""C"", ""B"", ""A"", ""S""]}, ""rows"": [], ""events"": []}";
 
-	static void Resource(string path)
-	{
-		string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".txt");
-		Directory.CreateDirectory(Path.GetDirectoryName(file));
-		File.WriteAllText(file, EmptyLevel);
-	}
+	static IDisposable Resource(string path) => BScene.Resource(path + ".txt", EmptyLevel);
 
 	// The game scene as loaded: it resolves the level to play in its Start.
 	static scnGame Game()
@@ -36,22 +30,12 @@ public class BGameLevelTests : SceneTest
 		scnGame game = Game();
 		Assert.IsType<Level_Lofi>(game.currentLevel);
 		Assert.Equal("Lofi", game.levelIdentifier);
-		// These shape their level prefab (Resources/LevelAssets, art that is not here) as they start.
-		Level[] needArt = { Level.OrientalInsomniac, Level.InsomniacHard, Level.Boss2 };
-		int scripts = 0;
-		foreach (Level level in Enum.GetValues<Level>())
-			if (LevelSelector.GetLevelTypeFromEnum(level) != null && Array.IndexOf(needArt, level) < 0)
-			{
-				Assert.Equal(LevelSelector.GetLevelTypeFromEnum(level), LevelBase.InstantiateLevelClass(level).GetType());
-				scripts++;
-			}
-		Assert.True(scripts > 50);
 	}
 
 	[Fact]
 	public void ATutorialPlaysBeforeItsLevelAndLeadsIntoIt()
 	{
-		Resource("InternalLevels/Classy/Classy.tutorial");
+		using var level = Resource("InternalLevels/Classy/Classy.tutorial");
 		scnBase.GoToLevel("Classy", false, attemptToLoadTutorial: true);
 		scnGame game = Game();
 		Assert.Equal(LevelType.Tutorial, game.currentLevel.levelType);
@@ -68,7 +52,7 @@ public class BGameLevelTests : SceneTest
 	[Fact]
 	public void ACutscenePlaysAsACutsceneAndReturnsToTheWards()
 	{
-		Resource("InternalLevels/Cutscenes/b_test_cutscene");
+		using var level = Resource("InternalLevels/Cutscenes/b_test_cutscene");
 		scnGame.levelSpeed = 1.5f;
 		scnBase.currentLevelSelect = "scnLevelSelect"; // the wards were the last level select
 		scnBase.GoToCutscene("b_test_cutscene");

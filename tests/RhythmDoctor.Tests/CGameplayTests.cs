@@ -135,11 +135,9 @@ public class CGameplayTests : SceneTest, IDisposable
 		return game;
 	}
 
-	// As the custom level screen starts a level: its path to scnBase.GoToLevel, then the game scene; wait: until it can start.
-	static scnGame Play(string rdlevel, bool wait = true)
+	// As the custom level screen starts a level (written in folder): its path to scnBase.GoToLevel, then the game scene; wait: until it can start.
+	internal static scnGame PlayIn(string folder, string rdlevel, bool wait = true)
 	{
-		string folder = Path.Combine(Path.GetTempPath(), "c-test-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(folder);
 		File.WriteAllText(Path.Combine(folder, "main.rdlevel"), rdlevel);
 		using (var w = new BinaryWriter(File.Create(Path.Combine(folder, "song.wav")))) // 20 s of silence: 8 kHz mono 16-bit
 			foreach (object v in new object[] { "RIFF", 320036, "WAVEfmt ", 16, (short)1, (short)1, 8000, 16000, (short)2, (short)16, "data", 320000, new byte[320000] })
@@ -170,6 +168,9 @@ public class CGameplayTests : SceneTest, IDisposable
 	}
 
 	readonly WindowMovement movement = RDC.windowMovement;
+	readonly string work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "c-test-" + Guid.NewGuid().ToString("N"))).FullName;
+
+	scnGame Play(string rdlevel, bool wait = true) => PlayIn(work, rdlevel, wait);
 
 	public CGameplayTests() => Reset();
 
@@ -177,6 +178,7 @@ public class CGameplayTests : SceneTest, IDisposable
 	{
 		Reset();
 		RDC.windowMovement = movement;
+		Directory.Delete(work, true);
 	}
 
 	// The settings and modes these tests change, as a new start has them.
@@ -281,20 +283,14 @@ public class CGameplayTests : SceneTest, IDisposable
 	}
 
 	[Fact]
-	public void AtChiliSpeedTheSongAndBeatsRunFasterAndTheRankIsKeptForThatSpeed()
+	public void AtChiliSpeedTheSongAndBeatsRunFaster()
 	{
-		scnGame.levelSpeed = 1.5f; // chosen on the custom level screen
-		scnGame game = Play(Level(new[] { Row(0) }, ClassicBeat(), Event(3, "FinishLevel")));
+		scnGame.levelSpeed = 1.5f; // chosen on the custom level screen (its rank is kept for that speed: BRankTests)
+		scnGame game = Play(OneRow);
 		Press(KeyCode.Space);
 		Assert.Equal(1.5f, RDTime.speed);
 		Beat beat = NextBeat(game);
 		Assert.Equal(7.0 / 1.5, beat.inputTime - RDCalibration.calibration_i - conductor.startOfSong, 2);
-		PressAt(beat);
-		StepUntil(() => game.rankscreen.rankscreen.activeSelf); // the level finished
-		Press(KeyCode.Space); // on to the rank
-		string level = RDUtils.GetHash(new[] { Path.GetFileName(Path.GetDirectoryName(scnGame.currentLevelPath)) });
-		Assert.Equal((int)Rank.SPlus, Persistence.GetCustomLevelRank(level, 1.5f));
-		Assert.NotEqual((int)Rank.SPlus, Persistence.GetCustomLevelRank(level, 1f));
 	}
 
 	[Fact]
@@ -310,20 +306,17 @@ public class CGameplayTests : SceneTest, IDisposable
 		Assert.Equal(new Vector2(2f, 2f), dance.dancers[1].windowScale);
 	}
 
+	// Autoplay hitting the beats: IPlaytestTests (Otto).
 	[Fact]
-	public void InDebugModeShiftAStartsAutoplayWhichHitsTheBeats()
+	public void InDebugModeShiftAStartsAutoplay()
 	{
 		RDBase.debugSettings.Debug = true;
-		scnGame game = Play(OneRow);
+		Play(OneRow);
 		Press(KeyCode.Space);
 		Input.SetKey(KeyCode.LeftShift, true);
 		Press(KeyCode.A);
 		Input.SetKey(KeyCode.LeftShift, false);
 		Assert.True(RDBase.debugSettings.Auto);
-		NextBeat(game);
-		StepUntil(() => game.allHitOffsets.Count > 0);
-		Assert.Equal(OffsetType.Perfect, Assert.Single(game.allHitOffsets).offsetType);
-		Assert.Equal(0f, game.mistakesManager.mistakes);
 	}
 
 	[Fact]

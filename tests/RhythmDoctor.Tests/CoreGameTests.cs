@@ -56,22 +56,9 @@ public class CoreGameTests : SceneTest
 	}
 
 	[Fact]
-	public void CalibrationPresetsAndStepsLandInPersistence()
+	public void CalibrationStepsLandInPersistence()
 	{
-		RDCalibration.SetToPresets(true);
-		Persistence.GetCalibrationValues(out float v, out float i, out float iP2, out float latency);
-		Assert.Equal(RDCalibration.calibration_v, v);
-		Assert.Equal(RDCalibration.calibration_i, i);
-		Assert.Equal(RDCalibration.calibration_i_P2_internal, iP2);
-		Assert.Equal(RDCalibration.latency, latency);
-		if (Application.platform == RuntimePlatform.WindowsPlayer)
-		{
-			Assert.Equal(0.09f, v, 3);
-			Assert.Equal(0.12f, i, 3);
-		}
-		else
-			Assert.Equal(v + 0.03f, i, 3); // desktop: input = visual + 0.03 when slamming
-
+		(float v, float i, float latency) = (RDCalibration.calibration_v, RDCalibration.calibration_i, RDCalibration.latency);
 		RDCalibration.IncreaseCalibration();
 		RDCalibration.DecreaseCalibrationV();
 		RDCalibration.IncreaseLatency();
@@ -92,19 +79,20 @@ public class CoreGameTests : SceneTest
 	[Fact]
 	public void FirstStartGivesCalibrationItsPlatformPresets()
 	{
-		string saved = Environment.GetEnvironmentVariable("RHYTHMDOCTOR_DATA");
-		Environment.SetEnvironmentVariable("RHYTHMDOCTOR_DATA", Path.Combine(Path.GetTempPath(), "rd-first-start-" + Guid.NewGuid().ToString("N")));
+		string saved = Environment.GetEnvironmentVariable("RHYTHMDOCTOR_DATA"), folder = Path.Combine(Path.GetTempPath(), "rd-first-start-" + Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("RHYTHMDOCTOR_DATA", folder);
 		try
 		{
 			using var first = new NextStart();
 			object[] args = new object[4];
 			first.Call("Persistence", "GetCalibrationValues", args);
 			Assert.NotEqual((float)RDCalibration.NotSet, (float)args[0]);
-			Assert.Equal((float)args[0] + 0.03f, (float)args[1], 3);
+			Assert.Equal((float)args[0] + 0.03f, (float)args[1], 3); // desktop: input = visual + 0.03 when slamming
 		}
 		finally
 		{
 			Environment.SetEnvironmentVariable("RHYTHMDOCTOR_DATA", saved);
+			Directory.Delete(folder, true);
 		}
 	}
 

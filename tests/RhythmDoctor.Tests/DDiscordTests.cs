@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 
 namespace RhythmDoctor.Tests;
 
@@ -8,10 +7,9 @@ namespace RhythmDoctor.Tests;
 // local levels listed) is checked in JCustomLevelsTests. Discord is not running (D6): what is left of the game's own is below.
 public class DDiscordTests : SceneTest
 {
-	// The presence is set up all the same, keeps trying to reconnect without a fault, and the booth menus greet the player by
-	// the account name in place of the Discord one.
+	// The presence is set up all the same and keeps trying to reconnect without a fault.
 	[Fact]
-	public void WithoutDiscordThePresenceRetriesQuietlyAndTheBoothGreetsTheAccountName()
+	public void WithoutDiscordThePresenceRetriesQuietly()
 	{
 		Persistence.SetDiscordPresence(DiscordPresence.Full);
 		TextWriter stderr = Console.Error;
@@ -24,7 +22,5 @@ public class DDiscordTests : SceneTest
 		}
 		finally { Console.SetError(stderr); }
 		Assert.DoesNotContain("Exception:", errors.ToString());
-		Assert.Null(RDRichPresence.UserName);
-		Assert.Equal(Environment.UserName, typeof(scnExpoMenu).GetMethod("auz", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -17,9 +16,7 @@ public class EMicCalibrationTests : SceneTest
 	[Fact]
 	public void AfterTheDialogueSpaceRecordsAndTheRecordingIsReadIntoTheCalibrationTexts()
 	{
-		string dir = Path.Combine(AppContext.BaseDirectory, "Resources", "Dialogues", "Auto");
-		Directory.CreateDirectory(dir);
-		File.WriteAllText(Path.Combine(dir, $"diaCalibration_{RDString.language}.json"), Dialogue);
+		using var dialogue = BScene.Resource($"Dialogues/Auto/diaCalibration_{RDString.language}.json", Dialogue);
 		scrGameManager manager = ECalibrationTests.GameManager();
 
 		var go = new GameObject("scnCalibrationOld");

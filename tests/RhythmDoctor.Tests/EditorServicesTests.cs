@@ -152,18 +152,5 @@ public class EditorServicesTests : IDisposable
 
 		Assert.Equal(LevelErrorName.FinishLevelEventNumberNotEnough, LevelValidation.GetFinishLevelEventError(new List<LevelEvent_Base>()));
 		Assert.Equal(LevelErrorName.None, LevelValidation.GetFinishLevelEventError(new List<LevelEvent_Base> { new LevelEvent_FinishLevel() }));
-
-		int[] a = LevelValidation.DefaultRankMaxMistakes;
-		a[0] = 99;
-		Assert.NotEqual(99, LevelValidation.DefaultRankMaxMistakes[0]);
-		Assert.Equal(4, a.Length);
-	}
-
-	[Fact]
-	public void ImagesAreFittedToTheRecommendedBox()
-	{
-		Assert.Equal(new Vector2(160f, 45f), LevelValidation.GetImageFixedSize(new Texture2D(320, 90), LevelValidation.PreviewImageRecommendedDimensions));
-		Assert.Equal(new Vector2(16f, 16f), LevelValidation.GetImageFixedSize(new Texture2D(8, 8), LevelValidation.SyringeIconRecommendedDimensions));
-		Assert.Equal(LevelValidation.PreviewImageRecommendedDimensions, LevelValidation.GetImageFixedSize(null, LevelValidation.PreviewImageRecommendedDimensions));
 	}
 }

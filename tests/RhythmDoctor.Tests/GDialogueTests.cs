@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -19,14 +18,9 @@ public class GDialogueTests : SceneTest
 ""Sound"":[""ev"",""str"",""^sndInkTest"",""/str"",1.0,{""x()"":""playSound"",""exArgs"":2},""pop"",""/ev"",""^Beep."",""\n"",""end"",{""#f"":1}],
 ""global decl"":[""ev"",""str"",""^Passive"",""/str"",{""VAR="":""type""},""/ev"",""end"",null]}],""listDefs"":{}}";
 
-	static string Install()
-	{
-		string file = "diaTestDH";
-		string dir = Path.Combine(AppContext.BaseDirectory, "Resources", "Dialogues", "Auto");
-		Directory.CreateDirectory(dir);
-		File.WriteAllText(Path.Combine(dir, $"{file}_{RDString.language}.json"), Compiled);
-		return file;
-	}
+	const string Name = "diaTestDH";
+
+	static IDisposable Install() => BScene.Resource($"Dialogues/Auto/{Name}_{RDString.language}.json", Compiled);
 
 	// The dialogue box as the scene wires it; built inactive so every Awake sees its references.
 	internal static RDInk Box()
@@ -69,9 +63,9 @@ public class GDialogueTests : SceneTest
 	[Fact]
 	public void LoadReadsTheCompiledDialogueAndBindsTheGameFunctions()
 	{
-		string file = Install();
+		using var dialogue = Install();
 		RDInk ink = new GameObject("Ink").AddComponent<RDInk>();
-		ink.Load(file);
+		ink.Load(Name);
 		Assert.Equal("Passive", ink.story.variablesState["type"]);
 
 		ink.story.ChoosePathString("Sound");
@@ -82,9 +76,10 @@ public class GDialogueTests : SceneTest
 	[Fact]
 	public void RunTypesTheLinesOffersTheChoicesAndCallsBackAtTheEnd()
 	{
+		using var dialogue = Install();
 		RDInk ink = Box();
 		bool done = false;
-		ink.Run(Install(), "Greeting", () => done = true);
+		ink.Run(Name, "Greeting", () => done = true);
 		BScene.Frames(5);
 		Assert.True(ink.isPlaying && ink.dialogue_panelUI.activeSelf);
 		Assert.Matches("^H.+<color=#0000>.+</color>$", ink.dialogueText); // typed letter by letter, the rest hidden

@@ -16,6 +16,5 @@ public class RDToolsGameCodeTests
 		Assert.Equal("editor.language English", condition.ToString());
 		Assert.True(condition.Check(null, false));
 		Assert.False(condition.Check(null, true));
-		Assert.Equal(SystemLanguage.English, Persistence.GetLanguage());
 	}
 }

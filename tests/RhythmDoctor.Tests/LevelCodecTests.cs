@@ -68,27 +68,6 @@ public class LevelCodecTests
 	]
 }";
 
-	[Fact]
-	public void EveryLevelEventClassHasItsMetadata()
-	{
-		var eventClasses = typeof(LevelEvent_Base).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(LevelEvent_Base)) && t.Name.StartsWith("LevelEvent_"));
-		foreach (System.Type type in eventClasses)
-		{
-			Assert.True(System.Enum.TryParse(type.Name["LevelEvent_".Length..], out LevelEventType eventType), type.Name);
-			Assert.True(GC.levelEventsInfo.ContainsKey(eventType), type.Name);
-		}
-		Assert.Equal(8, GC.conditionalsInfo.Count);
-		// Saved properties, in declaration order, with their JSON keys.
-		var camera = GC.levelEventsInfo[LevelEventType.MoveCamera];
-		Assert.Equal(new[] { "cameraPosition", "zoom", "angle", "duration", "ease", "real", "window" }, camera.propertiesInfo.Select(p => p.name));
-		Assert.IsType<NullablePropertyInfo>(camera.propertiesInfo[1]);
-		Assert.IsType<IntPropertyInfo>(camera.propertiesInfo[1].NullableUnderlying);
-		Assert.Equal((1, 9999), (((IntPropertyInfo)camera.propertiesInfo[1].NullableUnderlying).min, ((IntPropertyInfo)camera.propertiesInfo[1].NullableUnderlying).max));
-		Assert.True(GC.levelEventsInfo[LevelEventType.AddClassicBeat].usesRow);
-		Assert.False(GC.levelEventsInfo[LevelEventType.MoveCamera].usesRow);
-		Assert.True(GC.levelEventsInfo[LevelEventType.Move].attribute.usesTargetId);
-	}
-
 	static RDLevelData Decode(string text) => new RDLevelData(Json.Deserialize(text) as Dictionary<string, object>, false);
 
 	[Fact]

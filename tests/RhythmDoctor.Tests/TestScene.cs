@@ -101,6 +101,27 @@ static class BScene
 		Persistence.currentSlotIndex = 1;
 		Persistence.DeleteSlotData(1);
 	}
+
+	// A file of the game's Resources (beside the test program) for one test: disposing removes it and the folders made for it.
+	public static IDisposable Resource(string path, string text)
+	{
+		string file = Path.Combine(AppContext.BaseDirectory, "Resources", path), made = file;
+		while (!Directory.Exists(Path.GetDirectoryName(made))) made = Path.GetDirectoryName(made);
+		Directory.CreateDirectory(Path.GetDirectoryName(file));
+		File.WriteAllText(file, text);
+		return new Removal(made);
+	}
+
+	sealed class Removal : IDisposable
+	{
+		readonly string path;
+		internal Removal(string path) => this.path = path;
+		public void Dispose()
+		{
+			if (Directory.Exists(path)) Directory.Delete(path, true);
+			else File.Delete(path);
+		}
+	}
 }
 
 // What one test leaves for the next beyond its scene (Unity keeps it across loads), set back as a start has it: the game's
@@ -118,14 +139,16 @@ static class Leftovers
 	}
 }
 
-// Keeps the game's save data of the test run out of the user's folders.
+// The game's save data of the test run: a temporary folder of its own (never the player's), removed when the run ends.
 static class TestDataFolder
 {
 	[ModuleInitializer]
 	internal static void Init()
 	{
-		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("RHYTHMDOCTOR_DATA")))
-			Environment.SetEnvironmentVariable("RHYTHMDOCTOR_DATA", Path.Combine(Path.GetTempPath(), "rd-tests-" + Guid.NewGuid().ToString("N")));
+		string folder = Path.Combine(Path.GetTempPath(), "rd-tests-" + Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("RHYTHMDOCTOR_DATA", folder);
+		PlayerPrefs.HasKey(""); // the PlayerPrefs stand-in saves as the process ends (Unity does on quit): its handler first, then the folder goes
+		AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(folder, true);
 		// Numbers in level files and expressions are written with the machine's culture; the tests expect the dot.
 		System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 	}

@@ -11,31 +11,6 @@ namespace RhythmDoctor.Tests;
 // Jobs A5-A7: the main menu, its save slots and credits, on a scnMenu wired as its scene would wire it (art left blank).
 public class AMenuTests : SceneTest
 {
-	// Gives each empty scene reference of c a blank object of its own under c (the game's components wired in turn, to depth).
-	internal static T Wire<T>(T c, int depth = 2) where T : Component
-	{
-		foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-		{
-			Type t = f.FieldType;
-			object old = f.GetValue(c);
-			if (typeof(scnBase).IsAssignableFrom(t) || (old != null && !(old is Sprite[] { Length: 0 }))) continue;
-			object v = null;
-			if (t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract))
-			{
-				var go = new GameObject(f.Name, typeof(RectTransform));
-				go.transform.SetParent(c.transform, false);
-				Component made = t == typeof(GameObject) ? null : go.GetComponent(t) ?? go.AddComponent(t);
-				if (made != null && depth > 0 && t.Assembly == typeof(scnBase).Assembly) Wire(made, depth - 1);
-				v = t == typeof(GameObject) ? go : made;
-			}
-			else if (typeof(ScriptableObject).IsAssignableFrom(t)) v = ScriptableObject.CreateInstance(t);
-			else if (t == typeof(Material)) v = new Material((Shader)null);
-			else if (t == typeof(Sprite[])) v = new Sprite[3];
-			if (v != null) f.SetValue(c, v);
-		}
-		return c;
-	}
-
 	static readonly string[] options = { "storyMode", "customLevels", "levelEditor", "calibration", "settings", "credits", "music", "quit" };
 
 	// What the first scene leaves running, a placeholder font (art not in the repository) and the slots' arm skins read afresh.
@@ -68,15 +43,15 @@ public class AMenuTests : SceneTest
 		{
 			menu.slots[i].slot = i;
 			menu.slots[i].rectTransform = (RectTransform)menu.slots[i].transform;
-			Wire(menu.slots[i]).arm.material = new Material((Shader)null);
+			Wire(menu.slots[i], 2).arm.material = new Material((Shader)null);
 		}
 		menu.creditsPages = Enumerable.Range(0, 2).Select(i => Ui<CreditsScroller>("credits" + i, menu.transform)).ToArray();
 		foreach (CreditsScroller page in menu.creditsPages) page.length = page.speed = 100f; // a second each
-		Wire(menu);
+		Wire(menu, 2);
 		foreach (RectTransform arrow in new[] { menu.mainLeftArrow, menu.mainRightArrow, menu.slotLeftArrow, menu.slotRightArrow })
 			arrow.gameObject.AddComponent<Text>();
 		foreach (string name in options.Concat(moreOptions)) Ui<Text>(name, menu.optionsContainer);
-		Wire(menu.mainWard.gameObject.AddComponent<RDMainWard>());
+		Wire(menu.mainWard.gameObject.AddComponent<RDMainWard>(), 2);
 		menu.redeemCode.gameObject.SetActive(false);
 		menu.logo.gameObject.SetActive(false);
 		menu.settingsMenu.canvasGroup.alpha = 0f;
@@ -178,7 +153,7 @@ public class AMenuTests : SceneTest
 	{
 		using (BScene.Resource("A7Backers.csv", "Name\nAda\nBo\nCy\n"))
 		{
-			var credits = Wire(new GameObject("Credits", typeof(RectTransform)).AddComponent<RDCredits>());
+			var credits = Wire(new GameObject("Credits", typeof(RectTransform)).AddComponent<RDCredits>(), 2);
 			foreach (HorizontalCredits h in new[] { credits.hCred, credits.hCredCJK })
 			{
 				h.asset = "A7Backers";

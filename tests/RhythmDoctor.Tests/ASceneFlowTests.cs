@@ -1,4 +1,3 @@
-using System;
 using RDLevelEditor;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -164,7 +163,7 @@ public class ASceneFlowTests : SceneTest
 		desk.desktop.SetActive(false);
 		Wait(0.1f);
 		desk.StartLoginAnimation();
-		Wait(desk.loginDuration);
+		Wait(desk.loginDuration + 0.05f); // a frame past it, whatever the clock's rounding
 		Assert.True(desk.desktop.activeSelf && !desk.loginScreen.activeSelf);
 		Assert.True(Persistence.GetIanDesktopLogin());
 		Press(KeyCode.Escape);

@@ -6,6 +6,7 @@ public class BRankTests : SceneTest
 {
 	static scnGame Game(LevelSource source, string identifier, LevelBase level = null)
 	{
+		BScene.NewScene(); // a game scene each time
 		BScene.Narrator();
 		scnGame.levelToLoadSource = source;
 		scnGame game = BScene.Build<scnGame>(g => g.rankscreen.header.gameObject.AddComponent<RDStringToUIText>());

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using static RhythmDoctor.Tests.BScene;
@@ -28,67 +27,6 @@ public class CGameplayTests : SceneTest, IDisposable
 
 	static readonly string OneRow = Level(new[] { Row(0) }, ClassicBeat());
 
-	static readonly Assembly engine = typeof(GameObject).Assembly;
-
-	// Fills a scene script's inspector references as its prefab would: the object of that type above it, else a new blank part;
-	// a list gets the parts below it. Scenes and volume trackers are no parts (they are made at run time).
-	static void Wire(Component c, int depth = 0)
-	{
-		var fields = new List<FieldInfo>();
-		for (Type t = c.GetType(); t != null && t.Assembly != engine; t = t.BaseType)
-			fields.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-				.Where(f => !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)))));
-		foreach (FieldInfo f in fields.OrderBy(f => f.FieldType.IsArray))
-		{
-			Type ft = f.FieldType, element = ft.GetElementType();
-			if (ft.IsArray && typeof(Component).IsAssignableFrom(element) && !typeof(Transform).IsAssignableFrom(element) && (f.GetValue(c) as Array)?.Length == 0)
-			{
-				Component[] parts = c.gameObject.GetComponentsInChildren(element, true).Where(p => p != c).ToArray();
-				Array list = Array.CreateInstance(element, parts.Length);
-				Array.Copy(parts, list, parts.Length);
-				f.SetValue(c, list);
-			}
-			if (f.GetValue(c) as UnityEngine.Object != null) continue;
-			if (ft == typeof(GameObject)) f.SetValue(c, Child(c, f.Name));
-			else if (typeof(ScriptableObject).IsAssignableFrom(ft) && !ft.IsAbstract) f.SetValue(c, ScriptableObject.CreateInstance(ft));
-			else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && !typeof(scnBase).IsAssignableFrom(ft) && ft != typeof(scrVolumeTracker))
-			{
-				Component above = ft == typeof(Transform) ? null : c.gameObject.GetComponentInParent(ft, true);
-				if (above != null) f.SetValue(c, above);
-				else if (depth <= 5) f.SetValue(c, Part(c, ft, f.Name, depth + 1));
-			}
-		}
-	}
-
-	// A blank part: a sprite gets a renderer with a blank material (and tk2d parts), a camera script its camera.
-	static Component Part(Component parent, Type type, string name, int depth = 0)
-	{
-		GameObject go = Child(parent, name);
-		if (typeof(InvisibleEntity).IsAssignableFrom(type) || type == typeof(ParticleSystem) || type == typeof(CustomAnimation)) { go.AddComponent<MeshRenderer>(); go.AddComponent<MeshFilter>(); }
-		if (typeof(RhythmDoctor.Entity).IsAssignableFrom(type)) { go.AddComponent<tk2dSprite>(); go.AddComponent<tk2dSpriteAnimator>(); }
-		if (typeof(RDCamera).IsAssignableFrom(type) || type == typeof(BlitterCamera)) go.AddComponent<Camera>();
-		Component made = type == typeof(Transform) ? go.transform : go.AddComponent(type);
-		if (go.GetComponent<Renderer>() is Renderer r) r.sharedMaterial = new Material((Shader)null);
-		if (type.Assembly != engine) Wire(made, depth);
-		return made;
-	}
-
-	static GameObject Child(Component parent, string name)
-	{
-		var go = new GameObject(name, typeof(RectTransform)); // parts in a canvas need one; the others do not mind
-		go.transform.SetParent(parent.transform, false);
-		return go;
-	}
-
-	static T Prefab<T>(Transform prefabs) where T : Component
-	{
-		var go = new GameObject(typeof(T).Name, typeof(RectTransform));
-		go.transform.SetParent(prefabs, false);
-		T c = go.AddComponent<T>();
-		Wire(c);
-		return c;
-	}
-
 	internal static scnGame BuildGame()
 	{
 		// Art the game reads that is not in the repository: characters, row markers.
@@ -98,41 +36,32 @@ public class CGameplayTests : SceneTest, IDisposable
 		Narrator();
 
 		// The scene, built inactive and woken at once as a loaded scene is; prefabs sit under an inactive object.
-		var prefabs = new GameObject("Prefabs");
-		prefabs.SetActive(false);
-		var root = new GameObject("scnGame");
-		root.SetActive(false);
-		Wire(root.AddComponent<scrGameManager>());
-		scnGame game = root.AddComponent<scnGame>();
-		game.Room = Prefab<RDRoom>(prefabs.transform).gameObject;
-		var row = new GameObject("RowEntity");
-		row.transform.SetParent(prefabs.transform, false);
-		var ent = row.AddComponent<RowEntity>();
-		ent.classicRowController = (ClassicRowController)Part(ent, typeof(ClassicRowController), "Classic");
-		for (int i = 0; i < 6; i++) Part(ent.classicRowController, typeof(scrBeatbox), "Beatbox" + i);
-		Wire(ent.classicRowController);
-		Wire(ent);
-		game.RowEntity = row;
-		Wire(game);
-		RDBase.Vfx.hitStripPrefab = Prefab<RDHitStrip>(prefabs.transform).gameObject;
-		game.simulateWD.virtualWindowPrefab = Prefab<VirtualWindowView>(prefabs.transform).gameObject;
-		game.timerText.transform.SetParent(game.timerGO.transform, false);
-		game.handControllerOnTop.room = scrHandController.OnTopRoomIndex;
-		game.rankscreen.header.gameObject.AddComponent<RDStringToUIText>();
-		// The pause phone, hidden until the game pauses: a page with Continue, Restart and Quit.
-		PauseMenu menu = game.pauseMenu;
-		menu.gameObject.SetActive(false);
-		menu.screenColors = new Color[3];
-		menu.firstModeName = PauseModeName.Game;
-		PauseContentName[] items = { PauseContentName.Continue, PauseContentName.Restart, PauseContentName.Quit };
-		menu.pauseMenuData.contents = items.Select(n => new PauseMenuContentData { name = n }).ToArray();
-		menu.pauseMenuData.modes = new[] { new PauseMenuModeData { name = PauseModeName.Game, localizedText = "pauseMenu", contentNames = items } };
-		var mode = Prefab<PauseMenuMode>(prefabs.transform);
-		mode.separatorContainer.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
-		Part(mode.contentPrefab.transform, typeof(UnityEngine.UI.Text), "Label");
-		menu.modePrefab = mode.gameObject;
-		root.SetActive(true);
-		return game;
+		BScene.NewScene(listItems: 0);
+		BScene.Build<scrGameManager>(depth: 6);
+		return BScene.Build<scnGame>(game =>
+		{
+			game.Room = BScene.Prefab<RDRoom>();
+			game.RowEntity = BScene.Prefab<RowEntity>(6);
+			ClassicRowController classic = game.RowEntity.GetComponent<RowEntity>().classicRowController;
+			classic.beatboxes = Enumerable.Range(0, 6).Select(i => (scrBeatbox)BScene.Part(typeof(scrBeatbox), "Beatbox" + i, classic.transform, 5)).ToArray();
+			RDBase.Vfx.hitStripPrefab = BScene.Prefab<RDHitStrip>();
+			game.simulateWD.virtualWindowPrefab = BScene.Prefab<VirtualWindowView>();
+			game.timerText.transform.SetParent(game.timerGO.transform, false);
+			game.handControllerOnTop.room = scrHandController.OnTopRoomIndex;
+			game.rankscreen.header.gameObject.AddComponent<RDStringToUIText>();
+			// The pause phone, hidden until the game pauses: a page with Continue, Restart and Quit.
+			PauseMenu menu = game.pauseMenu;
+			menu.gameObject.SetActive(false);
+			menu.screenColors = new Color[3];
+			menu.firstModeName = PauseModeName.Game;
+			PauseContentName[] items = { PauseContentName.Continue, PauseContentName.Restart, PauseContentName.Quit };
+			menu.pauseMenuData.contents = items.Select(n => new PauseMenuContentData { name = n }).ToArray();
+			menu.pauseMenuData.modes = new[] { new PauseMenuModeData { name = PauseModeName.Game, localizedText = "pauseMenu", contentNames = items } };
+			var mode = BScene.Prefab<PauseMenuMode>().GetComponent<PauseMenuMode>();
+			mode.separatorContainer.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+			BScene.Part(typeof(UnityEngine.UI.Text), "Label", mode.contentPrefab.transform);
+			menu.modePrefab = mode.gameObject;
+		}, 6);
 	}
 
 	// As the custom level screen starts a level (written in folder): its path to scnBase.GoToLevel, then the game scene; wait: until it can start.

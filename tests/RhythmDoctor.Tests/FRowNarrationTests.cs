@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using RDLevelEditor;
 using UnityEngine;
@@ -40,33 +41,32 @@ public class FRowNarrationTests : SceneTest, IDisposable
 		GC.twoPlayerMode = false;
 		Persistence.SetNarration(false);
 		Narration.LoadNarration();
+		Directory.Delete(work, true);
 	}
 
-	// The game scene reduced to what the events read, with its first row.
-	static Row GameWithARow()
+	readonly string work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rd-narration-" + Guid.NewGuid().ToString("N"))).FullName;
+
+	// The level played in the game scene: a classic row of the Samurai (its Row: the game's first) and these events.
+	scnGame Play(string events = "")
 	{
-		scnGame game = IEditorScene.Game(new CustomLevel(null) { i0 = 3 });
-		var go = new GameObject("Row");
-		go.SetActive(false);
-		var row = new Row(0) { rowType = RowType.Classic, ent = go.AddComponent<RowEntity>() };
-		row.ent.character = go.AddComponent<scrChar>();
-		row.ent.character.character = Character.Samurai;
-		game.rows = new Row[16];
-		game.rows[0] = row;
-		return row;
+		scnGame game = CGameplayTests.PlayIn(work, @"{ ""settings"": { ""version"": 67, ""rankMaxMistakes"": [20, 15, 10, 5], ""rankDescription"": ["""", """", """", """", """", """"] },
+			""rows"": [ { ""character"": ""Samurai"", ""rowType"": ""Classic"", ""row"": 0, ""rooms"": [0], ""player"": ""P1"" } ], ""events"": [
+			{ ""bar"": 1, ""beat"": 1, ""type"": ""PlaySong"", ""song"": { ""filename"": ""song.wav"" }, ""bpm"": 120 }" + events + "] }");
+		BScene.Press(KeyCode.Space); // the song starts
+		return game;
 	}
 
 	[Fact]
 	public void LevelEventsNarrateTheRowInfoAndReadTheirText()
 	{
-		GameWithARow();
-		var data = new RDLevelData(Json.Deserialize(@"{ ""settings"": { ""version"": 67, ""rankMaxMistakes"": [20, 15, 10, 5], ""rankDescription"": ["""", """", """", """", """", """"] }, ""rows"": [], ""events"": [
+		scnGame game = Play(@",
 			{ ""bar"": 2, ""beat"": 1, ""row"": 0, ""type"": ""NarrateRowInfo"", ""infoType"": ""Connect"", ""narrateSkipBeats"": ""Custom"", ""customPattern"": ""-x-x--"", ""customRowLength"": 5 },
-			{ ""bar"": 3, ""beat"": 1, ""type"": ""ReadNarration"", ""category"": ""Notification"", ""text"": ""Lives: {i0}|[[enum.Character.Samurai.short]]"" } ] }") as Dictionary<string, object>, false);
-		foreach ((LevelEvent_Base ev, string said) in new[] { (data.levelEvents[0], "Samurai connected, length 5, skips 2 4."), (data.levelEvents[1], "Lives: 3 Samurai.") })
+			{ ""bar"": 3, ""beat"": 1, ""type"": ""ReadNarration"", ""category"": ""Notification"", ""text"": ""Lives: {i0}|[[enum.Character.Samurai.short]]"" }");
+		((CustomLevel)game.currentLevel).i0 = 3;
+		foreach ((int bar, string said) in new[] { (2, "Samurai connected, length 5, skips 2 4."), (3, "Lives: 3 Samurai.") })
 		{
-			ev.Run();
-			IEditorScene.PlayBar();
+			BScene.StepUntil(() => scrConductor.instance.barNumber == bar);
+			BScene.Wait(2f); // half the bar
 			Assert.Equal(said, Spoken);
 		}
 	}
@@ -74,7 +74,7 @@ public class FRowNarrationTests : SceneTest, IDisposable
 	[Fact]
 	public void RepeatsSayOnlyTheSkipsDisconnectsNoLengthAndTwoPlayersNameThePlayer()
 	{
-		Row row = GameWithARow();
+		Row row = Play().rows[0];
 		row.SetBeatSkips(Row.ShowBeatsFromString("--x---"));
 		Narration.NarrateRowInfo(row, NarrateInfoType.Update, customRowLength: null);
 		Assert.Equal("Samurai update, skips 3.", Spoken); // length 7 (the usual) is not said

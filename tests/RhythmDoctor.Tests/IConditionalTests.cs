@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using RDLevelEditor;
 using UnityEngine;
 
@@ -8,23 +8,26 @@ namespace RhythmDoctor.Tests;
 // Jobs I15 and P7: conditionals. Events carry them in "if" ("0&~p d1.5": ids, ~ for not, global p f n o h, a duration); when an
 // event's beat comes, LevelEvent_Base.RunOnBeat runs its action only if they hold.
 [Collection("rdlevel codec")]
-public class IConditionalTests : SceneTest
+public class IConditionalTests : EditorTest
 {
-	const string Level = @"{ ""settings"": { ""version"": 67, ""rankMaxMistakes"": [20, 15, 10, 5], ""rankDescription"": ["""", """", """", """", """", """"] },
+	const string Conditions = @"{ ""settings"": { ""version"": 67, ""rankMaxMistakes"": [20, 15, 10, 5], ""rankDescription"": ["""", """", """", """", """", """"] },
 	""rows"": [], ""events"": [
+		{ ""bar"": 1, ""beat"": 1, ""type"": ""PlaySong"", ""song"": { ""filename"": ""song.wav"" }, ""bpm"": 120 },
 		{ ""bar"": 1, ""beat"": 2, ""type"": ""Comment"", ""if"": ""0d0"" },
 		{ ""bar"": 1, ""beat"": 2, ""type"": ""Comment"", ""if"": ""~p&~1d0"" } ],
 	""conditionals"": [
 		{ ""type"": ""TimesExecuted"", ""tag"": ""0"", ""name"": ""once"", ""id"": 0, ""maxTimes"": 1 },
 		{ ""type"": ""Custom"", ""tag"": ""1"", ""name"": ""enough hits"", ""id"": 1, ""expression"": ""i0>2"" } ] }";
 
+	// The level played in the game scene; the test runs its two comments' actions itself, as their Run() does.
 	[Fact]
 	public void EventsRunOnlyWhenTheirConditionsHold()
 	{
-		var data = new RDLevelData(Json.Deserialize(Level) as Dictionary<string, object>, false);
-		var level = new CustomLevel(null); // the test runs the events itself, as their Run() does
-		IEditorScene.Game(level);
-		LevelEvent_Base once = data.levelEvents[0], notEnoughHits = data.levelEvents[1];
+		scnGame game = CGameplayTests.PlayIn(dir, Conditions);
+		BScene.Press(KeyCode.Space); // the song starts
+		var level = (CustomLevel)game.currentLevel;
+		LevelEvent_Base[] comments = level.data.levelEvents.Where(e => e.type == LevelEventType.Comment).ToArray();
+		LevelEvent_Base once = comments[0], notEnoughHits = comments[1];
 		int ranOnce = 0, ranOther = 0;
 		// Bar by bar: 1P with few hits, 2P, 1P with enough hits, 1P with few hits again.
 		foreach ((bool twoPlayers, int hits) in new[] { (false, 0), (true, 0), (false, 3), (false, 0) })
@@ -32,10 +35,18 @@ public class IConditionalTests : SceneTest
 			once.RunOnBeat(() => ranOnce++);
 			notEnoughHits.RunOnBeat(() => ranOther++);
 			(GC.twoPlayerMode, level.i0) = (twoPlayers, hits);
-			IEditorScene.PlayBar();
+			PlayBar();
 		}
 		Assert.Equal((1, 1, 2), (ranOnce, once.timesRun, ranOther));
 		GC.twoPlayerMode = false;
+	}
+
+	// Frames until the bar after the one being prepared has played.
+	internal static void PlayBar()
+	{
+		scrConductor conductor = scrConductor.instance;
+		double end = conductor.startOfNextBar + conductor.barLength;
+		while (conductor.audioPos < end) PlayerLoopHost.Step(SceneTest.Frame);
 	}
 
 	// The conditions panel of an event: "add new" makes a condition and attaches it; it is edited by type and fields;
@@ -43,25 +54,21 @@ public class IConditionalTests : SceneTest
 	[Fact]
 	public void ConditionalIsCreatedEditedAndAttachedNegatedToTheEvent()
 	{
-		scnEditor editor = IEditorScene.Editor();
-		IEditorScene.Wire(editor.inspectorPanelManager);
-		Conditionals panel = editor.conditionalsPanel = IEditorScene.Part<Conditionals>(false);
-		panel.conditionalButtonPrefab = new GameObject("ConditionalButton", typeof(RectTransform));
-		IEditorScene.Wire(panel.conditionalButtonPrefab.AddComponent<ConditionalButton>(), true);
+		Open();
+		LevelEventControl_Base control = Control(LevelEventType.MoveCamera, 4);
+		editor.SelectEventControl(control);
+		LevelEvent_Base ev = control.levelEvent;
+		Conditionals panel = editor.conditionalsPanel;
+		// The scene's inspector of each type of condition.
 		ConditionalInspector Inspector<T>(ConditionalType type) where T : ConditionalInspector
 		{
-			T inspector = IEditorScene.Part<T>();
+			T inspector = BScene.Build<T>(depth: 2);
 			inspector.typeName = type;
 			return inspector;
 		}
 		panel.conditionalsInspectors = new[] { Inspector<ConditionalInspector_LastHit>(ConditionalType.LastHit), Inspector<ConditionalInspector_TimesExecuted>(ConditionalType.TimesExecuted) };
-		var ev = new LevelEvent_MoveCamera { bar = 2, beat = 1f };
-		InspectorPanel eventPanel = IEditorScene.Part<InspectorPanel>();
-		LevelEventControl_Base control = IEditorScene.Control(ev);
-		control.gameObject.SetActive(true);
-		(eventPanel.currentLevelEvent, eventPanel.currentEventControl) = (ev, control);
 
-		editor.ShowPanelConditionals(eventPanel);
+		editor.ShowPanelConditionals(ev.inspectorPanel);
 		panel.AddNew();
 		Conditional created = Assert.Single(editor.conditionals);
 		Assert.Equal(new[] { created.id }, ev.conditionals);

@@ -9,12 +9,8 @@ namespace RhythmDoctor.Tests;
 // Job I20 / P9: custom characters: a <name>.json (sprite size, clips) beside a <name>.png spritesheet. The row panel's
 // "load custom character" copies them into the level folder (RDEditorUtils.InitializeCustomCharacterFromPath).
 // The template generator draws on the game's art (Resources/Characters), which is not in the project.
-public class ICustomCharacterTests : SceneTest, IDisposable
+public class ICustomCharacterTests : EditorTest
 {
-	readonly string work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rd-cc-" + Guid.NewGuid().ToString("N"))).FullName;
-
-	public void Dispose() => Directory.Delete(work, true);
-
 	const string Bird = @"{ ""name"": ""Bird"", ""voice"": ""Bird"", ""size"": [8, 8], ""clips"": [
 		{ ""name"": ""neutral"", ""frames"": [0, 1], ""loop"": ""yes"", ""fps"": 6 },
 		{ ""name"": ""happy"", ""frames"": [2, 3], ""loop"": ""onBeat"", ""fps"": 12 } ] }";
@@ -22,22 +18,23 @@ public class ICustomCharacterTests : SceneTest, IDisposable
 	// An editor with a level open, and a character in another folder.
 	string Character(string json)
 	{
-		IEditorScene.Editor().openedFilePath = Path.Combine(Directory.CreateDirectory(Path.Combine(work, "level")).FullName, "main.rdlevel");
-		string dir = Directory.CreateDirectory(Path.Combine(work, "downloads")).FullName;
+		Enter();
+		editor.openedFilePath = Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "level")).FullName, "main.rdlevel");
+		string downloads = Directory.CreateDirectory(Path.Combine(dir, "downloads")).FullName;
 		var sheet = new Texture2D(16, 16);
 		sheet.SetPixels(Enumerable.Range(0, 256).Select(i => i % 3 == 0 ? Color.red : Color.clear).ToArray());
-		File.WriteAllBytes(Path.Combine(dir, "Bird.png"), sheet.EncodeToPNG());
-		File.WriteAllBytes(Path.Combine(dir, "Bird_happy.wav"), new byte[] { 1, 2, 3 });
-		File.WriteAllText(Path.Combine(dir, "Bird.json"), json);
-		return Path.Combine(dir, "Bird.json");
+		File.WriteAllBytes(Path.Combine(downloads, "Bird.png"), sheet.EncodeToPNG());
+		File.WriteAllBytes(Path.Combine(downloads, "Bird_happy.wav"), new byte[] { 1, 2, 3 });
+		File.WriteAllText(Path.Combine(downloads, "Bird.json"), json);
+		return Path.Combine(downloads, "Bird.json");
 	}
 
 	[Fact]
 	public void LoadedCharacterIsCopiedIntoTheLevelWithGeneratedOutlineGlowAndFreeze()
 	{
 		Assert.True(RDEditorUtils.InitializeCustomCharacterFromPath(Character(Bird)));
-		IEditorScene.Answer(0); // "secondary textures not found": generate them
-		string level = Path.Combine(work, "level");
+		Answer(0); // "secondary textures not found": generate them
+		string level = Path.Combine(dir, "level");
 		Assert.Equal(new[] { "Bird.json", "Bird.png", "Bird_freeze.png", "Bird_glow.png", "Bird_happy.wav", "Bird_outline.png" },
 			Directory.GetFiles(level).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
 		var outline = new Texture2D(2, 2);
@@ -67,7 +64,7 @@ public class ICustomCharacterTests : SceneTest, IDisposable
 
 		// Sprites larger than the sheet: the editor says why and copies nothing.
 		Assert.False(RDEditorUtils.InitializeCustomCharacterFromPath(Character(Bird.Replace("[8, 8]", "[32, 8]"))));
-		Assert.StartsWith(RDString.Get("editor.MakeRow.customCharacter.failedLoading"), scnEditor.instance.dialog.message.text);
-		Assert.Empty(Directory.GetFiles(Path.Combine(work, "level")));
+		Assert.StartsWith(RDString.Get("editor.MakeRow.customCharacter.failedLoading"), editor.dialog.message.text);
+		Assert.Empty(Directory.GetFiles(Path.Combine(dir, "level")));
 	}
 }

@@ -12,20 +12,15 @@ using Object = UnityEngine.Object;
 
 namespace RhythmDoctor.Tests;
 
-// The editor scene (scnEditor) as its Unity scene wires it: each object field a script saves gets an object of its type, two
-// groups below its owner (one shared object per game panel or manager; widgets are many), and the prefabs the editor
-// instantiates are made the same way. Art stays blank.
+// The editor scene (scnEditor) as its Unity scene wires it (BScene: lists of twelve, two layout groups), with what the editor finds by name or
+// beside an object, the prefabs it instantiates and the parts it holds that its fields do not name. Art stays blank.
 static class EditorScene
 {
-	static readonly Dictionary<Type, Component> shared = new Dictionary<Type, Component>();
-	static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
-	static Transform prefabHolder;
-
 	// The component of a prefab (by the field naming it), and what the scene puts beside an object (by its field's name)
 	// where the game reaches it with GetComponent.
 	static readonly Dictionary<string, Type> prefabTypes = Types("positionPrefab:BarBeatPosition propertiesList:VerticalLayoutGroup rowPrefab:PropertyControl_RowLegacy "
 		+ "propertyPrefab:Property headerPrefab:SpriteHeader sliderDescriptionControlPrefab:Text bookmarkPrefab:tlBookmark "
-		+ "selectLevelEventButtonPrefab:SelectLevelEventButton emptyInspectorPanel:RectTransform");
+		+ "selectLevelEventButtonPrefab:SelectLevelEventButton emptyInspectorPanel:RectTransform conditionalButtonPrefab:ConditionalButton");
 	static readonly Dictionary<string, Type> beside = Types("tabRT:Image tabPanel:Image grid:RawImage beatLines:RawImage roomButtons:Text "
 		+ "scrollRect:tlHorizontalScrollRect text:Button units:Button slider:RDEventTrigger conditionsButton:RDEventTrigger labelButtons:RDColorHoverEventTrigger "
 		+ "label:RDColorHoverEventTrigger tagInput:RDColorHoverEventTrigger barInput:RDColorHoverEventTrigger tickLabel:RDColorHoverEventTrigger "
@@ -34,126 +29,64 @@ static class EditorScene
 	static Dictionary<string, Type> Types(string pairs) => pairs.Split(' ').Select(p => p.Split(':')).ToDictionary(p => p[0], p =>
 		new[] { typeof(scnEditor), typeof(Image), typeof(RectTransform) }.Select(t => t.Assembly.GetTypes().FirstOrDefault(x => x.Name == p[1])).First(t => t != null));
 
-	public static scnEditor Build()
-	{
-		shared.Clear();
-		prefabs.Clear(); // made again for each scene: they point at its panels
-		Transform root = new GameObject("scnEditor scene", typeof(RectTransform)).transform;
-		root.gameObject.SetActive(false);
-		var editor = (scnEditor)(shared[typeof(scnEditor)] = Add(typeof(scnEditor), "scnEditor", root));
-		editor.tabSections = Enumerable.Range(0, 6).Select(i => (TabSection)Add(Game("TabSection_" + (Tab)i), ((Tab)i).ToString(), root)).ToList();
-		foreach (TabSection t in editor.tabSections)
-		{
-			t.tab = (Tab)editor.tabSections.IndexOf(t);
-			int pages = t is TabSection_Rows || t is TabSection_Sprites ? 4 : 1; // found by name
-			for (int i = 0; i < pages; i++) Add(typeof(RectTransform), "LevelEventControls_" + t.tab + (pages > 1 ? i.ToString() : ""), root);
-			Wire(t, t.transform, 0);
-		}
-		((TabSection_Rows)editor.tabSections[1]).rowHeaders = Enumerable.Range(0, 4).Select(i => ((Component)Make(typeof(RowHeader), "Row" + i, root, 1, false)).gameObject).ToList();
-		Wire(editor, root, 0);
-		foreach (FieldInfo f in typeof(RDConstants).GetFields().Where(f => f.FieldType == typeof(GameObject) || f.FieldType == typeof(Material)))
-			f.SetValue(RDConstants.data, Make(f.FieldType, f.Name, null, 0));
-		RDConstants.data.toolsSleepingFrames = Enumerable.Range(0, 3).Select(_ => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)).ToArray();
-		// The event controls' prefabs, under Resources/ in the game.
-		var cache = (IDictionary)typeof(Resources).GetField("cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		foreach (string c in "Action AddClassicBeat AddOneshotBeat Comment FreeTimeBeat Room RowAction SetRowXs ShowRooms Song Sprite Window".Split(' '))
-			cache[("LevelEventControl_" + c, typeof(Object))] = cache[("LevelEventControl_" + c, typeof(GameObject))] = Prefab("LevelEventControl_" + c);
-		RDInspectorPanelManager ipm = editor.inspectorPanelManager;
-		for (int i = 0; i < 6; i++) ipm.eventListPanels[i].GetComponent<SelectLevelEventPanel>().willDisplayLevelEventsFromTab = (Tab)i; // one list a tab
-		ipm.emptyPanel.SetParent(ipm.content, false); // the blank and bulk panels sit among the inspector panels
-		ipm.bulkPanel.SetParent(ipm.content, false);
-		foreach (Component popup in shared.Values.Where(c => c.GetType().Name.EndsWith("Popup"))) popup.gameObject.SetActive(false); // hidden until opened
-		// The inspector panels built by hand (with fields of their own); the manager makes the others.
-		foreach (Type panel in typeof(InspectorPanel).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(InspectorPanel))
-			&& t.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Any(f => typeof(Component).IsAssignableFrom(f.FieldType))))
-		{
-			var made = (Component)Make(panel, panel.Name, root, 0);
-			made.transform.SetParent(ipm.content, false);
-			Object.Instantiate(ipm.positionPrefab, made.transform).name = "position"; // found by name
-		}
-		root.gameObject.SetActive(true);
-		return editor;
-	}
-
-	static Component Add(Type type, string name, Transform parent)
-	{
-		var go = new GameObject(name, typeof(RectTransform));
-		go.transform.SetParent(parent, false);
-		return go.AddComponent(type);
-	}
-
-	static Transform Nest(Transform parent) => Add(typeof(RectTransform), "group", Add(typeof(RectTransform), "group", parent).transform).transform;
-
-	static bool IsGame(Type t) => t.Assembly == typeof(scnEditor).Assembly;
 	static Type Game(string name) => typeof(scnEditor).Assembly.GetType("RDLevelEditor." + name, false, true);
 
-	static void Wire(object o, Transform parent, int depth)
-	{
-		for (Type t = o.GetType(); t != null && (IsGame(t) || t.Namespace == "UnityEngine.UI"); t = t.BaseType)
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsInitOnly || f.Name == "m_Group") continue;
-				object v = f.GetValue(o);
-				Type item = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : null;
-				if (v == null || v is Object obj && obj == null)
-					f.SetValue(o, Make(f.FieldType, f.Name, parent, depth));
-				else if (v is IList list && list.Count == 0 && item != null && Make(item, f.Name, parent, depth) is object first)
-				{
-					var made = new[] { first }.Concat(Enumerable.Range(1, 11).Select(i => Make(item, f.Name + i, parent, depth))).ToArray();
-					if (v is Array) { var a = Array.CreateInstance(item, 12); made.CopyTo(a, 0); f.SetValue(o, a); }
-					else foreach (object m in made) list.Add(m);
-				}
-			}
-	}
+	static Type PrefabType(string name) => prefabTypes.GetValueOrDefault(name) ?? (name.StartsWith("LevelEventControl_")
+		? Game(name) ?? (name.EndsWith("Comment") ? typeof(LevelEventControl_Action) : typeof(LevelEventControl_AddClassicBeat))
+		: Game("PropertyControl_" + name.Replace("ControlPrefab", "")));
 
-	static object Make(Type type, string name, Transform parent, int depth, bool share = true)
+	// What the scene puts on an object before it is wired: the part beside it; a toggle on the toggle prefab's root, where the
+	// toggle group finds it; the row prefab's text, found by name.
+	static void Prepare(Component c, string name)
 	{
-		bool asObject = type == typeof(GameObject);
-		if (asObject && (name.EndsWith("Prefab") || prefabTypes.ContainsKey(name))) return Prefab(name);
-		if (type == typeof(Material)) return new Material(Shader.Find(name));
-		if (typeof(ScriptableObject).IsAssignableFrom(type) && IsGame(type)) return ScriptableObject.CreateInstance(type);
-		type = asObject ? typeof(RectTransform) : type == typeof(Graphic) ? typeof(Text) : type;
-		if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || typeof(scnBase).IsAssignableFrom(type)) return null;
-		share &= IsGame(type) && !typeof(Selectable).IsAssignableFrom(type) && !typeof(PropertyControl).IsAssignableFrom(type) && !type.Name.EndsWith("Picker") && type != typeof(BarBeatPosition);
-		if (share && shared.TryGetValue(type, out Component one)) return one;
-		Component c = Add(type, name, Nest(parent));
-		if (beside.TryGetValue(name.TrimEnd("0123456789".ToCharArray()), out Type with) && c.gameObject.AddComponent(with) is var b && IsGame(with)) Wire(b, b.transform, depth + 1);
-		if (c is Selectable s) s.targetGraphic = c.gameObject.AddComponent<Image>(); // a button shows an image, a bare rect is one
-		if (c is Button) Add(typeof(Text), "Text", c.transform);
-		if (type == typeof(RectTransform)) c.gameObject.AddComponent<Image>();
+		if (beside.TryGetValue(name, out Type with) && c.gameObject.AddComponent(with) is var b && b.GetType().Assembly == typeof(scnEditor).Assembly) BScene.Wire(b, 4);
 		if (c is Button && name == "tickLabel") c.gameObject.AddComponent<Text>();
-		if (share) shared[type] = c;
-		if (depth < 5 && (type.Namespace == "RDLevelEditor" || typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(type) || IsGame(type) && depth == 0)) Wire(c, c.transform, depth + 1);
-		return asObject ? c.gameObject : c;
+		if (c is PropertyControl_Toggle toggle) toggle.toggle = c.gameObject.AddComponent<Toggle>();
+		if (name == "rowPrefab") BScene.Ui<Text>("noRowsDescription", c.transform);
 	}
 
-	// A prefab: an object outside the scene, made as the scene's own.
-	static GameObject Prefab(string name)
+	public static scnEditor Build()
 	{
-		if (prefabs.TryGetValue(name, out GameObject p)) return p;
-		if (prefabs.Count == 0)
+		BScene.NewScene(PrefabType, Prepare, 12, 2);
+		return BScene.Build<scnEditor>(editor =>
 		{
-			if (prefabHolder != null) Object.DestroyImmediate(prefabHolder.gameObject);
-			prefabHolder = new GameObject("prefabs").transform;
-			prefabHolder.gameObject.SetActive(false);
-			Object.DontDestroyOnLoad(prefabHolder.gameObject);
-		}
-		Type type = prefabTypes.GetValueOrDefault(name) ?? (name.StartsWith("LevelEventControl_")
-			? Game(name) ?? (name.EndsWith("Comment") ? typeof(LevelEventControl_Action) : typeof(LevelEventControl_AddClassicBeat))
-			: Game("PropertyControl_" + name.Replace("ControlPrefab", "")));
-		var go = new GameObject(name, typeof(RectTransform), typeof(Image));
-		go.transform.SetParent(prefabHolder, false);
-		if (type != null && type != typeof(RectTransform))
-		{
-			var saved = shared.ToList();
-			Component c = go.AddComponent(type);
-			if (c is PropertyControl_Toggle toggle) toggle.toggle = go.AddComponent<Toggle>(); // on the root, where the toggle group finds it
-			Wire(c, go.transform, 2);
-			shared.Clear();
-			foreach (var kv in saved) shared[kv.Key] = kv.Value;
-		}
-		if (name == "rowPrefab") Add(typeof(Text), "noRowsDescription", go.transform); // found by name
-		return prefabs[name] = go;
+			Transform root = editor.transform;
+			editor.tabSections = Enumerable.Range(0, 6).Select(i => (TabSection)BScene.Part(Game("TabSection_" + (Tab)i), ((Tab)i).ToString(), root, 5, false)).ToList();
+			foreach (TabSection t in editor.tabSections)
+			{
+				t.tab = (Tab)editor.tabSections.IndexOf(t);
+				int pages = t is TabSection_Rows || t is TabSection_Sprites ? 4 : 1; // found by name
+				for (int i = 0; i < pages; i++) BScene.Ui<RectTransform>("LevelEventControls_" + t.tab + (pages > 1 ? i.ToString() : ""), root);
+			}
+			((TabSection_Rows)editor.tabSections[1]).rowHeaders = Enumerable.Range(0, 4).Select(i => BScene.Part(typeof(RowHeader), "Row" + i, root, 2).gameObject).ToList();
+			foreach (FieldInfo f in typeof(RDConstants).GetFields().Where(f => f.FieldType == typeof(GameObject) || f.FieldType == typeof(Material)))
+				f.SetValue(RDConstants.data, null); // made again for each scene: they point at its panels
+			BScene.Wire(RDConstants.data, 4, root);
+			RDConstants.data.toolsSleepingFrames = Enumerable.Range(0, 3).Select(_ => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)).ToArray();
+			// The event controls' prefabs, under Resources/ in the game.
+			var cache = (IDictionary)typeof(Resources).GetField("cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			foreach (string c in "Action AddClassicBeat AddOneshotBeat Comment FreeTimeBeat Room RowAction SetRowXs ShowRooms Song Sprite Window".Split(' '))
+				cache[("LevelEventControl_" + c, typeof(Object))] = cache[("LevelEventControl_" + c, typeof(GameObject))] = BScene.Prefab("LevelEventControl_" + c, 4);
+			RDInspectorPanelManager ipm = editor.inspectorPanelManager;
+			for (int i = 0; i < 6; i++) ipm.eventListPanels[i].GetComponent<SelectLevelEventPanel>().willDisplayLevelEventsFromTab = (Tab)i; // one list a tab
+			ipm.emptyPanel.SetParent(ipm.content, false); // the blank and bulk panels sit among the inspector panels
+			ipm.bulkPanel.SetParent(ipm.content, false);
+			foreach (Component popup in root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Name.EndsWith("Popup"))) popup.gameObject.SetActive(false); // hidden until opened
+			// The inspector panels built by hand (with fields of their own); the manager makes the others.
+			foreach (Type panel in typeof(InspectorPanel).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(InspectorPanel))
+				&& t.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Any(f => typeof(Component).IsAssignableFrom(f.FieldType))))
+			{
+				Component made = BScene.Part(panel, panel.Name, root, 5, false);
+				made.transform.SetParent(ipm.content, false);
+				Object.Instantiate(ipm.positionPrefab, made.transform).name = "position"; // found by name
+			}
+			// The level settings panel (the one "Level settings" shows): four mistake limits, six rank descriptions and the 21 colours of the palette.
+			InspectorPanel_LevelSettings settings = editor.levelSettingsPanel;
+			editor.rankSettingsPanel = settings.transform;
+			InputField Field(int i) => (InputField)BScene.Part(typeof(InputField), "field" + i, settings.transform, 2);
+			(settings.maxMistakesList, settings.rankDescriptionList) = (Enumerable.Range(0, 4).Select(Field).ToList(), Enumerable.Range(0, 6).Select(Field).ToList());
+			for (int i = 0; i < 21; i++) BScene.Part(typeof(ColorPicker), "color" + i, settings.colorPaletteHolder, 2);
+		}, 5);
 	}
 }
 
@@ -203,6 +136,14 @@ public abstract class EditorTest : SceneTest, IDisposable
 	}
 
 	protected static void Dialog(string path) => Environment.SetEnvironmentVariable("RD_FILE_DIALOG_PATH", path);
+
+	// The user picks an option of the open dialog; its fade-out then runs the callback.
+	protected void Answer(int option)
+	{
+		Assert.True(editor.dialog.gameObject.activeSelf, "no dialog is shown");
+		editor.dialog.buttons[option].onClick.Invoke();
+		Frames(30);
+	}
 
 	protected static void Press(params KeyCode[] keys)
 	{
@@ -295,8 +236,7 @@ public class IEditorTests : EditorTest
 		Press(KeyCode.LeftControl, KeyCode.N);
 		Assert.False(File.Exists(path));
 		Assert.Equal(3, editor.dialog.buttons.Count(b => b.gameObject.activeSelf)); // save, discard, cancel
-		editor.dialog.buttons[1].onClick.Invoke();
-		Frames(30);
+		Answer(1);
 		Assert.Equal(BeatsList, Events(path));
 		Assert.Equal(BeatsList, Events());
 		Assert.Equal((path, path), (editor.openedFilePath, scnEditor.GetLastUsedFilePath()));
@@ -360,8 +300,7 @@ public class IEditorTests : EditorTest
 		Directory.CreateDirectory(Path.GetDirectoryName(other));
 		Dialog(other);
 		Press(KeyCode.LeftControl, KeyCode.LeftShift, KeyCode.S);
-		editor.dialog.buttons[0].onClick.Invoke(); // copy the level's files too
-		Frames(30);
+		Answer(0); // copy the level's files too
 		Assert.Equal(Events(path), Events(other));
 		Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(dir, "other", "song.ogg")));
 		Assert.Equal(other, editor.openedFilePath);

@@ -96,6 +96,27 @@ public class IPlaytestTests : EditorTest, IDisposable
 		Assert.Equal(RDString.Get("editor.takeScreenshot.levelIsNotSaved"), editor.dialog.message.text);
 	}
 
+	// Job I16: "Calculate BPM" in the song's panel plays the level from its bar; the player taps along 20 times, half a second apart.
+	[Fact]
+	public void BpmCalculatorTakesTheTempoFromTwentyTapsAndPausesThePlaytest()
+	{
+		Open();
+		editor.SelectEventControl(Control(LevelEventType.PlaySong, 1));
+		Frames(1);
+		var control = (PropertyControl_BPMCalculator)editor.selectedControl.levelEvent.inspectorPanel.properties.Single(p => p.control is PropertyControl_BPMCalculator).control;
+		control.bpmCalculator.calculateBPMButton.onClick.Invoke();
+		StepUntil(() => editor.isPlaying && !conductor.isScrubbing);
+		for (int tap = 0; tap < 20; tap++)
+		{
+			Input.SetKey(KeyCode.Space, true);
+			Frames(1);
+			Input.SetKey(KeyCode.Space, false);
+			Frames(49);
+		}
+		Assert.Equal(("120", 120f), (control.inputField.text, control.bpmCalculator.audioBPM));
+		Assert.False(editor.isPlaying);
+	}
+
 	// Job I22: what the editor keeps through Persistence for the next session: the advanced features (Otto clicked seven
 	// times, then confirmed; one more click turns them off), the editor size (Ctrl+minus / Ctrl+plus, never below 2) and
 	// the settings toggles.
@@ -109,8 +130,7 @@ public class IPlaytestTests : EditorTest, IDisposable
 		Assert.Empty(editor.dialog.message.text);
 		editor.OnAdvancedOttoClick();
 		Assert.Equal(RDString.Get("editor.ConfirmAdvancedFeatures"), editor.dialog.message.text);
-		editor.dialog.buttons[0].onClick.Invoke();
-		Frames(30);
+		Answer(0);
 		for (int i = 0; i < 4; i++) Press(KeyCode.LeftControl, KeyCode.Minus);
 		Press(KeyCode.LeftControl, KeyCode.Equals);
 		editor.undoEnabledToggle.isOn = editor.sfxEnabledToggle.isOn = false;

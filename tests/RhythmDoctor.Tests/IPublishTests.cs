@@ -12,56 +12,45 @@ namespace RhythmDoctor.Tests;
 // without, "export" copies the level and every file it uses into a temporary folder and zips them as an .rdzip.
 // Steam is not available here: its buttons stay hidden.
 [Collection("rdlevel codec")]
-public class IPublishTests : SceneTest, IDisposable
+public class IPublishTests : EditorTest
 {
-	readonly string work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rd-publish-" + Guid.NewGuid().ToString("N"))).FullName;
-	readonly string dialogAnswer = Environment.GetEnvironmentVariable(UnityFileDialog.FileBrowser.PathVariable);
-
-	public void Dispose()
+	string[] Export(Action choose, string name)
 	{
-		Environment.SetEnvironmentVariable(UnityFileDialog.FileBrowser.PathVariable, dialogAnswer);
-		Directory.Delete(work, true);
-	}
-
-	string[] Export(scnEditor editor, Action choose, string name)
-	{
-		Environment.SetEnvironmentVariable(UnityFileDialog.FileBrowser.PathVariable, Path.Combine(work, name));
+		Dialog(Path.Combine(dir, name));
 		choose();
 		for (int i = 0; i < 500 && !editor.dialog.gameObject.activeSelf; i++) PlayerLoopHost.Step(0.01f);
 		Assert.Equal(RDString.Get("editor.PublishLevel.finishExport"), editor.dialog.message.text);
-		using ZipArchive zip = ZipFile.OpenRead(Path.Combine(work, name));
+		using ZipArchive zip = ZipFile.OpenRead(Path.Combine(dir, name));
 		return zip.Entries.Select(e => e.FullName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
 	}
 
 	[Fact]
 	public void ExportZipsTheLevelWithEveryFileItUsesOnceTheSettingsAreComplete()
 	{
-		scnEditor editor = IEditorScene.Editor();
-		string level = Directory.CreateDirectory(Path.Combine(work, "My Level")).FullName;
+		string level = Directory.CreateDirectory(Path.Combine(dir, "My Level")).FullName;
 		foreach (string file in new[] { "song.ogg", "preview.png", "icon.png", "unused.png" }) File.WriteAllBytes(Path.Combine(level, file), new byte[] { 1, 2, 3 });
-		editor.openedFilePath = Path.Combine(level, "level.rdlevel");
+		Enter();
+		Dialog(Level("My Level/level.rdlevel", "{ 'bar': 1, 'beat': 1, 'y': 0, 'type': 'PlaySong', 'song': { 'filename': 'song.ogg' }, 'bpm': 100 }"));
+		Press(KeyCode.LeftControl, KeyCode.O);
 		editor.levelSettings = new RDLevelSettings(67) { song = "A Song", author = "Me", previewImageName = "preview.png", syringeIconName = "icon.png", specialArtistType = SpecialArtistType.AuthorIsArtist };
-		editor.eventControls.Add(IEditorScene.Control(new LevelEvent_PlaySong { bar = 1, beat = 1f, song = new SoundDataStruct("song.ogg", 100, 100, 0, 0) }));
-		editor.ForceSave(editor.openedFilePath);
-		IEditorScene.Wire(editor.levelSettingsPanel);
-		RDPublishPopup popup = editor.publishPopup = IEditorScene.Part<RDPublishPopup>(false);
+		RDPublishPopup popup = editor.publishPopup;
 		// Which errors block publishing is an asset of the scene.
 		var errors = ScriptableObject.CreateInstance<LevelErrorContainer>();
 		errors.showableErrors = new[] { new SettingErrorLocalization("editor.LevelSettings.artist") { required = true, errors = new List<SettingCondition> { new SettingCondition { name = LevelErrorName.ArtistLength } } } };
-		IEditorScene.Wire(popup.levelErrorPresentation).errorContainer = errors;
+		popup.levelErrorPresentation.errorContainer = errors;
 
 		editor.ShowPublishUI(); // no artist
 		Assert.False(popup.rdzipButton.gameObject.activeSelf);
 		Assert.True(popup.forcePublishButton.gameObject.activeSelf);
 		Assert.Contains(RDString.Get("editor.LevelSettings.artist"), popup.levelErrorPresentation.errorsText.text);
-		Assert.Contains("main.rdlevel", Export(editor, () => { popup.ForcePublish(); IEditorScene.Answer(1); }, "forced.zip"));
-		IEditorScene.Answer(0);
+		Assert.Contains("main.rdlevel", Export(() => { popup.ForcePublish(); Answer(1); }, "forced.zip"));
+		Answer(0);
 
 		editor.levelSettings.artist = "Someone";
 		popup.Show();
 		Assert.True(popup.rdzipButton.gameObject.activeSelf);
 		Assert.False(popup.forcePublishButton.gameObject.activeSelf || popup.steamPublishButton.gameObject.activeSelf || popup.steamUpdateExistingButton.gameObject.activeSelf);
 		Assert.StartsWith("Someone - A Song", popup.levelName.text);
-		Assert.Equal(new[] { "icon.png", "main.rdlevel", "preview.png", "song.ogg" }, Export(editor, () => popup.PrepareToPublish(false), "My Level.rdzip"));
+		Assert.Equal(new[] { "icon.png", "main.rdlevel", "preview.png", "song.ogg" }, Export(() => popup.PrepareToPublish(false), "My Level.rdzip"));
 	}
 }

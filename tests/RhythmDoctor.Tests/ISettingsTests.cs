@@ -1,39 +1,26 @@
-using System;
 using System.IO;
 using System.Linq;
 using RDLevelEditor;
+using UnityEngine;
 using UnityEngine.UI;
 
 namespace RhythmDoctor.Tests;
 
-// Job I14: "Level settings" fills the panel from the level's settings (InspectorPanel_LevelSettings.UpdateUI);
+// Job I14: "Level settings" (scnEditor.LevelSettingsClick) fills the panel from the level's settings;
 // each finished edit saves the fields back, within their limits.
-public class ISettingsTests : SceneTest, IDisposable
+public class ISettingsTests : EditorTest
 {
-	readonly string work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rd-settings-" + Guid.NewGuid().ToString("N"))).FullName;
-
-	public void Dispose() => Directory.Delete(work, true);
-
 	[Fact]
 	public void PanelShowsTheSettingsAndSavesEditsWithinTheirLimits()
 	{
-		scnEditor editor = IEditorScene.Editor();
-		foreach (string file in new[] { "main.rdlevel", "main 2P.rdlevel", "backup.rdlevel" }) File.WriteAllText(Path.Combine(work, file), "{}");
-		editor.openedFilePath = Path.Combine(work, "main.rdlevel");
+		foreach (string file in new[] { "main 2P.rdlevel", "backup.rdlevel" }) File.WriteAllText(Path.Combine(dir, file), "{}");
+		Enter();
+		Dialog(Level("main.rdlevel"));
+		Press(KeyCode.LeftControl, KeyCode.O);
 		editor.levelSettings = new RDLevelSettings(67) { artist = "Someone", rankMaxMistakes = new[] { 20, 15, 10, 5 }, levelVolume = 0.8f, canBePlayedOn = LevelPlayMode.BothModes };
-		InspectorPanel_LevelSettings panel = editor.levelSettingsPanel = IEditorScene.Part<InspectorPanel_LevelSettings>(false);
-		InputField Field()
-		{
-			InputField field = IEditorScene.Part<InputField>();
-			field.textComponent = IEditorScene.Text(field.transform);
-			return field;
-		}
-		panel.maxMistakesList = Enumerable.Range(0, 4).Select(i => Field()).ToList();
-		panel.rankDescriptionList = Enumerable.Range(0, 6).Select(i => Field()).ToList();
-		for (int i = 0; i < 21; i++) IEditorScene.Part<ColorPicker>().transform.SetParent(panel.colorPaletteHolder);
-		panel.gameObject.SetActive(true);
+		InspectorPanel_LevelSettings panel = editor.levelSettingsPanel;
 
-		panel.UpdateUI(true);
+		editor.LevelSettingsClick();
 		Assert.Equal(("Someone", "80"), (panel.artist.text, panel.levelVolume.text));
 		Assert.Equal(new[] { "20", "15", "10", "5" }, panel.maxMistakesList.Select(f => f.text));
 		// Both modes: the other levels of the folder can be its 2P version.

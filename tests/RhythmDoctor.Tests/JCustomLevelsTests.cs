@@ -1,23 +1,19 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace RhythmDoctor.Tests;
 
-// A scene as Unity loads it: each saved object reference of the main script gets an object of the field's type, wired the same
-// way further down (one object per game script type, shared; two fields of a type on one script are two; arrays get 8 items,
-// in a container). Art (sprites, fonts, clips) is a blank placeholder. The log (exceptions included) goes to `log`.
+// A scene as Unity loads it, its main script wired as BScene wires a scene, with the first scene's managers. The log (exceptions
+// included) goes to `log`.
 static class WiredScene
 {
 	public static readonly StringWriter log = new StringWriter();
 	static readonly TextWriter stdout = Console.Out, stderr = Console.Error;
-	static readonly Dictionary<Type, Component> shared = new Dictionary<Type, Component>();
 	static Transform constantsArt;
 
 	public static T Build<T>(Action<T> setUp = null) where T : Component
@@ -28,7 +24,7 @@ static class WiredScene
 		Console.SetError(log);
 		Console.SetOut(log);
 		log.GetStringBuilder().Clear();
-		shared.Clear();
+		BScene.NewScene();
 		// The first scene's persistent managers, and the assets not in the repository: an empty narration table and ink
 		// punctuation table, placeholders for the art of the constants asset.
 		BScene.Narrator();
@@ -37,7 +33,7 @@ static class WiredScene
 			var manager = new GameObject("GameManager");
 			manager.SetActive(false);
 			Object.DontDestroyOnLoad(manager);
-			manager.AddComponent<scrGameManager>().hudCamera = (Camera)Make(typeof(Camera), "HUD camera", manager.transform, 9);
+			manager.AddComponent<scrGameManager>().hudCamera = BScene.Ui<Camera>("HUD camera", manager.transform);
 			manager.SetActive(true);
 		}
 		RDInk.punctuationDelay ??= new Dictionary<char, float>();
@@ -47,91 +43,9 @@ static class WiredScene
 			constantsArt = new GameObject("RDConstants art").transform;
 			Object.DontDestroyOnLoad(constantsArt.gameObject);
 		}
-		Wire(RDConstants.data, constantsArt, 1);
+		BScene.Wire(RDConstants.data, 5, constantsArt);
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-		var root = new GameObject(typeof(T).Name, typeof(RectTransform));
-		root.SetActive(false);
-		var main = (T)Make(typeof(T), typeof(T).Name, root.transform, 0);
-		setUp?.Invoke(main);
-		root.SetActive(true);
-		return main;
-	}
-
-	// A prefab: an object outside the scene, made like the scene's own, that the game instantiates.
-	public static GameObject Prefab<T>() where T : Component
-	{
-		var go = new GameObject(typeof(T).Name, typeof(RectTransform));
-		go.SetActive(false);
-		var saved = new Dictionary<Type, Component>(shared);
-		Wire(go.AddComponent<T>(), go.transform, 1);
-		shared.Clear();
-		foreach (var kv in saved) shared[kv.Key] = kv.Value;
-		return go;
-	}
-
-	static bool IsGame(Type t) => t.Assembly == typeof(scnBase).Assembly;
-
-	static void Wire(object o, Transform parent, int depth)
-	{
-		var seen = new HashSet<Type>();
-		for (Type t = o.GetType(); t != null && IsGame(t); t = t.BaseType)
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (f.IsNotSerialized || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
-				Type ft = f.FieldType, item = ft.IsArray ? ft.GetElementType() : null;
-				object v = f.GetValue(o);
-				if (ft == typeof(string)) v ??= "";
-				else if (item != null && (v == null || ((Array)v).Length == 0))
-				{
-					var group = (Transform)Make(typeof(Transform), f.Name, parent, depth);
-					object first = Make(item, f.Name + 0, group, depth, true);
-					var a = Array.CreateInstance(item, first == null ? 0 : 8);
-					for (int i = 0; i < a.Length; i++) a.SetValue(i == 0 ? first : Make(item, f.Name + i, group, depth, true), i);
-					v = a;
-				}
-				else if (v is IList list && ft.IsGenericType && list.Count == 0 && !typeof(Object).IsAssignableFrom(item = ft.GetGenericArguments()[0]))
-					for (int i = 0; i < 8 && Make(item, f.Name + i, parent, depth) is object made; i++) list.Add(made);
-				else if (v == null || v is Object obj && obj == null) v = Make(ft, f.Name, parent, depth, !seen.Add(ft));
-				else if (depth < 4 && IsGame(ft) && !ft.IsEnum && !(v is Object)) Wire(v, parent, depth + 1); // a struct is boxed in v
-				f.SetValue(o, v);
-			}
-	}
-
-	static object Make(Type type, string name, Transform parent, int depth, bool own = false)
-	{
-		if (type == typeof(scrVolumeTracker)) return null; // made at run time only
-		if (type == typeof(UnityEngine.EventSystems.EventSystem)) return UnityEngine.EventSystems.EventSystem.current;
-		if (type == typeof(Font)) return new Font { name = name };
-		if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
-		if (type == typeof(GameObject) || type == typeof(Transform) || type == typeof(RectTransform))
-		{
-			var go = new GameObject(name, typeof(RectTransform));
-			go.transform.SetParent(parent, false);
-			return type == typeof(GameObject) ? go : go.transform;
-		}
-		if (IsGame(type) && typeof(ScriptableObject).IsAssignableFrom(type)) return ScriptableObject.CreateInstance(type);
-		if (IsGame(type) && type.IsClass && !typeof(Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null && depth < 4)
-		{
-			object plain = Activator.CreateInstance(type);
-			Wire(plain, (Transform)Make(typeof(Transform), name, parent, depth), depth + 1);
-			return plain;
-		}
-		if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract) return null;
-		if (IsGame(type) && !own && shared.TryGetValue(type, out Component one)) return one;
-		Component c = ((GameObject)Make(typeof(GameObject), name, parent, depth)).AddComponent(type);
-		if (c is InputField input)
-		{
-			input.textComponent = (Text)Make(typeof(Text), "Text", c.transform, depth);
-			input.placeholder = (Text)Make(typeof(Text), "Placeholder", c.transform, depth);
-		}
-		if (c is ScrollRect scroll) scroll.content = (RectTransform)Make(typeof(RectTransform), "Content", c.transform, depth);
-		if (c is AudioSource source) source.clip = AudioClip.Create(name, 1, 1, 44100, false);
-		if (IsGame(type))
-		{
-			if (!own) shared[type] = c;
-			if (depth < 6) Wire(c, c.transform, depth + 1);
-		}
-		return c;
+		return BScene.Build(setUp, 4);
 	}
 
 	public static void Restore()
@@ -186,7 +100,7 @@ public class JCustomLevelsTests : SceneTest, IDisposable
 	// The custom level select as its scene wires it, with the scene's option lists and the components found on its objects.
 	static scnCLS Ward() => WiredScene.Build<scnCLS>(cls =>
 	{
-		cls.customLevelPrefab = WiredScene.Prefab<CustomLevelSyringe>();
+		cls.customLevelPrefab = BScene.Prefab<CustomLevelSyringe>();
 		cls.dialog.gameObject.SetActive(false);
 		cls.previewSongPlayer.gameObject.AddComponent<BpmAnimationManager>();
 		cls.wardOptions = cls.wardOptions.Take(4).ToList();
@@ -195,13 +109,11 @@ public class JCustomLevelsTests : SceneTest, IDisposable
 		detail.playableOptions = detail.playableOptions.Take(6).ToArray();
 		for (int i = 0; i < 6; i++) detail.playableOptions[i].optionName = (LevelDetail.DetailOptionName)i;
 		for (int i = 0; i < 3; i++) detail.levelPlayModes.Add(new LevelDetail.CustomLevelPlayMode { name = (LevelPlayMode)i });
-		detail.startLeftArrow.gameObject.AddComponent<Image>();
-		detail.startRightArrow.gameObject.AddComponent<Image>();
 		LevelImporter importer = cls.levelImporter;
 		importer.dragAndDrop.AddComponent<FileDragAndDrop>();
 		foreach (Button b in new[] { importer.closeButton, importer.insertUrl, importer.browseButton, importer.stopButton, importer.installButton, importer.startOverButton, importer.backToLevelsInstalledButton })
 			b.transform.SetParent(importer.options.transform);
-		importer.importLevelPrefab = WiredScene.Prefab<ImportLevel>();
+		importer.importLevelPrefab = BScene.Prefab<ImportLevel>();
 		importer.importLevelPrefab.GetComponent<ImportLevel>().progressText.AddComponent<Text>();
 	});
 

@@ -31,7 +31,7 @@ public class KBoothTests : SceneTest, IDisposable
 	// The expo menu with the objects its Start finds by name.
 	static scnExpoMenu Expo() => WiredScene.Build<scnExpoMenu>(expo =>
 	{
-		Transform root = expo.transform.parent, scenes = Named("Scenes", root).transform;
+		Transform root = expo.transform, scenes = Named("Scenes", root).transform;
 		foreach (string s in new[] { "Intro", "Players", "OnePlayer", "TwoPlayer", "Credits" }) Named(s, scenes);
 		Levels(root, "Level1P_", 8, 4);
 		Levels(root, "Level2P_", 7, -1);
@@ -83,12 +83,12 @@ public class KBoothTests : SceneTest, IDisposable
 		for (int i = 0; i < 3; i++) Persistence.SetLevelRank(scnDemoLevels.levels1p[i], Rank.B, true);
 		var demo = WiredScene.Build<scnDemoLevels>(d =>
 		{
-			Transform root = d.transform.parent;
+			Transform root = d.transform;
 			Named("OnePlayer", Named("Scenes", root).transform);
 			Levels(root, "Level1P_", 8, 3);
 		});
 		BScene.Frames(10);
-		Transform levels = demo.transform.parent;
+		Transform levels = demo.transform;
 		Assert.Equal(new[] { true, true, true, true, false, false, false, true }, Enumerable.Range(0, 8).Select(i => levels.Find("Level1P_" + i).gameObject.activeSelf));
 		BScene.Press(KeyCode.LeftArrow, 2);
 		BScene.Press(KeyCode.LeftArrow, 2);

@@ -49,14 +49,12 @@ public class LWeightlifterTests : SceneTest, IDisposable
 			foreach (RDInk ink in new[] { g.inGameInk, g.outGameInk })
 			{
 				ink.choicesUI.SetActive(false);
-				ink.notification_backgroundUI.AddComponent<UnityEngine.UI.Image>();
 				ink.dialogue_panelUI.AddComponent<CanvasGroup>();
 				ink.notification_panelUI.AddComponent<CanvasGroup>();
 			}
 			foreach (GameObject status in new[] { g.pausedStatus, g.noLiftStatus, g.goodLiftStatus })
 			{
 				status.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
-				status.AddComponent<UnityEngine.UI.Image>();
 				new GameObject("Text", typeof(UnityEngine.UI.Text)).transform.SetParent(status.transform);
 			}
 		});

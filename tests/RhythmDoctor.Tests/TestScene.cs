@@ -1,9 +1,15 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using RDLevelEditor;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace RhythmDoctor.Tests;
@@ -16,43 +22,174 @@ public abstract class SceneTest
 	protected SceneTest()
 	{
 		Leftovers.Reset();
+		BScene.NewScene();
 		SceneManager.LoadScene("Test");
 		PlayerLoopHost.Step(Frame);
 	}
 }
 
-// Scene objects a test builds in place of a scene asset: every object the inspector would wire is a blank one (the art is not here);
-// and the frames and keys that drive them, shared by the tests of every section.
+// The one wiring of scene objects a test builds in place of a scene asset, as Unity loads a scene: each object field a game script
+// saves (and a UI part's own references) gets an object of the field's type below its owner, wired the same way further down,
+// and wakes wired. A reference to the part an object belongs to is that part; else one object of each game script in a scene
+// is shared by the fields that name it, but a widget, an item of a list or one of several fields of a type on a script has
+// its own, and so do its parts. An array, or a list of plain values, gets eight items; a field named for a prefab gets an
+// object outside the scene. The art is a blank placeholder. And the frames and keys that drive scenes, for every section.
 static class BScene
 {
-	static void Wire(Component c, int depth)
+	static readonly Dictionary<Type, Component> shared = new Dictionary<Type, Component>();
+	static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+	static Transform prefabHolder;
+	static Func<string, Type> prefabType = _ => null;
+	static Action<Component, string> prepare = (_, _) => { };
+	static int items = 8, groups;
+
+	static bool IsGame(Type t) => t.Assembly == typeof(scnBase).Assembly;
+
+	// The objects of a new scene: nothing shared yet, its prefabs made afresh. What the scene itself holds beyond the rule:
+	// the component of a prefab (by its field's name), what it puts on an object (by its field's name) before that is wired,
+	// how many items its lists have (none: they are filled at run time) and how many layout groups hold an object below its owner.
+	public static void NewScene(Func<string, Type> prefabComponent = null, Action<Component, string> onMade = null, int listItems = 8, int layoutGroups = 0)
 	{
-		for (Type t = c.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				Type ft = f.FieldType;
-				if ((!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetValue(c) != null) continue;
-				if (typeof(ScriptableObject).IsAssignableFrom(ft) && !ft.IsAbstract) f.SetValue(c, ScriptableObject.CreateInstance(ft));
-				if (ft != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(ft) || ft.IsAbstract || typeof(scnBase).IsAssignableFrom(ft) || typeof(LevelBase).IsAssignableFrom(ft))) continue;
-				var go = new GameObject(f.Name);
-				go.transform.SetParent(c.transform, false);
-				if (ft == typeof(GameObject)) { f.SetValue(c, go); continue; }
-				Component made = go.AddComponent(ft);
-				f.SetValue(c, made);
-				if (depth > 0) Wire(made, depth - 1);
-			}
+		(items, groups) = (listItems, layoutGroups);
+		shared.Clear();
+		prefabs.Clear();
+		prefabHolder = null;
+		prefabType = prefabComponent ?? (_ => null);
+		prepare = onMade ?? ((_, _) => { });
 	}
 
-	// The component on a new object, its inspector fields wired before it wakes.
+	// The component on a new object, its fields wired (depth levels down) before it wakes.
 	public static T Build<T>(Action<T> setup = null, int depth = 1) where T : Component
 	{
-		var root = new GameObject(typeof(T).Name);
+		var root = new GameObject(typeof(T).Name, typeof(RectTransform));
 		root.SetActive(false);
 		T c = root.AddComponent<T>();
-		Wire(c, depth);
+		shared[typeof(T)] = c;
+		prepare(c, root.name);
+		Wire(c, root.transform, 0, depth);
 		setup?.Invoke(c);
 		root.SetActive(true);
 		return c;
+	}
+
+	// The fields of an object already in the scene (of an asset: its parts under parent), wired depth levels down.
+	public static T Wire<T>(T o, int depth = 1, Transform parent = null)
+	{
+		Wire(o, parent ?? ((Component)(object)o).transform, 0, depth);
+		return o;
+	}
+
+	// A part under parent, made as the scene's own (one its fields cannot tell, such as an item of a list of an abstract type):
+	// of its own, or the scene's one of its type.
+	public static Component Part(Type type, string name, Transform parent, int depth = 1, bool own = true) => (Component)Make(type, name, parent, 0, depth, own, false);
+
+	// A prefab: an object outside the scene, made as the scene's own (its parts its own), that the game instantiates.
+	public static GameObject Prefab<T>(int depth = 2) where T : Component => Prefab(typeof(T).Name, typeof(T), depth);
+
+	public static GameObject Prefab(string name, int depth = 2) => Prefab(name, prefabType(name), depth);
+
+	static GameObject Prefab(string name, Type type, int depth)
+	{
+		if (prefabs.TryGetValue(name, out GameObject p) && p != null) return p;
+		if (prefabHolder == null)
+		{
+			prefabHolder = new GameObject("prefabs").transform;
+			prefabHolder.gameObject.SetActive(false);
+		}
+		var go = new GameObject(name, typeof(RectTransform), typeof(Image));
+		go.transform.SetParent(prefabHolder, false);
+		if (type != null && type != typeof(RectTransform))
+			Scoped(true, () =>
+			{
+				Component c = shared[type] = go.AddComponent(type);
+				prepare(c, name);
+				Wire(c, go.transform, 1, depth);
+			});
+		return prefabs[name] = go;
+	}
+
+	// The parts of an object of its own (a prefab, an item of a list) are its own: what it shares is the scene's.
+	static void Scoped(bool own, Action wire)
+	{
+		var scene = own ? new Dictionary<Type, Component>(shared) : null;
+		wire();
+		if (!own) return;
+		shared.Clear();
+		foreach (var kv in scene) shared[kv.Key] = kv.Value;
+	}
+
+	static void Wire(object o, Transform parent, int depth, int maxDepth)
+	{
+		var fields = new List<FieldInfo>();
+		for (Type t = o.GetType(); t != null && (IsGame(t) || t.Namespace == "UnityEngine.UI"); t = t.BaseType)
+			fields.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => !f.IsNotSerialized && !f.IsInitOnly
+				&& (f.IsPublic || f.IsDefined(typeof(SerializeField))) && f.Name != "m_Group" && !(f.FieldType.IsArray && f.FieldType.GetArrayRank() > 1)));
+		var many = fields.GroupBy(f => f.FieldType).Where(g => g.Count() > 1).Select(g => g.Key).ToHashSet(); // several of a type on one script: each its own
+		foreach (FieldInfo f in fields)
+		{
+			Type ft = f.FieldType, item = ft.IsArray ? ft.GetElementType() : ft.IsGenericType ? ft.GetGenericArguments()[0] : null;
+			object v = f.GetValue(o);
+			if (ft == typeof(string)) v ??= "";
+			else if (item != null && typeof(IList).IsAssignableFrom(ft) && (v == null || ((IList)v).Count == 0) && (ft.IsArray || !typeof(Object).IsAssignableFrom(item)))
+			{
+				if (items == 0) continue;
+				Transform group = new GameObject(f.Name, typeof(RectTransform)).transform;
+				group.SetParent(parent, false);
+				object[] made = Enumerable.Range(0, items).Select(i => Make(item, f.Name + i, group, depth, maxDepth, true)).ToArray();
+				if (made[0] == null) continue;
+				IList list = ft.IsArray ? Array.CreateInstance(item, items) : (IList)(v ?? Activator.CreateInstance(ft));
+				for (int i = 0; i < items; i++)
+					if (ft.IsArray) list[i] = made[i];
+					else list.Add(made[i]);
+				v = list;
+			}
+			else if (v == null || v is Object obj && obj == null) v = Make(ft, f.Name, parent, depth, maxDepth, many.Contains(ft));
+			else if (depth < maxDepth && IsGame(ft) && !ft.IsEnum && !(v is Object)) Wire(v, parent, depth + 1, maxDepth); // a struct is boxed in v
+			f.SetValue(o, v);
+		}
+	}
+
+	static object Make(Type type, string name, Transform parent, int depth, int maxDepth, bool own = false, bool nest = true)
+	{
+		if (type == typeof(scrVolumeTracker) || typeof(scnBase).IsAssignableFrom(type) || typeof(LevelBase).IsAssignableFrom(type)) return null; // made at run time
+		if (type == typeof(EventSystem) && EventSystem.current != null) return EventSystem.current;
+		if (type == typeof(Font)) return new Font { name = name };
+		if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+		if (type == typeof(Material)) return new Material(Shader.Find(name));
+		if (type == typeof(GameObject) && (name.EndsWith("Prefab") || prefabType(name) != null)) return Prefab(name, prefabType(name), maxDepth);
+		if (typeof(ScriptableObject).IsAssignableFrom(type)) return IsGame(type) && !type.IsAbstract ? ScriptableObject.CreateInstance(type) : null;
+		if (IsGame(type) && type.IsClass && !typeof(Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+		{
+			if (depth >= maxDepth) return null;
+			object plain = Activator.CreateInstance(type);
+			Wire(plain, parent, depth + 1, maxDepth);
+			return plain;
+		}
+		bool asObject = type == typeof(GameObject);
+		type = asObject || type == typeof(Transform) ? typeof(RectTransform) : type == typeof(Graphic) ? typeof(Text) : type;
+		if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract) return null;
+		bool share = !own && IsGame(type) && !typeof(Selectable).IsAssignableFrom(type) && !typeof(PropertyControl).IsAssignableFrom(type) && !type.Name.EndsWith("Picker") && type != typeof(BarBeatPosition);
+		if (share && parent != null && parent.gameObject.GetComponentInParent(type, true) is Component above) return above; // the part it belongs to
+		if (share && shared.TryGetValue(type, out Component one) && one != null) return one;
+		for (int i = 0; nest && i < groups; i++) parent = Ui<RectTransform>("group", parent);
+		var go = new GameObject(name, typeof(RectTransform));
+		go.SetActive(false); // it wakes wired, as a scene's objects do
+		go.transform.SetParent(parent, false);
+		Component c = go.GetComponent(type) ?? go.AddComponent(type);
+		if (share) shared[type] = c;
+		// What the art adds: a rect shows an image, a button its label, a sprite its renderer; a camera script has its camera.
+		if (type == typeof(RectTransform)) go.AddComponent<Image>();
+		if (c is Selectable s) s.targetGraphic = go.GetComponent<Image>() ?? go.AddComponent<Image>();
+		if (c is Button) Make(typeof(Text), "Text", go.transform, depth, maxDepth);
+		if (c is AudioSource source) source.clip = AudioClip.Create(name, 1, 1, 44100, false);
+		if (typeof(InvisibleEntity).IsAssignableFrom(type) || type == typeof(ParticleSystem) || type == typeof(CustomAnimation)) { go.AddComponent<MeshRenderer>(); go.AddComponent<MeshFilter>(); }
+		if (typeof(RhythmDoctor.Entity).IsAssignableFrom(type)) { go.AddComponent<tk2dSprite>(); go.AddComponent<tk2dSpriteAnimator>(); }
+		if (typeof(RDCamera).IsAssignableFrom(type) || type == typeof(BlitterCamera)) go.AddComponent<Camera>();
+		if (go.GetComponent<Renderer>() is Renderer r) r.sharedMaterial = new Material((Shader)null);
+		prepare(c, name.TrimEnd("0123456789".ToCharArray()));
+		if (depth < maxDepth && (IsGame(type) || type.Namespace == "UnityEngine.UI")) Scoped(!share, () => Wire(c, go.transform, depth + 1, maxDepth));
+		go.SetActive(true);
+		return asObject ? go : c;
 	}
 
 	// A blank UI part (with its RectTransform) under parent.
@@ -153,3 +290,4 @@ static class TestDataFolder
 		System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 	}
 }
+

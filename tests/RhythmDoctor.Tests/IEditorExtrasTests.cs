@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 
 namespace RhythmDoctor.Tests;
 
-// Jobs I18, I21, I22 (snap), I24, I25 (I16: IPlaytestTests; I26: ASceneFlowTests.FileExtensionIsLookedForInTheCommandLine).
+// Jobs I18, I21, I22 (snap), I24 (the localization fetch), I25 (I16: IPlaytestTests; I26: ASceneFlowTests.FileExtensionIsLookedForInTheCommandLine).
 [Collection("Persistence")]
 public class IEditorExtrasTests : EditorTest
 {
@@ -35,13 +35,13 @@ public class IEditorExtrasTests : EditorTest
 		editor.SelectEventControl(Control(LevelEventType.MoveCamera, 4));
 		Press(KeyCode.Delete);
 		(editor.scaleFactor, editor.timelineScript.rowCellCount) = (3, 6);
-		editor.Quit(false);
+		Press(KeyCode.LeftAlt, KeyCode.Q);
 		Assert.Equal(RDString.Get("editor.dialog.unsavedChanges"), editor.dialog.message.text);
 		Answer(2); // cancel
 		Frames(150);
 		Assert.Equal("Test", SceneManager.GetActiveScene().name);
 
-		editor.Quit(false);
+		editor.Quit(false); // the menu's Quit (the editor takes no keys after a cancelled quit)
 		Answer(1); // discard
 		Assert.Equal((3, 6), (Persistence.GetLevelEditorScaleFactor(), Persistence.GetLevelEditorTimelineHeight()));
 		Frames(150); // the fade to black

@@ -27,7 +27,7 @@ namespace UnityEngine.UI
 	}
 
 	[RequireComponent(typeof(RectTransform))]
-	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerEnterHandler, ISelectHandler, IDeselectHandler
+	public class Selectable : UIBehaviour, IPointerDownHandler, ISelectHandler, IDeselectHandler
 	{
 		static readonly List<Selectable> enabledSelectables = new List<Selectable>();
 
@@ -35,7 +35,7 @@ namespace UnityEngine.UI
 		[SerializeField] Graphic m_TargetGraphic;
 		[SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
 		[SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
-		protected bool hasSelection, isPointerInside, isPointerDown;
+		protected bool hasSelection;
 
 		public bool interactable
 		{
@@ -52,7 +52,7 @@ namespace UnityEngine.UI
 		public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
 
 		protected override void OnEnable() { base.OnEnable(); enabledSelectables.Add(this); }
-		protected override void OnDisable() { enabledSelectables.Remove(this); hasSelection = isPointerInside = isPointerDown = false; base.OnDisable(); }
+		protected override void OnDisable() { enabledSelectables.Remove(this); hasSelection = false; base.OnDisable(); }
 
 		// Canvas groups above the control can switch it off too.
 		public virtual bool IsInteractable() => m_Interactable && CanvasGroup.Allows(this, false);
@@ -66,7 +66,6 @@ namespace UnityEngine.UI
 
 		public virtual void OnSelect(BaseEventData eventData) => hasSelection = true;
 		public virtual void OnDeselect(BaseEventData eventData) => hasSelection = false;
-		public virtual void OnPointerEnter(PointerEventData eventData) => isPointerInside = true;
 
 		// A left press selects the control (when it can be navigated to).
 		public virtual void OnPointerDown(PointerEventData eventData)
@@ -74,7 +73,6 @@ namespace UnityEngine.UI
 			if (eventData.button != PointerEventData.InputButton.Left) return;
 			if (IsInteractable() && navigation.mode != Navigation.Mode.None && EventSystem.current != null)
 				EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-			isPointerDown = true;
 		}
 		public virtual Selectable FindSelectableOnUp() => Find(Vector3.up);
 		public virtual Selectable FindSelectableOnDown() => Find(Vector3.down);

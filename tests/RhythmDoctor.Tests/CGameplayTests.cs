@@ -35,10 +35,18 @@ public partial class CGameplayTests : SceneTest, IDisposable
 		Narrator();
 
 		// The scene, built inactive and woken at once as a loaded scene is; prefabs sit under an inactive object.
-		BScene.NewScene(listItems: 0);
+		// The decoration prefab (RDConstants.customSprite) holds its animation and renderer beside the sprite.
+		BScene.NewScene(name => name == "customSprite" ? typeof(CustomSprite) : null, (c, name) =>
+		{
+			if (name != "customSprite") return;
+			c.gameObject.AddComponent<CustomAnimation>();
+			c.gameObject.AddComponent<MeshFilter>();
+			c.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		}, listItems: 0);
 		BScene.Build<scrGameManager>(depth: 6);
 		return BScene.Build<scnGame>(game =>
 		{
+			BScene.Constants(game.transform, 2);
 			game.Room = BScene.Prefab<RDRoom>();
 			game.RowEntity = BScene.Prefab<RowEntity>(6);
 			ClassicRowController classic = game.RowEntity.GetComponent<RowEntity>().classicRowController;
@@ -136,6 +144,24 @@ public partial class CGameplayTests : SceneTest, IDisposable
 		PressAt(beat);
 		Assert.Equal(OffsetType.Perfect, Assert.Single(game.allHitOffsets).offsetType);
 		Assert.Equal(0f, game.mistakesManager.mistakes);
+	}
+
+	// Job I13l in the game: an image decoration (a PNG beside the level) is made from the constants' sprite prefab in its room and shows that image.
+	[Fact]
+	public void AnImageDecorationBesideTheLevelShowsThatImageInItsRoom()
+	{
+		var image = new Texture2D(16, 16);
+		image.SetPixels(Enumerable.Range(0, 256).Select(i => i % 3 == 0 ? Color.red : Color.blue).ToArray());
+		File.WriteAllBytes(Path.Combine(work, "bird.png"), image.EncodeToPNG());
+		scnGame game = Play(OneRow.Replace(@"""rows"": [", @"""decorations"": [ { ""id"": ""bird"", ""row"": 0, ""rooms"": [0], ""filename"": ""bird.png"", ""depth"": 0 } ], ""rows"": ["));
+		Press(KeyCode.Space);
+		CustomSprite sprite = game.currentLevel.sprites["bird"];
+		Assert.Same(game.rooms[0].spriteContainer, sprite.transform.parent);
+		Assert.True(sprite.gameObject.activeInHierarchy);
+		var shown = (Texture2D)sprite.renderer.material.mainTexture;
+		Assert.Equal((16, 16), (shown.width, shown.height));
+		Assert.Equal(image.GetPixels32(), shown.GetPixels32());
+		Assert.Equal(new Vector2Int(16, 16), sprite.customAnimation.data.spriteSize);
 	}
 
 	[Fact]

@@ -3,12 +3,13 @@ using System.IO;
 using System.Linq;
 using RDLevelEditor;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace RhythmDoctor.Tests;
 
 // Job I20 / P9: custom characters: a <name>.json (sprite size, clips) beside a <name>.png spritesheet. The row panel's
 // "load custom character" copies them into the level folder (RDEditorUtils.InitializeCustomCharacterFromPath).
-// The template generator draws on the game's art (Resources/Characters), which is not in the project.
+// The template generator (the row picker's "New") writes a blank sheet and a description from Resources/Characters.
 public class ICustomCharacterTests : EditorTest
 {
 	const string Bird = @"{ ""name"": ""Bird"", ""voice"": ""Bird"", ""size"": [8, 8], ""clips"": [
@@ -46,6 +47,39 @@ public class ICustomCharacterTests : EditorTest
 		Assert.Empty(data.jsonErrors);
 		Assert.Equal(("Bird", "Bird", new Vector2Int(8, 8), 1), (data.name, data.voice, data.spriteSize, data.rowPreviewFrame));
 		Assert.Equal((AnimationType.LoopOnBeat, 12f), (data.clips["Happy"].type, data.clips["happy"].fps));
+	}
+
+	// A choice of the character picker's popup, as its button is clicked (the row's picker offers "New").
+	void Pick(CharacterPicker picker, global::Character character)
+	{
+		picker.includesNew = true;
+		picker.ShowCharacterPickerPopup();
+		editor.characterPickerPopup.charactersContainer.GetComponentsInChildren<Button>().First(b => b.name == character.ToString()).onClick.Invoke();
+		Frames(3);
+	}
+
+	[Fact]
+	public void TemplateGeneratorWritesASheetAndDescriptionThatLoadAsTheRowsCharacter()
+	{
+		Open();
+		((TabSection_Rows)editor.tabSections[1]).rowHeaders[0].GetComponent<RowHeader>().Select(); // the first row
+		Pick(editor.inspectorPanelManager.Get<InspectorPanel_MakeRow>().character, global::Character.New);
+		var panel = editor.inspectorPanelManager.Get<InspectorPanel_CharacterTemplateGenerator>();
+		Assert.True(panel.gameObject.activeInHierarchy);
+		Pick(panel.character, global::Character.New); // a new custom character
+		foreach ((InputField field, string text) in new[] { (panel.ccName, "blob"), (panel.sizeX, "20"), (panel.sizeY, "24"), (panel.frameCount, "6") })
+			field.onEndEdit.Invoke(field.text = text);
+		panel.generateButton.onClick.Invoke();
+		Frames(30);
+		var sheet = new Texture2D(2, 2);
+		sheet.LoadImage(File.ReadAllBytes(Path.Combine(dir, "blob.png")));
+		Assert.Equal((60, 48), (sheet.width, sheet.height)); // 3x2 frames of 20x24
+		var data = new CustomAnimationData();
+		data.LoadFromJson(File.ReadAllText(Path.Combine(dir, "blob.json")));
+		Assert.Empty(data.jsonErrors);
+		Assert.Equal(new Vector2Int(20, 24), data.spriteSize);
+		var row = editor.rowsData[0];
+		Assert.Equal((global::Character.Custom, "blob", false), (row.character, row.customCharacterName, row.failedLoadingCustomCharacter));
 	}
 
 	[Fact]

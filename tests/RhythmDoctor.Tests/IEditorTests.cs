@@ -20,7 +20,7 @@ static class EditorScene
 	// where the game reaches it with GetComponent.
 	static readonly Dictionary<string, Type> prefabTypes = Types("positionPrefab:BarBeatPosition propertiesList:VerticalLayoutGroup rowPrefab:PropertyControl_RowLegacy "
 		+ "propertyPrefab:Property headerPrefab:SpriteHeader sliderDescriptionControlPrefab:Text bookmarkPrefab:tlBookmark "
-		+ "selectLevelEventButtonPrefab:SelectLevelEventButton emptyInspectorPanel:RectTransform conditionalButtonPrefab:ConditionalButton");
+		+ "selectLevelEventButtonPrefab:SelectLevelEventButton emptyInspectorPanel:RectTransform conditionalButtonPrefab:ConditionalButton buttonPrefab:CharacterButton");
 	static readonly Dictionary<string, Type> beside = Types("tabRT:Image tabPanel:Image grid:RawImage beatLines:RawImage roomButtons:Text "
 		+ "scrollRect:tlHorizontalScrollRect text:Button units:Button slider:RDEventTrigger conditionsButton:RDEventTrigger labelButtons:RDColorHoverEventTrigger "
 		+ "label:RDColorHoverEventTrigger tagInput:RDColorHoverEventTrigger barInput:RDColorHoverEventTrigger tickLabel:RDColorHoverEventTrigger "
@@ -59,9 +59,7 @@ static class EditorScene
 				for (int i = 0; i < pages; i++) BScene.Ui<RectTransform>("LevelEventControls_" + t.tab + (pages > 1 ? i.ToString() : ""), root);
 			}
 			((TabSection_Rows)editor.tabSections[1]).rowHeaders = Enumerable.Range(0, 4).Select(i => BScene.Part(typeof(RowHeader), "Row" + i, root, 2).gameObject).ToList();
-			foreach (FieldInfo f in typeof(RDConstants).GetFields().Where(f => f.FieldType == typeof(GameObject) || f.FieldType == typeof(Material)))
-				f.SetValue(RDConstants.data, null); // made again for each scene: they point at its panels
-			BScene.Wire(RDConstants.data, 4, root);
+			BScene.Constants(root, 4);
 			RDConstants.data.toolsSleepingFrames = Enumerable.Range(0, 3).Select(_ => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)).ToArray();
 			// The event controls' prefabs, under Resources/ in the game.
 			var cache = (IDictionary)typeof(Resources).GetField("cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -78,7 +76,11 @@ static class EditorScene
 			{
 				Component made = BScene.Part(panel, panel.Name, root, 5, false);
 				made.transform.SetParent(ipm.content, false);
-				Object.Instantiate(ipm.positionPrefab, made.transform).name = "position"; // found by name
+				if (!(made is InspectorPanel_CharacterTemplateGenerator)) // a panel of an event has its position, found by name
+					Object.Instantiate(ipm.positionPrefab, made.transform).name = "position";
+				if (made is InspectorPanel_MakeRow row) // the row panel's choices: a toggle a value, named by it
+					foreach ((ToggleGroup group, string values) in new[] { (row.rowTypeToggleGroup, "Classic Oneshot"), (row.playerToggleGroup, "P1 P2 CPU"), (row.visibilityToggleGroup, "show hide") })
+						foreach (string value in values.Split(' ')) BScene.Ui<Toggle>(value, group.transform).group = group;
 			}
 			// The level settings panel (the one "Level settings" shows): four mistake limits, six rank descriptions and the 21 colours of the palette.
 			InspectorPanel_LevelSettings settings = editor.levelSettingsPanel;
@@ -258,6 +260,24 @@ public class IEditorTests : EditorTest
 		Assert.Equal("FinishLevel 5 1", Events());
 		Assert.Equal("main.rdlevel", Path.GetFileName(editor.openedFilePath));
 		Assert.NotEqual(Path.Combine(dir, "pack"), Path.GetDirectoryName(editor.openedFilePath)); // unpacked elsewhere
+	}
+
+	// Job I13l: a level with an image decoration (a PNG beside it) opens with the decoration's header in the sprites tab, showing the image.
+	[Fact]
+	public void OpenShowsAnImageDecorationWithItsImage()
+	{
+		File.WriteAllBytes(Path.Combine(dir, "bird.png"), new Texture2D(16, 12).EncodeToPNG());
+		string path = Level("a.rdlevel");
+		File.WriteAllText(path, File.ReadAllText(path).Replace("\"rows\"", "\"decorations\": [ { \"id\": \"bird\", \"row\": 0, \"rooms\": [0], \"filename\": \"bird.png\" } ], \"rows\""));
+		Enter();
+		Dialog(path);
+		Press(KeyCode.LeftControl, KeyCode.O);
+		Assert.Equal(BeatsList, Events());
+		Assert.False(Assert.Single(editor.spritesData).failedLoadingCustomCharacter);
+		Press(KeyCode.Alpha5); // the sprites tab: a header a decoration, showing its image
+		SpriteHeader header = ((TabSection_Sprites)editor.tabSections[4]).spriteHeaders[0].GetComponent<SpriteHeader>();
+		Assert.True(header.spriteImage.enabled);
+		Assert.Equal((16, 12), (header.spriteImage.texture.width, header.spriteImage.texture.height));
 	}
 
 	[Fact]

@@ -79,6 +79,15 @@ static class BScene
 		return o;
 	}
 
+	// The constants asset's objects as a scene holds them: its prefabs and the objects it names made afresh under root (they
+	// point at the scene's parts), depth levels down.
+	public static void Constants(Transform root, int depth)
+	{
+		foreach (FieldInfo f in typeof(RDConstants).GetFields().Where(f => f.FieldType == typeof(GameObject) || f.FieldType == typeof(Material)))
+			f.SetValue(RDConstants.data, null);
+		Wire(RDConstants.data, depth, root);
+	}
+
 	// A part under parent, made as the scene's own (one its fields cannot tell, such as an item of a list of an abstract type):
 	// of its own, or the scene's one of its type.
 	public static Component Part(Type type, string name, Transform parent, int depth = 1, bool own = true) => (Component)Make(type, name, parent, 0, depth, own, false);

@@ -128,6 +128,7 @@ public class AudioManager : Singleton<AudioManager> {
 
         for(int i = 0; i < musicTracks.Count; ++i) {
             if(musicTracks[i] == null){
+                tracksActive.RemoveAt(i);
                 musicTracks.RemoveAt(i);
                 continue;                
             }

@@ -176,7 +176,7 @@ public class Beat : RDClass
 		{
 			return;
 		}
-		if (this.conductor.audioPos > this.inputTime && this.row.ent.hitstripCenter != null)
+		if (this.conductor.audioPos > this.inputTime && this.row.ent != null && this.row.ent.hitstripCenter != null)
 		{
 			RDClass.Vfx.rooms[this.row.room].BeatboxPulsed(this.row.ent.hitstripCenter.position, 7, "", 0.5f);
 		}
@@ -325,10 +325,10 @@ public class Beat : RDClass
 					if (row.playerBox.currentHoldBeat)
 					{
 						flag = true;
-						if (this.row.playerBox.currentHoldBeat && this.row.playerBox.currentHoldBeat.releaseTime > Beat.lastHoldReleaseTime[(int)this.player])
+						if (row.playerBox.currentHoldBeat && row.playerBox.currentHoldBeat.releaseTime > Beat.lastHoldReleaseTime[(int)this.player])
 						{
-							Beat.lastHoldReleaseTime[(int)this.player] = this.row.playerBox.currentHoldBeat.releaseTime;
-							Beat.lastHoldInputTime[(int)this.player] = this.row.playerBox.currentHoldBeat.inputTime;
+							Beat.lastHoldReleaseTime[(int)this.player] = row.playerBox.currentHoldBeat.releaseTime;
+							Beat.lastHoldInputTime[(int)this.player] = row.playerBox.currentHoldBeat.inputTime;
 							break;
 						}
 						break;
@@ -371,13 +371,10 @@ public class Beat : RDClass
 					this.game.autoHeldBeatCounter++;
 				}
 			}
-			if (this.conductor.audioPos > this.releaseTime && this.isHeldClap)
+			if (this.conductor.audioPos > this.releaseTime && this.isHeldClap && this.autoPressedCount == 1)
 			{
-				this.game.autoHeldBeatCounter--;
-				if (this.game.autoHeldBeatCounter == 0)
-				{
-					this.ReleaseIfClear(this.player, true);
-				}
+				this.autoPressedCount++;
+				this.ReleaseIfClear(this.player, true);
 			}
 		}
 		if (this.dead)

@@ -236,7 +236,7 @@ public class BeatClassic : Beat
             }
 
             bool is7thBeat = beatNumber == 7;
-            bool ordinaryPulseFlag = !is7thBeat && row.show[beatNumber - 1];
+            bool ordinaryPulseFlag = !is7thBeat && beatNumber > 0 && row.show[beatNumber - 1];
             bool audibleFlag = ordinaryPulseFlag || (is7thBeat && !playerDrives7thBeat);
             bool audibleSkipBeatFlag = Persistence.GetAudibleSkipBeats();
             if (beatNumber == 0)
@@ -387,7 +387,7 @@ public class BeatClassic : Beat
                     }
                 }
             }
-            else if (!ordinaryPulseFlag && audibleSkipBeatFlag && !hasHeldPulses)
+            else if (!ordinaryPulseFlag && audibleSkipBeatFlag && !hasHeldPulses && beatNumber != 0)
             {
                 MakeNonHeldBeatSound(_arrTimesFromStartOfBar, k, beatNumber, gc.beat_audibleSkipBeatGainMultiplier, customBeatsound, syncoPitch);
             }

@@ -230,7 +230,17 @@ public class CharacterTemplateGenerator
 	{
 		foreach (var keyValuePair in filesToWrite)
 		{
-			yield return File.WriteAllBytesAsync(Path.Combine(destinationPath, keyValuePair.Key), keyValuePair.Value);
+			var writeTask = File.WriteAllBytesAsync(Path.Combine(destinationPath, keyValuePair.Key), keyValuePair.Value);
+			while (!writeTask.IsCompleted)
+			{
+				yield return null;
+			}
+			if (writeTask.IsFaulted)
+			{
+				Debug.LogException(writeTask.Exception);
+				shouldSave = false;
+				yield break;
+			}
 		}
 		filesToWrite.Clear();
 	}

@@ -224,7 +224,7 @@ public partial class RDRoom
 			default:
 				string property = "_" + fx;
 				shaderFX.Add(fx);
-				TweenTo(() => quadMaterial.GetFloat(property), v => quadMaterial.SetFloat(property, v), amount, duration, ease);
+				shaderTweens.Add(TweenTo(() => quadMaterial.GetFloat(property), v => quadMaterial.SetFloat(property, v), amount, duration, ease));
 				if (info.hasColor) quadMaterial.SetColor(property + "Color", tint);
 				if (info.hasXY || info.hasXYSpeed) quadMaterial.SetVector(property + "XY", new Vector4(x, y, 0f, 0f));
 				break;
@@ -233,6 +233,7 @@ public partial class RDRoom
 	}
 
 	private readonly HashSet<RDThemeFX> shaderFX = new HashSet<RDThemeFX>();
+	private readonly List<Tween> shaderTweens = new List<Tween>();
 
 	// An image effect on the room's camera, turned on or off.
 	private T CameraEffect<T>(bool on) where T : Behaviour
@@ -251,10 +252,11 @@ public partial class RDRoom
 		TweenTo(() => camBloom.MasterAmount, v => camBloom.MasterAmount = v, amount, duration, ease);
 	}
 
-	private static void TweenTo(System.Func<float> get, System.Action<float> set, float to, float duration, Ease ease)
+	private static Tween TweenTo(System.Func<float> get, System.Action<float> set, float to, float duration, Ease ease)
 	{
-		if (duration <= 0f) set(to);
-		else DOTween.To(() => get(), v => set(v), to, duration).SetEase(ease);
+		if (duration > 0f) return DOTween.To(() => get(), v => set(v), to, duration).SetEase(ease);
+		set(to);
+		return null;
 	}
 
 	// The effect's object in the room, made hidden: the light strip, or a particle stream.
@@ -295,6 +297,8 @@ public partial class RDRoom
 				case RDThemeFX.Noise: RDBase.Vfx.fxNoise.visible = false; break;
 				case RDThemeFX.Blackout: RDBase.Vfx.GetRoomOverlay(index).SetColor(Color.clear); break;
 			}
+		foreach (Tween t in shaderTweens) t?.Kill();
+		shaderTweens.Clear();
 		foreach (RDThemeFX fx in shaderFX) quadMaterial.SetFloat("_" + fx, 0f);
 		shaderFX.Clear();
 		foreach (GameObject fxObject in fxObjects.Values)

@@ -113,7 +113,7 @@ public class CustomAnimation : RDBase
         {
             if (onClipFrameUpdate != null)
             {
-                for (int i = lastClipFrame; i <= Mathf.Min(clipFrame, currentClip.frames.Length - 1); i++)
+                for (int i = Mathf.Max(lastClipFrame, lastClipFrame + 1); i <= Mathf.Min(clipFrame, currentClip.frames.Length - 1); i++)
                 {
                     onClipFrameUpdate(this, currentClip, i);
                 }

@@ -378,7 +378,7 @@ public struct CustomAnimationData
 			{
 				customAnimationClip.portraitScale = 2f;
 			}
-			if (!clips.ContainsKey(customAnimationClip.name))
+			if (customAnimationClip.name != null && !clips.ContainsKey(customAnimationClip.name))
 			{
 				clips.Add(customAnimationClip.name, customAnimationClip);
 				if (rowPreviewFrame == -1 && customAnimationClip.name == "neutral" && customAnimationClip.frames.Length != 0)

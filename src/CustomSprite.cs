@@ -201,7 +201,7 @@ public class CustomSprite : RDBase
 			this.pulseOrScrollTweenY = DOTween.To(() => this.speed.y, delegate(float s)
 			{
 				this.speed.y = s;
-			}, speedY / (float)mainTexture.width, duration).SetEase(ease);
+			}, speedY / (float)mainTexture.height, duration).SetEase(ease);
 			return;
 		}
 		if (tilingType2 != this.tilingTypeY)

@@ -292,24 +292,27 @@ public static class DesktopLevelLoader {
         string converted = new Uri(fullPath).AbsoluteUri;
         // On iOS, there's an issue with + signs (otherwise to be read as a space character)
         converted = converted.Replace("+", "%2B");
-        uwrAudio = UnityWebRequestMultimedia.GetAudioClip(converted, audioType);
-        uwrAudio.SendWebRequest().completed += delegate (AsyncOperation asyncOperation) {
-            if (RDPluginsUtils.AnyErrors(uwrAudio)) {
-                Debug.Log("error loading audio file at: " + fullPath + ", " + uwrAudio.error);
+        UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(converted, audioType);
+        uwrAudio = request;
+        request.SendWebRequest().completed += delegate (AsyncOperation asyncOperation) {
+            if (RDPluginsUtils.AnyErrors(request)) {
+                Debug.Log("error loading audio file at: " + fullPath + ", " + request.error);
             }
             else {
-                (uwrAudio.downloadHandler as DownloadHandlerAudioClip).streamAudio = true;
+                (request.downloadHandler as DownloadHandlerAudioClip).streamAudio = true;
                 if (scnCLS.instance.lastLevelsPendingData.Contains(levelPath)) {
                     scnCLS.LevelPendingData levelPendingData = (scnCLS.LevelPendingData)scnCLS.instance.lastLevelsPendingData[levelPath];
-                    levelPendingData.clip = DownloadHandlerAudioClip.GetContent(uwrAudio);
+                    levelPendingData.clip = DownloadHandlerAudioClip.GetContent(request);
                     levelPendingData.clip.name = converted;
                 }
                 else {
                     RDBaseDllDummy.printem("Didn't find pending data for level path: \"" + levelPath + "\"");
                 }
             }
-            uwrAudio.Dispose();
-            uwrAudio = null;
+            request.Dispose();
+            if (uwrAudio == request) {
+                uwrAudio = null;
+            }
         };
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using RDLevelEditor;
 using UnityEngine;
 
@@ -69,7 +70,7 @@ public readonly struct FloatExpression
     public string ToJsonValue()
     {
         if (isLiteral) {
-            return num.ToString();
+            return num.ToString(CultureInfo.InvariantCulture);
         }
         
         if (RDUtils.IsNullOrEmpty(exp)) {

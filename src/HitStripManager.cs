@@ -66,6 +66,7 @@ public class HitStripManager : RDBase
 			double minTime = double.MaxValue;
 			foreach (Beat beat in game.beats)
 			{
+				if (beat == null || beat.row != row) { continue; }
 				var diff = Mathf.Abs((float)(beat.inputTime - conductor.audioPos));
 				if (diff < minTime)
 				{

@@ -116,8 +116,8 @@ public class InspectorPanel_CharacterTemplateGenerator : InspectorPanel {
 
 		generator.character = character.character;
 		generator.name = ccName.text;
-		generator.resolution= new Vector2Int(int.Parse(sizeX.text), int.Parse(sizeY.text));
-		generator.frameCount = int.Parse(frameCount.text);
+		generator.resolution= new Vector2Int(int.TryParse(sizeX.text, out var parsedX) ? parsedX : generator.resolution.x, int.TryParse(sizeY.text, out var parsedY) ? parsedY : generator.resolution.y);
+		generator.frameCount = int.TryParse(frameCount.text, out var parsedFrames) ? parsedFrames : generator.frameCount;
 		generator.ValidateValues();
 		UpdateUI();
 	}

@@ -1096,7 +1096,7 @@ public class LevelDetail : RDBase
 				this.cls.searchLevelsDataIndex.RemoveAt(this.cls.CurrentLevelIndex);
 				for (int i = 0; i < this.cls.searchLevelsDataIndex.Count; i++)
 				{
-					if (this.cls.searchLevelsDataIndex[i] >= deletedDataIndex)
+					if (this.cls.searchLevelsDataIndex[i] >= num)
 					{
 						this.cls.searchLevelsDataIndex[i]--;
 					}

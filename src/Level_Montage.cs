@@ -230,6 +230,7 @@ public class Level_Montage : LevelBase
 		if (this.currentStack == null)
 		{
 			this.currentStack = this.coffeeShop.cups_4;
+			this.currentStackPos = this.cupPos_4;
 		}
 		if (this.currentCup >= this.currentStack.Length)
 		{

@@ -117,7 +117,8 @@ public partial class LevelBase
 	public T LoadLevelAsset<T>() where T : Component
 	{
 		GameObject asset = LoadLevelAsset(typeof(T).Name + "/" + typeof(T).Name);
-		return asset.GetComponent<T>() ?? asset.AddComponent<T>();
+		T component = asset.GetComponent<T>();
+		return component != null ? component : asset.AddComponent<T>();
 	}
 
 	// A prefab several levels share (Resources/Prefabs/<path>).

@@ -24,7 +24,9 @@ public class RDColorHoverEventTrigger : MonoBehaviour, IPointerEnterHandler, IPo
 
 	void Awake()
 	{
-		if (target == null) target = GetComponent<Text>() ?? GetComponentInChildren<Text>() ?? GetComponent<Graphic>();
+		if (target == null) target = GetComponent<Text>();
+		if (target == null) target = GetComponentInChildren<Text>();
+		if (target == null) target = GetComponent<Graphic>();
 		if (exitColor == default && target != null) exitColor = target.color;
 	}
 

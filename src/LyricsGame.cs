@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using DG.Tweening;
 using RDLevelEditor;
 using UnityEngine;
@@ -131,6 +132,10 @@ public class LyricsGame : RDBase
 			{
 				this.narrationText.Add(text2);
 			}
+			else if (text3.Length > 0)
+			{
+				this.narrationText.Add(text3);
+			}
 		}
 		if (timesString != null)
 		{
@@ -142,7 +147,7 @@ public class LyricsGame : RDBase
 			{
 				if (array3[j].Length > 0)
 				{
-					this.timeSnapshots.Add(double.Parse(array3[j]));
+					this.timeSnapshots.Add(double.Parse(array3[j], CultureInfo.InvariantCulture));
 				}
 			}
 		}

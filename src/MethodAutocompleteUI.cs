@@ -136,11 +136,13 @@ public class MethodAutocompleteUI : MonoBehaviour, IPointerEnterHandler, IPointe
 
 		var method = inputString.Split('(');
 		if (method.Length > 2) {
+			HidePopup();
 			return;
 		}
 
 		var parts = method[0].Split('.');
 		if (parts.Length > 2) {
+			HidePopup();
 			return;
 		}
 

@@ -1018,6 +1018,7 @@ public class PauseMenuMode : RDBase {
 		PlayCategorySFX(CurrentCategory.modeName);
 		if (CurrentCategory.modeName == PauseModeName.AudioSettings) {
 			foreach (RectTransform item in CurrentCategory.container) {
+				foreach (Text itemText in item.GetComponentsInChildren<Text>(true)) textsKeysDict.Remove(itemText);
 				item.gameObject.SetActive(false);
 				Destroy(item.gameObject);
 			}

@@ -43,7 +43,7 @@ public abstract class UnityPlayerWindow : RealWindow
 
 	public void SetPosition(Vector2Int position) => SetFrame(position, viewSize);
 
-	public void ResetPosition(RealWindowChoreographer choreographer) => SetCenter(new Vector2Int(Screen.width, Screen.height) / 2);
+	public void ResetPosition(RealWindowChoreographer choreographer) => SetCenter(new Vector2Int(Screen.currentResolution.width, Screen.currentResolution.height) / 2);
 }
 
 public class UnityPlayerWindowWindows : UnityPlayerWindow

@@ -459,7 +459,7 @@ public class RDInk : RDBase
 	public RDInk RunNotification(string filename, string knotName, RDInkCallback onComplete = null, Dictionary<string, object> dictionary = null)
 	{
 		Stop();
-		currentCoroutine = StartCoroutine(RunInternal(filename, knotName, onComplete, dictionary, showAsNotification: false, keepExitPlayStyle: false));
+		currentCoroutine = StartCoroutine(RunInternal(filename, knotName, onComplete, dictionary, showAsNotification: true, keepExitPlayStyle: false));
 		return this;
 	}
 
@@ -2062,6 +2062,7 @@ public class RDInk : RDBase
 		if (story == null)
 		{
 			Debug.Log("story is null!");
+			return;
 		}
 		story.BindExternalFunction("flash", delegate
 		{
@@ -2216,7 +2217,7 @@ public class RDInk : RDBase
 		});
 		story.BindExternalFunctionGeneral("translateY", delegate(object[] args)
 		{
-			MoveGameObject((string)TryCoerce<string>(args[0]), float.NaN, (float)TryCoerce<float>(args[1]), (float)TryCoerce<float>(args[2]));
+			MoveGameObject((string)TryCoerce<string>(args[0]), float.NaN, (float)TryCoerce<float>(args[1]), (float)TryCoerce<float>(args[2]), "", translate: true);
 			return "";
 		});
 		story.BindExternalFunctionGeneral("runEvent", delegate(object[] args)
@@ -2262,7 +2263,7 @@ public class RDInk : RDBase
 		});
 		story.BindExternalFunctionGeneral("moveCam", delegate(object[] args)
 		{
-			MoveTransform(game.rooms[0].cameraContainer, (float)TryCoerce<float>(args[0]), (float)TryCoerce<float>(args[1]), (float)TryCoerce<float>(args[2]), (string)TryCoerce<string>(args[3]));
+			MoveTransform(game.rooms[0].cameraContainer, (float)TryCoerce<float>(args[0]), (float)TryCoerce<float>(args[1]), (float)TryCoerce<float>(args[2]), (args.Length > 3) ? (string)TryCoerce<string>(args[3]) : "");
 			return "";
 		});
 		story.BindExternalFunctionGeneral("moveCam_ease", delegate(object[] args)

@@ -26,7 +26,7 @@ public class ConditionalInspector_TimesExecuted : ConditionalInspector
     {
         return new Conditional_TimesExecuted(id)
         {
-            maxTimes = int.Parse(timesExecutedMaxTimes.text)
+            maxTimes = int.TryParse(timesExecutedMaxTimes.text, out var parsedMaxTimes) ? parsedMaxTimes : 0
         };
     }
 }

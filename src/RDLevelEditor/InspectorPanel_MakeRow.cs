@@ -372,7 +372,10 @@ namespace RDLevelEditor
 				data.pulseSound.filename = RDEditorUtils.GetCurrentSound(pulseSound, RDEditorConstants.BeatSounds);
 			}
 
-			data.pulseSound.offset = Convert.ToInt32(offset.text);
+			if (int.TryParse(offset.text, out int offsetVal))
+			{
+				data.pulseSound.offset = offsetVal;
+			}
 
 			data.pulseSound.volume = GetNewValue(data.pulseSound.volume, volume, volumeSlider);
 			data.pulseSound.pitch = GetNewValue(data.pulseSound.pitch, pitch, pitchSlider);

@@ -197,13 +197,10 @@ namespace RDLevelEditor
 			}
 			else
 			{
-				levelEvent.filename = characterFilename;
-				levelEvent.character = Character.Custom;
-				
 				string openedFileFolder = Path.GetDirectoryName(editor.openedFilePath);
 				string chosenFileFolder = Path.GetDirectoryName(spritePath);
 				
-				string newPath = Path.Combine(openedFileFolder,levelEvent.filename);
+				string newPath = Path.Combine(openedFileFolder,characterFilename);
 
 				if (openedFileFolder != chosenFileFolder)
 				{
@@ -220,10 +217,16 @@ namespace RDLevelEditor
 								{
 									case 0:
 										File.Copy(spritePath,newPath,true);
+										levelEvent.filename = characterFilename;
+										levelEvent.character = Character.Custom;
+										levelEvent.UpdateCustomCharacter(false,true);
+										editor.tabSection_sprites.UpdateUI();
+										UpdateUI(currentLevelEvent);
 										break;
 								}
 							});
 						});
+						return;
 					}
 					else
 					{
@@ -231,6 +234,8 @@ namespace RDLevelEditor
 					}
 				}
 
+				levelEvent.filename = characterFilename;
+				levelEvent.character = Character.Custom;
 				success = true;
 			}
 

@@ -469,7 +469,7 @@ namespace RDLevelEditor
         private Image LastAvailablePulse()
         {
             RectTransform rectTransform;
-            if (this.levelEvent is LevelEvent_AddClassicBeat)
+            if (!(this.levelEvent is LevelEvent_AddOneshotBeat))
             {
                 rectTransform = this.yellowPulses[0];
             }

@@ -46,6 +46,7 @@ namespace RDLevelEditor
 						if (pulse.action == PulseAction.Remove)
 						{
 							pulseIndexes.Add(DestroyPulse);
+							calculatedPulse = DestroyPulse;
 						}
 						else
 						{

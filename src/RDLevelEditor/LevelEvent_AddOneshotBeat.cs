@@ -141,6 +141,8 @@ namespace RDLevelEditor
 					subdivSound = this.subdivSound,
 					boomOffset = freezeBurnOffset,
 					hold = this.hold,
+					holdCue = this.holdCue,
+					soundData = this.soundData,
 				};
 
 				level.dynamicallyAddedEvents.Add(oneshot);
@@ -400,7 +402,7 @@ namespace RDLevelEditor
 								scrExecuteOnCertainBeat.Add(() =>
 								{
 									rowEnt.targetCharacterRowEnt.subdivisionSpotlightController.AdvanceSubdiv(bar, beat, 0);
-								}, this.actualDelay + this.tick + this.boomOffset);
+								}, this.beat - 1f + this.actualDelay + this.tick + this.boomOffset);
 							}
 						}
 						

@@ -53,6 +53,8 @@ namespace RDLevelEditor
 		{
 			int advanceTextUntilMyCurrent = 1;
 			var ft = floatingText;
+			if (ft == null)
+				return null;
 
 			foreach (var ec in editor.eventControls)
 			{

@@ -563,7 +563,7 @@ namespace RDLevelEditor
 							bool ranOnPrebar = false;
 							if ((executionTime == LevelEventExecutionTime.OnPrebar) | forcePrebar) {
 								if (allConditionals.Count(C => 
-									!FetchConditional(C).Item1.info.attribute.isConstant
+									FetchConditional(C).Item1 is Conditional cnd && !cnd.info.attribute.isConstant
 								) == 0) {
 				  					if (!forceNoIncrementTimesRun) timesRun++;
 									action();

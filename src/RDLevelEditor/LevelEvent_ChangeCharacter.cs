@@ -33,7 +33,7 @@ namespace RDLevelEditor {
         public override void Run() {
             RunOnBeat(() =>
             {
-                if (RDUtils.IsNullOrEmpty(customCharacter))
+                if (character != Character.Custom || RDUtils.IsNullOrEmpty(customCharacter))
                 {
                     if (character == Character.Custom)
                     {

@@ -9,6 +9,7 @@ namespace RDLevelEditor
     public class LevelEvent_FloatingText : LevelEvent_Base, IDurationHaver
     {
         private static List<int> allIds;
+        private static RDLevelData allIdsLevel;
 
         private const char LyricsSeparator = '/';
         private const char LyricsSeparatorCJK = '／';
@@ -186,8 +187,9 @@ namespace RDLevelEditor
 
         private int GenerateNewTempId()
         {
-            if (allIds == null)
+            if (allIds == null || allIdsLevel != RDLevelData.current)
             {
+                allIdsLevel = RDLevelData.current;
                 allIds = new List<int>();
                 foreach (var evt in RDLevelData.current.levelEvents)
                 {

@@ -90,7 +90,7 @@ namespace RDLevelEditor
 			GameObject spriteObject = UnityEngine.Object.Instantiate(gc.customSprite, spriteContainer);
 			
 			CustomAnimation animComponent = spriteObject.GetComponent<CustomAnimation>(); 
-			animComponent.data = character == Character.Custom ? level.customCharacterData[filename] : scrChar.baseCharacterAnimations[character];
+			animComponent.data = character == Character.Custom && level.customCharacterData.TryGetValue(filename, out CustomAnimationData customData) ? customData : scrChar.baseCharacterAnimations[character == Character.Custom ? Character.Beans : character];
 			animComponent.onAnimationCompleted = OnCustomAnimEnd;
 			animComponent.enabled = true;
 

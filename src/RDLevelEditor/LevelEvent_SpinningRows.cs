@@ -76,7 +76,8 @@ namespace RDLevelEditor
                         toRowEnt.spinningRowsController.Connect(rowEnt);
                         break;
                     case SpinningRowsAction.Disconnect:
-                        spinningRowsController.Disconnect(rowEnt);
+                        if (spinningRowsController != null)
+                            spinningRowsController.Disconnect(rowEnt);
                         break;
                     case SpinningRowsAction.Rotate:
                     case SpinningRowsAction.Merge:

@@ -106,8 +106,8 @@ namespace RDLevelEditor
 			alreadyUpdating = true;
 			object value = propertyInfo.NullableUnderlying switch
 			{
-				IntPropertyInfo intPropertyInfo         => Mathf.Clamp(int.Parse(inputField.text), intPropertyInfo.min, intPropertyInfo.max),
-				FloatPropertyInfo floatPropertyInfo     => Mathf.Clamp(float.Parse(inputField.text), floatPropertyInfo.min, floatPropertyInfo.max),
+				IntPropertyInfo intPropertyInfo         => int.TryParse(inputField.text, out int intValue) ? Mathf.Clamp(intValue, intPropertyInfo.min, intPropertyInfo.max) : GetEventValue(levelEvent),
+				FloatPropertyInfo floatPropertyInfo     => float.TryParse(inputField.text, out float floatValue) ? Mathf.Clamp(floatValue, floatPropertyInfo.min, floatPropertyInfo.max) : GetEventValue(levelEvent),
 				FloatExpressionPropertyInfo exprPropInfo => exprPropInfo.Clamp(FloatExpression.FromString(inputField.text)),
 				StringPropertyInfo _                    => inputField.text,
 				_                                       => throw new ArgumentOutOfRangeException()

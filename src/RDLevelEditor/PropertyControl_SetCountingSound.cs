@@ -107,6 +107,7 @@ namespace RDLevelEditor
 			{
 				UpdateToggleVisibility();
 				UpdateSounds();
+				selectedSoundIndex = Mathf.Min(selectedSoundIndex, HighestCountForRow - 1);
 				UpdateOptions();
 				soundInput.soundData = sounds[selectedSoundIndex];
 				soundInput.SetShowOffset(soundInput.soundData.IsExternalClip());

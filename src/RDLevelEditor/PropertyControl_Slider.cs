@@ -116,7 +116,7 @@ namespace RDLevelEditor
             slider.GetComponent<RDEventTrigger>().onClick += _ => action(null, "sndSliderGrab");
             this.inputField.onEndEdit.AddListener(value =>
             {
-                switch (propertyInfo)
+                switch (propertyInfo.NullableUnderlying)
                 {
                     case IntPropertyInfo _:
                         this.slider.SetValueWithoutNotify(Convert.ToInt32(value));
@@ -143,13 +143,13 @@ namespace RDLevelEditor
             switch (propertyInfo.NullableUnderlying)
             {
                 case EnumPropertyInfo _:
-                    this.slider.SetValueWithoutNotify(Array.IndexOf(this.values, value.ToString()) + 1);
+                    this.slider.SetValueWithoutNotify(Array.IndexOf(this.values, value?.ToString()) + 1);
                     break;
                 case IntPropertyInfo _:
                     this.slider.SetValueWithoutNotify(Convert.ToInt32(value));
                     break;
                 case FloatPropertyInfo _:
-                    this.slider.SetValueWithoutNotify((float) value);
+                    this.slider.SetValueWithoutNotify(Convert.ToSingle(value));
                     break;
                 default: return;
             }

@@ -17,7 +17,8 @@ namespace RDLevelEditor
 
         public void UpdateSlider()
         {
-            float value = float.Parse(this.inputField.text);
+            if (!float.TryParse(this.inputField.text, out float value))
+                value = this.slider.value;
             this.slider.value = value;
             this.inputField.text = $"{value}";
         }

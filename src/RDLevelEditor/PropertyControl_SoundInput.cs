@@ -208,7 +208,7 @@ namespace RDLevelEditor
 			if (gameObject.activeSelf && controlAttribute.playSoundOnEdit && !inFileSelector)
 			{
 				string soundFilename = overrideSoundFilename ?? soundData.filename;
-				int offset = Convert.ToInt32(soundSettingsPopup.audioOffsetInputField.text);
+				int offset = int.TryParse(soundSettingsPopup.audioOffsetInputField.text, out int parsedOffset) ? parsedOffset : soundData.offset;
 				SoundDataStruct settings = new SoundDataStruct(soundFilename, Convert.ToInt32(soundSettingsPopup.volumeInputField.text), Convert.ToInt32(soundSettingsPopup.pitchInputField.text), Convert.ToInt32(soundSettingsPopup.panInputField.text), offset, soundData.used).Validated();
 				settings.ToSoundData().PlayImmediately(mixerPath);
 			}
@@ -320,7 +320,7 @@ namespace RDLevelEditor
 			{
 				filenameInputField.text = "snd" + soundData.filename;
 			}
-			int offset = Convert.ToInt32(soundSettingsPopup.audioOffsetInputField.text);
+			int offset = int.TryParse(soundSettingsPopup.audioOffsetInputField.text, out int parsedOffset) ? parsedOffset : soundData.offset;
 			soundData = new SoundDataStruct(
 				UseFilename ? filenameInputField.text : dropdownValues[optionsDropdown.value],
 				GetNewValue(soundData.volume, soundSettingsPopup.volumeInputField, soundSettingsPopup.volumeSlider),

@@ -80,7 +80,7 @@ namespace RDLevelEditor
                 }
                 if (RDEditorUtils.StringIsValidHexColor(str, colorPicker.storesAlpha))
                 {
-                    hexColor.text = value;
+                    hexColor.text = str;
                     lastValidColor = hexColor.text;
                     cuiColorPicker.Color = RXUtils.HexToColor(lastValidColor);
                 }

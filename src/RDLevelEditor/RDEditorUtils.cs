@@ -392,7 +392,7 @@ namespace RDLevelEditor
 			string text = "";
 			for (int i = 0; i < array.Length; i++)
 			{
-				text += string.Format("{0}", array[i]);
+				text += array[i] ? "true" : "false";
 				if (i != array.Length - 1)
 				{
 					text += ", ";

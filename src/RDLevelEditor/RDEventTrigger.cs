@@ -7,7 +7,7 @@ using UnityEngine.UI;
 namespace RDLevelEditor
 {
     public class RDEventTrigger : MonoBehaviour,
-        IPointerEnterHandler, IPointerExitHandler, IMoveHandler, IPointerClickHandler, IDragHandler, IBeginDragHandler, IEndDragHandler, IPointerDownHandler
+        IPointerEnterHandler, IPointerExitHandler, IMoveHandler, IPointerClickHandler, IDragHandler, IBeginDragHandler, IEndDragHandler, IPointerDownHandler, IPointerUpHandler
     {
         protected bool isDragging = false;
 

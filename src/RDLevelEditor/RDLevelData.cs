@@ -416,8 +416,6 @@ namespace RDLevelEditor
 				{
 					continue;
 				}
-				RDEditorUtils.IndentationLevel = 2;
-                RDUtils.AppendMany(encode, new string[] { RDEditorUtils.Indentation, "{ " });
                 RDEditorUtils.IndentationLevel = 0;
                 temp = levelEvent.Encode();
                 if (levelEvent == null || string.IsNullOrEmpty(temp))
@@ -425,8 +423,9 @@ namespace RDLevelEditor
                     Debug.Log("Error encoding event.");
                     continue;
                 }
-                RDLevelData.encode.Append(temp);
 				RDEditorUtils.IndentationLevel = 2;
+                RDUtils.AppendMany(encode, new string[] { RDEditorUtils.Indentation, "{ " });
+                RDLevelData.encode.Append(temp);
                 RDUtils.AppendMany(encode, new string[] { " }," , newLine });
                 levelEventCount++;
             }
@@ -525,7 +524,7 @@ namespace RDLevelEditor
 			{
 				if (levelEvent is LevelEvent_PlaySong a)
 				{
-					result = a.song.offset;
+					return a.song.offset;
 				}
 			}
 			return result;

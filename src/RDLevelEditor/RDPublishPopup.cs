@@ -728,6 +728,11 @@ public class RDPublishPopup : RDEditorBase
             {
                 RDBaseDllDummy.printem("Error desearializing json");
                 this.ShowSeparate2PLevelErrorsDialog();
+                if (usingPreviewSong && !previewSongIsOgg)
+                {
+                    ReplaceSongEventsFilename(oggPreviewSongFileName, otherPreviewSongFileName);
+                    editor.levelSettings.previewSongName = otherPreviewSongFileName;
+                }
                 yield break;
             }
 
@@ -735,6 +740,11 @@ public class RDPublishPopup : RDEditorBase
             if (LevelValidation.GetSeparate2PLevelErrors(levelDirectoryName, LevelSettings.separate2PLevelFilename) != LevelErrorName.None)
             {
                 this.ShowSeparate2PLevelErrorsDialog();
+                if (usingPreviewSong && !previewSongIsOgg)
+                {
+                    ReplaceSongEventsFilename(oggPreviewSongFileName, otherPreviewSongFileName);
+                    editor.levelSettings.previewSongName = otherPreviewSongFileName;
+                }
                 yield break;
             }
             if (usingPreviewSong && !previewSongIsOgg)
@@ -745,6 +755,11 @@ public class RDPublishPopup : RDEditorBase
             var separateLevelFiles = CloneFiles(files, optionalFilesName, levelDirectoryName, publishTempDirectory, true, ref separate2PLevelData);
             if (separateLevelFiles == null)
             {
+                if (usingPreviewSong && !previewSongIsOgg)
+                {
+                    ReplaceSongEventsFilename(oggPreviewSongFileName, otherPreviewSongFileName);
+                    editor.levelSettings.previewSongName = otherPreviewSongFileName;
+                }
                 yield break;
             }
             filesToPublish.AddRange(separateLevelFiles);

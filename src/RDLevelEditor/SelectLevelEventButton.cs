@@ -59,7 +59,7 @@ namespace RDLevelEditor
 
         public void ShowAsSelected(bool on)
         {
-            background.sprite = on ? defaultSprite : selectedSprite;
+            background.sprite = on ? selectedSprite : defaultSprite;
             label.color = on ? Color.black : Color.white;
             shortcut.color = on ? shortcutColor : Color.white;
         }

@@ -767,6 +767,8 @@ namespace RDLevelEditor
 
 				SaveLastUsedFile(openedFilePath);
 				theresChangesToSave = false;
+
+				if (succeed != null) succeed();
 			}
 		}
 

@@ -828,7 +828,7 @@ namespace RDLevelEditor
                         }
 
                         LevelEvent_Base event1 = event_base.Clone();
-                        event_base.GenerateNewUID();
+                        event1.GenerateNewUID();
                         LevelEventControl_Base novoControlo = CreateEventControl(event1, event_base.defaultTab);
                         controls.Add(novoControlo);
                     }

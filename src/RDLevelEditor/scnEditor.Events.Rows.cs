@@ -120,7 +120,7 @@ namespace RDLevelEditor
             foreach (LevelEventControl_Base eventControl in eventControls)
             {
                 LevelEvent_Base levelEvent = eventControl.levelEvent;
-                if (levelEvent.isSpriteTabEvent)
+                if (levelEvent.isSpriteTabEvent && levelEvent.row > spriteIndex)
                 {
                     levelEvent.row -= 1;
                     eventControl.UpdateUI();

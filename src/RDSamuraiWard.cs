@@ -194,7 +194,7 @@ public class RDSamuraiWard : RDBase
 				tk2dSpriteAnimator2.transform.DOPlay();
 			}
 		}
-		lanternsStarted = enabled;
+		lanternsStarted |= enabled;
 	}
 
 	public void PlayLanternTailIdle(bool enabled = true)

@@ -26,6 +26,7 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 	public virtual void Awake()
 	{
 		if (instance == null) instance = this as T;
-		else if (instance != this) Destroy(gameObject);
+		if (instance == this) DontDestroyOnLoad(gameObject);
+		else Destroy(gameObject);
 	}
 }

@@ -293,6 +293,10 @@ public class RDTrain : RDEnvironment
 
     public void CheckForBumpyRows() {
         if(trainTween != null && trainActive && isDay && rowContainer != null) {
+            if(rowTween != null && rowTween.IsActive()) {
+                rowTween.Rewind();
+                rowTween.Kill();
+            }
             rowTween = rowContainer.DOLocalMoveY(
                 rowContainer.localPosition.y - trainYDistance,
                 .3f, true)

@@ -172,6 +172,12 @@ namespace DG.Tweening
 			if (t.active) t.isPlaying = andPlay && !t.isComplete;
 		}
 
+		public static void Rewind(this Tween t)
+		{
+			t.Goto(0);
+			if (Ok(t)) t.delayElapsed = 0;
+		}
+
 		public static void Flip(this Tween t)
 		{
 			if (Ok(t)) t.isBackwards = !t.isBackwards;

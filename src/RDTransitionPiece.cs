@@ -20,7 +20,7 @@ public class RDTransitionPiece : RDBase
         do
         {
             index++;
-        } while (sprite.Collection.spriteDefinitions[index].name.Contains(sheetName));
+        } while (index < sprite.Collection.spriteDefinitions.Length && sprite.Collection.spriteDefinitions[index].name.Contains(sheetName));
         sheetEndPos = index - 1;
     }
 

@@ -43,9 +43,13 @@ Vector2 targetScreenDimensions = targetCam.targetTexture != null
 ? new Vector2(targetCam.targetTexture.width, targetCam.targetTexture.height)
 : new Vector2(Screen.width, Screen.height);
 Vector2 targetScreenSpace = normalizedPosition * targetScreenDimensions;
+Vector2 originalPosition = eventData.position;
+Vector2 originalPressPosition = eventData.pressPosition;
 eventData.position = targetScreenSpace;
 eventData.pressPosition = targetScreenSpace;
 targetRaycaster.Raycast(eventData, resultAppendList);
+eventData.position = originalPosition;
+eventData.pressPosition = originalPressPosition;
 }
 
 public static Rect RectTransformToScreenSpace(RectTransform transform, Camera cam)

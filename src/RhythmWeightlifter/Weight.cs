@@ -264,7 +264,7 @@ namespace RhythmWeightlifter
             
             float average = 0;
             factor.ForEach(x => average += x);
-            average /= factor.Count;
+            if(factor.Count > 0) average /= factor.Count;
 
             float count = 0;
             float runningDifference = 0;
@@ -273,7 +273,7 @@ namespace RhythmWeightlifter
                 count++;
             });
 
-            float standardDeviation = Mathf.Sqrt(runningDifference / count);
+            float standardDeviation = count > 0 ? Mathf.Sqrt(runningDifference / count) : 0f;
 
             float hitsPerSecond = hitTimes.Count / timeElapsed;
 

@@ -1014,7 +1014,7 @@ namespace RhythmWeightlifter {
                 if (!isInfiniteMode || infiniteModeCurrentLives > 0) { //Restart for this level
                     ResetGameplay();
                 } else { //Game over, show rank screen
-                    if (isInfiniteMode) {
+                    if (isInfiniteMode && currentInfiniteModeRound > Persistence.GetBestInfiniteRound()) {
                         Persistence.SetRhythmWeightlifterBestInfiniteRound(currentInfiniteModeRound);
                     }
                     ShowingScore = true;

@@ -759,7 +759,7 @@ public class RowEntity : InvisibleEntity
 
 	public void SetMaterial(bool usesOwnShaderData, RDShaderProperties newMaterial = null)
 	{
-		usesOwnShaderData = true;
+		this.usesOwnShaderData = true;
 		this.playerBox.shaderData.CopyFrom(newMaterial);
 		this.shaderData.CopyFrom(newMaterial);
 	}

@@ -3,7 +3,7 @@ using UnityEngine;
 
 // A Rhythm Weightlifter sound: the AudioSource set up in the scene (clip, volume, pan) is played through TempoStudio's engine,
 // as the scene's sound controller is (RWSoundController_Tempo).
-public class RWSound : AudioSource
+public class RWSound : MonoBehaviour
 {
 	RWSoundHandler handler;
 
@@ -12,11 +12,14 @@ public class RWSound : AudioSource
 
 	public void Setup()
 	{
+		AudioSource source = GetComponent<AudioSource>();
 		handler = new RWSoundHandler_Tempo();
-		handler.Setup(clip, volume, panStereo, transform);
+		handler.Setup(source.clip, source.volume, source.panStereo, transform);
 	}
 
-	public new void Play() => handler.Play();
+	public static implicit operator AudioSource(RWSound sound) => sound.GetComponent<AudioSource>();
+
+	public void Play() => handler.Play();
 
 	public void Schedule(double time) => handler.Schedule(time);
 

@@ -190,7 +190,7 @@ static class BScene
 		if (type == typeof(RectTransform)) go.AddComponent<Image>();
 		if (c is Selectable s) s.targetGraphic = go.GetComponent<Image>() ?? go.AddComponent<Image>();
 		if (c is Button) Make(typeof(Text), "Text", go.transform, depth, maxDepth);
-		if (c is AudioSource source) source.clip = AudioClip.Create(name, 1, 1, 44100, false);
+		if (c is AudioSource || c is RWSound) (go.GetComponent<AudioSource>() ?? go.AddComponent<AudioSource>()).clip = AudioClip.Create(name, 1, 1, 44100, false);
 		if (typeof(InvisibleEntity).IsAssignableFrom(type) || type == typeof(ParticleSystem) || type == typeof(CustomAnimation)) { go.AddComponent<MeshRenderer>(); go.AddComponent<MeshFilter>(); }
 		if (typeof(RhythmDoctor.Entity).IsAssignableFrom(type)) { go.AddComponent<tk2dSprite>(); go.AddComponent<tk2dSpriteAnimator>(); }
 		if (typeof(RDCamera).IsAssignableFrom(type) || type == typeof(BlitterCamera)) go.AddComponent<Camera>();

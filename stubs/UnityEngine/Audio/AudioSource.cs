@@ -3,7 +3,7 @@ using UnityEngine.Audio;
 
 namespace UnityEngine
 {
-	public class AudioSource : Behaviour
+	public sealed class AudioSource : Behaviour
 	{
 		AudioClip _clip;
 		float _pitch = 1f;

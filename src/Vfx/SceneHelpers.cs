@@ -56,6 +56,7 @@ public class RDParticleSystem : RDBase
 	public string sortingLayer = "Default";
 	public string particleName;
 	public readonly List<Transform> particles = new List<Transform>();
+	readonly Dictionary<Transform, float> spins = new Dictionary<Transform, float>();
 	float streamLeft, untilSpawn;
 
 	// Spawns for `duration` seconds (forever when negative), starting with `initialParticles` already spread over the screen.
@@ -72,6 +73,7 @@ public class RDParticleSystem : RDBase
 	{
 		foreach (Transform t in particles) if (t != null) Destroy(t.gameObject);
 		particles.Clear();
+		spins.Clear();
 	}
 
 	void Spawn(float x)
@@ -82,6 +84,7 @@ public class RDParticleSystem : RDBase
 		go.transform.localPosition = new Vector3(x, UnityEngine.Random.Range(0f, scrVfxControl.Height), 0f);
 		go.transform.localScale = new Vector3(size, size, 1f);
 		particles.Add(go.transform);
+		spins[go.transform] = angularSpeed.RandomValue();
 	}
 
 	void Update()
@@ -104,10 +107,11 @@ public class RDParticleSystem : RDBase
 			if (t == null) { particles.RemoveAt(i); continue; }
 			float depth = Mathf.Pow(t.localScale.x, parallaxPower);
 			t.localPosition += Vector3.right * (direction * baseSpeed * speedMultiplier * depth * dt);
-			t.localEulerAngles += Vector3.forward * (angularSpeed.RandomValue() * dt);
+			t.localEulerAngles += Vector3.forward * (spins[t] * dt);
 			if (t.localPosition.x < -scrVfxControl.Width * 0.5f || t.localPosition.x > scrVfxControl.Width * 1.5f)
 			{
 				Destroy(t.gameObject);
+				spins.Remove(t);
 				particles.RemoveAt(i);
 			}
 		}

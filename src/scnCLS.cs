@@ -691,7 +691,7 @@ public class scnCLS : scnBase {
 				int direction = RDInput.downPress ? 1 : -1;
                 ChangeWardOption(direction);
 			}
-			else if (Input.GetKeyDown(KeyCode.I) && !showingSearchContent)
+			else if (Input.GetKeyDown(KeyCode.I) && !showingSearchContent && wardOptions.Exists(wardOption => wardOption.name == WardOptionName.ImportLevels))
 			{
 				ChangeToImportOption();
 				WardOptionSelectedFeedback();

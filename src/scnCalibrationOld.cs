@@ -68,6 +68,7 @@ public class scnCalibrationOld : scnBase
             {
                 txtDialogue.text = "Wait...";
                 isStartRecordingTime = false;
+                startTickFeedback = AudioSettings.dspTime;
                 StartRecording();
                 DG.Tweening.DOVirtual.DelayedCall((float)(SECONDS + 0.5), () =>
                 {

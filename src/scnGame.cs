@@ -1269,7 +1269,7 @@ public class scnGame : scnBase, IRequiredControllerPrompt
 	{
 		oneshotSlowdownMultiplier = speed;
 
-		SetVisualSpeed(visualSpeed);
+		Time.timeScale = visualSpeed * oneshotSlowdownMultiplier;
 	}
 
 	private void Update()
@@ -1368,8 +1368,11 @@ public class scnGame : scnBase, IRequiredControllerPrompt
 						&& p2IsPressed && Time.timeSinceLevelLoad - p2WentDownTimeStamp > 2f)
 					{
 						printe("Divekick special Quit/Skip");
+						p1WentDownTimeStamp = float.MaxValue;
+						p2WentDownTimeStamp = float.MaxValue;
 						if (levelIsSkippable)
 						{
+							SkipLevel();
 							return;
 						}
 

@@ -2412,7 +2412,7 @@ public class scnLevelSelect : scnBase, IRequiredControllerPrompt
             string levelName = justPlayedLevel.ToString();
             int triesToClearLevel = Persistence.GetTriesToClearLevel(levelName) + 1;
             char act = character.gameObject.name[0];
-            bool isEarlyAct = act == '1' && act == '2';
+            bool isEarlyAct = act == '1' || act == '2';
             if (!character.isBonus && isEarlyAct && triesToClearLevel > 1 && triesToClearLevel < 6)
             {
                 SetUIVisible(false);

@@ -338,7 +338,7 @@ public class scrBeatbox : Entity
             }
         }
 
-        if (isSynco)
+        if (isSynco && beatClassic != null)
         {
             var syncoSprite = sprite;
             if (syncoSprite != null)
@@ -406,7 +406,7 @@ public class scrBeatbox : Entity
 
     public void OnBeatSkipAnimEnd(tk2dSpriteAnimator sprite, tk2dSpriteAnimationClip clip)
     {
-        if (IsCurrentEntityClip(XOffAnim) || IsCurrentEntityClip(XGapToOffAnim)) beatSkip.visible = false;
+        if (beatSkip.IsCurrentEntityClip(XOffAnim) || beatSkip.IsCurrentEntityClip(XGapToOffAnim)) beatSkip.visible = false;
     }
 
     public void SetBeatSkip(bool shouldPulse)

@@ -146,7 +146,7 @@ public class scrPlayerbox : Entity
 			foreach (Beat beat in game.beats)
 			{
 				// Do a hit check per beat
-				if(beat.inputTime < bestTimingForDoublesHit && beat.inputTime > bestBeatTime && hitCheckTimeWithinMargin(scnGame.GetHitMargin(player), beat.inputTime, 999))
+				if(!beat.unhittable && beat.player == player && beat.inputTime < bestTimingForDoublesHit && beat.inputTime > bestBeatTime && hitCheckTimeWithinMargin(scnGame.GetHitMargin(player), beat.inputTime, 999))
 				{
 					bestTimingForDoublesHit = beat.inputTime;
 				}

@@ -95,6 +95,8 @@ public class ICustomCharacterTests : EditorTest
 		Assert.Equal(new[] { CustomAnimationData.JsonError.NoSizeKey, CustomAnimationData.JsonError.NoClipsKey }, Errors("{}"));
 		Assert.Equal(new[] { CustomAnimationData.JsonError.WrongSizeLength, CustomAnimationData.JsonError.NoFpsKey, CustomAnimationData.JsonError.NoNeutralAnim },
 			Errors(@"{ ""size"": [8], ""clips"": [ { ""name"": ""happy"", ""frames"": [0], ""loop"": ""no"" } ] }"));
+		Assert.Equal(new[] { CustomAnimationData.JsonError.NoNameKey },
+			Errors(@"{ ""size"": [8, 8], ""clips"": [ { ""name"": ""neutral"", ""frames"": [0], ""loop"": ""no"", ""fps"": 0 }, { ""frames"": [0], ""loop"": ""no"", ""fps"": 0 } ] }"));
 
 		// Sprites larger than the sheet: the editor says why and copies nothing.
 		Assert.False(RDEditorUtils.InitializeCustomCharacterFromPath(Character(Bird.Replace("[8, 8]", "[32, 8]"))));

@@ -78,9 +78,15 @@ static class EditorScene
 				made.transform.SetParent(ipm.content, false);
 				if (!(made is InspectorPanel_CharacterTemplateGenerator)) // a panel of an event has its position, found by name
 					Object.Instantiate(ipm.positionPrefab, made.transform).name = "position";
-				if (made is InspectorPanel_MakeRow row) // the row panel's choices: a toggle a value, named by it
-					foreach ((ToggleGroup group, string values) in new[] { (row.rowTypeToggleGroup, "Classic Oneshot"), (row.playerToggleGroup, "P1 P2 CPU"), (row.visibilityToggleGroup, "show hide") })
-						foreach (string value in values.Split(' ')) BScene.Ui<Toggle>(value, group.transform).group = group;
+				// The row and sprite panels' choices: a toggle a value, named by it.
+				var choices = made switch
+				{
+					InspectorPanel_MakeRow row => new[] { (row.rowTypeToggleGroup, "Classic Oneshot"), (row.playerToggleGroup, "P1 P2 CPU"), (row.visibilityToggleGroup, "show hide") },
+					InspectorPanel_MakeSprite sprite => new[] { (sprite.visibility, "show hide"), (sprite.previewToggle, "on off") },
+					_ => new (ToggleGroup, string)[0]
+				};
+				foreach ((ToggleGroup group, string values) in choices)
+					foreach (string value in values.Split(' ')) BScene.Ui<Toggle>(value, group.transform).group = group;
 			}
 			// The level settings panel (the one "Level settings" shows): four mistake limits, six rank descriptions and the 21 colours of the palette.
 			InspectorPanel_LevelSettings settings = editor.levelSettingsPanel;
@@ -262,22 +268,29 @@ public class IEditorTests : EditorTest
 		Assert.NotEqual(Path.Combine(dir, "pack"), Path.GetDirectoryName(editor.openedFilePath)); // unpacked elsewhere
 	}
 
-	// Job I13l: a level with an image decoration (a PNG beside it) opens with the decoration's header in the sprites tab, showing the image.
+	// Job I13l: a level with image decorations (a PNG beside it) opens with the decorations' headers in the sprites tab, showing the image;
+	// deleting the second decoration leaves the first one's events on it.
 	[Fact]
 	public void OpenShowsAnImageDecorationWithItsImage()
 	{
 		File.WriteAllBytes(Path.Combine(dir, "bird.png"), new Texture2D(16, 12).EncodeToPNG());
-		string path = Level("a.rdlevel");
-		File.WriteAllText(path, File.ReadAllText(path).Replace("\"rows\"", "\"decorations\": [ { \"id\": \"bird\", \"row\": 0, \"rooms\": [0], \"filename\": \"bird.png\" } ], \"rows\""));
+		string path = Level("a.rdlevel", Beats + ", { 'bar': 5, 'beat': 1, 'y': 0, 'type': 'Tint', 'target': 'bird' }");
+		File.WriteAllText(path, File.ReadAllText(path).Replace("\"rows\"", "\"decorations\": [ { \"id\": \"bird\", \"row\": 0, \"rooms\": [0], \"filename\": \"bird.png\" }, "
+			+ "{ \"id\": \"bird2\", \"row\": 1, \"rooms\": [0], \"filename\": \"bird.png\" } ], \"rows\""));
 		Enter();
 		Dialog(path);
 		Press(KeyCode.LeftControl, KeyCode.O);
-		Assert.Equal(BeatsList, Events());
-		Assert.False(Assert.Single(editor.spritesData).failedLoadingCustomCharacter);
+		Assert.Equal(BeatsList + "|Tint 5 1", Events());
+		Assert.All(editor.spritesData, s => Assert.False(s.failedLoadingCustomCharacter));
 		Press(KeyCode.Alpha5); // the sprites tab: a header a decoration, showing its image
 		SpriteHeader header = ((TabSection_Sprites)editor.tabSections[4]).spriteHeaders[0].GetComponent<SpriteHeader>();
 		Assert.True(header.spriteImage.enabled);
 		Assert.Equal((16, 12), (header.spriteImage.texture.width, header.spriteImage.texture.height));
+
+		SpriteHeader.ShowPanel("bird2");
+		editor.DeleteSpriteClick();
+		Assert.Equal("bird", Assert.Single(editor.spritesData).spriteId);
+		Assert.Equal(0, Control(LevelEventType.Tint, 5).levelEvent.row);
 	}
 
 	[Fact]

@@ -1,5 +1,5 @@
 using UnityEngine;
-using static RhythmDoctor.Tests.BScene;
+using static RhythmDoctor.Tests.TestScene;
 
 namespace RhythmDoctor.Tests;
 

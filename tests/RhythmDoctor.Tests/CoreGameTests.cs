@@ -44,10 +44,10 @@ public class CoreGameTests : SceneTest
 	public void SettingChangedInThePauseMenuIsReadBackByTheNextStart()
 	{
 		bool before = Persistence.GetTapsOnly();
-		DPauseMenuTests.Menu(PauseModeName.AccessibilitySettings, (PauseModeName.AccessibilitySettings,
-			new[] { DPauseMenuTests.Item(PauseContentName.TapsOnly, PauseContentValueType.Bool), DPauseMenuTests.Item(PauseContentName.Back) }));
+		PauseMenuTests.Menu(PauseModeName.AccessibilitySettings, (PauseModeName.AccessibilitySettings,
+			new[] { PauseMenuTests.Item(PauseContentName.TapsOnly, PauseContentValueType.Bool), PauseMenuTests.Item(PauseContentName.Back) }));
 
-		BScene.Press(before ? KeyCode.LeftArrow : KeyCode.RightArrow, 5);
+		TestScene.Press(before ? KeyCode.LeftArrow : KeyCode.RightArrow, 5);
 
 		Assert.Equal(!before, Persistence.GetTapsOnly());
 		Assert.Equal(!before, scnGame.tapsOnly);

@@ -6,7 +6,7 @@ using System.Linq;
 using RDLevelEditor;
 using UnityEngine;
 
-// The rules of the custom level services that the import (JCustomLevelsTests) and publish (IPublishTests) jobs rest on:
+// The rules of the custom level services that the import (CustomLevelsTests) and publish (PublishTests) jobs rest on:
 // where a package's level is found, the errors of bad packages and downloads, and the settings checks whose errors the
 // publish popup and the level list show.
 public class EditorServicesTests : IDisposable
@@ -80,7 +80,7 @@ public class EditorServicesTests : IDisposable
 		Assert.Null(RDPackageInstaller.FindRDLevel(empty));
 		Assert.True(RDPackageInstaller.anyErrors);
 
-		// A file:// URL is fetched (a failed http download: JCustomLevelsTests).
+		// A file:// URL is fetched (a failed http download: CustomLevelsTests).
 		string target = Path.Combine(work, "dl", "level.rdzip");
 		string levelDir = MakeLevelFolder("Net");
 		string rdzip = Path.Combine(work, "Net.rdzip");

@@ -22,7 +22,7 @@ public abstract class SceneTest
 	protected SceneTest()
 	{
 		Leftovers.Reset();
-		BScene.NewScene();
+		TestScene.NewScene();
 		SceneManager.LoadScene("Test");
 		PlayerLoopHost.Step(Frame);
 	}
@@ -34,7 +34,7 @@ public abstract class SceneTest
 // is shared by the fields that name it, but a widget, an item of a list or one of several fields of a type on a script has
 // its own, and so do its parts. An array, or a list of plain values, gets eight items; a field named for a prefab gets an
 // object outside the scene. The art is a blank placeholder. And the frames and keys that drive scenes, for every section.
-static class BScene
+static class TestScene
 {
 	static readonly Dictionary<Type, Component> shared = new Dictionary<Type, Component>();
 	static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace RhythmDoctor.Tests;
 
-// Jobs I15 and P7: conditionals. Events carry them in "if" ("0&~p d1.5": ids, ~ for not, global p f n o h, a duration); when an
+// Conditionals. Events carry them in "if" ("0&~p d1.5": ids, ~ for not, global p f n o h, a duration); when an
 // event's beat comes, LevelEvent_Base.RunOnBeat runs its action only if they hold.
 [Collection("rdlevel codec")]
 public class ConditionalTests : EditorTest

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 namespace RhythmDoctor.Tests;
 
-// Job I20 / P9: custom characters: a <name>.json (sprite size, clips) beside a <name>.png spritesheet. The row panel's
+// Custom characters: a <name>.json (sprite size, clips) beside a <name>.png spritesheet. The row panel's
 // "load custom character" copies them into the level folder (RDEditorUtils.InitializeCustomCharacterFromPath).
 // The template generator (the row picker's "New") writes a blank sheet and a description from Resources/Characters.
 public class CustomCharacterTests : EditorTest

@@ -4,7 +4,7 @@ using System.IO;
 namespace RhythmDoctor.Tests;
 
 // Platform services that are not here. Steam is not initialized: the custom level select's own branch on that (no Workshop sign,
-// local levels listed) is checked in CustomLevelsTests. Discord is not running (D6): what is left of the game's own is below.
+// local levels listed) is checked in CustomLevelsTests. Discord is not running: what is left of the game's own is below.
 public class DiscordTests : SceneTest
 {
 	// The presence is set up all the same and keeps trying to reconnect without a fault.

@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 
 namespace RhythmDoctor.Tests;
 
-// Jobs I18, I21, I22 (snap), I24 (the localization fetch), I25 (I16: PlaytestTests; I26: SceneFlowTests.FileExtensionIsLookedForInTheCommandLine).
+// The editor's extras: running as a standalone level, quitting, lyrics syncing, the snap and the localization fetch.
 [Collection("Persistence")]
 public class EditorExtrasTests : EditorTest
 {
@@ -59,7 +59,7 @@ public class EditorExtrasTests : EditorTest
 		Assert.Equal("On", RDString.Get("editor.on"));
 	}
 
-	// Job I21 (Ctrl+Shift+T): a floating text goes on each classic beat and its six advances on the sub-beats (swing moves the off-beats).
+	// Sync lyrics (Ctrl+Shift+T): a floating text goes on each classic beat and its six advances on the sub-beats (swing moves the off-beats).
 	[Fact]
 	public void SyncLyricsMovesTheTextAndItsAdvancesOntoTheBeat()
 	{
@@ -73,7 +73,7 @@ public class EditorExtrasTests : EditorTest
 		Assert.All(advances, a => Assert.Equal((2, 0), (a.bar, a.y)));
 	}
 
-	// Job I22 (snap): the grid snap cycles 1/1 .. 1/16 and a free value typed by the user.
+	// The grid snap cycles 1/1 .. 1/16 and a free value typed by the user.
 	[Fact]
 	public void SnapCyclesThroughTheGridsAndTakesAFreeValue()
 	{

@@ -117,7 +117,7 @@ public abstract class EditorTest : SceneTest, IDisposable
 		SceneManager.sceneLoaded += DropPreview;
 	}
 
-	// The game preview (scnGame, loaded beside the editor; job I17) is a scene not built here: its unwired script is taken
+	// The game preview (scnGame, loaded beside the editor) is a scene not built here: its unwired script is taken
 	// out as it loads, and the editor goes on as before the preview is ready.
 	static void DropPreview(Scene scene, LoadSceneMode mode)
 	{
@@ -204,7 +204,7 @@ public abstract class EditorTest : SceneTest, IDisposable
 	protected static RDLevelData Saved(string path) => new RDLevelData(Json.Deserialize(File.ReadAllText(path)) as Dictionary<string, object>, false);
 }
 
-// Jobs I1-I8: entering the editor, new, open (.rdlevel, .rdzip), open recent, open from a URL, save, save as, backup.
+// Entering the editor, new, open (.rdlevel, .rdzip), open recent, open from a URL, save, save as, backup.
 public class EditorTests : EditorTest
 {
 	[Fact]
@@ -268,7 +268,7 @@ public class EditorTests : EditorTest
 		Assert.NotEqual(Path.Combine(dir, "pack"), Path.GetDirectoryName(editor.openedFilePath)); // unpacked elsewhere
 	}
 
-	// Job I13l: a level with image decorations (a PNG beside it) opens with the decorations' headers in the sprites tab, showing the image;
+	// A level with image decorations (a PNG beside it) opens with the decorations' headers in the sprites tab, showing the image;
 	// deleting the second decoration leaves the first one's events on it.
 	[Fact]
 	public void OpenShowsAnImageDecorationWithItsImage()

@@ -5,8 +5,8 @@ using UnityEngine;
 
 namespace RhythmDoctor.Tests;
 
-// Job I13 and P3/P8: an event picked from the list and edited in its inspector panel; the settings and expression rules the
-// panels and the file rest on (P7: ConditionalTests).
+// An event picked from the list and edited in its inspector panel; the settings and expression rules the
+// panels and the file rest on (conditionals: ConditionalTests).
 public class EventsTests : EditorTest
 {
 	[Fact]

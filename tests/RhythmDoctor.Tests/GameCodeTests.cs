@@ -1,4 +1,4 @@
-// Job I15 (the language condition): its text is read from the shipped Localization table (Resources/, beside the test
+// The language condition: its text is read from the shipped Localization table (Resources/, beside the test
 // program), a key missing from it reads as the key.
 using RDLevelEditor;
 using UnityEngine;

@@ -8,7 +8,7 @@ using static RhythmDoctor.Tests.TestScene;
 
 namespace RhythmDoctor.Tests;
 
-// The game scene (jobs C1-C9): a custom level played in scnGame as the scene wires it, blank objects standing in for its art.
+// The game scene: a custom level played in scnGame as the scene wires it, blank objects standing in for its art.
 public partial class GameplayTests : SceneTest, IDisposable
 {
 	// A custom level: its rows, its song from bar 1 at 120 BPM (8 crotchets a bar: a bar is 4 s), and its events.
@@ -146,7 +146,7 @@ public partial class GameplayTests : SceneTest, IDisposable
 		Assert.Equal(0f, game.mistakesManager.mistakes);
 	}
 
-	// Job I13l in the game: an image decoration (a PNG beside the level) is made from the constants' sprite prefab in its room and shows that image.
+	// In the game, an image decoration (a PNG beside the level) is made from the constants' sprite prefab in its room and shows that image.
 	[Fact]
 	public void AnImageDecorationBesideTheLevelShowsThatImageInItsRoom()
 	{

@@ -4,7 +4,7 @@ using static RhythmDoctor.Tests.TestScene;
 
 namespace RhythmDoctor.Tests;
 
-// The effects a played level's events and the game's cues put on the scene's objects (issue 20).
+// The effects a played level's events and the game's cues put on the scene's objects.
 public partial class GameplayTests
 {
 	[Fact]

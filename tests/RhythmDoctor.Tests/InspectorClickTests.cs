@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace RhythmDoctor.Tests;
 
-// Job I13: a checkbox of an event's inspector clicked as Unity's input module sends the click; the event and the saved level take the new value.
+// A checkbox of an event's inspector clicked as Unity's input module sends the click; the event and the saved level take the new value.
 public class InspectorClickTests : EditorTest
 {
 	[Fact]

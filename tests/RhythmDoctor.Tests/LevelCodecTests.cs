@@ -4,7 +4,7 @@ using RDLevelEditor;
 
 namespace RhythmDoctor.Tests;
 
-// The .rdlevel codec (jobs I8, P1/P2/P6/P7): a level written by hand decodes through new RDLevelData(Json.Deserialize(text))
+// The .rdlevel codec: a level written by hand decodes through new RDLevelData(Json.Deserialize(text))
 // to what it holds, and RDLevelData.Encode gives text that decodes again to the same data, saved as version 67.
 // RDLevelData encodes through static StringBuilders: tests that encode levels belong in this one collection.
 [Collection("rdlevel codec")]

@@ -1,6 +1,6 @@
 namespace RhythmDoctor.Tests;
 
-// Plain logic (jobs table P13): a lyric line is shown piece by piece, split at its slashes.
+// A lyric line is shown piece by piece, split at its slashes.
 public class LyricsTests
 {
 	[Fact]

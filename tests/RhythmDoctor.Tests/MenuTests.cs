@@ -8,7 +8,7 @@ using static RhythmDoctor.Tests.TestScene;
 
 namespace RhythmDoctor.Tests;
 
-// Jobs A5-A7: the main menu, its save slots and credits, on a scnMenu wired as its scene would wire it (art left blank).
+// The main menu, its save slots and credits, on a scnMenu wired as its scene would wire it (art left blank).
 public class MenuTests : SceneTest
 {
 	static readonly string[] options = { "storyMode", "customLevels", "levelEditor", "calibration", "settings", "credits", "music", "quit" };

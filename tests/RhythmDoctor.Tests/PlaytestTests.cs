@@ -9,7 +9,7 @@ using static RhythmDoctor.Tests.TestScene;
 
 namespace RhythmDoctor.Tests;
 
-// Job I17: the playtest (and job I22's kept preferences, in the same editor). The game preview (scnGame, loaded beside the
+// The playtest (and the preferences the editor keeps, in the same editor). The game preview (scnGame, loaded beside the
 // editor) is built as its scene wires it, the way the gameplay tests build it, in place of the bare script the stand-in loads.
 public class PlaytestTests : EditorTest, IDisposable
 {
@@ -96,7 +96,7 @@ public class PlaytestTests : EditorTest, IDisposable
 		Assert.Equal(RDString.Get("editor.takeScreenshot.levelIsNotSaved"), editor.dialog.message.text);
 	}
 
-	// Job I16: "Calculate BPM" in the song's panel plays the level from its bar; the player taps along 20 times, half a second apart.
+	// "Calculate BPM" in the song's panel plays the level from its bar; the player taps along 20 times, half a second apart.
 	[Fact]
 	public void BpmCalculatorTakesTheTempoFromTwentyTapsAndPausesThePlaytest()
 	{
@@ -117,7 +117,7 @@ public class PlaytestTests : EditorTest, IDisposable
 		Assert.False(editor.isPlaying);
 	}
 
-	// Job I22: what the editor keeps through Persistence for the next session: the advanced features (Otto clicked seven
+	// What the editor keeps through Persistence for the next session: the advanced features (Otto clicked seven
 	// times, then confirmed; one more click turns them off), the editor size (Ctrl+minus / Ctrl+plus, never below 2) and
 	// the settings toggles.
 	[Fact]

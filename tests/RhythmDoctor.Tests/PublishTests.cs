@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace RhythmDoctor.Tests;
 
-// Job I19: publish. The popup checks the level settings; with blocking errors only "force export" (a .zip) is offered;
+// Publish. The popup checks the level settings; with blocking errors only "force export" (a .zip) is offered;
 // without, "export" copies the level and every file it uses into a temporary folder and zips them as an .rdzip.
 // Steam is not available here: its buttons stay hidden.
 [Collection("rdlevel codec")]

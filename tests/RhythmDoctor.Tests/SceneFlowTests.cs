@@ -7,7 +7,7 @@ using static RhythmDoctor.Tests.TestScene;
 
 namespace RhythmDoctor.Tests;
 
-// Jobs A1-A4 (start, developer boot, scene navigation, global keys), M (other scenes), N (developer tools), P14, P15, P18.
+// The start, the developer boot, scene navigation, global keys, the other scenes and the developer tools.
 public class SceneFlowTests : SceneTest
 {
 	static string Active => SceneManager.GetActiveScene().name;
@@ -202,7 +202,7 @@ public class SceneFlowTests : SceneTest
 		Assert.Equal(Level.None, LevelSelector.LevelFromString(""));
 	}
 
-	// P15 / I26: on Windows the editor registers .rdlevel and opens a level named on its command line; on Linux it is built
+	// On Windows the editor registers .rdlevel and opens a level named on its command line; on Linux it is built
 	// without that step (no registry): only the argument scan is plain logic.
 	[Fact]
 	public void FileExtensionIsLookedForInTheCommandLine()

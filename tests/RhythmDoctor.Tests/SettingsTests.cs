@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace RhythmDoctor.Tests;
 
-// Job I14: "Level settings" (scnEditor.LevelSettingsClick) fills the panel from the level's settings;
+// "Level settings" (scnEditor.LevelSettingsClick) fills the panel from the level's settings;
 // each finished edit saves the fields back, within their limits.
 public class SettingsTests : EditorTest
 {

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace RhythmDoctor.Tests;
 
-// Job I12 and P5: the timeline's bar and beat columns, clicking its cells and its bar numbers, and nudging events with the wheel.
+// The timeline's bar and beat columns, clicking its cells and its bar numbers, and nudging events with the wheel.
 public class TimelineTests : EditorTest
 {
 	[Fact]

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace RhythmDoctor.Tests;
 
-// Touch play (C8). Only the level select's swipe runs on a desktop build: it is on for mobile and for the Switch, whose flag is a
+// Touch play. Only the level select's swipe runs on a desktop build: it is on for mobile and for the Switch, whose flag is a
 // setting (the booth menu toggles it), and it takes the mouse as a finger. scnGame's finger tracking needs a mobile platform.
 public class TouchTests : SceneTest, IDisposable
 {

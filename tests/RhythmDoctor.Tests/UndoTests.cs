@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace RhythmDoctor.Tests;
 
-// Jobs I9-I11: undo, the clipboard (copy, cut, paste, paste on the next bar, clone, delete) and the selection keys.
+// Undo, the clipboard (copy, cut, paste, paste on the next bar, clone, delete) and the selection keys.
 public class UndoTests : EditorTest
 {
 	[Fact]

@@ -38,6 +38,9 @@ namespace RDLevelEditor
             }
             else
             {
+                // the level's own sound type decides the migration, so it is read before base.Decode below
+                if (dict.ContainsKey("soundType"))
+                    this.soundType = RDUtils.ParseEnum(dict["soundType"] as string, this.soundType);
                 var groups = gameSoundGroups.Keys.Where(k => gameSoundGroups[k].Contains(this.soundType));
                 if (groups.Any())
                 {
@@ -63,6 +66,7 @@ namespace RDLevelEditor
                         soundsData[i] = soundData;
                     }
                     this.soundType = group;
+                    dict["soundType"] = group.ToString(); // base.Decode keeps the group
 
                 } else {
                     soundsData = new SoundData[]

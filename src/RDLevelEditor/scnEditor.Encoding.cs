@@ -37,6 +37,7 @@ namespace RDLevelEditor
             {
                 Debug.Log("Error loading level:\n" + ex.Message + "\n\n" + ex.StackTrace + "\n\n" + text);
                 ShowLevelLoadingError(LevelErrorName.LevelDataNull);
+                openedFilePath = null; // the editor holds no file now: a save asks where, not over the file that failed
                 return;
             }
 
@@ -44,6 +45,7 @@ namespace RDLevelEditor
             {
                 RDBaseDllDummy.printem(levelErrorName);
                 ShowLevelLoadingError(levelErrorName);
+                openedFilePath = null;
                 return;
             }
             levelSettings = d.settings;

@@ -471,6 +471,7 @@ namespace RDLevelEditor
 			catch (Exception e)
 			{
 				Debug.LogError("Error opening file "+ filePath  +":\n"  +  e.Message + "\n" + e.StackTrace);
+				openedFilePath = null;
 
 				dialog.Show(RDString.Get("editor.openFailed"), new[] { RDString.Get("editor.PublishLevel.dialogOK") }, (int option) => {
 					editor.dialog.Hide();

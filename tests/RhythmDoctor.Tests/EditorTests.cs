@@ -293,6 +293,22 @@ public class EditorTests : EditorTest
 		Assert.Equal(0, Control(LevelEventType.Tint, 5).levelEvent.row);
 	}
 
+	// A level that fails to read leaves the editor with no file: saving asks where, and the file stays as it was.
+	[Fact]
+	public void OpeningABrokenLevelLeavesItsFileAsItWas()
+	{
+		Enter();
+		string path = Path.Combine(dir, "broken.rdlevel");
+		File.WriteAllText(path, "{ \"settings\": ");
+		Dialog(path);
+		Press(KeyCode.LeftControl, KeyCode.O);
+		Answer(0); // the error dialog
+		Dialog(null);
+		Press(KeyCode.LeftControl, KeyCode.S);
+		Assert.Equal("{ \"settings\": ", File.ReadAllText(path));
+		Assert.Null(editor.openedFilePath);
+	}
+
 	[Fact]
 	public void OpenRecentReopensTheLastLevelInTheNextSession()
 	{

@@ -50,7 +50,7 @@ public partial class RDRoom
 	private readonly HashSet<RDThemeFX> activeFX = new HashSet<RDThemeFX>();
 	// The objects of the effects that have them (light strip, particle streams), made on load or first use; the actions of those that react to hits.
 	private readonly Dictionary<RDThemeFX, GameObject> fxObjects = new Dictionary<RDThemeFX, GameObject>();
-	private readonly List<RDExecuteOn> fxReactions = new List<RDExecuteOn>();
+	private readonly Dictionary<RDThemeFX, RDExecuteOn> fxReactions = new Dictionary<RDThemeFX, RDExecuteOn>();
 	private Tween vignetteFlicker;
 
 	public bool showTextAboveBeatboxes, beatboxVerticalStrip, enableSyncText, wavyRows, followedByWindow;
@@ -170,11 +170,11 @@ public partial class RDRoom
 				break;
 			case RDThemeFX.NumbersAbovePulses: showTextAboveBeatboxes = true; break;
 			case RDThemeFX.ColourfulShockwaves: break; // MakeShockwave asks for it
-			case RDThemeFX.ShakeOnHeartBeat: if (first) fxReactions.Add(scrExecuteOnEveryHB.Add(() => RDBase.Vfx.ShakeCam(2, 2, index))); break;
-			case RDThemeFX.ShakeOnHit: if (first) fxReactions.Add(scrExecuteOnHit.Add(() => RDBase.Vfx.ShakeCam(2, 2, index), HitType.Hit, true)); break;
-			case RDThemeFX.BassDropOnHit: if (first) fxReactions.Add(scrExecuteOnHit.Add(() => RDBase.Vfx.BassDropNew(index), HitType.Hit, true)); break;
+			case RDThemeFX.ShakeOnHeartBeat: if (first) fxReactions.Add(fx, scrExecuteOnEveryHB.Add(() => RDBase.Vfx.ShakeCam(2, 2, index))); break;
+			case RDThemeFX.ShakeOnHit: if (first) fxReactions.Add(fx, scrExecuteOnHit.Add(() => RDBase.Vfx.ShakeCam(2, 2, index), HitType.Hit, true)); break;
+			case RDThemeFX.BassDropOnHit: if (first) fxReactions.Add(fx, scrExecuteOnHit.Add(() => RDBase.Vfx.BassDropNew(index), HitType.Hit, true)); break;
 			case RDThemeFX.SilhouettesOnHBeat:
-				if (first) fxReactions.Add(scrExecuteOnEveryHB.Add(() =>
+				if (first) fxReactions.Add(fx, scrExecuteOnEveryHB.Add(() =>
 				{
 					SetGlowColor(SpriteMode.Silhouette, Color.black, 1f);
 					DOVirtual.DelayedCall(0.1f, () => SetGlowColor(SpriteMode.None, Color.clear, 0f), false);
@@ -224,7 +224,8 @@ public partial class RDRoom
 			default:
 				string property = "_" + fx;
 				shaderFX.Add(fx);
-				shaderTweens.Add(TweenTo(() => quadMaterial.GetFloat(property), v => quadMaterial.SetFloat(property, v), amount, duration, ease));
+				if (shaderTweens.TryGetValue(fx, out Tween running)) running?.Kill();
+				shaderTweens[fx] = TweenTo(() => quadMaterial.GetFloat(property), v => quadMaterial.SetFloat(property, v), amount, duration, ease);
 				if (info.hasColor) quadMaterial.SetColor(property + "Color", tint);
 				if (info.hasXY || info.hasXYSpeed) quadMaterial.SetVector(property + "XY", new Vector4(x, y, 0f, 0f));
 				break;
@@ -233,7 +234,7 @@ public partial class RDRoom
 	}
 
 	private readonly HashSet<RDThemeFX> shaderFX = new HashSet<RDThemeFX>();
-	private readonly List<Tween> shaderTweens = new List<Tween>();
+	private readonly Dictionary<RDThemeFX, Tween> shaderTweens = new Dictionary<RDThemeFX, Tween>();
 
 	// An image effect on the room's camera, turned on or off.
 	private T CameraEffect<T>(bool on) where T : Behaviour
@@ -297,7 +298,7 @@ public partial class RDRoom
 				case RDThemeFX.Noise: RDBase.Vfx.fxNoise.visible = false; break;
 				case RDThemeFX.Blackout: RDBase.Vfx.GetRoomOverlay(index).SetColor(Color.clear); break;
 			}
-		foreach (Tween t in shaderTweens) t?.Kill();
+		foreach (Tween t in shaderTweens.Values) t?.Kill();
 		shaderTweens.Clear();
 		foreach (RDThemeFX fx in shaderFX) quadMaterial.SetFloat("_" + fx, 0f);
 		shaderFX.Clear();
@@ -308,7 +309,7 @@ public partial class RDRoom
 			if (stream != null) { stream.StopStream(); stream.KillAllParticles(); }
 			fxObject.SetActive(false);
 		}
-		foreach (RDExecuteOn reaction in fxReactions) reaction.Remove();
+		foreach (RDExecuteOn reaction in fxReactions.Values) reaction.Remove();
 		fxReactions.Clear();
 		vignetteFlicker?.Kill();
 		activeFX.Clear();
@@ -319,6 +320,45 @@ public partial class RDRoom
 		wavyRows = false;
 		showTextAboveBeatboxes = false;
 		if (paintRows) SetGlowColor(SpriteMode.None, Color.clear, 0f);
+	}
+
+	// Turns one effect off, leaving the room's other effects as they are.
+	public void RemoveThemeFX(RDThemeFX fx)
+	{
+		if (!activeFX.Remove(fx)) return;
+		if (fxReactions.Remove(fx, out RDExecuteOn reaction)) reaction.Remove();
+		if (fxObjects.TryGetValue(fx, out GameObject fxObject) && fxObject != null)
+		{
+			RDParticleSystem stream = fxObject.GetComponent<RDParticleSystem>();
+			if (stream != null) { stream.StopStream(); stream.KillAllParticles(); }
+			fxObject.SetActive(false);
+		}
+		switch (fx)
+		{
+			case RDThemeFX.VignetteFlicker: vignetteFlicker?.Kill(); goto case RDThemeFX.Vignette;
+			case RDThemeFX.Vignette: SetVignette(activeFX.Contains(RDThemeFX.Vignette) || activeFX.Contains(RDThemeFX.VignetteFlicker)); break;
+			case RDThemeFX.CutsceneMode: RDBase.Vfx.ShowLetterbox(false); break;
+			case RDThemeFX.WavyRows: wavyRows = false; break;
+			case RDThemeFX.NumbersAbovePulses: showTextAboveBeatboxes = false; break;
+			case RDThemeFX.RowGlowWhite: case RDThemeFX.RowOutline: case RDThemeFX.RowShadow: case RDThemeFX.RowAllWhite: case RDThemeFX.RowSilhouetteGlow:
+				SetGlowColor(SpriteMode.None, Color.clear, 0f);
+				break;
+			case RDThemeFX.Rain: CameraEffect<CameraFilterPack_Atmosphere_Rain_Pro>(false); break;
+			case RDThemeFX.Embers: kaleidoscopeModeEmbers = false; emberBloom.enabled = false; break;
+			case RDThemeFX.Matrix: foreach (Background bg in tblMatrix) bg.visible = false; break;
+			case RDThemeFX.VHS: CameraEffect<CameraFilterPack_TV_VHS>(false); break;
+			case RDThemeFX.VHSRewind: CameraEffect<CameraFilterPack_TV_VHS_Rewind>(false); break;
+			case RDThemeFX.HueShift: CameraEffect<RDHueShift>(false); break;
+			case RDThemeFX.HallOfMirrors: camera.clearFlags = CameraClearFlags.SolidColor; break;
+			case RDThemeFX.GlitchObstruction: RDBase.Vfx.fxGlitch.visible = false; break;
+			case RDThemeFX.Noise: RDBase.Vfx.fxNoise.visible = false; break;
+			case RDThemeFX.Blackout: RDBase.Vfx.GetRoomOverlay(index).SetColor(Color.clear); break;
+			case RDThemeFX.Bloom: case RDThemeFX.OrangeBloom: case RDThemeFX.BlueBloom: camBloom.enabled = false; break;
+			default:
+				if (shaderTweens.Remove(fx, out Tween tween)) tween?.Kill();
+				if (shaderFX.Remove(fx)) quadMaterial.SetFloat("_" + fx, 0f);
+				break;
+		}
 	}
 
 	public void HideAllThemeBackgrounds()

@@ -64,4 +64,18 @@ public partial class GameplayTests
 		StepUntil(() => conductor.barNumberUpdateOnBar == 3);
 		Assert.Equal((0.5f, 1.5f, Color.red), (bloom.Threshold, bloom.MasterAmount, bloom.Tint));
 	}
+
+	[Fact]
+	public void TurningOnePresetOffLeavesTheRoomsOtherEffectsOn()
+	{
+		scnGame game = Play(Level(new[] { Row(0) }, Event(2, "SetVFXPreset", @", ""rooms"": [0], ""preset"": ""Bloom"""),
+			Event(2, "SetVFXPreset", @", ""rooms"": [0], ""preset"": ""VHS"""), Event(3, "SetVFXPreset", @", ""rooms"": [0], ""preset"": ""VHS"", ""enable"": false")));
+		Press(KeyCode.Space);
+		RDRoom room = game.rooms[0];
+		StepUntil(() => room.camBloom.enabled);
+		Assert.True(room.camera.GetComponent<CameraFilterPack_TV_VHS>().enabled);
+		StepUntil(() => conductor.barNumberUpdateOnBar == 4);
+		Assert.False(room.camera.GetComponent<CameraFilterPack_TV_VHS>().enabled);
+		Assert.True(room.camBloom.enabled);
+	}
 }

@@ -56,7 +56,8 @@ namespace RDLevelEditor
 				{
 					if (enable && preset != RDThemeFX.DisableAll)
 						game.rooms[room].AddThemeFX(preset, intensity, color.ToColor(), threshold, floatX, floatY, conductor.DurationBeatsToTime(beat - 1f, duration), ease);
-					else game.rooms[room].DisableThemeGeneralEffects(false);
+					else if (preset == RDThemeFX.DisableAll) game.rooms[room].DisableThemeGeneralEffects(false);
+					else game.rooms[room].RemoveThemeFX(preset);
 				});
 		}
 

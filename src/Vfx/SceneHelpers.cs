@@ -83,6 +83,11 @@ public class RDParticleSystem : RDBase
 		float size = scale.RandomValue();
 		go.transform.localPosition = new Vector3(x, UnityEngine.Random.Range(0f, scrVfxControl.Height), 0f);
 		go.transform.localScale = new Vector3(size, size, 1f);
+		// the particle's picture is the sprite of its name (missing art loads as none)
+		var renderer = go.AddComponent<SpriteRenderer>();
+		renderer.sprite = Resources.Load<Sprite>("Particles/" + particleName);
+		renderer.sortingLayerName = sortingLayer;
+		renderer.sortingOrder = negativeSortingOrder ? -1 : 0;
 		particles.Add(go.transform);
 		spins[go.transform] = angularSpeed.RandomValue();
 	}

@@ -78,4 +78,14 @@ public partial class GameplayTests
 		Assert.False(room.camera.GetComponent<CameraFilterPack_TV_VHS>().enabled);
 		Assert.True(room.camBloom.enabled);
 	}
+
+	[Fact]
+	public void AParticleStreamDrawsItsParticlesOnItsSortingLayer()
+	{
+		scnGame game = Play(Level(new[] { Row(0) }, Event(2, "SetVFXPreset", @", ""rooms"": [0], ""preset"": ""Snow""")));
+		Press(KeyCode.Space);
+		StepUntil(() => game.rooms[0].GetComponentsInChildren<RDParticleSystem>().Any(s => s.particles.Count > 0));
+		Transform particle = game.rooms[0].GetComponentInChildren<RDParticleSystem>().particles[0];
+		Assert.Equal("Default", particle.GetComponent<SpriteRenderer>().sortingLayerName);
+	}
 }

@@ -38,9 +38,8 @@ namespace RDLevelEditor
             }
             else
             {
-                // the level's own sound type decides the migration, so it is read before base.Decode below
                 if (dict.ContainsKey("soundType"))
-                    this.soundType = RDUtils.ParseEnum(dict["soundType"] as string, this.soundType);
+                    this.soundType = RDUtils.ParseEnum(dict["soundType"] as string, this.soundType); // read before base.Decode: it picks the group
                 var groups = gameSoundGroups.Keys.Where(k => gameSoundGroups[k].Contains(this.soundType));
                 if (groups.Any())
                 {
